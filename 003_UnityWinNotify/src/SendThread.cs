@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+public class SendBuffer
+{
+    public SocketMessage message;
+    public Action<Dictionary<string, String>> response;
+    public string getRequestId() { return message.getMessageId(); }
+    /// <summary>
+    /// DEFAULT_TIMEOUT is static, so it is set before this instance initializer runs, which makes
+    /// timeout 10000 ms.
+    /// </summary>
+    public long timeout = DEFAULT_TIMEOUT;
+    /// <summary>
+    /// Milliseconds since the Unix epoch, taken when the buffer is created, not when it is sent.
+    /// </summary>
+    public long sendTime = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+    private static long DEFAULT_TIMEOUT = 10000;
+}
+
+internal class SendThread
+{
+    private ConnectHelper connectHelper;
+    private CountdownEvent countdownEvent;
+    private Queue<SendBuffer> sendQueue = new Queue<SendBuffer>();
+    private bool mRunning = true;
+    private bool isSendTaskRunning;
+    private PackageMonitor packageMonitor;
+
+    public SendThread(ConnectHelper connectHelper, PackageMonitor packageMonitor)    {
+        this.connectHelper = connectHelper;
+        this.packageMonitor = packageMonitor;
+    }
+
+    public void StartTask()    {
+        Task.Run(ConnectTask);
+    }
+
+    async Task ConnectTask()    {
+        countdownEvent.Wait();
+
+        isSendTaskRunning = true;
+        do
+        {
+        } while (mRunning);
+    }
+
+    private void HandleError(Exception exception)    {
+    }
+
+    private SendBuffer getNextTask()    {
+        return sendQueue.Dequeue();
+    }
+
+    internal void setCountdown(CountdownEvent countdownEvent)    {
+        this.countdownEvent = countdownEvent;
+    }
+
+    internal void pushTask(SendBuffer task)    {
+        // Tasks pushed before ConnectTask has passed the countdown are dropped without notice.
+        if (isSendTaskRunning)
+        {
+            this.sendQueue.Enqueue(task);
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using NLog;
+using System;
+using System.Collections.Generic;
+using System.Net.WebSockets;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace FendaTo.Spider.netHub
+{
+    /// <summary>
+    /// Same queue-and-send loop as SendThread, bound to the notify connection and monitor, but
+    /// sending the whole ActionEntity.
+    /// </summary>
+    internal class SendThreadNofity
+    {
+        private bool mRunning = true;
+
+        private Queue<SendBuffer> sendQueue = new Queue<SendBuffer>();
+        private Logger logger = LogManager.GetCurrentClassLogger();
+        private ConnectHelperNofity connectHelper;
+        private CountdownEvent countdownEvent;
+        private bool isSendTaskRunning;
+        private PackageMonitorNofity packageMonitor;
+
+        public SendThreadNofity(ConnectHelperNofity connectHelper, PackageMonitorNofity packageMonitor)
+        {
+            this.connectHelper = connectHelper;
+            this.packageMonitor = packageMonitor;
+        }
+        public void StartTask()
+        {
+            Task.Run(StartUniTask);
+        }
+
+        /// <summary>
+        /// Needs setCountdown before StartTask, since Wait is called on the stored event.
+        /// </summary>
+        private async void StartUniTask()
+        {
+            countdownEvent.Wait();
+            isSendTaskRunning = true;
+            // Busy-waits without delay while the queue is empty or the socket is not open.
+            while (isSendTaskRunning)
+            {
+                SendBuffer task = null;
+                // Gated on the shared ConnectManager state rather than on its own helper's socket.
+                if (sendQueue.Count > 0 && ConnectManager.Instance.state == WebSocketState.Open)
+                {
+                    task = sendQueue.Dequeue();
+                    if (task != null)
+                    {
+                        if (task.response != null)
+                        {
+                            packageMonitor.preSend(task);
+                        }
+                        if (task.message.action.data != null)
+                        {
+                            // toByteDataNofity serializes action, id and data together; an
+                            // exception here has no catch and ends the loop.
+                            await connectHelper.socket.SendAsync(new ArraySegment<byte>(task.message.toByteDataNofity()), task.message.type, true, CancellationToken.None);
+                        }
+                    }
+                }
+            }
+        }
+
+        private void HandleError(Exception exception)
+        {
+        }
+
+        private SendBuffer getNextTask()
+        {
+            return sendQueue.Dequeue();
+        }
+
+        internal void pushTask(SendBuffer task)
+        {
+            sendQueue.Enqueue(task);
+        }
+
+        internal void setCountdown(CountdownEvent countdownEvent)
+        {
+            this.countdownEvent = countdownEvent;
+        }
+    }
+}
