@@ -97,9 +97,8 @@ namespace FendaTo.Spider.netHub
             // wait on it.
             countdownEvent.Signal();
             logger.Error("ConnectHelper Socket 连接成功");
-            // Marks ConnectManager as Open, not ConnectManagerNofity; ReceiveThreadNofity also
-            // checks ConnectManager.Instance.state.
-            ConnectManager.Instance.state = WebSocketState.Open;
+            // Marks the notify link Open; SendThreadNofity and ReceiveThreadNofity check it.
+            ConnectManagerNofity.Instance.state = WebSocketState.Open;
 
         }
 

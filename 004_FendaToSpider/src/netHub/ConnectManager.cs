@@ -82,6 +82,7 @@ namespace FendaTo.Spider.netHub
             sendThread.StartTask();
             receiveThread.StartTask();
             heartBeatThread.StartTask();
+            packageMonitor.StartTask();
 
         }
 

@@ -48,8 +48,7 @@ namespace FendaTo.Spider.netHub
         public void StartInit(string socketUrl)
         {
             Address = socketUrl;
-            // Only this manager's own state field is set here; ConnectHelperNofity sets
-            // ConnectManager.Instance.state on connect.
+            // Closed until ConnectHelperNofity signals an open socket.
             state = WebSocketState.Closed;
 
             packageMonitor = PackageMonitorNofity.Instance;
@@ -67,6 +66,7 @@ namespace FendaTo.Spider.netHub
             connectHelper.Start();
             sendThread.StartTask();
             receiveThread.StartTask();
+            packageMonitor.StartTask();
         }
 
         public void send(SocketMessage msg, Action<Dictionary<string, string>> response)

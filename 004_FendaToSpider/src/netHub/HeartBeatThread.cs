@@ -58,6 +58,7 @@ namespace FendaTo.Spider.netHub
             // Waits for the socket to open; before that no heartbeat is sent and no timeout
             // counts.
             countdownEvent.Wait();
+            updateTime();
             Console.WriteLine("HeartBeatThread start");
             while (isStart)
             {

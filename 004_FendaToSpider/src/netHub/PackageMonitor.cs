@@ -1,6 +1,7 @@
 using FendaTo.Spider.netHub;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace FendaTo.Spider.netHub
 {
@@ -9,8 +10,8 @@ namespace FendaTo.Spider.netHub
 
         private static PackageMonitor _instance;
         /// <summary>
-        /// 10000 ms, so SCAN_BEGIN_DELAY is 20000 ms; the scan loop below does not read either
-        /// value.
+        /// 10000 ms, so SCAN_BEGIN_DELAY is 20000 ms; the scan loop below waits SCAN_INTERVAL_TIME
+        /// between passes.
         /// </summary>
         public static int SCAN_INTERVAL_TIME = 10000;
         public static int SCAN_BEGIN_DELAY = SCAN_INTERVAL_TIME * 2;
@@ -54,7 +55,8 @@ namespace FendaTo.Spider.netHub
             while (!isClosed)
             {
                 // Iterates a copy so that entries can be removed during the loop; the loop has no
-                // delay and no exit.
+                // exit.
+                await Task.Delay(SCAN_INTERVAL_TIME);
                 foreach (SendBuffer sendBuffer in new List<SendBuffer>(hashSet))
                 {
                     // Milliseconds since the Unix epoch; sendTime has to use the same unit for the

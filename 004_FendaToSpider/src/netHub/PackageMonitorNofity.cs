@@ -1,6 +1,7 @@
 using FendaTo.Spider.netHub;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace FendaTo.Spider.netHub
 {
@@ -9,7 +10,7 @@ namespace FendaTo.Spider.netHub
 
         private static PackageMonitorNofity _instance;
         /// <summary>
-        /// 10000 ms and 20000 ms; the scan loop here does not read either value.
+        /// 10000 ms and 20000 ms; the scan loop here waits SCAN_INTERVAL_TIME between passes.
         /// </summary>
         public static int SCAN_INTERVAL_TIME = 10000;
         public static int SCAN_BEGIN_DELAY = SCAN_INTERVAL_TIME * 2;
@@ -52,8 +53,8 @@ namespace FendaTo.Spider.netHub
             bool isClosed = false;
             while (!isClosed)
             {
-                // Iterates a copy so that timed-out entries can be removed; the loop has no pause
-                // and no exit.
+                // Iterates a copy so that timed-out entries can be removed; the loop has no exit.
+                await Task.Delay(SCAN_INTERVAL_TIME);
                 foreach (SendBuffer sendBuffer in new List<SendBuffer>(hashSet))
                 {
                     long num = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;

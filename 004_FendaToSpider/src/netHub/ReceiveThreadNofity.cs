@@ -52,8 +52,8 @@ namespace FendaTo.Spider.netHub
             var ms = new MemoryStream();
             while (!isClosed)
             {
-                // Checks the main manager's state, which ConnectHelperNofity sets on connect.
-                if (ConnectManager.Instance.state == WebSocketState.Open)
+                // Checks the notify link's state, which ConnectHelperNofity sets on connect.
+                if (ConnectManagerNofity.Instance.state == WebSocketState.Open)
                 {
                     try
                     {

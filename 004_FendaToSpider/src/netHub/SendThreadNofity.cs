@@ -43,8 +43,7 @@ namespace FendaTo.Spider.netHub
             while (isSendTaskRunning)
             {
                 SendBuffer task = null;
-                // Gated on the shared ConnectManager state rather than on its own helper's socket.
-                if (sendQueue.Count > 0 && ConnectManager.Instance.state == WebSocketState.Open)
+                if (sendQueue.Count > 0 && ConnectManagerNofity.Instance.state == WebSocketState.Open)
                 {
                     task = sendQueue.Dequeue();
                     if (task != null)

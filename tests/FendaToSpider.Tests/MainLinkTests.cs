@@ -1,0 +1,90 @@
+using FendaTo.Spider.netHub;
+using Xunit;
+
+/// <summary>
+/// The spider's main link (netHub ConnectManager), started once as the spider starts it, against
+/// the StudioServer stand-in.
+/// </summary>
+public sealed class MainLink : IDisposable
+{
+    public readonly int Port = StudioServerProcess.FreePort();
+    public StudioServerProcess Server;
+
+    public MainLink()
+    {
+        Server = new StudioServerProcess(Port);
+        ConnectManager.Instance.StartInit($"ws://127.0.0.1:{Port}/spider", "1001", "tok-1001", "2.1");
+    }
+
+    public void Dispose()
+    {
+        ConnectManager.Instance.destroy();
+        Server.Dispose();
+    }
+}
+
+public class MainLinkTests : IClassFixture<MainLink>
+{
+    private const string Ping = " spider user.ping studio=1001";
+    private readonly MainLink link;
+
+    public MainLinkTests(MainLink link)
+    {
+        this.link = link;
+    }
+
+    [Fact]
+    public void PingsEveryFiveSecondsAndTheRepliesKeepTheLinkUp()
+    {
+        var server = link.Server;
+        var first = server.WaitLine(0, l => l.EndsWith(Ping), 30);
+        var next = first;
+        for (int i = 0; i < 3; i++)
+        {
+            next = server.WaitLine(next + 1, l => l.EndsWith(Ping), 10);
+        }
+
+        var lines = server.Lines.GetRange(first, next + 1 - first);
+        Assert.InRange((TimeSpan.Parse(lines[^1][..12]) - TimeSpan.Parse(lines[0][..12])).TotalSeconds, 14, 16);
+        Assert.DoesNotContain(lines, l => l.EndsWith(" spider connected"));
+    }
+
+    [Fact]
+    public void BindingExchangeCompletes()
+    {
+        var server = link.Server;
+        var bound = server.WaitLine(0, l => l.EndsWith(" spider bound studio=1001 token=tok-1001"), 30);
+        server.WaitLine(bound, l => l.EndsWith(" spider user.noticeMain studio=1001"), 10);
+    }
+
+    [Fact]
+    public void SubtitleReachesTheServerWithTheSessionValues()
+    {
+        var server = link.Server;
+        server.WaitLine(0, l => l.Contains(" spider bound studio=1001 "), 30);
+
+        ConnectManager.Instance.send(SocketMessage.getSubtitle(new Dictionary<string, object>
+        {
+            { "type", "1" }, { "nickname", "viewer" }, { "content", "hello anchor" }
+        }), true);
+
+        var at = server.WaitLine(0, l => l.Contains(" spider interact.spider studio=1001 "), 10);
+        var line = server.Lines[at];
+        Assert.Contains("\"content\":\"hello anchor\"", line);
+        Assert.Contains("\"studio_id\":\"1001\"", line);
+        Assert.Contains("\"token\":\"tok-1001\"", line);
+        Assert.Contains("\"version\":\"2.1\"", line);
+        Assert.Matches("\"timesTamp\":\"\\d{13}\"", line);
+    }
+
+    [Fact]
+    public void LogsInAgainWhenPingsStopComingBack()
+    {
+        link.Server.WaitLine(0, l => l.Contains(" spider bound studio=1001 "), 30);
+        link.Server.Dispose();
+        link.Server = new StudioServerProcess(link.Port);
+
+        var connected = link.Server.WaitLine(0, l => l.EndsWith(" spider connected"), 30);
+        link.Server.WaitLine(connected, l => l.EndsWith(" spider bound studio=1001 token=tok-1001"), 10);
+    }
+}
