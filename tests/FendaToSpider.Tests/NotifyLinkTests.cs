@@ -72,6 +72,6 @@ public class NotifyLinkTests : IClassFixture<NotifyLink>
         Assert.Matches("^{\"action\":\"QueryState\",\"id\":\"\\d{13}\",\"data\":{\"cmd\":\"QueryState\"}}$", Encoding.UTF8.GetString(buffer, 0, received.Count));
 
         Assert.Same(answer.Task, await Task.WhenAny(answer.Task, Task.Delay(TimeSpan.FromSeconds(25))));
-        Assert.Equal(new Dictionary<string, string> { { "timeout", "" } }, answer.Task.Result);
+        Assert.Equal(new Dictionary<string, string> { { "timeout", "" } }, await answer.Task);
     }
 }
