@@ -6,7 +6,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityWin;
-using WebProtocol;
 
 /// <summary>
 /// Startup component: initialises the UI and connection, fixes the window size, and hooks the

@@ -7,7 +7,6 @@ using System.IO;
 
 using Proyecto26;
 using RSG;
-using LitJson;
 
 /// <summary>
 /// Lazily created singleton for the cloud live screen. It downloads the user's materials and then

@@ -7,7 +7,6 @@ using System.IO;
 
 using Proyecto26;
 using RSG;
-using LitJson;
 
 /// <summary>
 /// Singleton for cloud server live mode. It forces takeover settings, then polls every 2 seconds

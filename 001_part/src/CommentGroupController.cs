@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Proyecto26;
 using UnityEngine;
 using UnityEngine.UIElements;
-using LitJson;
 
 /**
  * @description 备注组

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UIElements;
 using Proyecto26;
-using REST;
 using System;
 using System.IO;
 using System.Threading.Tasks;

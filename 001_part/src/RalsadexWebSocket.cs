@@ -2,7 +2,6 @@ using System;
 using BestHTTP;
 using BestHTTP.WebSocket;
 using UnityEngine;
-using UnityEngine.Events;
 
 /// <summary>
 /// Wraps one BestHTTP socket; its messages gate when the next text segment may be sent for avatar

@@ -1,22 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Best.HTTP;
-using LitJson;
 using Newtonsoft.Json;
-using OBSWebsocketDotNet.Communication.Events;
 using Proyecto26;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.UIElements;
 using OBSWebsocketDotNet;
-using OBSWebsocketDotNet.Communication;
-using OBSWebsocketDotNet.Types.Events;
-using UnityEngine.Playables;
 using UnityEngine.Video;
 using OBSWebsocketDotNet.Types;
-using PuppetMasterKit.AudioAnalyser;
-using PuppetMasterKit.SpeechRecognition;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 public partial class RoomController : IDisposable

@@ -3,10 +3,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Net.Sockets;
-using Cysharp.Threading.Tasks;
-using DG.Tweening;
-using DG.Tweening.Core;
-using LitJson;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Proyecto26;
@@ -17,7 +13,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.UIElements;
 using VO;
-using zlib;
 
 public partial class RoomController : IDisposable
 {

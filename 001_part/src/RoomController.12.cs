@@ -1,15 +1,6 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
 using Proyecto26;
-using static DefaultDataController;
-using Gpm.SwipeScrollView;
-using DG.Tweening;
-using Cysharp.Threading.Tasks;
-using static DemoBroadcastController;
-using deniszykov.BlockingCollections;
-using NTest;
-using MilanoPlayer;
 using System.Linq;
 
 

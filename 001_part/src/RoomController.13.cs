@@ -3,17 +3,12 @@ using System.Runtime.CompilerServices;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Cysharp.Threading.Tasks;
-using http_library;
 using UnityEngine.EventSystems;
-using LitJson;
 
 using UnityEngine.UIElements;
 using UnityEngine.Video;
 using TMPro;
-using Unity.Collections;
 using System.Collections.Concurrent;
 /// <summary>
 /// 移动端的直播间面板(开播，实时直播，生成剧本，直播配置，导出视频)控制器

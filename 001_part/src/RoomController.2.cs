@@ -3,9 +3,6 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using Proyecto26;
 using OBSWebsocketDotNet;
-using Ricimi;
-using UnityEngine.SceneManagement;
-using LitJson;
 
 /**
  * 演播室

@@ -1,7 +1,5 @@
 using System;
 using BestHTTP.WebSocket;
-using Cysharp.Threading.Tasks;
-using LitJson;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UIElements;

@@ -1,27 +1,13 @@
-using ParaCraft;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
 using System.Linq;
 using UnityEngine.UI;
-using DG.Tweening;
 using Proyecto26;
-using UniRx;
-using UniRx.Triggers;
-using Unity.Collections;
-using Unity.Jobs;
-using Unity.Burst;
-using UnityEngine.Experimental.Rendering;
 using UnityEngine.Networking;
 using BestHTTP.WebSocket;
-using Microsoft.CognitiveServices.Speech.Audio;
-using com.olragon.lives.library;
-using BestHTTP.WebSocket.Frames;
 using BestHTTP;
-using Cysharp.Threading.Tasks;
-using UnityEngine.Profiling;
-using FrameCaptureSDK;
 using Stopwatch = System.Diagnostics.Stopwatch;
 
 public partial class RoomController : IDisposable

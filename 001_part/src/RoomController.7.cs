@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using Proyecto26;
 using UnityEngine;
 using UnityEngine.UIElements;
-using UnityEngine.SceneManagement;
 using System.IO;
 using System.Text;
 using System.Linq;
-using WebSocketSharp;
 using Newtonsoft.Json;
 using static CommentListController;
-using LitJson;
 using UnityEngine.Networking;
 using System.Diagnostics;
 

@@ -5,10 +5,6 @@ using UnityEngine.UIElements;
 using System.Linq;
 using Proyecto26;
 using RSG;
-using DG.Tweening;
-using UnityEngine.Audio;
-using UnityEngine.Rendering;
-using UnityEngine.Playables;
 using System;
 
 /// <summary>

@@ -1,19 +1,13 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
-using DG.Tweening;
 using System;
 using System.Linq;
-using Cysharp.Threading.Tasks;
 using Proyecto26;
-using Microsoft.CognitiveServices.Speech;
 using Random = UnityEngine.Random;
 using System.Transactions;
 using System.Text;
-using WebSocketSharp;
-using UnityEngine.Rendering;
 using OBSWebsocketDotNet;
-using CustomAsync;
 
 /// <summary>
 /// 直播间

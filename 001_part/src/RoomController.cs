@@ -2,18 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.UIElements;
-using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
 using UnityEngine.Video;
-using WebSocketSharp;
 using OBSWebsocketDotNet;
 using OBSWebsocketDotNet.Types;
 using RenderHeads.Media.AVProMovieCapture;
-using UnityEngine.Audio;
-using DG.Tweening;
-using LitJson;
 using Object = UnityEngine.Object;
 
 public partial class RoomController : IDisposable {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UIElements;
-using DG.Tweening;
 
 /// <summary>
 /// 直播间右侧状态栏控件

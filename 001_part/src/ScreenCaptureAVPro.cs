@@ -1,5 +1,4 @@
 using RenderHeads.Media.AVProMovieCapture;
-using UnityEngine.Rendering;
 using UnityEngine;
 #if UNITY_STANDALONE_WIN
 #endif

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.UIElements;
 using System.Collections.Generic;
 using System;
-using DG.Tweening;
 using TMPro;
 
 /// <summary>

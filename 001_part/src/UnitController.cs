@@ -2,16 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 
-using VideoInfo = VideoListController.VideoInfo;
 using System.Linq;
 using System;
-using Cysharp.Threading.Tasks;
 using UnityEngine.UI;
-using SolleTix.Runtime;
-using static CamerasCaputreModel;
-using Michsky.UI.ModernUIPack;
-using static DrawPrizeData;
-using static ShortcutSettingWindow;
 
 ////右侧小组件scene交互
 public partial class UnitController

@@ -45,10 +45,33 @@ internal class SendThread
         isSendTaskRunning = true;
         do
         {
+            // Sends to the connected client, the newest one; a buffer that waits for a reply is
+            // registered before it is sent.
+            if (sendQueue.Count > 0)
+            {
+                SendBuffer task = getNextTask();
+                if (task.response != null)
+                {
+                    packageMonitor.preSend(task);
+                }
+                try
+                {
+                    connectHelper.sendFrame(connectHelper.socketClienCon, task.message.toByteData());
+                }
+                catch (Exception e)
+                {
+                    HandleError(e);
+                }
+            }
+            else
+            {
+                Thread.Sleep(10);
+            }
         } while (mRunning);
     }
 
     private void HandleError(Exception exception)    {
+        Console.WriteLine("SendThread 发送消息失败:" + exception.Message);
     }
 
     private SendBuffer getNextTask()    {

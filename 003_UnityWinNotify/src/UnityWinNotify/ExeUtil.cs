@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
@@ -117,6 +118,41 @@ namespace UnityWinNotify
         }
 
 
+
+        private static Process camera;
+        private static Process iatOnlineRecord;
+
+        /// <summary>
+        /// Starts the camera program (setting cameraExe) with the studio's screen mode.
+        /// </summary>
+        public static bool OpeanCamera(string screenMode)
+        {
+            camera = StartExeApp(new[] { screenMode, ConfigurationManager.AppSettings["cameraExe"] });
+            return true;
+        }
+
+        public static bool CloseCamera()
+        {
+            camera.Kill();
+            return true;
+        }
+
+        /// <summary>
+        /// Starts the online-record program (setting iatExe) with the studio id, token, wake word
+        /// and websocket path, each quoted.
+        /// </summary>
+        public static bool OpeanIatOnlineRecord(string studio_id, string token, string dialogue_arousal_word, string wsPath)
+        {
+            string args = "\"" + string.Join("\" \"", studio_id, token, dialogue_arousal_word, wsPath) + "\"";
+            iatOnlineRecord = StartExeApp(new[] { args, ConfigurationManager.AppSettings["iatExe"] });
+            return true;
+        }
+
+        public static bool CloseIatOnlineRecord()
+        {
+            iatOnlineRecord.Kill();
+            return true;
+        }
 
         /// <summary>
         /// 判断程序是否已经启动过

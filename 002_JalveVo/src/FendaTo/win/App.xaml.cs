@@ -1,3 +1,4 @@
+using NLog;
 using System;
 using System.Windows;
 

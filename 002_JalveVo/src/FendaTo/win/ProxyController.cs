@@ -28,7 +28,6 @@ using System.Windows.Markup;
 using TikTok;
 using Titanium.Web.Proxy;
 using Titanium.Web.Proxy.EventArguments;
-using Titanium.Web.Proxy.Helpers;
 using Titanium.Web.Proxy.Http;
 using Titanium.Web.Proxy.Http.Responses;
 using Titanium.Web.Proxy.Models;
@@ -847,8 +846,8 @@ namespace FendaTo.win
                         // The gift text is the ToString of the GiftExtra sub-message, not a gift
                         // name.
                         sczb3.setGiftInfo(gift.User.Nickname, gift.GiftExtra.ToString());
-                        var jsondata = sczb3.toFormatDictionary();
-                        ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
+                        var jsondata3 = sczb3.toFormatDictionary();
+                        ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata3), true);
                         WriteToConsole(sczb3.toString(), ConsoleColor.Blue);
                         break;
 

@@ -43,9 +43,7 @@ namespace JalveVo.win.Model
                 {
                     this.clockLayout = value;
 
-                    // The name raised is the field name, not the property name, so bindings to
-                    // Clocklayout do not hear this change.
-                    this.OnPropertyChanged("clockLayout");
+                    this.OnPropertyChanged("Clocklayout");
                 }
             }
         }
@@ -67,9 +65,7 @@ namespace JalveVo.win.Model
                 {
                     this.textTime = value;
 
-                    // This also raises the field name textTime, not ClockTime, so ClockTime
-                    // bindings are not refreshed by it.
-                    this.OnPropertyChanged("textTime");
+                    this.OnPropertyChanged("ClockTime");
 
                 }
 
@@ -89,9 +85,7 @@ namespace JalveVo.win.Model
                 {
                     this.heartbeatStatus = value;
 
-                    // This uses the field's lowercase name, so it will not match bindings on
-                    // HeartbeatStatus.
-                    this.OnPropertyChanged("heartbeatStatus");
+                    this.OnPropertyChanged("HeartbeatStatus");
 
 
                 }

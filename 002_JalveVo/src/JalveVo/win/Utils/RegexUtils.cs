@@ -94,9 +94,9 @@ namespace JalveVo.win.Utils
         /// <returns></returns>
         public static Live DetectWebsite(string webUrl)
         {
-            // Stays unImplemented when no pattern matches or the input is invalid. A null URL
+            // Stays unknow when no pattern matches or the input is invalid. A null URL
             // throws ArgumentNullException, which the ArgumentException catch also takes.
-            Live live = Live.unImplemented;
+            Live live = Live.unknow;
             try
             {
                 // Order matters: the first matching pattern wins. The eos and anchor Douyin
@@ -105,7 +105,7 @@ namespace JalveVo.win.Utils
                 {
                     // 匹配成功
                     Console.WriteLine("匹配成功 weixin");
-                    live = Live.wex_channel_video;
+                    live = Live.weixin;
                 }
                 else if (Regex.IsMatch(webUrl, patterneosdouyin))
                 {
@@ -117,7 +117,7 @@ namespace JalveVo.win.Utils
                 else if (Regex.IsMatch(webUrl, patternjd))
                 {
                     // 匹配成功
-                    live = Live.jdlive;
+                    live = Live.jd;
                     Console.WriteLine("匹配成功 京东");
                 }
                 else if (Regex.IsMatch(webUrl, patterndouyin))
@@ -129,31 +129,31 @@ namespace JalveVo.win.Utils
                 else if (Regex.IsMatch(webUrl, patterntaobao))
                 {
                     // 匹配成功
-                    live = Live.Taobao;
+                    live = Live.taobao;
                     Console.WriteLine("匹配成功 淘宝");
                 }
                 else if (Regex.IsMatch(webUrl, patternpinduoduo))
                 {
                     // 匹配成功
                     Console.WriteLine("匹配成功 拼多多");
-                    live = Live.Pinduoduo;
+                    live = Live.pinduoduo;
                 }
                 else if (Regex.IsMatch(webUrl, patternkuaishou))
                 {
                     // 匹配成功
                     Console.WriteLine("匹配成功 快手");
-                    live = Live.Kuaishou;
+                    live = Live.kaishou;
                 }
                 else if (Regex.IsMatch(webUrl, patterntiktok))
                 {
                     // 匹配成功
                     Console.WriteLine("匹配成功 tiktok");
-                    live = Live.TikTok;
+                    live = Live.tiktok;
                 }
                 else if (Regex.IsMatch(webUrl, patternalibaba))
                 {
                     // 匹配成功
-                    live = Live.alibabasContent;
+                    live = Live.alibabacontent;
 
                     Console.WriteLine("匹配成功 alibabacontent");
                 }
@@ -162,20 +162,20 @@ namespace JalveVo.win.Utils
                 {
                     // 匹配成功
                     Console.WriteLine("匹配成功 anchordouyin");
-                    live = Live.Douyinanchor;
+                    live = Live.anchordouyin;
                 }
                 else if (Regex.IsMatch(webUrl, buyin))
                 {
                     // 匹配成功
                     Console.WriteLine("匹配成功 baiying");
-                    live = Live.baiyinglive;
+                    live = Live.buyin;
                 }
 
                 else if (Regex.IsMatch(webUrl, vlp))
                 {
                     // 匹配成功
                     Console.WriteLine("匹配成功 唯品会");
-                    live = Live.VLP;
+                    live = Live.vip;
                 }
 
 
@@ -197,7 +197,7 @@ namespace JalveVo.win.Utils
                 {
                     // 匹配成功
                     Console.WriteLine("匹配成功 支付宝直播");
-                    live = Live.alipaylive;
+                    live = Live.alipay;
                 }
 
                 else if (Regex.IsMatch(webUrl, shopee))

@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// The comment groups.
+/// </summary>
+[Serializable]
+public class CommentGroupListData
+{
+    public CommentGroupData[] list;
+}

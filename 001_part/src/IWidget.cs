@@ -1,0 +1,7 @@
+/// <summary>
+/// A part of a page that builds its own elements and releases them in Dispose.
+/// </summary>
+public interface IWidget
+{
+    void Dispose();
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Status part of a main-socket frame.
+/// </summary>
+[Serializable]
+public class InteractionDataStatus
+{
+    public string status;
+    public string code;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Sizes of the embedded browser window.
+/// </summary>
+public enum PageSizeType
+{
+    PopWindow,
+}

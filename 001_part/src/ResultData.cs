@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Reply envelope of every studio API call; code 0 means success.
+/// </summary>
+[Serializable]
+public class ResultData
+{
+    public int code;
+    public string message;
+}

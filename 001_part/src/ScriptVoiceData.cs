@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// An uploaded script voice.
+/// </summary>
+[Serializable]
+public class ScriptVoiceData
+{
+    public string id;
+    public string content;
+}

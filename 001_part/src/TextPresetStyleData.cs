@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// A preset text style.
+/// </summary>
+[Serializable]
+public class TextPresetStyleData
+{
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Events sent on the "UIBaseEvent" channel.
+/// </summary>
+public enum UIBaseEventType
+{
+    LoadingTextUpdate,
+    LoadingBtnSH,
+    LiveRightTabChange,
+    ChangeVManType,
+    SetDefaultParams,
+    UpdateListCount,
+}

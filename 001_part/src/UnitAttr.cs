@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Attributes of a unit: material, layer, position and size (fractions of the canvas), look and timing.
+/// </summary>
+[Serializable]
+public class UnitAttr
+{
+    public string hierarchy;
+    public string mat_id;
+    public string mat_url;
+    public string mat_type;
+    public int figure_type;
+    public string transparency;
+    public string activity_id;
+    public string rank_name;
+    public string x;
+    public string y;
+    public string width;
+    public string height;
+    public string size;
+    public string rotate;
+    public string silence;
+    public string volume;
+    public string duration;
+    public string pause;
+    public string animation_start;
+
+    /// <summary>
+    /// Writes each given value into the attribute of the same name (x, y, width, height, size).
+    /// </summary>
+    public void updateAttrValue(Dictionary<string, string> values)
+    {
+        foreach (KeyValuePair<string, string> item in values)
+        {
+            typeof(UnitAttr).GetField(item.Key)?.SetValue(this, item.Value);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Web pages shown in the embedded browser.
+/// </summary>
+public enum WebPageName
+{
+    ScriptEdit,
+}

@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// Extra of a frame the studio sends.
+/// </summary>
+[Serializable]
+public class WebsocketStructExt
+{
+    public string title;
+}

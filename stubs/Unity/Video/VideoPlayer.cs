@@ -1,0 +1,151 @@
+// Part of the stand-in of the Unity engine (stubs/Unity): VideoPlayer, a plain video device. The video decodes
+// to nothing: it is prepared on the frame after Play or Prepare and, unless looping, reaches its end on the frame
+// after that; looping, it keeps playing and its time advances with Time.deltaTime. A url naming a local file
+// that does not exist raises errorReceived instead.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine.Video
+{
+    public enum VideoSource { VideoClip, Url }
+
+    public sealed class VideoPlayer : Behaviour
+    {
+        public delegate void EventHandler(VideoPlayer source);
+
+        public delegate void ErrorEventHandler(VideoPlayer source, string message);
+
+        static readonly List<VideoPlayer> running = new List<VideoPlayer>();
+
+        [SerializeField] string m_Url = "";
+        [SerializeField] VideoSource m_Source;
+        [SerializeField] bool m_Looping;
+        [SerializeField] bool m_PlayOnAwake = true;
+        bool preparing, wantPlay;
+        int readyFrame, endFrame;
+
+        public event EventHandler prepareCompleted;
+
+        public event EventHandler loopPointReached;
+
+        public event ErrorEventHandler errorReceived;
+
+        public string url
+        {
+            get { return m_Url; }
+            set
+            {
+                if (m_Url == value) return;
+                Stop();
+                m_Url = value;
+            }
+        }
+
+        public VideoSource source { get { return m_Source; } set { m_Source = value; } }
+
+        public bool isLooping { get { return m_Looping; } set { m_Looping = value; } }
+
+        public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
+
+        public bool isPlaying { get; private set; }
+
+        public bool isPrepared { get; private set; }
+
+        public double time { get; set; }
+
+        public double length { get { return 0; } }
+
+        public long frame { get; private set; }
+
+        internal override void OnEnabled()
+        {
+            if (m_PlayOnAwake && !string.IsNullOrEmpty(m_Url)) Play();
+        }
+
+        public void Prepare()
+        {
+            if (isPrepared || preparing) return;
+            preparing = true;
+            readyFrame = Time.frameCount + 1;
+            if (!running.Contains(this)) running.Add(this);
+        }
+
+        public void Play()
+        {
+            isPlaying = true;
+            if (!isPrepared)
+            {
+                wantPlay = true;
+                Prepare();
+                return;
+            }
+            endFrame = Time.frameCount + 1;
+            if (!running.Contains(this)) running.Add(this);
+        }
+
+        public void Pause()
+        {
+            isPlaying = false;
+            wantPlay = false;
+        }
+
+        public void Stop()
+        {
+            isPlaying = isPrepared = preparing = wantPlay = false;
+            time = 0;
+            frame = 0;
+            running.Remove(this);
+        }
+
+        static bool Missing(string url)
+        {
+            string path = url.StartsWith("file://") ? Uri.UnescapeDataString(url.Substring(7)) : url;
+            while (path.StartsWith("//")) path = path.Substring(1);
+            return path.Length > 0 && (Path.IsPathRooted(path) || url.StartsWith("file://")) && !File.Exists(path);
+        }
+
+        void Tick()
+        {
+            if (preparing && Time.frameCount >= readyFrame)
+            {
+                preparing = false;
+                if (string.IsNullOrEmpty(m_Url) || Missing(m_Url))
+                {
+                    isPlaying = wantPlay = false;
+                    Debug.LogError("VideoPlayer cannot play url: " + m_Url);
+                    errorReceived?.Invoke(this, "Cannot read file.");
+                    return;
+                }
+                isPrepared = true;
+                time = 0;
+                frame = 0;
+                prepareCompleted?.Invoke(this);
+                if (wantPlay && isPlaying) endFrame = Time.frameCount + 1;
+                wantPlay = false;
+            }
+            else if (isPlaying && isPrepared)
+            {
+                frame++;
+                if (m_Looping) time += Time.deltaTime;
+                else if (Time.frameCount >= endFrame)
+                {
+                    isPlaying = false;
+                    time = length;
+                    loopPointReached?.Invoke(this);
+                }
+            }
+        }
+
+        internal static void TickAll()
+        {
+            foreach (VideoPlayer player in running.ToArray())
+            {
+                if (player.destroyed || (!player.preparing && !player.isPlaying)) running.Remove(player);
+                else if (player.isActiveAndEnabled) Engine.Guard(player.Tick);
+            }
+        }
+
+        internal static void Reset() { running.Clear(); }
+    }
+}

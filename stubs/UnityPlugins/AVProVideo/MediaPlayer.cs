@@ -1,0 +1,143 @@
+// Stand-in for RenderHeads AVPro Video (RenderHeads.Media.AVProVideo, v2 API), a video renderer:
+// a plain player that decodes nothing and keeps what the code reads (the opened path, loop,
+// playing, time). In the frame after OpenMedia it is ready to play and raises MetaDataReady and
+// ReadyToPlay.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace RenderHeads.Media.AVProVideo
+{
+    public enum MediaPathType
+    {
+        AbsolutePathOrURL
+    }
+
+    public enum ErrorCode
+    {
+        None
+    }
+
+    public class MediaPath
+    {
+        public MediaPath(string path, MediaPathType pathType)
+        {
+            Path = path;
+        }
+
+        public string Path { get; private set; }
+    }
+
+    public class MediaPlayerEvent
+    {
+        public enum EventType
+        {
+            MetaDataReady,
+            ReadyToPlay
+        }
+
+        private readonly List<Action<MediaPlayer, EventType, ErrorCode>> listeners = new List<Action<MediaPlayer, EventType, ErrorCode>>();
+
+        public void AddListener(Action<MediaPlayer, EventType, ErrorCode> listener)
+        {
+            listeners.Add(listener);
+        }
+
+        public void RemoveListener(Action<MediaPlayer, EventType, ErrorCode> listener)
+        {
+            listeners.Remove(listener);
+        }
+
+        internal void Invoke(MediaPlayer player, EventType eventType)
+        {
+            foreach (Action<MediaPlayer, EventType, ErrorCode> listener in listeners.ToArray())
+            {
+                listener(player, eventType, ErrorCode.None);
+            }
+        }
+    }
+
+    public class MediaControl
+    {
+        internal bool ready;
+        private bool playing;
+        private double time;
+
+        public void Play()
+        {
+            playing = true;
+        }
+
+        public void Pause()
+        {
+            playing = false;
+        }
+
+        public bool CanPlay()
+        {
+            return ready;
+        }
+
+        public bool IsPlaying()
+        {
+            return playing;
+        }
+
+        /// <summary>Seconds played since the media was opened.</summary>
+        public double GetCurrentTime()
+        {
+            return time;
+        }
+
+        internal void Open()
+        {
+            ready = false;
+            playing = false;
+            time = 0;
+        }
+
+        internal void Advance(float seconds)
+        {
+            if (playing)
+            {
+                time += seconds;
+            }
+        }
+    }
+
+    public class MediaPlayer : MonoBehaviour
+    {
+        private bool opening;
+        private bool autoPlay;
+
+        public MediaPath MediaPath { get; private set; }
+        public bool Loop { get; set; }
+        public MediaControl Control { get; } = new MediaControl();
+        public MediaPlayerEvent Events { get; } = new MediaPlayerEvent();
+
+        public bool OpenMedia(MediaPath path, bool autoPlay)
+        {
+            MediaPath = path;
+            this.autoPlay = autoPlay;
+            Control.Open();
+            opening = true;
+            return true;
+        }
+
+        void Update()
+        {
+            if (opening)
+            {
+                opening = false;
+                Control.ready = true;
+                Events.Invoke(this, MediaPlayerEvent.EventType.MetaDataReady);
+                Events.Invoke(this, MediaPlayerEvent.EventType.ReadyToPlay);
+                if (autoPlay)
+                {
+                    Control.Play();
+                }
+            }
+            Control.Advance(Time.deltaTime);
+        }
+    }
+}

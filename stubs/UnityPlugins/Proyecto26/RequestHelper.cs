@@ -1,0 +1,45 @@
+// Stand-in for Proyecto26 RestClient for Unity: the request options, the response and the error
+// that rejects a request's promise.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Networking;
+
+namespace Proyecto26
+{
+    public class RequestHelper
+    {
+        public string Uri { get; set; }
+        public string Method { get; set; }
+        /// <summary>Seconds; none when unset.</summary>
+        public int? Timeout { get; set; }
+        public Dictionary<string, string> Headers { get; set; }
+        public Dictionary<string, string> Params { get; set; }
+        public Dictionary<string, string> SimpleForm { get; set; }
+        /// <summary>Where the body goes (for example a DownloadHandlerFile); a buffer when unset.</summary>
+        public DownloadHandler DownloadHandler { get; set; }
+    }
+
+    public class ResponseHelper
+    {
+        public ResponseHelper(UnityWebRequest request)
+        {
+            Request = request;
+        }
+
+        public UnityWebRequest Request { get; private set; }
+        public long StatusCode => Request.responseCode;
+        public string Error => Request.error;
+        public string Text => Request.downloadHandler?.text;
+        public byte[] Data => Request.downloadHandler?.data;
+    }
+
+    public class RequestException : Exception
+    {
+        public RequestException(string message, long statusCode) : base(message)
+        {
+            StatusCode = statusCode;
+        }
+
+        public long StatusCode { get; private set; }
+    }
+}

@@ -1,0 +1,134 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+/// <summary>
+/// The studio's start-up jobs on the engine stand-in, joined as the host joins them. One class, so
+/// the tests take the single player loop in turn.
+/// </summary>
+public class StudioTests : IDisposable
+{
+    public StudioTests()
+    {
+        StandInPlayer.Reset();
+    }
+
+    public void Dispose()
+    {
+        StandInPlayer.Reset();
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    private static bool Displayed(VisualElement element)
+    {
+        for (var e = element; e != null; e = e.parent)
+        {
+            if (e.resolvedStyle.display == DisplayStyle.None)
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    [Fact]
+    public void AppStartShowsTheFirstPage()
+    {
+        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{FreePort()}/";
+        var appStart = new GameObject("AppStart").AddComponent<AppStart>();
+        appStart.AppConfig = CommonConfig.Load();
+
+        Assert.True(Player.FramesUntil(() => MainContainer.Instance != null && Displayed(UIName.GetRootView().Q<VisualElement>("myLive"))));
+        Assert.True(Displayed(UIName.GetAttchView("Root_Dialogs")));
+    }
+
+    [Fact]
+    public void AConfirmBoxClosesAndCallsBackOnItsButton()
+    {
+        MBSingleton<UIManager>.Instance.Init("zh");
+        var answers = new List<string>();
+        Toast.ShowDialog("提示", "确定删除?", true, () => answers.Add("yes"), () => answers.Add("no"));
+        StandInPlayer.Frame();
+
+        var dialogs = UIName.GetAttchView("Root_Dialogs");
+        Assert.Equal("确定删除?", dialogs.Q<Label>("WMContent").text);
+        Assert.True(Displayed(dialogs.Q<Label>("WMCancel")));
+
+        StandInPlayer.Input("click WMOK");
+        StandInPlayer.Frame();
+        Assert.Equal(new[] { "yes" }, answers);
+        Assert.Null(dialogs.Q<Label>("WMOK"));
+
+        Toast.ShowDialog("提示", "网络错误");
+        StandInPlayer.Frame();
+        Assert.False(Displayed(dialogs.Q<Label>("WMCancel")));
+        StandInPlayer.Input("click WMOK");
+        StandInPlayer.Frame();
+        Assert.Equal(new[] { "yes" }, answers);
+        Assert.Null(dialogs.Q<Label>("WMOK"));
+    }
+
+    [Fact]
+    public async Task CloseSpiderReachesTheHelperOnceItListens()
+    {
+        var port = FreePort();
+        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{port}/";
+        ConnectManager.Instance.StartInit();
+        ConnectManager.Instance.send(SocketMessage.getCloseSpider());
+        Player.FramesUntil(() => false, 1);
+
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        var accepted = listener.GetContextAsync();
+        Assert.True(Player.FramesUntil(() => accepted.IsCompleted, 10));
+        var socket = (await accepted.Result.AcceptWebSocketAsync(null)).WebSocket;
+        var buffer = new byte[4096];
+        var received = socket.ReceiveAsync(buffer, CancellationToken.None);
+        Assert.True(Player.FramesUntil(() => received.IsCompleted, 5));
+
+        Assert.Matches("^{\"action\":\"CloseSpider\",\"id\":\"\\d+\",\"data\":{}}$", Encoding.UTF8.GetString(buffer, 0, received.Result.Count));
+    }
+
+    [Fact]
+    public async Task TheHelpersAnswerReachesTheRequestOfItsId()
+    {
+        var port = FreePort();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{port}/";
+        ConnectManager.Instance.StartInit();
+        var accepted = listener.GetContextAsync();
+        Assert.True(Player.FramesUntil(() => accepted.IsCompleted, 10));
+        var socket = (await accepted.Result.AcceptWebSocketAsync(null)).WebSocket;
+
+        RegisterVSC.isVAudioOn = false;
+        RegisterVSC.QueryVCardStatus();
+        var buffer = new byte[4096];
+        var received = socket.ReceiveAsync(buffer, CancellationToken.None);
+        Assert.True(Player.FramesUntil(() => received.IsCompleted, 5));
+        var request = Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(buffer, 0, received.Result.Count));
+        Assert.Equal("QueryVCardStatus", (string)request["action"]);
+
+        foreach (var id in new[] { "1", (string)request["id"] })
+        {
+            var answer = $"{{\"action\":\"QueryVCardStatus\",\"id\":\"{id}\",\"data\":{{\"success\":\"True\"}}}}";
+            await socket.SendAsync(Encoding.UTF8.GetBytes(answer), WebSocketMessageType.Text, true, CancellationToken.None);
+            Player.FramesUntil(() => false, 0.3);
+            Assert.Equal(id != "1", RegisterVSC.isVAudioOn);
+        }
+    }
+}
