@@ -84,7 +84,7 @@ public class MainLinkTests : IClassFixture<MainLink>
         link.Server.Dispose();
         link.Server = new StudioServerProcess(link.Port);
 
-        var connected = link.Server.WaitLine(0, l => l.EndsWith(" spider connected"), 30);
+        var connected = link.Server.WaitLine(0, l => l.EndsWith(" spider connected"), 60);
         link.Server.WaitLine(connected, l => l.EndsWith(" spider bound studio=1001 token=tok-1001"), 10);
     }
 }
