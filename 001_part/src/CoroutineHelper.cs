@@ -18,24 +18,30 @@ public class CoroutineHelper : MBSingleton<CoroutineHelper>
     {
         foreach (ImageData image in images)
         {
-            StartCoroutine(DownLoadImage(image, callback));
+            string cache = Path.Combine(Application.persistentDataPath, "materialcache", image.studio_id, image.mat_id);
+            string url = File.Exists(cache) ? new Uri(cache).AbsoluteUri : image.url;
+            StartCoroutine(DownloadTexture(url, texture =>
+            {
+                image.texture = texture;
+                callback(image);
+            }));
         }
     }
 
-    private IEnumerator DownLoadImage(ImageData image, Action<ImageData> callback)
+    /// <summary>
+    /// Downloads a texture; a failure is logged and nothing is called back.
+    /// </summary>
+    public IEnumerator DownloadTexture(string url, Action<Texture2D> callback)
     {
-        string cache = Path.Combine(Application.persistentDataPath, "materialcache", image.studio_id, image.mat_id);
-        string url = File.Exists(cache) ? new Uri(cache).AbsoluteUri : image.url;
         using (UnityWebRequest request = UnityWebRequestTexture.GetTexture(url))
         {
             yield return request.SendWebRequest();
             if (request.result != UnityWebRequest.Result.Success)
             {
-                CommonUtil.LogError("DownLoadCourseImage " + url + ": " + request.error);
+                CommonUtil.LogError("DownloadTexture " + url + ": " + request.error);
                 yield break;
             }
-            image.texture = DownloadHandlerTexture.GetContent(request);
+            callback(DownloadHandlerTexture.GetContent(request));
         }
-        callback(image);
     }
 }

@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Networking;
 
 /// <summary>
 /// Textures downloaded once per url and kept.
@@ -18,21 +16,10 @@ public class NetTextureManager : Singleton<NetTextureManager>
             callback(texture);
             return;
         }
-        CoroutineHelper.Instance.StartCoroutine(Download(url, callback));
-    }
-
-    private IEnumerator Download(string url, Action<Texture2D> callback)
-    {
-        using (UnityWebRequest request = UnityWebRequestTexture.GetTexture(url))
+        CoroutineHelper.Instance.StartCoroutine(CoroutineHelper.Instance.DownloadTexture(url, downloaded =>
         {
-            yield return request.SendWebRequest();
-            if (request.result != UnityWebRequest.Result.Success)
-            {
-                CommonUtil.LogError("NetTextureManager " + url + ": " + request.error);
-                yield break;
-            }
-            textures[url] = DownloadHandlerTexture.GetContent(request);
-        }
-        callback(textures[url]);
+            textures[url] = downloaded;
+            callback(downloaded);
+        }));
     }
 }
