@@ -4,7 +4,7 @@ using UnityEngine;
 using Application = UnityEngine.Application;
 
 /// <summary>
-/// Declares user32 imports, so calling any of them outside Windows fails at call time.
+/// Declares user32 imports; outside Windows they reach the stand-in that stubs/User32 builds.
 /// </summary>
 public class SetWindowText : MonoBehaviour
 {

@@ -1,3 +1,4 @@
+// Part of the stand-in for the control server of the live-streaming studio (see Program.cs).
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text;

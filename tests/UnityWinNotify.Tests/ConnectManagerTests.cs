@@ -26,15 +26,28 @@ public sealed class Helper : IDisposable
         Port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         var shown = new ManualResetEvent(false);
+        Exception failure = null;
         var ui = new Thread(() =>
         {
-            Form = new MainForm(Port);
-            Form.Shown += (s, e) => shown.Set();
-            Application.Run(Form);
+            try
+            {
+                Form = new MainForm(Port);
+                Form.Shown += (s, e) => shown.Set();
+                Application.Run(Form);
+            }
+            catch (Exception e)
+            {
+                failure = e;
+                shown.Set();
+            }
         });
         ui.SetApartmentState(ApartmentState.STA);
+        ui.IsBackground = true;
         ui.Start();
-        shown.WaitOne();
+        if (!shown.WaitOne(TimeSpan.FromSeconds(60)) || failure != null)
+        {
+            throw new InvalidOperationException("UnityWinNotify's window did not show: " + (failure?.ToString() ?? "no Shown within 60 s"));
+        }
     }
 
     public async Task<ClientWebSocket> Connect()
