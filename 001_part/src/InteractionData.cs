@@ -1,7 +1,8 @@
 using System;
 
 /// <summary>
-/// An interaction of a viewer or the system.
+/// An interaction of a viewer or the system. A comment carries its id, the viewer's nickname and
+/// text; reply is the presenter's answer to it, empty while there is none.
 /// </summary>
 [Serializable]
 public class InteractionData
@@ -9,4 +10,8 @@ public class InteractionData
     public string studio_id;
     public string interact_type;
     public string page_id;
+    public string id;
+    public string nickname;
+    public string content;
+    public string reply;
 }

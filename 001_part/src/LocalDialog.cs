@@ -53,6 +53,11 @@ public static class LocalDialog
         return Open("选择视频", "视频\0*.mp4;*.webm\0");
     }
 
+    public static string OpenImageFile()
+    {
+        return Open("选择图片", "图片\0*.png;*.jpg;*.jpeg\0");
+    }
+
     public static bool CheckUploadSize(string path)
     {
         return new FileInfo(path).Length <= MAX_UPLOAD_SIZE;

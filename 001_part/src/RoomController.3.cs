@@ -612,7 +612,7 @@ public partial class RoomController : IDisposable
                     string maleId = SceneListController.Instance.aihumanUnit.attr.mat_id;
                     string spkId = PlayerPrefs.GetString("studio_spkid");
                     Loading.Close();
-                    Dialog_Normal.Show("确认导出", "", null, "取消", "确定", null, WidgetClickVideoGenerateConfirm, DialogType.NoHeader, true);
+                    Dialog_Normal.Show("确认导出", "", "取消", "确定", null, WidgetClickVideoGenerateConfirm, DialogType.NoHeader);
                 }
                 else
                 {
@@ -651,7 +651,7 @@ public partial class RoomController : IDisposable
                     {
                         tipsText = tips,
                         type = "1",
-                        createCallback = WidgetClickLivingGenerateConfirm
+                        createCallback = WidgetClickLiveCreate
                     };
                     MBSingleton<UIManager>.Instance.ShowUI("UI/Uxml2/Widgets/Room/LivingSetting", UIName.GetAttchView("Root_Dialogs"), info);
                 });
@@ -670,7 +670,7 @@ public partial class RoomController : IDisposable
                             {
                                 tipsText = tips,
                                 type = "1",
-                                createCallback = WidgetClickLivingGenerateConfirm
+                                createCallback = WidgetClickLiveCreate
                             };
                             MBSingleton<UIManager>.Instance.ShowUI("UI/Uxml2/Widgets/Room/LivingSetting", UIName.GetAttchView("Root_Dialogs"), info);
                         });

@@ -17,7 +17,16 @@ public class UIManager : MBSingleton<UIManager>
     private static readonly Dictionary<string, Type> viewTypes = new Dictionary<string, Type>()
     {
         { "UI/Uxml/Dialog", typeof(Dialog_Normal) },
+        { "UI/Uxml/OnDemand", typeof(Dialog_OnDemand) },
+        { "UI/Uxml/OfflineVideo", typeof(Dialog_OfflineVideo) },
         { Loading.VIEW, typeof(Loading.View) },
+        { Dialog_CommentSetPopup.VIEW, typeof(Dialog_CommentSetPopup) },
+        { Dialog_SensitiveWord.VIEW, typeof(Dialog_SensitiveWord) },
+        { Dialog_LivingSetting.VIEW, typeof(Dialog_LivingSetting) },
+        { Dialog_VideoExportSetting.VIEW, typeof(Dialog_VideoExportSetting) },
+        { Dialog_SceneSetting.VIEW, typeof(Dialog_SceneSetting) },
+        { Dialog_WakeUpWord.VIEW, typeof(Dialog_WakeUpWord) },
+        { Widget_CmdPanel.VIEW, typeof(Widget_CmdPanel) },
     };
 
     private readonly Dictionary<string, UIBase> views = new Dictionary<string, UIBase>();

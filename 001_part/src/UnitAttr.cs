@@ -26,6 +26,13 @@ public class UnitAttr
     public string duration;
     public string pause;
     public string animation_start;
+    public string content;
+    public string color;
+    public string bg_color;
+    public string font;
+    public string font_size;
+    public string font_style;
+    public string align;
 
     /// <summary>
     /// Writes each given value into the attribute of the same name (x, y, width, height, size).

@@ -136,6 +136,8 @@ namespace UnityEngine
         [SerializeField] RenderTexture m_TargetTexture;
 
         public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
+
+        public void Render() { }
     }
 
     public sealed class Canvas : Behaviour

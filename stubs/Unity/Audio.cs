@@ -1,6 +1,6 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): AudioClip (samples kept in memory; a WAV file is
-// decoded from its header and PCM data, other formats decode to nothing) and AudioSource, a plain device that
-// plays a clip for its length without sound.
+// decoded from its header and PCM data, other formats decode to nothing), AudioSource, a plain device that
+// plays a clip for its length without sound, and Microphone, a device that records silence in real time.
 using System;
 using System.Text;
 
@@ -145,5 +145,32 @@ namespace UnityEngine
             position = 0;
             playing = false;
         }
+    }
+
+    // One default device; a recording fills its clip with silence, and the position moves with the real time.
+    public static class Microphone
+    {
+        static AudioClip recording;
+        static bool looping;
+        static float startedAt;
+
+        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
+        {
+            recording = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
+            looping = loop;
+            startedAt = Time.realtimeSinceStartup;
+            return recording;
+        }
+
+        public static void End(string deviceName) { recording = null; }
+
+        public static int GetPosition(string deviceName)
+        {
+            if (recording == null) return 0;
+            int recorded = (int)((Time.realtimeSinceStartup - startedAt) * recording.frequency);
+            return looping ? recorded % recording.samples : Math.Min(recorded, recording.samples);
+        }
+
+        internal static void Reset() { recording = null; }
     }
 }

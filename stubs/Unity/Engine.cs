@@ -68,6 +68,7 @@ namespace UnityEngine
             PlayerPrefs.Reset();
             UIElements.VisualElement.Reset();
             Video.VideoPlayer.Reset();
+            Microphone.Reset();
         }
 
         internal static void DestroyAll()

@@ -1,4 +1,10 @@
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
+using Xunit;
+
+// The test classes share the one player loop of the engine stand-in, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Runs frames of the engine stand-in until a condition holds, as the host's loop would.
@@ -18,5 +24,17 @@ public static class Player
             Thread.Sleep(10);
         }
         return true;
+    }
+
+    /// <summary>
+    /// A port on 127.0.0.1 that nothing listens on, for a server of the test's own.
+    /// </summary>
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 }

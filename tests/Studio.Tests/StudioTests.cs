@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using UnityEngine;
@@ -22,15 +21,6 @@ public class StudioTests : IDisposable
         StandInPlayer.Reset();
     }
 
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     private static bool Displayed(VisualElement element)
     {
         for (var e = element; e != null; e = e.parent)
@@ -46,7 +36,7 @@ public class StudioTests : IDisposable
     [Fact]
     public void AppStartShowsTheFirstPage()
     {
-        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{FreePort()}/";
+        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{Player.FreePort()}/";
         var appStart = new GameObject("AppStart").AddComponent<AppStart>();
         appStart.AppConfig = CommonConfig.Load();
 
@@ -83,7 +73,7 @@ public class StudioTests : IDisposable
     [Fact]
     public async Task CloseSpiderReachesTheHelperOnceItListens()
     {
-        var port = FreePort();
+        var port = Player.FreePort();
         CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{port}/";
         ConnectManager.Instance.StartInit();
         ConnectManager.Instance.send(SocketMessage.getCloseSpider());
@@ -105,7 +95,7 @@ public class StudioTests : IDisposable
     [Fact]
     public async Task TheHelpersAnswerReachesTheRequestOfItsId()
     {
-        var port = FreePort();
+        var port = Player.FreePort();
         using var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();

@@ -77,6 +77,8 @@ namespace UnityEngine.Networking
 
         public AudioClip audioClip { get; private set; }
 
+        public static AudioClip GetContent(UnityWebRequest www) { return (www.downloadHandler as DownloadHandlerAudioClip)?.audioClip; }
+
         internal override void Receive(byte[] buffer, int count) { received.Write(buffer, 0, count); }
 
         internal override void End(string url)
@@ -122,6 +124,14 @@ namespace UnityEngine.Networking
     public static class UnityWebRequestTexture
     {
         public static UnityWebRequest GetTexture(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerTexture(), null); }
+    }
+
+    public static class UnityWebRequestMultimedia
+    {
+        public static UnityWebRequest GetAudioClip(string uri, AudioType audioType)
+        {
+            return new UnityWebRequest(uri, "GET", new DownloadHandlerAudioClip(uri, audioType), null);
+        }
     }
 
     public class UploadHandler : IDisposable

@@ -23,6 +23,7 @@ namespace UnityEngine.Networking
 
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = Timeout.InfiniteTimeSpan };
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
+        readonly CancellationTokenSource aborted = new CancellationTokenSource();
         UnityWebRequestAsyncOperation operation;
         volatile float progress;
 
@@ -61,6 +62,9 @@ namespace UnityEngine.Networking
         public float downloadProgress { get { return isDone ? 1 : progress; } }
 
         public void SetRequestHeader(string name, string value) { headers[name] = value; }
+
+        // Stops the transfer; the request then ends as a ConnectionError "Request aborted".
+        public void Abort() { aborted.Cancel(); }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null); }
 
@@ -114,8 +118,9 @@ namespace UnityEngine.Networking
                     return new Outcome { code = 200, result = Result.Success };
                 }
                 using (HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), url))
-                using (CancellationTokenSource cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource())
+                using (CancellationTokenSource cancel = CancellationTokenSource.CreateLinkedTokenSource(aborted.Token))
                 {
+                    if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
                     if (uploadHandler != null && uploadHandler.data != null)
                     {
                         request.Content = new ByteArrayContent(uploadHandler.data);
@@ -139,7 +144,7 @@ namespace UnityEngine.Networking
             }
             catch (OperationCanceledException)
             {
-                return new Outcome { result = Result.ConnectionError, error = "Request timeout" };
+                return new Outcome { result = Result.ConnectionError, error = aborted.IsCancellationRequested ? "Request aborted" : "Request timeout" };
             }
             catch (HttpRequestException e) when (e.InnerException is SocketException s && s.SocketErrorCode == SocketError.HostNotFound)
             {

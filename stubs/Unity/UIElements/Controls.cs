@@ -117,6 +117,8 @@ namespace UnityEngine.UIElements
 
         public ScrollerVisibility horizontalScrollerVisibility { get; set; }
 
+        public Vector2 scrollOffset { get; set; }
+
         public void ScrollTo(VisualElement child) { }
     }
 }

@@ -17,6 +17,8 @@ namespace Proyecto26
         public Dictionary<string, string> SimpleForm { get; set; }
         /// <summary>Where the body goes (for example a DownloadHandlerFile); a buffer when unset.</summary>
         public DownloadHandler DownloadHandler { get; set; }
+        /// <summary>The UnityWebRequest that RestClient made for these options, once sent; kept when it fails.</summary>
+        public UnityWebRequest Request { get; internal set; }
     }
 
     public class ResponseHelper

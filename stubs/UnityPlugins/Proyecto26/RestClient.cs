@@ -36,6 +36,7 @@ namespace Proyecto26
                 uri += (uri.Contains("?") ? "&" : "?") + Encode(options.Params);
             }
             UnityWebRequest request = new UnityWebRequest(uri, options.Method ?? "GET");
+            options.Request = request;
             if (options.SimpleForm != null)
             {
                 request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(Encode(options.SimpleForm)));
