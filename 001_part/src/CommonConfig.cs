@@ -21,6 +21,10 @@ public class CommonConfig : ScriptableObject
     /// The comment spider, under the streaming assets.
     /// </summary>
     public string SPIDER_EXE;
+    /// <summary>
+    /// The user the studio signs in as when it holds no token.
+    /// </summary>
+    public string USER_NAME;
     public bool CloudServer;
     public bool CloudServerLive;
     public bool isTest;

@@ -1,12 +1,24 @@
 // Stand-in for the control server of the live-streaming studio (the backend that cannot be had here).
-// It listens on 127.0.0.1 only; the port comes from the command line (default 8090).
-// ws://127.0.0.1:<port>/spider is the link of the comment spider (netHub ConnectManager).
+// It listens on 127.0.0.1 only. Arguments: the port (default 8090) and the store file (default
+// store.json beside the program; a new store starts from seed.json).
+// REST calls under /internal/... (Api.cs and the *Api.cs files), files under /files/..., and the
+// websockets: /spider for the comment spider (netHub ConnectManager).
 
 var port = args.Length > 0 ? args[0] : "8090";
+var storePath = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "store.json");
 var builder = WebApplication.CreateBuilder();
 builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
 var app = builder.Build();
 app.UseWebSockets();
+
+var store = new Store(storePath);
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(store.FilesDir),
+    RequestPath = "/files",
+    ServeUnknownFileTypes = true
+});
+var api = new Api(app, store);
 
 var spiders = new SpiderSocket();
 app.Map("/spider", spiders.Accept);

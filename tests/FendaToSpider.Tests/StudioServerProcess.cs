@@ -10,11 +10,13 @@ public sealed class StudioServerProcess : IDisposable
     private readonly Process process;
     private readonly List<string> lines = new List<string>();
 
-    public StudioServerProcess(int port)
+    /// <summary>Starts the server on the port; with a store file, on that store instead of the
+    /// one beside the program.</summary>
+    public StudioServerProcess(int port, string store = null)
     {
         var config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
         var dll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/StudioServer/bin", config, "net10.0/StudioServer.dll"));
-        process = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" {port}") { RedirectStandardOutput = true } };
+        process = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" {port} {store}") { RedirectStandardOutput = true } };
         process.OutputDataReceived += (_, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
         process.Start();
         process.BeginOutputReadLine();

@@ -19,7 +19,7 @@ public class DownloaderWidgetTests : IDisposable
     public DownloaderWidgetTests()
     {
         StandInPlayer.Reset();
-        host = $"http://127.0.0.1:{Player.FreePort()}";
+        host = $"http://127.0.0.1:{StudioServerProcess.FreePort()}";
         listener.Prefixes.Add(host + "/");
         listener.Start();
         Task.Run(Serve);

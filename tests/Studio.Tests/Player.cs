@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -24,17 +22,5 @@ public static class Player
             Thread.Sleep(10);
         }
         return true;
-    }
-
-    /// <summary>
-    /// A port on 127.0.0.1 that nothing listens on, for a server of the test's own.
-    /// </summary>
-    public static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }

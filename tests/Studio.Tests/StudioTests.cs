@@ -36,7 +36,7 @@ public class StudioTests : IDisposable
     [Fact]
     public void AppStartShowsTheFirstPage()
     {
-        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{Player.FreePort()}/";
+        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{StudioServerProcess.FreePort()}/";
         var appStart = new GameObject("AppStart").AddComponent<AppStart>();
         appStart.AppConfig = CommonConfig.Load();
 
@@ -73,7 +73,7 @@ public class StudioTests : IDisposable
     [Fact]
     public async Task CloseSpiderReachesTheHelperOnceItListens()
     {
-        var port = Player.FreePort();
+        var port = StudioServerProcess.FreePort();
         CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{port}/";
         ConnectManager.Instance.StartInit();
         ConnectManager.Instance.send(SocketMessage.getCloseSpider());
@@ -95,7 +95,7 @@ public class StudioTests : IDisposable
     [Fact]
     public async Task TheHelpersAnswerReachesTheRequestOfItsId()
     {
-        var port = Player.FreePort();
+        var port = StudioServerProcess.FreePort();
         using var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();

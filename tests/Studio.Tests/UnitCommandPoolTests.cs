@@ -17,7 +17,7 @@ public class UnitCommandPoolTests : IDisposable
     public UnitCommandPoolTests()
     {
         StandInPlayer.Reset();
-        CommonUtil.API_HOST = $"http://127.0.0.1:{Player.FreePort()}";
+        CommonUtil.API_HOST = $"http://127.0.0.1:{StudioServerProcess.FreePort()}";
         server.Prefixes.Add(CommonUtil.API_HOST + "/");
         server.Start();
         server.BeginGetContext(Answer, null);

@@ -23,7 +23,7 @@ public class UnitSrvTests : IDisposable
     [Fact]
     public async Task ASavedUnitIsPendingUntilTheServerAnswers()
     {
-        var port = Player.FreePort();
+        var port = StudioServerProcess.FreePort();
         using var server = new HttpListener();
         server.Prefixes.Add($"http://127.0.0.1:{port}/");
         server.Start();

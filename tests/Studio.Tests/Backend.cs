@@ -1,0 +1,49 @@
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using UnityEngine;
+
+/// <summary>
+/// StudioServer on a free port with a store of its own, signed in as the host signs in, and the
+/// user made a member first (as tests and tries do) unless the test wants a non-member. The
+/// studio's API_HOST, API_WEBSOCKET_HOST and PlayerPrefs point at it.
+/// </summary>
+public sealed class Backend : IDisposable
+{
+    public readonly string Host;
+    public readonly StudioServerProcess Server;
+    private readonly string dir = Directory.CreateTempSubdirectory().FullName;
+    private readonly HttpClient http = new HttpClient();
+
+    public Backend(bool member = true)
+    {
+        int port = StudioServerProcess.FreePort();
+        Server = new StudioServerProcess(port, Path.Combine(dir, "store.json"));
+        Host = $"http://127.0.0.1:{port}";
+        CommonUtil.API_HOST = Host;
+        CommonUtil.API_WEBSOCKET_HOST = $"ws://127.0.0.1:{port}/studio";
+        JsonNode user = Post("/internal/user/signIn", "tester")["data"];
+        PlayerPrefs.SetString("token", user["token"].ToString());
+        PlayerPrefs.SetString("unionid", user["unionid"].ToString());
+        PlayerPrefs.SetString("system_uuid", user["system_uuid"].ToString());
+        if (member)
+        {
+            Post("/internal/test/makeMember", "tester");
+        }
+    }
+
+    private JsonNode Post(string path, string name)
+    {
+        var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "name", name } });
+        return JsonNode.Parse(http.PostAsync(Host + path, form).Result.Content.ReadAsStringAsync().Result);
+    }
+
+    public void Dispose()
+    {
+        Server.Dispose();
+        foreach (var key in new[] { "token", "unionid", "system_uuid" })
+        {
+            PlayerPrefs.DeleteKey(key);
+        }
+        Directory.Delete(dir, true);
+    }
+}
