@@ -2,7 +2,8 @@
 // It listens on 127.0.0.1 only. Arguments: the port (default 8090) and the store file (default
 // store.json beside the program; a new store starts from seed.json).
 // REST calls under /internal/... (Api.cs and the *Api.cs files), files under /files/..., and the
-// websockets: /spider for the comment spider (netHub ConnectManager).
+// websockets: /spider for the comment spider (netHub ConnectManager), /studio for the studio's main
+// socket, /realtime for the realtime presenter and /xunfei for speech (MainSocket.cs and its neighbours).
 
 var port = args.Length > 0 ? args[0] : "8090";
 var storePath = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "store.json");
@@ -19,8 +20,12 @@ app.UseStaticFiles(new StaticFileOptions
     ServeUnknownFileTypes = true
 });
 var api = new Api(app, store);
+StudioApi.Map(api);
+UnitApi.Map(api);
+VoiceApi.Map(api);
 
 var spiders = new SpiderSocket();
 app.Map("/spider", spiders.Accept);
+MainSocket.Map(app, api, spiders);
 
 app.Run();

@@ -8,6 +8,8 @@ using System.Text.Json.Nodes;
 /// <summary>
 /// The spider's side of the control server: it answers pings, binds each spider to its studio_id
 /// and token through the binding exchange, and keeps every interact.spider message per studio.
+/// Bound, Lost and Comment tell the studio's side (MainSocket) of the binding, its loss and each
+/// comment.
 /// </summary>
 public class SpiderSocket
 {
@@ -16,6 +18,27 @@ public class SpiderSocket
 
     /// <summary>The interact.spider payloads kept for each studio, oldest first.</summary>
     public readonly ConcurrentDictionary<string, ConcurrentQueue<JsonNode>> Messages = new();
+
+    /// <summary>The first link of a studio and token is bound (studio_id, token).</summary>
+    public event Action<string, string> Bound;
+
+    /// <summary>The last bound link of a studio and token has gone (studio_id, token).</summary>
+    public event Action<string, string> Lost;
+
+    /// <summary>An accepted interact.spider message (studio_id, token, its data).</summary>
+    public event Action<string, string, JsonObject> Comment;
+
+    /// <summary>How many connected links are bound to each studio and token.</summary>
+    private readonly Dictionary<(string, string), int> links = new();
+
+    /// <summary>Whether a connected spider is bound to that studio with that token.</summary>
+    public bool IsBound(string studioId, string token)
+    {
+        lock (links)
+        {
+            return links.GetValueOrDefault((studioId, token)) > 0;
+        }
+    }
 
     public async Task Accept(HttpContext context)
     {
@@ -27,6 +50,7 @@ public class SpiderSocket
         using var socket = await context.WebSockets.AcceptWebSocketAsync();
         Log("spider connected");
         string studioId = null;
+        (string, string)? binding = null;
         bool asked = false;
         string text;
         while ((text = await Receive(socket)) != null)
@@ -53,6 +77,12 @@ public class SpiderSocket
                     }
                     Tokens[studioId] = data["token"]?.ToString();
                     Log($"spider bound studio={studioId} token={Tokens[studioId]}");
+                    if (binding != (studioId, Tokens[studioId]))
+                    {
+                        Unbind(binding);
+                        binding = (studioId, Tokens[studioId]);
+                        Bind(binding.Value);
+                    }
                     await Send(socket, new { method = "spiderRelation", cmd = "system.success" });
                     break;
                 case "user.noticeMain":
@@ -67,10 +97,44 @@ public class SpiderSocket
                     }
                     Messages.GetOrAdd(id, _ => new ConcurrentQueue<JsonNode>()).Enqueue(data);
                     Log($"spider interact.spider studio={id} {data.ToJsonString()}");
+                    Comment?.Invoke(id, Tokens[id], data.AsObject());
                     break;
             }
         }
         Log($"spider disconnected studio={studioId}");
+        Unbind(binding);
+    }
+
+    private void Bind((string, string) binding)
+    {
+        int count;
+        lock (links)
+        {
+            count = links.GetValueOrDefault(binding) + 1;
+            links[binding] = count;
+        }
+        if (count == 1)
+        {
+            Bound?.Invoke(binding.Item1, binding.Item2);
+        }
+    }
+
+    private void Unbind((string, string)? binding)
+    {
+        if (binding == null)
+        {
+            return;
+        }
+        int count;
+        lock (links)
+        {
+            count = links[binding.Value] - 1;
+            links[binding.Value] = count;
+        }
+        if (count == 0)
+        {
+            Lost?.Invoke(binding.Value.Item1, binding.Value.Item2);
+        }
     }
 
     /// <summary>Prints one line of the server's log, with the time it happened.</summary>

@@ -14,10 +14,26 @@ public sealed class Backend : IDisposable
     private readonly string dir = Directory.CreateTempSubdirectory().FullName;
     private readonly HttpClient http = new HttpClient();
 
-    public Backend(bool member = true)
+    /// <param name="rows">Rows the store starts with beside those of seed.json, by table: the rows
+    /// of another group's calls that the calls under test work on.</param>
+    public Backend(bool member = true, JsonObject rows = null)
     {
         int port = StudioServerProcess.FreePort();
-        Server = new StudioServerProcess(port, Path.Combine(dir, "store.json"));
+        string storeFile = Path.Combine(dir, "store.json");
+        if (rows != null)
+        {
+            string seedFile = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/StudioServer/seed.json");
+            JsonObject store = JsonNode.Parse(File.ReadAllText(seedFile)).AsObject();
+            foreach (KeyValuePair<string, JsonNode> table in rows)
+            {
+                foreach (JsonNode row in table.Value.AsArray())
+                {
+                    store[table.Key].AsArray().Add(row.DeepClone());
+                }
+            }
+            File.WriteAllText(storeFile, store.ToJsonString());
+        }
+        Server = new StudioServerProcess(port, storeFile);
         Host = $"http://127.0.0.1:{port}";
         CommonUtil.API_HOST = Host;
         CommonUtil.API_WEBSOCKET_HOST = $"ws://127.0.0.1:{port}/studio";
