@@ -27,7 +27,7 @@ public class MainContainer : MonoBehaviour
     public VisualElement RootView { get; private set; }
 
     /// <summary>
-    /// The app's main websocket. It is null until a caller creates it.
+    /// The app's main websocket, made at start.
     /// </summary>
     public BestHttpWebSocket BestHttpWs { get; set; }
 
@@ -70,9 +70,33 @@ public class MainContainer : MonoBehaviour
         RootView = UIName.GetRootView();
     }
 
+    /// <summary>
+    /// Starts what lives as long as the app: the main websocket, the dropdowns, the random script
+    /// rules, the channel and the comment groups; then the first page: the cloud render or cloud
+    /// live server page on those machines, the user's lives otherwise.
+    /// </summary>
     private void Start()
     {
-        viewSwitch("myLive");
+        BestHttpWs = new BestHttpWebSocket();
+        BestHttpWs.initPre(this);
+        BestHttpWs.init(CommonUtil.API_WEBSOCKET_HOST + "?unionid=" + PlayerPrefs.GetString("unionid"), true);
+        DropdownController.Instance.Init(RootView);
+        RandomScriptController.Instance.Init(this);
+        ChannelController.Instance.Init(this);
+        CommentGroupController.Instance.Init(RootView);
+        CommentGroupController.Instance.commentGroupListInit();
+        if (CommonUtil.CloudServer)
+        {
+            viewSwitch("cloudrender");
+        }
+        else if (CommonUtil.CloudServerLive)
+        {
+            viewSwitch("cloudserverlive");
+        }
+        else
+        {
+            viewSwitch("myLive");
+        }
     }
 
     /// <summary>
@@ -81,7 +105,9 @@ public class MainContainer : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        if (BestHttpWs == null || !BestHttpWs.getWebSocket())
+        BestHttpWs.Update();
+        pageUpdate();
+        if (!BestHttpWs.getWebSocket())
         {
             return;
         }
@@ -101,22 +127,119 @@ public class MainContainer : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the page of that name and hides the others.
+    /// Shows the page of that name and hides the others. The page left ends its controller, the
+    /// page shown starts its own (again, when it is the same page).
     /// </summary>
     public void viewSwitch(string page, string arg = "")
     {
         CommonUtil.LogInfo("MainContainer viewSwitch " + currentPage + " -> " + page);
-        if (RootView.Q<VisualElement>(page) == null)
+        VisualElement pageView = RootView.Q<VisualElement>(page);
+        if (pageView == null)
         {
             CommonUtil.LogError("MainContainer no page " + page);
             return;
         }
+        pageLeave(currentPage, page);
         foreach (VisualElement item in RootView.Q<VisualElement>("MainPages").Children())
         {
             item.style.display = item.name == page ? DisplayStyle.Flex : DisplayStyle.None;
         }
         backPage = currentPage;
         currentPage = page;
+        pageEnter(page, pageView);
+    }
+
+    /// <summary>
+    /// The cloud page whose controller is loaded. It keeps running while its resources load on
+    /// the resourceLoading page.
+    /// </summary>
+    private string cloudPage = "";
+
+    private void pageEnter(string page, VisualElement pageView)
+    {
+        switch (page)
+        {
+            case "liveDetail":
+                RoomController.Instance.Init(pageView);
+                break;
+            case "videoTplDetail":
+                VideoTplDetailContainer.Instance.Init(pageView);
+                break;
+            case "cloudrender":
+                cloudPage = page;
+                CloudRenderController.Instance.Load(this);
+                break;
+            case "cloudlive":
+                cloudPage = page;
+                CloudLiveController.Instance.Load(this);
+                break;
+            case "cloudserverlive":
+                cloudPage = page;
+                CloudServerLiveController.Instance.Load(this);
+                break;
+        }
+    }
+
+    private void pageLeave(string page, string next)
+    {
+        switch (page)
+        {
+            case "liveDetail":
+                RoomController.Instance.Dispose();
+                RoomController.Instance.Unload();
+                break;
+            case "videoTplDetail":
+                VideoTplDetailContainer.Instance.videoTplDetailUguiHide();
+                break;
+        }
+        if (cloudPage != "" && next != "resourceLoading" && next != cloudPage)
+        {
+            switch (cloudPage)
+            {
+                case "cloudrender":
+                    CloudRenderController.Instance.Dispose();
+                    break;
+                case "cloudlive":
+                    CloudLiveController.Instance.Dispose();
+                    break;
+                case "cloudserverlive":
+                    CloudServerLiveController.Instance.Dispose();
+                    break;
+            }
+            cloudPage = "";
+        }
+    }
+
+    /// <summary>
+    /// Runs a frame of the controller of the page shown.
+    /// </summary>
+    private void pageUpdate()
+    {
+        switch (currentPage)
+        {
+            case "liveDetail":
+                RoomController.Instance.Update();
+                return;
+            case "videoTplDetail":
+                VideoTplDetailContainer.Instance.Update();
+                return;
+        }
+        if (currentPage != cloudPage && currentPage != "resourceLoading")
+        {
+            return;
+        }
+        switch (cloudPage)
+        {
+            case "cloudrender":
+                CloudRenderController.Instance.Update();
+                break;
+            case "cloudlive":
+                CloudLiveController.Instance.Update();
+                break;
+            case "cloudserverlive":
+                CloudServerLiveController.Instance.Update();
+                break;
+        }
     }
 
     /// <summary>
