@@ -20,9 +20,6 @@ if (PlayerPrefs.GetString("token") == "")
     }
 }
 
-AppStart appStart = new GameObject("AppStart").AddComponent<AppStart>();
-appStart.AppConfig = config;
-new GameObject("PromiseEvent").AddComponent<PromiseEvent>();
-new GameObject("SetWindowText").AddComponent<SetWindowText>();
+StudioScene.Load(config);
 
 StandInPlayer.Run(Console.In);

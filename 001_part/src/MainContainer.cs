@@ -72,8 +72,9 @@ public class MainContainer : MonoBehaviour
 
     /// <summary>
     /// Starts what lives as long as the app: the main websocket, the dropdowns, the random script
-    /// rules, the channel and the comment groups; then the first page: the cloud render or cloud
-    /// live server page on those machines, the user's lives otherwise.
+    /// rules, the channel, the comment groups and the navigation (the user's lives, the video
+    /// templates); then the first page: the cloud render or cloud live server page on those
+    /// machines, the user's lives otherwise.
     /// </summary>
     private void Start()
     {
@@ -85,6 +86,8 @@ public class MainContainer : MonoBehaviour
         ChannelController.Instance.Init(this);
         CommentGroupController.Instance.Init(RootView);
         CommentGroupController.Instance.commentGroupListInit();
+        RootView.Q<Label>("NavMyLive").RegisterCallback<ClickEvent>(evt => viewSwitch("myLive"));
+        RootView.Q<Label>("NavVideoTpl").RegisterCallback<ClickEvent>(evt => viewSwitch("videoTpl"));
         if (CommonUtil.CloudServer)
         {
             viewSwitch("cloudrender");
@@ -159,6 +162,12 @@ public class MainContainer : MonoBehaviour
     {
         switch (page)
         {
+            case "myLive":
+                MyLiveContainer.Instance.Init(pageView);
+                break;
+            case "videoTpl":
+                VideoTplContainer.Instance.Init(pageView);
+                break;
             case "liveDetail":
                 RoomController.Instance.Init(pageView);
                 break;

@@ -25,4 +25,8 @@ public class RoomData
     public string figure_id;
     public string copy_nickname;
     public int index;
+    /// <summary>
+    /// A template's preview video.
+    /// </summary>
+    public string video;
 }

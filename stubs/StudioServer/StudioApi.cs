@@ -126,6 +126,27 @@ public static class StudioApi
             return Reply.Ok(Pick(studio, ROOM_FIELDS));
         });
 
+        // 我的直播: the user's studios, newest first.
+        api.Get("/internal/studio/studioList", call =>
+        {
+            Advance(store, Store.Text(call.User, "id"));
+            return Reply.Ok(new JsonArray(store.Where("studios", "user_id", Store.Text(call.User, "id")).Reverse()
+                .Select(studio => (JsonNode)Pick(studio, ROOM_FIELDS)).ToArray()));
+        });
+
+        // 视频模板: every template with the url of its preview video.
+        api.Get("/internal/studio/templateList", call =>
+        {
+            JsonArray list = new JsonArray();
+            foreach (JsonObject template in store.Rows("studios").Where(studio => Store.Text(studio, "template") == "true"))
+            {
+                JsonObject item = Pick(template, ROOM_FIELDS);
+                item["video"] = call.Url(Store.Text(template, "video"));
+                list.Add(item);
+            }
+            return Reply.Ok(list);
+        });
+
         // 场景列表
         api.Get("/internal/studio/studioPageList", call =>
         {

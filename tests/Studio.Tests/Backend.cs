@@ -37,20 +37,22 @@ public sealed class Backend : IDisposable
         Host = $"http://127.0.0.1:{port}";
         CommonUtil.API_HOST = Host;
         CommonUtil.API_WEBSOCKET_HOST = $"ws://127.0.0.1:{port}/studio";
-        JsonNode user = Post("/internal/user/signIn", "tester")["data"];
+        JsonNode user = Post("/internal/user/signIn", new Dictionary<string, string> { { "name", "tester" } })["data"];
         PlayerPrefs.SetString("token", user["token"].ToString());
         PlayerPrefs.SetString("unionid", user["unionid"].ToString());
         PlayerPrefs.SetString("system_uuid", user["system_uuid"].ToString());
         if (member)
         {
-            Post("/internal/test/makeMember", "tester");
+            Post("/internal/test/makeMember", new Dictionary<string, string> { { "name", "tester" } });
         }
     }
 
-    private JsonNode Post(string path, string name)
+    /// <summary>A call of the server as the studio sends it: a form, with the Token header.</summary>
+    public JsonNode Post(string path, Dictionary<string, string> fields)
     {
-        var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "name", name } });
-        return JsonNode.Parse(http.PostAsync(Host + path, form).Result.Content.ReadAsStringAsync().Result);
+        var request = new HttpRequestMessage(HttpMethod.Post, Host + path) { Content = new FormUrlEncodedContent(fields) };
+        request.Headers.Add("Token", PlayerPrefs.GetString("token"));
+        return JsonNode.Parse(http.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
     }
 
     public void Dispose()

@@ -1,14 +1,50 @@
 using UnityEngine;
+using UnityEngine.UIElements;
 using Xunit;
 
 // The test classes share the one player loop of the engine stand-in, so they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Runs frames of the engine stand-in until a condition holds, as the host's loop would.
+/// Runs frames of the engine stand-in until a condition holds, as the host's loop would; starts the
+/// studio as the host starts it.
 /// </summary>
 public static class Player
 {
+    /// <summary>
+    /// Loads the studio's scene as the host does (the helper's link goes to a port nothing listens
+    /// on) and runs frames until the first page shows.
+    /// </summary>
+    public static void StartApp()
+    {
+        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{StudioServerProcess.FreePort()}/";
+        StudioScene.Load(CommonConfig.Load());
+        Assert.True(FramesUntil(() => MainContainer.Instance != null && Displayed(Find("myLive"))));
+    }
+
+    /// <summary>The first element of that name in the app's view, or null.</summary>
+    public static VisualElement Find(string name)
+    {
+        return UIName.GetRootView()?.Q<VisualElement>(name);
+    }
+
+    /// <summary>True when the element and all its parents are displayed.</summary>
+    public static bool Displayed(VisualElement element)
+    {
+        if (element == null)
+        {
+            return false;
+        }
+        for (var e = element; e != null; e = e.parent)
+        {
+            if (e.resolvedStyle.display == DisplayStyle.None)
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
     public static bool FramesUntil(Func<bool> done, double seconds = 10)
     {
         var end = DateTime.Now.AddSeconds(seconds);

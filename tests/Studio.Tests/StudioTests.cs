@@ -21,27 +21,23 @@ public class StudioTests : IDisposable
         StandInPlayer.Reset();
     }
 
-    private static bool Displayed(VisualElement element)
-    {
-        for (var e = element; e != null; e = e.parent)
-        {
-            if (e.resolvedStyle.display == DisplayStyle.None)
-            {
-                return false;
-            }
-        }
-        return true;
-    }
-
     [Fact]
-    public void AppStartShowsTheFirstPage()
+    public void AppStartShowsTheUsersLivesAndARowOpensItsRoom()
     {
-        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{StudioServerProcess.FreePort()}/";
-        var appStart = new GameObject("AppStart").AddComponent<AppStart>();
-        appStart.AppConfig = CommonConfig.Load();
+        using var backend = new Backend();
+        string studioId = backend.Post("/internal/studio/createStudio", new Dictionary<string, string>
+        {
+            { "template_id", "2" }, { "studio_type", "2" }, { "studio_name", "我的直播间" }, { "figure_id", "" }, { "version", "2" }
+        })["data"]["id"].ToString();
 
-        Assert.True(Player.FramesUntil(() => MainContainer.Instance != null && Displayed(UIName.GetRootView().Q<VisualElement>("myLive"))));
-        Assert.True(Displayed(UIName.GetAttchView("Root_Dialogs")));
+        Player.StartApp();
+        Assert.True(Player.Displayed(UIName.GetAttchView("Root_Dialogs")));
+        Assert.True(Player.FramesUntil(() => Player.Find("MyLiveItem") != null));
+        Assert.Equal("我的直播间", ((Label)Player.Find("MyLiveItem")).text);
+
+        StandInPlayer.Input("click MyLiveItem");
+        Assert.True(Player.FramesUntil(() => Player.Displayed(Player.Find("liveDetail"))));
+        Assert.Equal(studioId, PlayerPrefs.GetString("studio_id"));
     }
 
     [Fact]
@@ -54,7 +50,7 @@ public class StudioTests : IDisposable
 
         var dialogs = UIName.GetAttchView("Root_Dialogs");
         Assert.Equal("确定删除?", dialogs.Q<Label>("WMContent").text);
-        Assert.True(Displayed(dialogs.Q<Label>("WMCancel")));
+        Assert.True(Player.Displayed(dialogs.Q<Label>("WMCancel")));
 
         StandInPlayer.Input("click WMOK");
         StandInPlayer.Frame();
@@ -63,7 +59,7 @@ public class StudioTests : IDisposable
 
         Toast.ShowDialog("提示", "网络错误");
         StandInPlayer.Frame();
-        Assert.False(Displayed(dialogs.Q<Label>("WMCancel")));
+        Assert.False(Player.Displayed(dialogs.Q<Label>("WMCancel")));
         StandInPlayer.Input("click WMOK");
         StandInPlayer.Frame();
         Assert.Equal(new[] { "yes" }, answers);

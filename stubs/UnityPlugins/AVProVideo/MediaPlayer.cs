@@ -1,7 +1,7 @@
 // Stand-in for RenderHeads AVPro Video (RenderHeads.Media.AVProVideo, v2 API), a video renderer:
 // a plain player that decodes nothing and keeps what the code reads (the opened path, loop,
 // playing, time). In the frame after OpenMedia it is ready to play and raises MetaDataReady and
-// ReadyToPlay.
+// ReadyToPlay. As the screen of this device, it prints what it opens, plays and pauses.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -59,6 +59,7 @@ namespace RenderHeads.Media.AVProVideo
 
     public class MediaControl
     {
+        internal string owner;
         internal bool ready;
         private bool playing;
         private double time;
@@ -66,11 +67,13 @@ namespace RenderHeads.Media.AVProVideo
         public void Play()
         {
             playing = true;
+            Debug.Log(owner + " plays");
         }
 
         public void Pause()
         {
             playing = false;
+            Debug.Log(owner + " pauses");
         }
 
         public bool CanPlay()
@@ -119,6 +122,8 @@ namespace RenderHeads.Media.AVProVideo
         {
             MediaPath = path;
             this.autoPlay = autoPlay;
+            Control.owner = name;
+            Debug.Log(name + " opens " + path.Path);
             Control.Open();
             opening = true;
             return true;

@@ -1,0 +1,37 @@
+// Does Unity's part for the studio's scene: the objects the scene holds when the app starts, as the
+// studio's code finds them (by name, with the components it asks for). Used by the host and by the tests.
+using UnityEngine;
+using UnityEngine.Video;
+using RenderHeads.Media.AVProVideo;
+
+public static class StudioScene
+{
+    public static void Load(CommonConfig config)
+    {
+        AppStart appStart = new GameObject("AppStart").AddComponent<AppStart>();
+        appStart.AppConfig = config;
+        new GameObject("PromiseEvent").AddComponent<PromiseEvent>();
+        new GameObject("SetWindowText").AddComponent<SetWindowText>();
+
+        // The template video page: an AVPro player per orientation, the play overlay and the
+        // template's video player with its pause handler.
+        GameObject videoTemplate = new GameObject("VideoTemplate");
+        videoTemplate.AddComponent<Canvas>();
+        Child(videoTemplate, "AVProVideoHsreen").AddComponent<MediaPlayer>();
+        Child(videoTemplate, "AVProVideoVsreen").AddComponent<MediaPlayer>();
+        Child(videoTemplate, "RIVideoTplPlay").AddComponent<VideoTplPlay>();
+        GameObject video = Child(videoTemplate, "RIVideoTpl");
+        video.AddComponent<VideoPlayer>();
+        video.AddComponent<VideoTplPause>();
+        video.SetActive(true);
+    }
+
+    /// <summary>A child object, switched off until the studio shows it.</summary>
+    private static GameObject Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        child.SetActive(false);
+        return child;
+    }
+}

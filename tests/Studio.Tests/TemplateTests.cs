@@ -1,0 +1,109 @@
+using System.Text.Json.Nodes;
+using RenderHeads.Media.AVProVideo;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+/// <summary>
+/// The video templates: the list, the template's detail page with its video, the avatar picked, and
+/// "制作", which makes a studio of the template and opens its room.
+/// </summary>
+public class TemplateTests : IDisposable
+{
+    public TemplateTests()
+    {
+        StandInPlayer.Reset();
+    }
+
+    public void Dispose()
+    {
+        StandInPlayer.Reset();
+    }
+
+    /// <summary>Starts the app, opens the video templates and the landscape template's detail.</summary>
+    private static void OpenTemplate()
+    {
+        Player.StartApp();
+        StandInPlayer.Input("click NavVideoTpl");
+        Assert.True(Player.FramesUntil(() => Player.Find("VideoTplItem") != null));
+        Assert.Equal("产品介绍", ((Label)Player.Find("VideoTplItem")).text);
+        StandInPlayer.Input("click VideoTplItem");
+        Assert.True(Player.FramesUntil(() => !Player.Displayed(Player.Find("VideoTplDLoading"))));
+    }
+
+    private static MediaControl Video()
+    {
+        return VideoTplDetailContainer.FindDeepChild(GameObject.Find("VideoTemplate"), "AVProVideoHsreen").GetComponent<MediaPlayer>().Control;
+    }
+
+    private static string FigureOf(string studioId)
+    {
+        RoomData studio = null;
+        StudioSrv.studioInfo(studioId, response => studio = JsonUtility.FromJson<ResultData<RoomData>>(response.Text).data);
+        Assert.True(Player.FramesUntil(() => studio != null));
+        return studio.figure_id;
+    }
+
+    [Fact]
+    public void TheTemplateVideoPausesPlaysAndReplays()
+    {
+        using var backend = new Backend();
+        OpenTemplate();
+        Assert.Equal("产品介绍", ((Label)Player.Find("VideoTplMDRT2")).text);
+
+        StandInPlayer.Input("click VideoTplDWOPlay");
+        Assert.True(Video().IsPlaying());
+        StandInPlayer.Input("click VideoTplDWOPause");
+        Assert.False(Video().IsPlaying());
+        Player.FramesUntil(() => false, 0.2);
+        double paused = Video().GetCurrentTime();
+        StandInPlayer.Input("click VideoTplDWOReplace");
+        Assert.True(Video().IsPlaying());
+        Assert.True(Video().GetCurrentTime() < paused || paused == 0);
+    }
+
+    [Fact]
+    public void MakeCreatesAStudioWithThePickedAvatarAndOpensItsRoom()
+    {
+        // The user's own presenter (the first user of a new store is 1001).
+        using var backend = new Backend(rows: new JsonObject
+        {
+            ["figures"] = new JsonArray(new JsonObject
+            {
+                ["id"] = "190", ["title"] = "我的形象", ["figure_type"] = 1, ["scene_actions"] = new JsonArray(),
+                ["realtime"] = "0", ["user_id"] = "1001", ["file"] = "aihuman/figure_190.mp4", ["mat_type"] = "1"
+            })
+        });
+        OpenTemplate();
+        // The own avatar is picked first; the default takes its place, then the avatar again.
+        Assert.True(Player.FramesUntil(() => Player.Find("VideoTplMDRAT") != null));
+        Assert.True(Player.Find("VideoTplMDRAT").ClassListContains("active"));
+        StandInPlayer.Input("click VideoTplMDRAT2");
+        Assert.False(Player.Find("VideoTplMDRAT").ClassListContains("active"));
+        StandInPlayer.Input("click VideoTplMDRAT");
+        Assert.True(Player.Find("VideoTplMDRAT").ClassListContains("active"));
+
+        StandInPlayer.Input("click VideoTplCreateBtn");
+        Assert.True(Player.FramesUntil(() => Player.Displayed(Player.Find("liveDetail"))));
+        Assert.Null(UIName.GetAttchView("Root_Dialogs").Q<Label>("WMContent"));
+        Assert.Equal("190", FigureOf(PlayerPrefs.GetString("studio_id")));
+    }
+
+    [Fact]
+    public void ANonMemberReachesNoMemberAndAFailedMakeSaysSo()
+    {
+        using (var backend = new Backend(member: false))
+        {
+            OpenTemplate();
+            StandInPlayer.Input("click VideoTplCreateBtn");
+            Assert.True(Player.FramesUntil(() => Player.Displayed(Player.Find("noMember"))));
+        }
+
+        // The server is gone: making a studio fails and says so.
+        StandInPlayer.Input("click NavVideoTpl");
+        Assert.True(Player.FramesUntil(() => Player.Displayed(Player.Find("videoTpl"))));
+        MainContainer.Instance.viewSwitch("videoTplDetail");
+        StandInPlayer.Input("click VideoTplCreateBtn");
+        Assert.True(Player.FramesUntil(() => UIName.GetAttchView("Root_Dialogs").Q<Label>("WMContent")?.text == "制作失败"));
+    }
+}
