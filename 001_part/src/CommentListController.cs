@@ -19,7 +19,7 @@ public class CommentListController
     /// The list keeps at most this many rows; the oldest rows are dropped first.
     /// </summary>
     private const int MAX_COMMENT_ROWS = 200;
-    private const string CHANNEL_DROPDOWN = "LiveChannelWrap";
+    private const string CHANNEL_DROPDOWN = "CommentSetChannelDropdown";
 
     /// <summary>
     /// Comments received but not drawn yet; commentContentRefresh draws them.
@@ -142,28 +142,30 @@ public class CommentListController
             }
             channelList = new List<LiveChannelData>(result.data);
             channelDropdownList.Clear();
-            string channelName = "";
             foreach (LiveChannelData item in channelList)
             {
                 channelDropdownList.Add(new DropdownData() { title = item.name, tooltip = item.id });
-                if (item.id == channelId)
-                {
-                    channelName = item.name;
-                }
             }
             channelTypeUpdate();
-
-            // 直播渠道下拉
-            DropdownController.Instance.dropdownChange(CHANNEL_DROPDOWN, channelId, channelName);
-            VisualElement dropdownWrap = UIName.GetRootView().Query<VisualElement>(CHANNEL_DROPDOWN).First().Query<VisualElement>("DropdownWidgetMask").First();
-            dropdownWrap.RegisterCallback<ClickEvent>(channelDropdownClick);
         }).Catch(err =>
         {
             CommonUtil.LogError("liveChannelList err: " + err.Message);
         });
     }
 
-    private void channelDropdownClick(ClickEvent evt)
+    /// <summary>
+    /// The channel dropdown of the comment settings popup shows the studio's channel.
+    /// </summary>
+    public void channelDropdownShow()
+    {
+        LiveChannelData channel = channelList.Find(x => x.id == channelId);
+        DropdownController.Instance.dropdownChange(CHANNEL_DROPDOWN, channelId, channel != null ? channel.name : "");
+    }
+
+    /// <summary>
+    /// Opens the channel list under the popup's dropdown; a pick comes back to changeLiveChannel.
+    /// </summary>
+    public void channelDropdownClick(ClickEvent evt)
     {
         evt.StopPropagation();
         DropdownController.Instance.dataInit(channelDropdownList, "liveChannel", false);

@@ -1,25 +1,15 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 
 /// <summary>
-/// Comment settings of the live room: the channel the comments come in through, the live url the
-/// crawler opens and, for the proxy channel, the proxy url. Saving stores url and channel on the
-/// server and lays the room out again through RoomController.OnLivingSetingSave.
+/// Comment settings of the live room: the channel the comments come in through (its dropdown is
+/// CommentListController's, which saves a pick at once), the live url the crawler opens and, for the
+/// proxy channel, the proxy url. Saving stores the url on the server and lays the room out again
+/// through RoomController.OnLivingSetingSave.
 /// </summary>
 public class Dialog_CommentSetPopup : Dialog_Base
 {
     public const string VIEW = "UI/Uxml/CommentSetPopup";
-
-    /// <summary>
-    /// The channel options; the value of each is the number of its CommentChannelType.
-    /// </summary>
-    private static readonly Dictionary<CommentChannelType, string> channelTitles = new Dictionary<CommentChannelType, string>()
-    {
-        { CommentChannelType.UrlAndProxy, "直播地址+代理" },
-        { CommentChannelType.OnlyUrl, "直播地址" },
-        { CommentChannelType.None, "不接入评论" },
-    };
 
     public override bool Load()
     {
@@ -28,7 +18,7 @@ public class Dialog_CommentSetPopup : Dialog_Base
         //关闭
         SelfView.Q<VisualElement>("CommentSetClose").RegisterCallback<ClickEvent>(closeClick);
         //评论渠道
-        SelfView.Q<VisualElement>("CommentSetChannelDropdown").Q<VisualElement>("DropdownWidgetMask").RegisterCallback<ClickEvent>(channelDropdownClick);
+        SelfView.Q<VisualElement>("CommentSetChannelDropdown").Q<VisualElement>("DropdownWidgetMask").RegisterCallback<ClickEvent>(CommentListController.Instance.channelDropdownClick);
         //保存
         SelfView.Q<Label>("CommentSetSave").RegisterCallback<ClickEvent>(saveClick);
         return true;
@@ -40,8 +30,7 @@ public class Dialog_CommentSetPopup : Dialog_Base
     public override void Show(object param)
     {
         base.Show(param);
-        CommentChannelType channelType = CommentListController.Instance.commentChannelType;
-        DropdownController.Instance.dropdownChange("CommentSetChannelDropdown", ((int)channelType).ToString(), channelTitles[channelType]);
+        CommentListController.Instance.channelDropdownShow();
         SelfView.Q<TextField>("CommentSetUrlIpt").value = CommentListController.Instance.LiveUrl ?? "";
         SelfView.Q<TextField>("CommentSetProxyIpt").value = CommentListController.Instance.ProxyUrl ?? "";
     }
@@ -50,22 +39,6 @@ public class Dialog_CommentSetPopup : Dialog_Base
     {
         evt.StopPropagation();
         MBSingleton<UIManager>.Instance.CloseUI(VIEW, true);
-    }
-
-    /// <summary>
-    /// Opens the shared dropdown; a pick goes to CommentListController.changeLiveChannel (type
-    /// "liveChannel").
-    /// </summary>
-    private void channelDropdownClick(ClickEvent evt)
-    {
-        evt.StopPropagation();
-        List<DropdownData> dataList = new List<DropdownData>();
-        foreach (KeyValuePair<CommentChannelType, string> item in channelTitles)
-        {
-            dataList.Add(new DropdownData { title = item.Value, tooltip = ((int)item.Key).ToString() });
-        }
-        DropdownController.Instance.dataInit(dataList, "liveChannel", false);
-        DropdownController.Instance.dropdownInit(evt.target as VisualElement, "DropDownWidgetContainer", 0, 0, 0);
     }
 
     private void saveClick(ClickEvent evt)
@@ -84,7 +57,6 @@ public class Dialog_CommentSetPopup : Dialog_Base
         RoomData param = new RoomData();
         param.id = PlayerPrefs.GetString("studio_id");
         param.live_url = liveUrl;
-        param.live_channel = ((int)channelType).ToString();
         StudioSrv.updateStudio(param, (response) =>
         {
             var result = JsonUtility.FromJson<ResultData>(response.Text);
