@@ -23,6 +23,11 @@ if (PlayerPrefs.GetString("token") == "")
 AppStart appStart = new GameObject("AppStart").AddComponent<AppStart>();
 appStart.AppConfig = config;
 new GameObject("PromiseEvent").AddComponent<PromiseEvent>();
+// The edit lock of the canvas: an inactive Mask under the front canvas's background.
+GameObject mask = new GameObject("Mask");
+mask.transform.SetParent(GameObject.Find("Front_Canvas/BackGround").transform, false);
+mask.SetActive(false);
+new GameObject("UICanvasManagerInit").AddComponent<UICanvasManagerInit>();
 new GameObject("SetWindowText").AddComponent<SetWindowText>();
 
 StandInPlayer.Run(Console.In);

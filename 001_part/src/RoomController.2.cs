@@ -129,7 +129,7 @@ public partial class RoomController : IDisposable
       topBar.setTitle(true, studioName);
       topBar.setScreenMode(true, UICanvasManagerInit.Instance.ScreenMode);
       topBar.SwitchLiving(false);
-      PlayerPrefs.SetInt("screenMode", int.Parse(resultdata.data.screen));//视频方向参数调整--游戏显示区域调整
+      PlayerPrefs.SetInt("screenMode", UICanvasManagerInit.Instance.ScreenMode);//视频方向参数调整--游戏显示区域调整
       // Only studio_type 1 gets the video layout. Every other value, including unknown ones, gets
       // the live layout.
       if (studioType == 1)

@@ -124,11 +124,6 @@ public partial class RoomController: IDisposable
 
                     UICanvasManagerInit.Instance.UpdateModuleData(unitDataNewAihuman);
                 }
-                else {
-                    UnitData unitDataNewAihuman = UnitSrv.getUnit(SceneListController.Instance.AihumanId).clone();
-                    unitDataNewAihuman.attr.hierarchy = item.attr.hierarchy;
-                    UICanvasManagerInit.Instance.UpdateModuleData(unitDataNewAihuman);
-                }
             }
             else {
                 // Preview passes an empty animation status instead of "animation" or

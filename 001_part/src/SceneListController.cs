@@ -266,7 +266,7 @@ public class SceneListController
                 // The local variable shadows the aihumanId field. It holds the presenter's
                 // material id, which is the key for AihumanDic.
                 string aihumanId = UnitSrv.getUnit(Instance.AihumanId).attr.mat_id;
-                if (UnitSrv.AihumanDic[aihumanId] != null)
+                if (UnitSrv.getAihuman(aihumanId) != null)
                 {
                     FigureSceneAction[] sceneActions = UnitSrv.AihumanDic[aihumanId].scene_actions;
 
@@ -509,6 +509,7 @@ public class SceneListController
             int unitCount = 0;
             List<string> tmpKeys = new List<string>();
             Dictionary<string, UnitData> tmpDic = new Dictionary<string, UnitData>();
+            int backGorundIndex = -1;
             if (UnitSrv.PageUnitList.ContainsKey(data.id))
             {
                 foreach (KeyValuePair<string, string> kv in UnitSrv.PageUnitList[data.id])
@@ -533,6 +534,7 @@ public class SceneListController
                         if (unit.unit_type == "1")
                         {
                             UICanvasManagerInit.Instance.LoadModuleData(unit, true);
+                            backGorundIndex = Array.FindIndex(ImgBgListController.Instance.imgList, img => img.attr.mat_id == unit.attr.mat_id);
                         }
                     }
                 }
@@ -558,10 +560,6 @@ public class SceneListController
                     Debug.Log("Scene Unit Load=> id:" + unitData.id + ",type:" + unitData.unit_type + ",hierarchy:" + unitData.attr.hierarchy);
                 }
             }
-            // With -1, the highlight loop below compares against index 0. The loop skips index 0,
-            // so it only clears highlights.
-            int backGorundIndex = -1;
-
             var ModuleContainer = rootView.Query<ScrollView>("BroadcastDWMBList").First();
             unitCount = -1;
             foreach (var imgItem in ModuleContainer.Children())

@@ -7,9 +7,10 @@ using UnityEngine.UI;
 /// it its unit; from then on the "&lt;unit_type&gt;-InputUpdateHome" channel of the EventManager
 /// brings the unit's updates, and "SetSiblingIndex" and the ChangePos event of "UIEventTrigger"
 /// its layer and its moves. Each element takes only the updates of its own unit id, which is the
-/// name of its object.
+/// name of its object. An element prefab with no class of its own (text, image, ranking ...)
+/// carries this class itself.
 /// </summary>
-public abstract class UIControllBase : MonoBehaviour
+public class UIControllBase : MonoBehaviour
 {
     public UnitData modeule;
     public Transform currentTrans;

@@ -30,8 +30,8 @@ public class CommentListControllerTests : IDisposable
     {
         MBSingleton<UIManager>.Instance.Init("zh");
         VisualElement root = UIName.GetRootView();
-        root.Add(new ScrollView { name = "LivingCommentList" });
-        root.Add(new TextField { name = "LivingVCIpt" });
+        // The room's live panel, where the comments are shown.
+        root.Q<VisualElement>("LiveingRight").style.display = DisplayStyle.Flex;
         PlayerPrefs.SetString("studio_id", "7");
         RealtimeController.Instance.TextDrive = true;
         CommentListController comments = CommentListController.Instance;

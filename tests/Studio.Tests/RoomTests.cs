@@ -1,0 +1,322 @@
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using Proyecto26;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+/// <summary>
+/// The room (page liveDetail) on the engine stand-in, joined as the host joins it: the app started
+/// as the host starts it, a studio made from a template by the createStudio request, the room
+/// opened on it and driven with the device's input lines.
+/// </summary>
+public class RoomTests : IDisposable
+{
+    public RoomTests()
+    {
+        StandInPlayer.Reset();
+        // A new install has downloaded no studio's materials.
+        PlayerPrefs.DeleteKey("room_material_downloaded");
+    }
+
+    public void Dispose()
+    {
+        StandInPlayer.Reset();
+    }
+
+    private static bool Displayed(VisualElement element)
+    {
+        for (var e = element; e != null; e = e.parent)
+        {
+            if (e.resolvedStyle.display == DisplayStyle.None)
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    private static VisualElement Root
+    {
+        get { return UIName.GetRootView(); }
+    }
+
+    /// <summary>The start-up objects of the studio's scene, as the host creates them.</summary>
+    private static void StartApp()
+    {
+        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{StudioServerProcess.FreePort()}/";
+        new GameObject("AppStart").AddComponent<AppStart>().AppConfig = CommonConfig.Load();
+        new GameObject("PromiseEvent").AddComponent<PromiseEvent>();
+        GameObject mask = new GameObject("Mask");
+        mask.transform.SetParent(GameObject.Find("Front_Canvas/BackGround").transform, false);
+        mask.SetActive(false);
+        new GameObject("UICanvasManagerInit").AddComponent<UICanvasManagerInit>();
+        Assert.True(Player.FramesUntil(() => MainContainer.Instance != null && Displayed(Root.Q<VisualElement>("myLive"))));
+    }
+
+    /// <summary>Runs frames until the studio's call is answered.</summary>
+    private static ResultData<T> Answer<T>(Action<Action<ResponseHelper>> send)
+    {
+        ResponseHelper response = null;
+        send(r => response = r);
+        Assert.True(Player.FramesUntil(() => response != null));
+        return JsonUtility.FromJson<ResultData<T>>(response.Text);
+    }
+
+    /// <summary>The createStudio request as VideoTplDetailContainer sends it for the template.</summary>
+    private static RoomData CreateStudio(string templateId, string studioType)
+    {
+        ResultData<RoomData> created = Answer<RoomData>(cb => RestClient.Request(new RequestHelper
+        {
+            Uri = CommonUtil.API_HOST + "/internal/studio/createStudio",
+            Method = "POST",
+            Timeout = 6,
+            Headers = new Dictionary<string, string> { { "Token", PlayerPrefs.GetString("token") } },
+            SimpleForm = new Dictionary<string, string>
+            {
+                { "template_id", templateId }, { "studio_type", studioType }, { "studio_name", "我的演播室" }, { "figure_id", "" }, { "version", "2" }
+            }
+        }).Then(cb));
+        Assert.Equal(0, created.code);
+        return created.data;
+    }
+
+    /// <summary>Opens the room on the studio as the template page's 制作 does.</summary>
+    private static void OpenRoom(string studioId)
+    {
+        PlayerPrefs.SetString("studio_id", studioId);
+        RoomController.Instance.openRoom = true;
+        MainContainer.Instance.viewSwitch("liveDetail", "");
+    }
+
+    /// <summary>A live studio made from template 2, its room open and its materials loaded.</summary>
+    private static RoomData OpenLiveRoom()
+    {
+        StartApp();
+        RoomData studio = CreateStudio("2", "2");
+        OpenRoom(studio.id);
+        Assert.True(Player.FramesUntil(() => RoomController.Instance.IsInit, 20));
+        return studio;
+    }
+
+    private static Label Dialog(string name)
+    {
+        return UIName.GetAttchView("Root_Dialogs").Q<Label>(name);
+    }
+
+    [Fact]
+    public void TheRoomOpensWithItsScenesAndMaterials()
+    {
+        using var backend = new Backend();
+        StartApp();
+        RoomData studio = CreateStudio("2", "2");
+        OpenRoom(studio.id);
+        // The loading overlay tells the materials' progress until the scenes are loaded too.
+        var loadingTexts = new List<string>();
+        Assert.True(Player.FramesUntil(() =>
+        {
+            loadingTexts.Add(Dialog("LoadingText").text);
+            return RoomController.Instance.IsInit;
+        }, 20));
+        Assert.Contains("素材初始化:100.0%", loadingTexts);
+
+        VisualElement room = Root.Q<VisualElement>("liveDetail");
+        Assert.True(Displayed(room));
+        Assert.Equal("main", RoomController.Instance.PageStatus);
+        Assert.False(Displayed(Dialog("LoadingText")));
+        Assert.Equal("我的演播室", room.Q<Label>("RoomTopBarTitle").text);
+        Assert.True(Displayed(room.Q<VisualElement>("createLive")));
+        Assert.True(Displayed(room.Q<VisualElement>("LiveScriptDropdownWrap")));
+        Assert.True(Displayed(room.Q<VisualElement>("RankingWrap")));
+        Assert.Equal("中文", room.Q<VisualElement>("LiveVmanLangWrap").Q<Label>("DropdownWidgetTitle").text);
+
+        // One live scene and one on-demand scene, each list keeping its trailing element.
+        SceneData[] pages = Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data;
+        ScrollView live = room.Q<ScrollView>("LiveMLList");
+        ScrollView onDemand = room.Q<ScrollView>("LiveMLOnList");
+        Assert.Equal(2, live.childCount);
+        Assert.Equal(pages[0].id, live[0].Q<VisualElement>("LiveMLLRow").tooltip);
+        Assert.Equal(pages[0].title, live[0].Q<Label>("LiveMLLRODNText").text);
+        Assert.True(live[0].Q<VisualElement>("LiveMLLRMain").ClassListContains("live-scene-row-active"));
+        Assert.Equal(pages[0].content, room.Q<TextField>("BroadcastDWMRSContent").value);
+        Assert.Equal(2, onDemand.childCount);
+        Assert.NotNull(onDemand.Q<VisualElement>("LiveMLLRow", "live-ondemand-" + pages[1].id));
+
+        MaterialData[] materials = Answer<MaterialData[]>(cb => StudioSrv.studioMaterialList(studio.id, cb)).data;
+        Assert.NotEmpty(materials);
+        foreach (MaterialData material in materials)
+        {
+            // A presenter's video goes to the shared aihuman folder.
+            Assert.True(File.Exists(Application.persistentDataPath + (material.id.StartsWith("figure")
+                ? "/aihuman/" + material.id + ".mp4" : "/materialcache/" + studio.id + "/" + material.id)));
+        }
+        Assert.Equal(studio.id, PlayerPrefs.GetString("room_material_downloaded"));
+    }
+
+    [Fact]
+    public void AVideoBeingGeneratedOpensOnItsStatusBar()
+    {
+        using var backend = new Backend();
+        StartApp();
+        RoomData studio = CreateStudio("1", "1");
+        Assert.Equal(0, Answer<string>(cb => StudioSrv.updateStudioStatus(studio.id, "1", cb)).code);
+        OpenRoom(studio.id);
+
+        Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "videoGenerating"));
+        VisualElement room = Root.Q<VisualElement>("liveDetail");
+        Assert.True(Displayed(room.Q<VisualElement>("MaskRight").Q<VisualElement>("ok")));
+        Assert.False(Displayed(room.Q<VisualElement>("RoomTopBarBtnList")));
+        Assert.True(Displayed(room.Q<VisualElement>("BroadcastDWMRWLCaption")));
+        Assert.False(Displayed(room.Q<VisualElement>("LiveScriptDropdownWrap")));
+        Assert.False(Displayed(room.Q<VisualElement>("RankingWrap")));
+    }
+
+    [Fact]
+    public void TheLanguageChangeIsSaved()
+    {
+        using var backend = new Backend();
+        RoomData studio = OpenLiveRoom();
+
+        // The first dropdown of the room is the presenter's language.
+        StandInPlayer.Input("click DropdownWidgetMask");
+        StandInPlayer.Frame();
+        Label english = Root.Q<ScrollView>("DropDownWidgetContainer").Query<Label>("DropdownOptionText").AtIndex(1);
+        Assert.Equal("English", english.text);
+        StandInPlayer.Input("click DropdownOptionText 2");
+
+        Assert.True(Player.FramesUntil(() => Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data.lang == "en"));
+        Assert.Equal("English", Root.Q<VisualElement>("LiveVmanLangWrap").Q<Label>("DropdownWidgetTitle").text);
+        Assert.False(Displayed(Root.Q<ScrollView>("DropDownWidgetContainer")));
+    }
+
+    [Fact]
+    public void ThePresentersPositionAndCameraDistanceAreSaved()
+    {
+        using var backend = new Backend();
+        RoomData studio = OpenLiveRoom();
+        string presenterId = SceneListController.Instance.AihumanId;
+
+        StandInPlayer.Input("click BroadcastDWMRWLORight");
+        StandInPlayer.Frame();
+        StandInPlayer.Input("click BroadcastDWMRWDODetail");
+        StandInPlayer.Frame();
+
+        Func<UnitAttr> saved = () => Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data
+            .SelectMany(page => page.unit_list).First(unit => unit.id == presenterId).attr;
+        Assert.True(Player.FramesUntil(() => saved().width == "2"));
+        Assert.Equal("0.82", saved().x);
+        Assert.Equal("-0.2", saved().y);
+        Assert.Equal("3", saved().height);
+        Assert.True(Root.Q<Label>("BroadcastDWMRWLORight").ClassListContains("broadcast-dwmrwl-item-active"));
+        Assert.False(Root.Q<Label>("BroadcastDWMRWLOMiddle").ClassListContains("broadcast-dwmrwl-item-active"));
+        Assert.True(Root.Q<Label>("BroadcastDWMRWDODetail").ClassListContains("broadcast-dwmrwd-item-active"));
+    }
+
+    [Fact]
+    public void TheScriptTipsDialogsOpen()
+    {
+        using var backend = new Backend();
+        OpenLiveRoom();
+
+        StandInPlayer.Input("click LiveScriptTipWrap");
+        Assert.True(Player.FramesUntil(() => Dialog("WMTitle") != null && Displayed(Dialog("WMTitle"))));
+        Assert.Equal("如何停顿?", Dialog("WMTitle").text);
+        Assert.Equal(Answer<TipsData>(StudioSrv.studioTips).data.pause_tips, Dialog("WMContent").text);
+        StandInPlayer.Input("click WMOK");
+        StandInPlayer.Frame();
+        Assert.Null(Dialog("WMOK"));
+
+        // The timed script format shows its own tip.
+        Assert.False(Displayed(Root.Q<VisualElement>("LiveScriptTip2Wrap")));
+        StandInPlayer.Input("click DropdownWidgetMask 3");
+        StandInPlayer.Frame();
+        StandInPlayer.Input("click DropdownOptionText 2");
+        StandInPlayer.Frame();
+        StandInPlayer.Input("click LiveScriptTip2Wrap");
+        StandInPlayer.Frame();
+        Assert.Equal("什么是带时间格式的脚本?", Dialog("WMTitle").text);
+    }
+
+    [Fact]
+    public void TheBackButtonLeavesTheRoom()
+    {
+        using var backend = new Backend();
+        OpenLiveRoom();
+
+        StandInPlayer.Input("click RoomTopBarBack");
+        StandInPlayer.Frame();
+
+        Assert.True(Displayed(Root.Q<VisualElement>("myLive")));
+        Assert.False(Displayed(Root.Q<VisualElement>("liveDetail")));
+        Assert.Null(Root.Q<VisualElement>("RoomTopBar"));
+        Assert.False(RoomController.Instance.IsInit);
+    }
+
+    [Fact]
+    public void AStudioOfAnotherUserDoesNotOpenAndItsLoadingGoesBack()
+    {
+        using var backend = new Backend();
+        StartApp();
+        string token = PlayerPrefs.GetString("token");
+        var http = new HttpClient();
+        var other = new FormUrlEncodedContent(new Dictionary<string, string> { { "name", "other" } });
+        PlayerPrefs.SetString("token", JsonNode.Parse(http.PostAsync(backend.Host + "/internal/user/signIn", other).Result.Content.ReadAsStringAsync().Result)["data"]["token"].ToString());
+        http.PostAsync(backend.Host + "/internal/test/makeMember", other).Wait();
+        RoomData studio = CreateStudio("2", "2");
+        PlayerPrefs.SetString("token", token);
+        Assert.Equal(404, Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).code);
+
+        OpenRoom(studio.id);
+        Player.FramesUntil(() => false, 2);
+        Assert.False(RoomController.Instance.IsInit);
+        Assert.Empty(Root.Q<ScrollView>("LiveMLList").Query<VisualElement>("LiveMLLRow").ToList());
+        Assert.True(Displayed(Dialog("LoadingText")));
+
+        StandInPlayer.Input("click LoadingCancel");
+        StandInPlayer.Frame();
+        Assert.True(Displayed(Root.Q<VisualElement>("myLive")));
+        Assert.False(Displayed(Dialog("LoadingText")));
+    }
+
+    [Fact]
+    public void ANonMemberOpeningTheRoomGetsTheNoMemberPage()
+    {
+        // The non-member's own studio: the sign-in makes the tester the store's first new row.
+        string seedFile = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/StudioServer/seed.json");
+        string testerId = ((int)JsonNode.Parse(File.ReadAllText(seedFile))["next_id"] + 1).ToString();
+        var rows = new JsonObject
+        {
+            ["studios"] = new JsonArray(new JsonObject
+            {
+                ["id"] = "9001", ["name"] = "我的演播室", ["studio_type"] = 2, ["status"] = "0", ["interact_group_id"] = "1",
+                ["screen"] = "2", ["lang"] = "zh", ["spk_id"] = "", ["spk_name"] = "", ["voice_volume"] = "5", ["voice_speed"] = "5",
+                ["live_url"] = "", ["random_type"] = "2", ["live_channel"] = "", ["copy_user_id"] = 0, ["copy_figure_id"] = "",
+                ["figure_id"] = "101", ["copy_nickname"] = "", ["index"] = 0, ["user_id"] = testerId, ["template"] = false, ["video"] = ""
+            })
+        };
+        using var backend = new Backend(member: false, rows: rows);
+        StartApp();
+        Assert.Equal(0, Answer<RoomData>(cb => StudioSrv.studioInfo("9001", cb)).code);
+
+        OpenRoom("9001");
+
+        Assert.True(Player.FramesUntil(() => Displayed(Root.Q<VisualElement>("noMember"))));
+        Assert.False(Displayed(Root.Q<VisualElement>("liveDetail")));
+    }
+
+    [Fact]
+    public void AFailedRequestAsksToEnterTheRoomAgain()
+    {
+        using var backend = new Backend();
+        StartApp();
+        RoomData studio = CreateStudio("2", "2");
+        backend.Server.Dispose();
+
+        OpenRoom(studio.id);
+
+        Assert.True(Player.FramesUntil(() => Dialog("WMContent") != null && Displayed(Dialog("WMContent"))));
+        Assert.Equal("网络错误", Dialog("WMTitle").text);
+        Assert.Equal("网络连接异常，需重新进入直播间", Dialog("WMContent").text);
+        Assert.False(RoomController.Instance.IsInit);
+    }
+}
