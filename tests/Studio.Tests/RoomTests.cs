@@ -24,34 +24,9 @@ public class RoomTests : IDisposable
         StandInPlayer.Reset();
     }
 
-    private static bool Displayed(VisualElement element)
-    {
-        for (var e = element; e != null; e = e.parent)
-        {
-            if (e.resolvedStyle.display == DisplayStyle.None)
-            {
-                return false;
-            }
-        }
-        return true;
-    }
-
     private static VisualElement Root
     {
         get { return UIName.GetRootView(); }
-    }
-
-    /// <summary>The start-up objects of the studio's scene, as the host creates them.</summary>
-    private static void StartApp()
-    {
-        CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{StudioServerProcess.FreePort()}/";
-        new GameObject("AppStart").AddComponent<AppStart>().AppConfig = CommonConfig.Load();
-        new GameObject("PromiseEvent").AddComponent<PromiseEvent>();
-        GameObject mask = new GameObject("Mask");
-        mask.transform.SetParent(GameObject.Find("Front_Canvas/BackGround").transform, false);
-        mask.SetActive(false);
-        new GameObject("UICanvasManagerInit").AddComponent<UICanvasManagerInit>();
-        Assert.True(Player.FramesUntil(() => MainContainer.Instance != null && Displayed(Root.Q<VisualElement>("myLive"))));
     }
 
     /// <summary>Runs frames until the studio's call is answered.</summary>
@@ -92,7 +67,7 @@ public class RoomTests : IDisposable
     /// <summary>A live studio made from template 2, its room open and its materials loaded.</summary>
     private static RoomData OpenLiveRoom()
     {
-        StartApp();
+        Player.StartApp();
         RoomData studio = CreateStudio("2", "2");
         OpenRoom(studio.id);
         Assert.True(Player.FramesUntil(() => RoomController.Instance.IsInit, 20));
@@ -108,7 +83,7 @@ public class RoomTests : IDisposable
     public void TheRoomOpensWithItsScenesAndMaterials()
     {
         using var backend = new Backend();
-        StartApp();
+        Player.StartApp();
         RoomData studio = CreateStudio("2", "2");
         OpenRoom(studio.id);
         // The loading overlay tells the materials' progress until the scenes are loaded too.
@@ -121,13 +96,13 @@ public class RoomTests : IDisposable
         Assert.Contains("素材初始化:100.0%", loadingTexts);
 
         VisualElement room = Root.Q<VisualElement>("liveDetail");
-        Assert.True(Displayed(room));
+        Assert.True(Player.Displayed(room));
         Assert.Equal("main", RoomController.Instance.PageStatus);
-        Assert.False(Displayed(Dialog("LoadingText")));
+        Assert.False(Player.Displayed(Dialog("LoadingText")));
         Assert.Equal("我的演播室", room.Q<Label>("RoomTopBarTitle").text);
-        Assert.True(Displayed(room.Q<VisualElement>("createLive")));
-        Assert.True(Displayed(room.Q<VisualElement>("LiveScriptDropdownWrap")));
-        Assert.True(Displayed(room.Q<VisualElement>("RankingWrap")));
+        Assert.True(Player.Displayed(room.Q<VisualElement>("createLive")));
+        Assert.True(Player.Displayed(room.Q<VisualElement>("LiveScriptDropdownWrap")));
+        Assert.True(Player.Displayed(room.Q<VisualElement>("RankingWrap")));
         Assert.Equal("中文", room.Q<VisualElement>("LiveVmanLangWrap").Q<Label>("DropdownWidgetTitle").text);
 
         // One live scene and one on-demand scene, each list keeping its trailing element.
@@ -157,18 +132,18 @@ public class RoomTests : IDisposable
     public void AVideoBeingGeneratedOpensOnItsStatusBar()
     {
         using var backend = new Backend();
-        StartApp();
+        Player.StartApp();
         RoomData studio = CreateStudio("1", "1");
         Assert.Equal(0, Answer<string>(cb => StudioSrv.updateStudioStatus(studio.id, "1", cb)).code);
         OpenRoom(studio.id);
 
         Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "videoGenerating"));
         VisualElement room = Root.Q<VisualElement>("liveDetail");
-        Assert.True(Displayed(room.Q<VisualElement>("MaskRight").Q<VisualElement>("ok")));
-        Assert.False(Displayed(room.Q<VisualElement>("RoomTopBarBtnList")));
-        Assert.True(Displayed(room.Q<VisualElement>("BroadcastDWMRWLCaption")));
-        Assert.False(Displayed(room.Q<VisualElement>("LiveScriptDropdownWrap")));
-        Assert.False(Displayed(room.Q<VisualElement>("RankingWrap")));
+        Assert.True(Player.Displayed(room.Q<VisualElement>("MaskRight").Q<VisualElement>("ok")));
+        Assert.False(Player.Displayed(room.Q<VisualElement>("RoomTopBarBtnList")));
+        Assert.True(Player.Displayed(room.Q<VisualElement>("BroadcastDWMRWLCaption")));
+        Assert.False(Player.Displayed(room.Q<VisualElement>("LiveScriptDropdownWrap")));
+        Assert.False(Player.Displayed(room.Q<VisualElement>("RankingWrap")));
     }
 
     [Fact]
@@ -186,7 +161,7 @@ public class RoomTests : IDisposable
 
         Assert.True(Player.FramesUntil(() => Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data.lang == "en"));
         Assert.Equal("English", Root.Q<VisualElement>("LiveVmanLangWrap").Q<Label>("DropdownWidgetTitle").text);
-        Assert.False(Displayed(Root.Q<ScrollView>("DropDownWidgetContainer")));
+        Assert.False(Player.Displayed(Root.Q<ScrollView>("DropDownWidgetContainer")));
     }
 
     [Fact]
@@ -219,7 +194,7 @@ public class RoomTests : IDisposable
         OpenLiveRoom();
 
         StandInPlayer.Input("click LiveScriptTipWrap");
-        Assert.True(Player.FramesUntil(() => Dialog("WMTitle") != null && Displayed(Dialog("WMTitle"))));
+        Assert.True(Player.FramesUntil(() => Dialog("WMTitle") != null && Player.Displayed(Dialog("WMTitle"))));
         Assert.Equal("如何停顿?", Dialog("WMTitle").text);
         Assert.Equal(Answer<TipsData>(StudioSrv.studioTips).data.pause_tips, Dialog("WMContent").text);
         StandInPlayer.Input("click WMOK");
@@ -227,8 +202,8 @@ public class RoomTests : IDisposable
         Assert.Null(Dialog("WMOK"));
 
         // The timed script format shows its own tip.
-        Assert.False(Displayed(Root.Q<VisualElement>("LiveScriptTip2Wrap")));
-        StandInPlayer.Input("click DropdownWidgetMask 3");
+        Assert.False(Player.Displayed(Root.Q<VisualElement>("LiveScriptTip2Wrap")));
+        StandInPlayer.Input("click DropdownWidgetMask 2");
         StandInPlayer.Frame();
         StandInPlayer.Input("click DropdownOptionText 2");
         StandInPlayer.Frame();
@@ -246,8 +221,8 @@ public class RoomTests : IDisposable
         StandInPlayer.Input("click RoomTopBarBack");
         StandInPlayer.Frame();
 
-        Assert.True(Displayed(Root.Q<VisualElement>("myLive")));
-        Assert.False(Displayed(Root.Q<VisualElement>("liveDetail")));
+        Assert.True(Player.Displayed(Root.Q<VisualElement>("myLive")));
+        Assert.False(Player.Displayed(Root.Q<VisualElement>("liveDetail")));
         Assert.Null(Root.Q<VisualElement>("RoomTopBar"));
         Assert.False(RoomController.Instance.IsInit);
     }
@@ -256,7 +231,7 @@ public class RoomTests : IDisposable
     public void AStudioOfAnotherUserDoesNotOpenAndItsLoadingGoesBack()
     {
         using var backend = new Backend();
-        StartApp();
+        Player.StartApp();
         string token = PlayerPrefs.GetString("token");
         var http = new HttpClient();
         var other = new FormUrlEncodedContent(new Dictionary<string, string> { { "name", "other" } });
@@ -270,12 +245,12 @@ public class RoomTests : IDisposable
         Player.FramesUntil(() => false, 2);
         Assert.False(RoomController.Instance.IsInit);
         Assert.Empty(Root.Q<ScrollView>("LiveMLList").Query<VisualElement>("LiveMLLRow").ToList());
-        Assert.True(Displayed(Dialog("LoadingText")));
+        Assert.True(Player.Displayed(Dialog("LoadingText")));
 
         StandInPlayer.Input("click LoadingCancel");
         StandInPlayer.Frame();
-        Assert.True(Displayed(Root.Q<VisualElement>("myLive")));
-        Assert.False(Displayed(Dialog("LoadingText")));
+        Assert.True(Player.Displayed(Root.Q<VisualElement>("myLive")));
+        Assert.False(Player.Displayed(Dialog("LoadingText")));
     }
 
     [Fact]
@@ -295,26 +270,26 @@ public class RoomTests : IDisposable
             })
         };
         using var backend = new Backend(member: false, rows: rows);
-        StartApp();
+        Player.StartApp();
         Assert.Equal(0, Answer<RoomData>(cb => StudioSrv.studioInfo("9001", cb)).code);
 
         OpenRoom("9001");
 
-        Assert.True(Player.FramesUntil(() => Displayed(Root.Q<VisualElement>("noMember"))));
-        Assert.False(Displayed(Root.Q<VisualElement>("liveDetail")));
+        Assert.True(Player.FramesUntil(() => Player.Displayed(Root.Q<VisualElement>("noMember"))));
+        Assert.False(Player.Displayed(Root.Q<VisualElement>("liveDetail")));
     }
 
     [Fact]
     public void AFailedRequestAsksToEnterTheRoomAgain()
     {
         using var backend = new Backend();
-        StartApp();
+        Player.StartApp();
         RoomData studio = CreateStudio("2", "2");
         backend.Server.Dispose();
 
         OpenRoom(studio.id);
 
-        Assert.True(Player.FramesUntil(() => Dialog("WMContent") != null && Displayed(Dialog("WMContent"))));
+        Assert.True(Player.FramesUntil(() => Dialog("WMContent") != null && Player.Displayed(Dialog("WMContent"))));
         Assert.Equal("网络错误", Dialog("WMTitle").text);
         Assert.Equal("网络连接异常，需重新进入直播间", Dialog("WMContent").text);
         Assert.False(RoomController.Instance.IsInit);
