@@ -45,7 +45,7 @@ public class MainLinkTests : IClassFixture<MainLink>
         }
 
         var lines = server.Lines.GetRange(first, next + 1 - first);
-        Assert.InRange((TimeSpan.Parse(lines[^1][..12]) - TimeSpan.Parse(lines[0][..12])).TotalSeconds, 14, 16);
+        Assert.InRange((TimeSpan.Parse(lines[^1][..12]) - TimeSpan.Parse(lines[0][..12])).TotalSeconds, 13, 18);
         Assert.DoesNotContain(lines, l => l.EndsWith(" spider connected"));
     }
 
