@@ -24,81 +24,26 @@ public class RoomTests : IDisposable
         StandInPlayer.Reset();
     }
 
-    private static VisualElement Root
-    {
-        get { return UIName.GetRootView(); }
-    }
-
-    /// <summary>Runs frames until the studio's call is answered.</summary>
-    private static ResultData<T> Answer<T>(Action<Action<ResponseHelper>> send)
-    {
-        ResponseHelper response = null;
-        send(r => response = r);
-        Assert.True(Player.FramesUntil(() => response != null));
-        return JsonUtility.FromJson<ResultData<T>>(response.Text);
-    }
-
-    /// <summary>The createStudio request as VideoTplDetailContainer sends it for the template.</summary>
-    private static RoomData CreateStudio(string templateId, string studioType)
-    {
-        ResultData<RoomData> created = Answer<RoomData>(cb => RestClient.Request(new RequestHelper
-        {
-            Uri = CommonUtil.API_HOST + "/internal/studio/createStudio",
-            Method = "POST",
-            Timeout = 6,
-            Headers = new Dictionary<string, string> { { "Token", PlayerPrefs.GetString("token") } },
-            SimpleForm = new Dictionary<string, string>
-            {
-                { "template_id", templateId }, { "studio_type", studioType }, { "studio_name", "我的演播室" }, { "figure_id", "" }, { "version", "2" }
-            }
-        }).Then(cb));
-        Assert.Equal(0, created.code);
-        return created.data;
-    }
-
-    /// <summary>Opens the room on the studio as the template page's 制作 does.</summary>
-    private static void OpenRoom(string studioId)
-    {
-        PlayerPrefs.SetString("studio_id", studioId);
-        RoomController.Instance.openRoom = true;
-        MainContainer.Instance.viewSwitch("liveDetail", "");
-    }
-
-    /// <summary>A live studio made from template 2, its room open and its materials loaded.</summary>
-    private static RoomData OpenLiveRoom()
-    {
-        Player.StartApp();
-        RoomData studio = CreateStudio("2", "2");
-        OpenRoom(studio.id);
-        Assert.True(Player.FramesUntil(() => RoomController.Instance.IsInit, 20));
-        return studio;
-    }
-
-    private static Label Dialog(string name)
-    {
-        return UIName.GetAttchView("Root_Dialogs").Q<Label>(name);
-    }
-
     [Fact]
     public void TheRoomOpensWithItsScenesAndMaterials()
     {
         using var backend = new Backend();
         Player.StartApp();
-        RoomData studio = CreateStudio("2", "2");
-        OpenRoom(studio.id);
+        RoomData studio = Room.CreateStudio("2", "2");
+        Room.Open(studio.id);
         // The loading overlay tells the materials' progress until the scenes are loaded too.
         var loadingTexts = new List<string>();
         Assert.True(Player.FramesUntil(() =>
         {
-            loadingTexts.Add(Dialog("LoadingText").text);
+            loadingTexts.Add(Room.Dialog("LoadingText").text);
             return RoomController.Instance.IsInit;
         }, 20));
         Assert.Contains("素材初始化:100.0%", loadingTexts);
 
-        VisualElement room = Root.Q<VisualElement>("liveDetail");
+        VisualElement room = Room.Root.Q<VisualElement>("liveDetail");
         Assert.True(Player.Displayed(room));
         Assert.Equal("main", RoomController.Instance.PageStatus);
-        Assert.False(Player.Displayed(Dialog("LoadingText")));
+        Assert.False(Player.Displayed(Room.Dialog("LoadingText")));
         Assert.Equal("我的演播室", room.Q<Label>("RoomTopBarTitle").text);
         Assert.True(Player.Displayed(room.Q<VisualElement>("createLive")));
         Assert.True(Player.Displayed(room.Q<VisualElement>("LiveScriptDropdownWrap")));
@@ -106,7 +51,7 @@ public class RoomTests : IDisposable
         Assert.Equal("中文", room.Q<VisualElement>("LiveVmanLangWrap").Q<Label>("DropdownWidgetTitle").text);
 
         // One live scene and one on-demand scene, each list keeping its trailing element.
-        SceneData[] pages = Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data;
+        SceneData[] pages = Room.Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data;
         ScrollView live = room.Q<ScrollView>("LiveMLList");
         ScrollView onDemand = room.Q<ScrollView>("LiveMLOnList");
         Assert.Equal(2, live.childCount);
@@ -117,7 +62,7 @@ public class RoomTests : IDisposable
         Assert.Equal(2, onDemand.childCount);
         Assert.NotNull(onDemand.Q<VisualElement>("LiveMLLRow", "live-ondemand-" + pages[1].id));
 
-        MaterialData[] materials = Answer<MaterialData[]>(cb => StudioSrv.studioMaterialList(studio.id, cb)).data;
+        MaterialData[] materials = Room.Answer<MaterialData[]>(cb => StudioSrv.studioMaterialList(studio.id, cb)).data;
         Assert.NotEmpty(materials);
         foreach (MaterialData material in materials)
         {
@@ -133,12 +78,12 @@ public class RoomTests : IDisposable
     {
         using var backend = new Backend();
         Player.StartApp();
-        RoomData studio = CreateStudio("1", "1");
-        Assert.Equal(0, Answer<string>(cb => StudioSrv.updateStudioStatus(studio.id, "1", cb)).code);
-        OpenRoom(studio.id);
+        RoomData studio = Room.CreateStudio("1", "1");
+        Assert.Equal(0, Room.Answer<string>(cb => StudioSrv.updateStudioStatus(studio.id, "1", cb)).code);
+        Room.Open(studio.id);
 
         Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "videoGenerating"));
-        VisualElement room = Root.Q<VisualElement>("liveDetail");
+        VisualElement room = Room.Root.Q<VisualElement>("liveDetail");
         Assert.True(Player.Displayed(room.Q<VisualElement>("MaskRight").Q<VisualElement>("ok")));
         Assert.False(Player.Displayed(room.Q<VisualElement>("RoomTopBarBtnList")));
         Assert.True(Player.Displayed(room.Q<VisualElement>("BroadcastDWMRWLCaption")));
@@ -150,25 +95,25 @@ public class RoomTests : IDisposable
     public void TheLanguageChangeIsSaved()
     {
         using var backend = new Backend();
-        RoomData studio = OpenLiveRoom();
+        RoomData studio = Room.OpenNew("2", "2");
 
         // The first dropdown of the room is the presenter's language.
         StandInPlayer.Input("click DropdownWidgetMask");
         StandInPlayer.Frame();
-        Label english = Root.Q<ScrollView>("DropDownWidgetContainer").Query<Label>("DropdownOptionText").AtIndex(1);
+        Label english = Room.Root.Q<ScrollView>("DropDownWidgetContainer").Query<Label>("DropdownOptionText").AtIndex(1);
         Assert.Equal("English", english.text);
         StandInPlayer.Input("click DropdownOptionText 2");
 
-        Assert.True(Player.FramesUntil(() => Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data.lang == "en"));
-        Assert.Equal("English", Root.Q<VisualElement>("LiveVmanLangWrap").Q<Label>("DropdownWidgetTitle").text);
-        Assert.False(Player.Displayed(Root.Q<ScrollView>("DropDownWidgetContainer")));
+        Assert.True(Player.FramesUntil(() => Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data.lang == "en"));
+        Assert.Equal("English", Room.Root.Q<VisualElement>("LiveVmanLangWrap").Q<Label>("DropdownWidgetTitle").text);
+        Assert.False(Player.Displayed(Room.Root.Q<ScrollView>("DropDownWidgetContainer")));
     }
 
     [Fact]
     public void ThePresentersPositionAndCameraDistanceAreSaved()
     {
         using var backend = new Backend();
-        RoomData studio = OpenLiveRoom();
+        RoomData studio = Room.OpenNew("2", "2");
         string presenterId = SceneListController.Instance.AihumanId;
 
         StandInPlayer.Input("click BroadcastDWMRWLORight");
@@ -176,54 +121,54 @@ public class RoomTests : IDisposable
         StandInPlayer.Input("click BroadcastDWMRWDODetail");
         StandInPlayer.Frame();
 
-        Func<UnitAttr> saved = () => Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data
+        Func<UnitAttr> saved = () => Room.Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data
             .SelectMany(page => page.unit_list).First(unit => unit.id == presenterId).attr;
         Assert.True(Player.FramesUntil(() => saved().width == "2"));
         Assert.Equal("0.82", saved().x);
         Assert.Equal("-0.2", saved().y);
         Assert.Equal("3", saved().height);
-        Assert.True(Root.Q<Label>("BroadcastDWMRWLORight").ClassListContains("broadcast-dwmrwl-item-active"));
-        Assert.False(Root.Q<Label>("BroadcastDWMRWLOMiddle").ClassListContains("broadcast-dwmrwl-item-active"));
-        Assert.True(Root.Q<Label>("BroadcastDWMRWDODetail").ClassListContains("broadcast-dwmrwd-item-active"));
+        Assert.True(Room.Root.Q<Label>("BroadcastDWMRWLORight").ClassListContains("broadcast-dwmrwl-item-active"));
+        Assert.False(Room.Root.Q<Label>("BroadcastDWMRWLOMiddle").ClassListContains("broadcast-dwmrwl-item-active"));
+        Assert.True(Room.Root.Q<Label>("BroadcastDWMRWDODetail").ClassListContains("broadcast-dwmrwd-item-active"));
     }
 
     [Fact]
     public void TheScriptTipsDialogsOpen()
     {
         using var backend = new Backend();
-        OpenLiveRoom();
+        Room.OpenNew("2", "2");
 
         StandInPlayer.Input("click LiveScriptTipWrap");
-        Assert.True(Player.FramesUntil(() => Dialog("WMTitle") != null && Player.Displayed(Dialog("WMTitle"))));
-        Assert.Equal("如何停顿?", Dialog("WMTitle").text);
-        Assert.Equal(Answer<TipsData>(StudioSrv.studioTips).data.pause_tips, Dialog("WMContent").text);
+        Assert.True(Player.FramesUntil(() => Room.Dialog("WMTitle") != null && Player.Displayed(Room.Dialog("WMTitle"))));
+        Assert.Equal("如何停顿?", Room.Dialog("WMTitle").text);
+        Assert.Equal(Room.Answer<TipsData>(StudioSrv.studioTips).data.pause_tips, Room.Dialog("WMContent").text);
         StandInPlayer.Input("click WMOK");
         StandInPlayer.Frame();
-        Assert.Null(Dialog("WMOK"));
+        Assert.Null(Room.Dialog("WMOK"));
 
         // The timed script format shows its own tip.
-        Assert.False(Player.Displayed(Root.Q<VisualElement>("LiveScriptTip2Wrap")));
+        Assert.False(Player.Displayed(Room.Root.Q<VisualElement>("LiveScriptTip2Wrap")));
         StandInPlayer.Input("click DropdownWidgetMask 2");
         StandInPlayer.Frame();
         StandInPlayer.Input("click DropdownOptionText 2");
         StandInPlayer.Frame();
         StandInPlayer.Input("click LiveScriptTip2Wrap");
         StandInPlayer.Frame();
-        Assert.Equal("什么是带时间格式的脚本?", Dialog("WMTitle").text);
+        Assert.Equal("什么是带时间格式的脚本?", Room.Dialog("WMTitle").text);
     }
 
     [Fact]
     public void TheBackButtonLeavesTheRoom()
     {
         using var backend = new Backend();
-        OpenLiveRoom();
+        Room.OpenNew("2", "2");
 
         StandInPlayer.Input("click RoomTopBarBack");
         StandInPlayer.Frame();
 
-        Assert.True(Player.Displayed(Root.Q<VisualElement>("myLive")));
-        Assert.False(Player.Displayed(Root.Q<VisualElement>("liveDetail")));
-        Assert.Null(Root.Q<VisualElement>("RoomTopBar"));
+        Assert.True(Player.Displayed(Room.Root.Q<VisualElement>("myLive")));
+        Assert.False(Player.Displayed(Room.Root.Q<VisualElement>("liveDetail")));
+        Assert.Null(Room.Root.Q<VisualElement>("RoomTopBar"));
         Assert.False(RoomController.Instance.IsInit);
     }
 
@@ -237,20 +182,20 @@ public class RoomTests : IDisposable
         var other = new FormUrlEncodedContent(new Dictionary<string, string> { { "name", "other" } });
         PlayerPrefs.SetString("token", JsonNode.Parse(http.PostAsync(backend.Host + "/internal/user/signIn", other).Result.Content.ReadAsStringAsync().Result)["data"]["token"].ToString());
         http.PostAsync(backend.Host + "/internal/test/makeMember", other).Wait();
-        RoomData studio = CreateStudio("2", "2");
+        RoomData studio = Room.CreateStudio("2", "2");
         PlayerPrefs.SetString("token", token);
-        Assert.Equal(404, Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).code);
+        Assert.Equal(404, Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).code);
 
-        OpenRoom(studio.id);
+        Room.Open(studio.id);
         Player.FramesUntil(() => false, 2);
         Assert.False(RoomController.Instance.IsInit);
-        Assert.Empty(Root.Q<ScrollView>("LiveMLList").Query<VisualElement>("LiveMLLRow").ToList());
-        Assert.True(Player.Displayed(Dialog("LoadingText")));
+        Assert.Empty(Room.Root.Q<ScrollView>("LiveMLList").Query<VisualElement>("LiveMLLRow").ToList());
+        Assert.True(Player.Displayed(Room.Dialog("LoadingText")));
 
         StandInPlayer.Input("click LoadingCancel");
         StandInPlayer.Frame();
-        Assert.True(Player.Displayed(Root.Q<VisualElement>("myLive")));
-        Assert.False(Player.Displayed(Dialog("LoadingText")));
+        Assert.True(Player.Displayed(Room.Root.Q<VisualElement>("myLive")));
+        Assert.False(Player.Displayed(Room.Dialog("LoadingText")));
     }
 
     [Fact]
@@ -271,12 +216,12 @@ public class RoomTests : IDisposable
         };
         using var backend = new Backend(member: false, rows: rows);
         Player.StartApp();
-        Assert.Equal(0, Answer<RoomData>(cb => StudioSrv.studioInfo("9001", cb)).code);
+        Assert.Equal(0, Room.Answer<RoomData>(cb => StudioSrv.studioInfo("9001", cb)).code);
 
-        OpenRoom("9001");
+        Room.Open("9001");
 
-        Assert.True(Player.FramesUntil(() => Player.Displayed(Root.Q<VisualElement>("noMember"))));
-        Assert.False(Player.Displayed(Root.Q<VisualElement>("liveDetail")));
+        Assert.True(Player.FramesUntil(() => Player.Displayed(Room.Root.Q<VisualElement>("noMember"))));
+        Assert.False(Player.Displayed(Room.Root.Q<VisualElement>("liveDetail")));
     }
 
     [Fact]
@@ -284,14 +229,14 @@ public class RoomTests : IDisposable
     {
         using var backend = new Backend();
         Player.StartApp();
-        RoomData studio = CreateStudio("2", "2");
+        RoomData studio = Room.CreateStudio("2", "2");
         backend.Server.Dispose();
 
-        OpenRoom(studio.id);
+        Room.Open(studio.id);
 
-        Assert.True(Player.FramesUntil(() => Dialog("WMContent") != null && Player.Displayed(Dialog("WMContent"))));
-        Assert.Equal("网络错误", Dialog("WMTitle").text);
-        Assert.Equal("网络连接异常，需重新进入直播间", Dialog("WMContent").text);
+        Assert.True(Player.FramesUntil(() => Room.Dialog("WMContent") != null && Player.Displayed(Room.Dialog("WMContent"))));
+        Assert.Equal("网络错误", Room.Dialog("WMTitle").text);
+        Assert.Equal("网络连接异常，需重新进入直播间", Room.Dialog("WMContent").text);
         Assert.False(RoomController.Instance.IsInit);
     }
 }

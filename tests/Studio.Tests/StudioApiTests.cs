@@ -19,39 +19,6 @@ public class StudioApiTests : IDisposable
         StandInPlayer.Reset();
     }
 
-    /// <summary>Sends the call, runs frames until it is answered, and reads the answer.</summary>
-    private static ResultData<T> Answer<T>(Action<Action<ResponseHelper>> send)
-    {
-        ResponseHelper response = null;
-        send(r => response = r);
-        Assert.True(Player.FramesUntil(() => response != null));
-        return JsonUtility.FromJson<ResultData<T>>(response.Text);
-    }
-
-    /// <summary>A POST form to the API with the Token header, as the studio's views send it.</summary>
-    private static Action<Action<ResponseHelper>> Post(string path, Dictionary<string, string> form)
-    {
-        return cb => RestClient.Request(new RequestHelper
-        {
-            Uri = CommonUtil.API_HOST + path,
-            Method = "POST",
-            Timeout = 6,
-            Headers = new Dictionary<string, string> { { "Token", PlayerPrefs.GetString("token") } },
-            SimpleForm = form
-        }).Then(cb);
-    }
-
-    /// <summary>The createStudio request as VideoTplDetailContainer makes it.</summary>
-    private static RoomData CreateStudio(string templateId)
-    {
-        var created = Answer<RoomData>(Post("/internal/studio/createStudio", new Dictionary<string, string>
-        {
-            { "template_id", templateId }, { "studio_type", "1" }, { "studio_name", "我的视频" }, { "figure_id", "" }, { "version", "2" }
-        }));
-        Assert.Equal(0, created.code);
-        return created.data;
-    }
-
     [Fact]
     public void AStudioMadeFromATemplateHasItsPagesAndUnitsUnderNewIds()
     {
@@ -61,13 +28,13 @@ public class StudioApiTests : IDisposable
         var tplPages = seed["pages"].AsArray().Where(p => p["studio_id"].ToString() == template["id"].ToString())
             .OrderBy(p => (int)p["sort_index"]).ToList();
 
-        RoomData studio = CreateStudio(template["id"].ToString());
-        var info = Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb));
+        RoomData studio = Room.CreateStudio(template["id"].ToString(), "1", "我的视频");
+        var info = Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb));
         Assert.Equal("我的视频", info.data.name);
         Assert.Equal("1", info.data.screen);
         Assert.Equal("0", info.data.status);
 
-        var pages = Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data;
+        var pages = Room.Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data;
         Assert.Equal(tplPages.Select(p => p["content"].ToString()), pages.Select(p => p.content));
         for (int i = 0; i < pages.Length; i++)
         {
@@ -84,27 +51,27 @@ public class StudioApiTests : IDisposable
     public void ACopiedPageMovedUpComesBeforeThePageAboveIt()
     {
         using var backend = new Backend();
-        RoomData studio = CreateStudio("1");
+        RoomData studio = Room.CreateStudio("1", "1", "我的视频");
         PlayerPrefs.SetString("studio_id", studio.id);
-        SceneData[] pages = Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data;
+        SceneData[] pages = Room.Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data;
 
         // The row menu's copy (SceneListController.copyHandle) of the first page goes last.
-        var copy = Answer<SceneData>(Post("/internal/studio/createStudioPage", new Dictionary<string, string>
+        var copy = Room.Answer<SceneData>(Room.Post("/internal/studio/createStudioPage", new Dictionary<string, string>
         {
             { "studio_id", studio.id }, { "page_id", pages[0].id }
         }));
         Assert.Equal(0, copy.code);
         Assert.Equal(pages[0].content, copy.data.content);
-        Assert.Equal(0, Answer<string>(cb => SceneSrv.updateSceneSort(copy.data.studio_id, copy.data.id, "up", cb)).code);
+        Assert.Equal(0, Room.Answer<string>(cb => SceneSrv.updateSceneSort(copy.data.studio_id, copy.data.id, "up", cb)).code);
 
-        var list = Answer<SceneData[]>(cb => RestClient.Request(new RequestHelper
+        var list = Room.Answer<SceneData[]>(cb => RestClient.Request(new RequestHelper
         {
             Uri = CommonUtil.API_HOST + "/internal/studio/studioPageList?studio_id=" + PlayerPrefs.GetString("studio_id"),
             Method = "GET",
             Headers = new Dictionary<string, string> { { "Token", PlayerPrefs.GetString("token") } }
         }).Then(cb));
         Assert.Equal(new[] { pages[0].id, copy.data.id, pages[1].id }, list.data.Select(p => p.id));
-        var units = Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data.Single(p => p.id == copy.data.id).unit_list;
+        var units = Room.Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data.Single(p => p.id == copy.data.id).unit_list;
         Assert.Equal(pages[0].unit_list.Select(u => u.unit_type), units.Select(u => u.unit_type));
         Assert.Empty(units.Select(u => u.id).Intersect(pages[0].unit_list.Select(u => u.id)));
         PlayerPrefs.DeleteKey("studio_id");
@@ -115,13 +82,13 @@ public class StudioApiTests : IDisposable
     {
         using var backend = new Backend(member: false);
         // createStudio's callers send a non-member to the noMember page on 403.
-        Assert.Equal(403, Answer<RoomData>(Post("/internal/studio/createStudio", new Dictionary<string, string>
+        Assert.Equal(403, Room.Answer<RoomData>(Room.Post("/internal/studio/createStudio", new Dictionary<string, string>
         {
             { "template_id", "1" }, { "studio_type", "1" }, { "studio_name", "我的视频" }, { "figure_id", "" }, { "version", "2" }
         })).code);
 
         PlayerPrefs.SetString("token", "not-issued");
-        Assert.Equal(401, Answer<RoomData>(cb => StudioSrv.studioInfo("1", cb)).code);
+        Assert.Equal(401, Room.Answer<RoomData>(cb => StudioSrv.studioInfo("1", cb)).code);
     }
 
     [Fact]

@@ -1,0 +1,95 @@
+using System.Runtime.InteropServices;
+using Proyecto26;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+/// <summary>
+/// The studio's calls and its room as the tests drive them: a call answered with frames run, a
+/// studio made from a template by the createStudio request, the room opened on it.
+/// </summary>
+public static class Room
+{
+    public static VisualElement Root
+    {
+        get { return UIName.GetRootView(); }
+    }
+
+    /// <summary>Sends the call, runs frames until it is answered, and reads the answer.</summary>
+    public static ResultData<T> Answer<T>(Action<Action<ResponseHelper>> send)
+    {
+        ResponseHelper response = null;
+        send(r => response = r);
+        Assert.True(Player.FramesUntil(() => response != null));
+        return JsonUtility.FromJson<ResultData<T>>(response.Text);
+    }
+
+    /// <summary>A POST form to the API with the Token header, as the studio's views send it.</summary>
+    public static Action<Action<ResponseHelper>> Post(string path, Dictionary<string, string> form)
+    {
+        return cb => RestClient.Request(new RequestHelper
+        {
+            Uri = CommonUtil.API_HOST + path,
+            Method = "POST",
+            Timeout = 6,
+            Headers = new Dictionary<string, string> { { "Token", PlayerPrefs.GetString("token") } },
+            SimpleForm = form
+        }).Then(cb);
+    }
+
+    /// <summary>The createStudio request as VideoTplDetailContainer sends it for the template.</summary>
+    public static RoomData CreateStudio(string templateId, string studioType, string name = "我的演播室")
+    {
+        ResultData<RoomData> created = Answer<RoomData>(Post("/internal/studio/createStudio", new Dictionary<string, string>
+        {
+            { "template_id", templateId }, { "studio_type", studioType }, { "studio_name", name }, { "figure_id", "" }, { "version", "2" }
+        }));
+        Assert.Equal(0, created.code);
+        return created.data;
+    }
+
+    /// <summary>Opens the room on the studio as the template page's 制作 does.</summary>
+    public static void Open(string studioId)
+    {
+        PlayerPrefs.SetString("studio_id", studioId);
+        RoomController.Instance.openRoom = true;
+        MainContainer.Instance.viewSwitch("liveDetail", "");
+    }
+
+    /// <summary>The app started, a studio made from the template, its room open and its materials
+    /// loaded.</summary>
+    public static RoomData OpenNew(string templateId, string studioType)
+    {
+        Player.StartApp();
+        RoomData studio = CreateStudio(templateId, studioType);
+        Open(studio.id);
+        Assert.True(Player.FramesUntil(() => RoomController.Instance.IsInit, 20));
+        return studio;
+    }
+
+    /// <summary>A label of the dialogs' layer, or null.</summary>
+    public static Label Dialog(string name)
+    {
+        return UIName.GetAttchView("Root_Dialogs").Q<Label>(name);
+    }
+
+    [DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
+
+    [DllImport("libc")]
+    private static extern int unsetenv(string name);
+
+    /// <summary>The file the next file-open dialogs answer with (the stand-in of stubs/User32 reads
+    /// STUDIO_OPEN_FILE from the process's environment); null cancels them again.</summary>
+    public static void PickFile(string path)
+    {
+        if (path == null)
+        {
+            unsetenv("STUDIO_OPEN_FILE");
+        }
+        else
+        {
+            setenv("STUDIO_OPEN_FILE", path, 1);
+        }
+    }
+}
