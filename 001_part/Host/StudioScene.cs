@@ -1,6 +1,7 @@
 // Does Unity's part for the studio's scene: the objects the scene holds when the app starts, as the
 // studio's code finds them (by name, with the components it asks for). Used by the host and by the tests.
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.Video;
 using RenderHeads.Media.AVProVideo;
 
@@ -29,6 +30,34 @@ public static class StudioScene
         video.AddComponent<VideoPlayer>();
         video.AddComponent<VideoTplPause>();
         video.SetActive(true);
+
+        // The preview and the export (RoomController.8.cs) and the scene editor's thumbnails
+        // (MainContainer.ScreenCapture): the main and the capture camera by tag, the canvases
+        // they render, the recorder boxes whose first child the preview switches on and off, the
+        // frame that shows the capture texture, and the export's capture on the first child of the
+        // VideoRecorder.
+        GameObject mainCamera = new GameObject("Main Camera");
+        mainCamera.tag = "MainCamera";
+        mainCamera.AddComponent<Camera>();
+        GameObject captureCamera = new GameObject("Capture Camera");
+        captureCamera.tag = "CaptureCamera";
+        captureCamera.AddComponent<Camera>();
+        GameObject.Find("Front_Canvas").AddComponent<Canvas>();
+        GameObject.Find("Back_Canvas").AddComponent<Canvas>();
+        Child(new GameObject("LiveRecorderBox"), "LiveRecorder");
+        GameObject recorderCanvas = Child(new GameObject("RecorderCanvasBox"), "RecorderCanvas");
+        GameObject recorderBackground = new GameObject("RecorderCanvasBackground");
+        recorderBackground.tag = "RecorderCanvasBackground";
+        recorderBackground.transform.SetParent(recorderCanvas.transform, false);
+        recorderBackground.AddComponent<RawImage>();
+        GameObject recorder = new GameObject("VideoRecorder");
+        recorder.tag = "VideoRecorder";
+        GameObject capture = Child(recorder, "ScreenCaptureAVPro");
+        capture.AddComponent<RenderHeads.Media.AVProMovieCapture.CaptureFromTexture>();
+        capture.AddComponent<ScreenCaptureAVPro>();
+        // The presenter prefabs carry their players, whose end of the lip-sync videos ends the export.
+        Resources.Load<GameObject>("Prefab/AiHumanTransparent").AddComponent<AiHumanTransparent>();
+        Resources.Load<GameObject>("Prefab/AiHumanGreen").AddComponent<AiHumanGreen>();
     }
 
     /// <summary>A child object, switched off until the studio shows it.</summary>

@@ -35,7 +35,8 @@ public abstract class AiHuman : UIControllBase, IAiHuman
 
     /// <summary>
     /// A new path, a new loop setting or a stopped player start the unit's videos again; an update
-    /// of the layout alone leaves the playing video as it is. Only the unit's current presenter
+    /// of the layout alone, or one without a path (the scene's placeholder draws the presenter
+    /// with its path cleared), leaves the playing video as it is. Only the unit's current presenter
     /// plays: UICanvasManagerInit makes a new one for each load of the unit and only stops the
     /// one before, which keeps the same name.
     /// </summary>
@@ -45,7 +46,7 @@ public abstract class AiHuman : UIControllBase, IAiHuman
         UnitData unit = param[0] as UnitData;
         if (currentTrans != null && unit.id == currentTrans.name && isCurrentPresenter(unit.id))
         {
-            if (!playing || unit.mat_localpath != loadedPath || unit.mat_localLoop != loadedLoop)
+            if (unit.mat_localpath != "" && (!playing || unit.mat_localpath != loadedPath || unit.mat_localLoop != loadedLoop))
             {
                 loadVideos(unit);
             }

@@ -374,7 +374,7 @@ public class MainContainer : MonoBehaviour
 
     /// <summary>
     /// The thumbnail of the current page: renders the scene camera at the screen's size, encodes it
-    /// as PNG and uploads it for the page_id.
+    /// as PNG and uploads it for the page_id; the page's rows then show it.
     /// </summary>
     public IEnumerator ScreenCapture()
     {
@@ -409,7 +409,21 @@ public class MainContainer : MonoBehaviour
             if (result.code != 0)
             {
                 CommonUtil.LogError("MainContainer ScreenCapture upload: " + result.code + " " + result.message);
+                return;
             }
+            // The scene's rows show the new thumbnail as their poster.
+            SceneData scene = SceneListController.Instance.GetScene(pageId);
+            if (scene != null)
+            {
+                scene.texture = texture;
+            }
+            RootView.Query<VisualElement>("LiveMLLRow").ForEach(row =>
+            {
+                if (row.tooltip == pageId)
+                {
+                    row.Q<VisualElement>("LiveMLLRMImg").style.backgroundImage = new StyleBackground(texture);
+                }
+            });
         });
     }
 

@@ -230,7 +230,7 @@ public partial class RoomController : IDisposable
     {
         evt.StopPropagation();
         // The loading overlay is shown before the file dialog. Every early exit after this point
-        // must close it. The missing-file path and the failure callbacks below do not.
+        // closes it.
         Loading.Show("上传中...");
 
         string localPath = LocalDialog.OpenVoiceFile();
@@ -242,6 +242,7 @@ public partial class RoomController : IDisposable
 
         if (!File.Exists(localPath))
         {
+            Loading.Close();
             Toast.ShowDialog("操作失败", "文件不存在");
             return;
         }
@@ -252,6 +253,7 @@ public partial class RoomController : IDisposable
         {
             if (www.result != UnityWebRequest.Result.Success)
             {
+                Loading.Close();
                 Toast.ShowDialog("上传失败", "网络链接失败，请检查网络");
                 return;
             }
@@ -269,6 +271,7 @@ public partial class RoomController : IDisposable
             }
             else
             {
+                Loading.Close();
                 Toast.ShowDialog("操作失败", result.message);
             }
         });

@@ -606,13 +606,13 @@ public partial class RoomController : IDisposable
             {
                 Debug.Log("contentAudit:" + res.Text);
                 ResultData<string> contentAudit = JsonUtility.FromJson<ResultData<string>>(res.Text);
+                Loading.Close();
                 if (contentAudit.data == "")
                 {
                     
                     string maleId = SceneListController.Instance.aihumanUnit.attr.mat_id;
                     string spkId = PlayerPrefs.GetString("studio_spkid");
-                    Loading.Close();
-                    Dialog_Normal.Show("确认导出", "", "取消", "确定", null, WidgetClickVideoGenerateConfirm, DialogType.NoHeader);
+                    Dialog_Normal.Show("确认导出", "", "取消", "确定", (e) => Dialog_Normal.Close(), WidgetClickVideoGenerateConfirm, DialogType.NoHeader);
                 }
                 else
                 {

@@ -650,6 +650,8 @@ public partial class RoomController : IDisposable
                     else
                     {
                         runExportVideo();
+                        // Leaves prepareUnit, so the recording is set up once while its timer runs.
+                        ViewSwitch("none");
                     }
                     break;
                 case "preview":

@@ -221,6 +221,13 @@ public class SceneListController
         // The Copy and Blank labels get their handlers here, once per Init call.
         rootView.Query<Label>("LiveMLLAMCopy").First().RegisterCallback<ClickEvent>(addSceneCopyClickHandle);
         rootView.Query<Label>("LiveMLLAMBlank").First().RegisterCallback<ClickEvent>(addSceneBlankClickHandle);
+        // A choice closes the menu; the pointer entering its button opens it again.
+        rootView.Query<VisualElement>("LiveMLLAMenu").First().parent.RegisterCallback<MouseEnterEvent>(addSceneMenuEnter);
+    }
+
+    private void addSceneMenuEnter(MouseEnterEvent evt)
+    {
+        rootView.Query<VisualElement>("LiveMLLAMenu").First().style.display = DisplayStyle.Flex;
     }
 
     //设置场景视图
@@ -547,7 +554,6 @@ public class SceneListController
                     {
                         if (aihumanUnit != null)
                         {
-                            aihumanUnit = UnitSrv.getUnit(aihumanId).clone();
                             aihumanUnit.attr.hierarchy = unitData.attr.hierarchy;
                             aihumanUnit.relate_unit_id = unitData.id;
                             UICanvasManagerInit.Instance.SetSiblingIndex(aihumanUnit);
@@ -670,8 +676,8 @@ public class SceneListController
             {
                 if (aihumanUnit != null)
                 {
-                    // Unlike pointerHandle, this updates the shared presenter in place with the
-                    // scene's layer rather than cloning it again.
+                    // As pointerHandle, this updates the shared presenter in place with the
+                    // scene's layer.
                     aihumanUnit.attr.hierarchy = unitData.attr.hierarchy;
                     aihumanUnit.relate_unit_id = unitData.id;
                     UICanvasManagerInit.Instance.UpdateModuleData(aihumanUnit);
@@ -1169,7 +1175,7 @@ public class SceneListController
         evt.StopPropagation();
         Debug.Log("添加场景-复制模板");
         //关闭菜单
-        rootView.Query<VisualElement>("LiveMLLAMenu").First().style.display = DisplayStyle.None;
+        (evt.target as VisualElement).parent.Query<VisualElement>("LiveMLLRMMenu").First().style.display = DisplayStyle.None;
 
         var req = new RequestHelper
         {
@@ -1546,13 +1552,18 @@ public class SceneListController
     }
 
     /// <summary>
-    /// Looks up the active main element of the row, and nothing more.
+    /// Shows the config button of the selected row (the config edits the selected page); leaving
+    /// the row hides it again.
     /// </summary>
     private void onDemandSceneMouseEnter(MouseEnterEvent evt, SceneData data)
     {
         evt.StopPropagation();
         VisualElement visualElement = evt.target as VisualElement;
         VisualElement visualElement2 = visualElement.Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
+        if (visualElement2 != null)
+        {
+            visualElement.Query<VisualElement>("LiveMLLRConfig").First().style.display = DisplayStyle.Flex;
+        }
     }
 
     private void onDemandSceneMouseLeave(MouseLeaveEvent evt, SceneData data)

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -8,9 +9,9 @@ using UnityEngine.UI;
 /// brings the unit's updates, and "SetSiblingIndex" and the ChangePos event of "UIEventTrigger"
 /// its layer and its moves. Each element takes only the updates of its own unit id, which is the
 /// name of its object. An element prefab with no class of its own (text, image, ranking ...)
-/// carries this class itself.
+/// carries this class itself. A click on the element selects its unit for editing.
 /// </summary>
-public class UIControllBase : MonoBehaviour
+public class UIControllBase : MonoBehaviour, IPointerClickHandler
 {
     public UnitData modeule;
     public Transform currentTrans;
@@ -28,8 +29,17 @@ public class UIControllBase : MonoBehaviour
         Singleton<EventManager>.Instance.Register("UIEventTrigger", UIEventTrigger, null);
     }
 
+    /// <summary>
+    /// A hidden element (another scene shown) is no longer selected.
+    /// </summary>
+    protected virtual void OnDisable()
+    {
+        UICanvasManagerInit.Instance.SetCurrentId(name, false);
+    }
+
     protected virtual void OnDestroy()
     {
+        UICanvasManagerInit.Instance.SetCurrentId(name, false);
         Singleton<EventManager>.Instance.UnRegister("SetSiblingIndex", SetSiblingIndex);
         Singleton<EventManager>.Instance.UnRegister("UIEventTrigger", UIEventTrigger);
         if (inputUpdateChannel != null)
@@ -107,7 +117,10 @@ public class UIControllBase : MonoBehaviour
         currentTrans.SetSiblingIndex(int.Parse(unit.attr.hierarchy));
         rect.sizeDelta = new Vector2(float.Parse(unit.attr.width) * inputWidth, float.Parse(unit.attr.height) * inputHeight);
         rect.anchoredPosition = new Vector2(float.Parse(unit.attr.x) * inputWidth, float.Parse(unit.attr.y) * inputHeight);
-        rect.rotation = Quaternion.Euler(0, 0, -float.Parse(unit.attr.rotate));
+        // A unit added without a rotation (the video pickers set none) is not rotated.
+        float rotate;
+        float.TryParse(unit.attr.rotate, out rotate);
+        rect.rotation = Quaternion.Euler(0, 0, -rotate);
 
         Graphic graphic = GetComponent<Graphic>();
         float alpha;
@@ -117,6 +130,21 @@ public class UIControllBase : MonoBehaviour
             color.a = alpha;
             graphic.color = color;
         }
+    }
+
+    /// <summary>
+    /// The clicked element becomes the one selected on the canvas (the keyboard edits it from the
+    /// next mouse press on) and its unit goes to the right panel.
+    /// </summary>
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        string lastId = UICanvasManagerInit.Instance.GetCurrentId();
+        if (lastId != "" && lastId != name)
+        {
+            UICanvasManagerInit.Instance.SetCurrentId(lastId, false);
+        }
+        UICanvasManagerInit.Instance.SetCurrentId(name, true);
+        UICanvasManagerInit.Instance.ClickModelUpdateModuleData(gameObject, modeule, false);
     }
 
     private void SetSiblingIndex(object[] param)

@@ -293,7 +293,8 @@ public static class StudioApi
             return Reply.Ok();
         });
 
-        // 生成视频: the studio waits behind the user's other videos being generated, then renders.
+        // 生成视频: the studio waits behind the user's other videos being generated, then renders;
+        // asked with cloud_render "1", a cloud render machine renders it instead (CloudApi).
         api.Post("/internal/studio/updateStudioStatus", call =>
         {
             JsonObject studio = OwnStudio(call, call["studio_id"]);
@@ -315,6 +316,7 @@ public static class StudioApi
             long start = Generating(store, userId).Select(s => Long(s, "gen_end")).Append(now).Max();
             double duration = Pages(store, Store.Text(studio, "id")).Sum(page => ScriptSeconds(Store.Text(page, "content")));
             studio["status"] = "1";
+            studio["cloud_render"] = call["cloud_render"] == "1";
             studio["video"] = "";
             studio["duration"] = Number(duration);
             studio["gen_queued"] = now;
@@ -332,20 +334,20 @@ public static class StudioApi
             {
                 return Reply.Fail(404, "演播室不存在");
             }
-            if (studio["gen_start"] == null)
-            {
-                return Reply.Fail(400, "视频未在生成");
-            }
             Advance(store, Store.Text(studio, "user_id"));
             long now = Now();
-            long start = Long(studio, "gen_start");
+            // 尚未生成: the studio asks for the progress together with the generation, whose request
+            // may be answered second; that generation begins now.
+            bool asked = studio["gen_start"] != null;
+            long start = asked ? Long(studio, "gen_start") : now;
             return Reply.Ok(new JsonObject
             {
                 ["current_time"] = now.ToString(),
                 // 排队中: the generation has not started, so the studio shows it from the beginning.
                 ["created_at"] = (start > now ? now : start).ToString(),
                 ["multiple"] = RENDER_MULTIPLE.ToString(),
-                ["duration"] = Store.Text(studio, "duration")
+                ["duration"] = asked ? Store.Text(studio, "duration")
+                    : Number(Pages(store, Store.Text(studio, "id")).Sum(page => ScriptSeconds(Store.Text(page, "content"))))
             });
         });
 

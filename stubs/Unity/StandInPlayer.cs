@@ -2,6 +2,7 @@
 // Unity's. It runs the player loop and turns lines into input and screen output:
 //   click NAME [N]   the Nth displayed UI element of that name gets PointerDown, PointerUp and Click (a Button also
 //                    raises clicked); with no such element, the active scene objects of that name get OnPointerClick
+//   rclick NAME [N]  the Nth displayed UI element of that name gets PointerDown and PointerUp of the right button
 //   enter NAME [N], leave NAME [N]   MouseEnterEvent / MouseLeaveEvent
 //   type NAME TEXT   the displayed TextField of that name: focus in, value = TEXT, key up, focus out
 //   key KEYCODE...   those keys held for the next frame (several keys, e.g. `key LeftControl C`, are held together)
@@ -80,7 +81,7 @@ namespace UnityEngine
                     }
                     return true;
             }
-            bool pointer = command == "click" || command == "enter" || command == "leave";
+            bool pointer = command == "click" || command == "rclick" || command == "enter" || command == "leave";
             if (words.Length < 2 || !(pointer || command == "type") || (pointer && (!counted || words.Length > 3)))
             {
                 Console.WriteLine("unknown input: " + line);
@@ -100,6 +101,7 @@ namespace UnityEngine
                 if (command != "click" || !ClickSceneObjects(name)) Console.WriteLine("no such element: " + name);
             }
             else if (command == "click") Click(element);
+            else if (command == "rclick") RightClick(element);
             else if (element.enabledInHierarchy) element.Send(command == "enter" ? (EventBase)new MouseEnterEvent() : new MouseLeaveEvent());
             return true;
         }
@@ -128,6 +130,14 @@ namespace UnityEngine
             if (element is UIElements.Button button) Engine.Guard(button.Click);
             else if (element is Toggle toggle) toggle.value = !toggle.value;
             element.Send(new ClickEvent());
+        }
+
+        static void RightClick(VisualElement element)
+        {
+            UnityEngine.Input.Press(KeyCode.Mouse1);
+            if (!element.enabledInHierarchy) return;
+            element.Send(new PointerDownEvent { button = 1 });
+            element.Send(new PointerUpEvent { button = 1 });
         }
 
         static void Type(TextField field, string text)

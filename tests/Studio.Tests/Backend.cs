@@ -11,7 +11,8 @@ public sealed class Backend : IDisposable
 {
     public readonly string Host;
     public readonly StudioServerProcess Server;
-    private readonly string dir = Directory.CreateTempSubdirectory().FullName;
+    /// <summary>The server's store folder; its files are under files/.</summary>
+    public readonly string Dir = Directory.CreateTempSubdirectory().FullName;
     private readonly HttpClient http = new HttpClient();
 
     /// <param name="rows">Rows the store starts with beside those of seed.json, by table: the rows
@@ -19,7 +20,7 @@ public sealed class Backend : IDisposable
     public Backend(bool member = true, JsonObject rows = null)
     {
         int port = StudioServerProcess.FreePort();
-        string storeFile = Path.Combine(dir, "store.json");
+        string storeFile = Path.Combine(Dir, "store.json");
         if (rows != null)
         {
             string seedFile = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/StudioServer/seed.json");
@@ -62,6 +63,6 @@ public sealed class Backend : IDisposable
         {
             PlayerPrefs.DeleteKey(key);
         }
-        Directory.Delete(dir, true);
+        Directory.Delete(Dir, true);
     }
 }

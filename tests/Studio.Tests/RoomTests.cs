@@ -116,10 +116,10 @@ public class RoomTests : IDisposable
         RoomData studio = Room.OpenNew("2", "2");
         string presenterId = SceneListController.Instance.AihumanId;
 
+        // Each change is saved before the next, as a user's clicks are.
         StandInPlayer.Input("click BroadcastDWMRWLORight");
-        StandInPlayer.Frame();
+        Assert.True(Player.FramesUntil(() => UnitSrv.UnitAttrChangeList.Count == 0));
         StandInPlayer.Input("click BroadcastDWMRWDODetail");
-        StandInPlayer.Frame();
 
         Func<UnitAttr> saved = () => Room.Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data
             .SelectMany(page => page.unit_list).First(unit => unit.id == presenterId).attr;

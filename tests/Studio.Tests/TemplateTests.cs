@@ -20,12 +20,13 @@ public class TemplateTests : IDisposable
         StandInPlayer.Reset();
     }
 
-    /// <summary>Starts the app, opens the video templates and the landscape template's detail.</summary>
-    private static void OpenTemplate()
+    /// <summary>Starts the app, opens the video templates and, once the user's own presenters have
+    /// loaded with them, the landscape template's detail.</summary>
+    private static void OpenTemplate(int ownPresenters = 0)
     {
         Player.StartApp();
         StandInPlayer.Input("click NavVideoTpl");
-        Assert.True(Player.FramesUntil(() => Player.Find("VideoTplItem") != null));
+        Assert.True(Player.FramesUntil(() => Player.Find("VideoTplItem") != null && VideoTplContainer.Instance.myAihumanList.Length == ownPresenters));
         Assert.Equal("产品介绍", ((Label)Player.Find("VideoTplItem")).text);
         StandInPlayer.Input("click VideoTplItem");
         Assert.True(Player.FramesUntil(() => !Player.Displayed(Player.Find("VideoTplDLoading"))));
@@ -74,9 +75,8 @@ public class TemplateTests : IDisposable
                 ["realtime"] = "0", ["user_id"] = "1001", ["file"] = "aihuman/figure_190.mp4", ["mat_type"] = "1"
             })
         });
-        OpenTemplate();
+        OpenTemplate(1);
         // The own avatar is picked first; the default takes its place, then the avatar again.
-        Assert.True(Player.FramesUntil(() => Player.Find("VideoTplMDRAT") != null));
         Assert.True(Player.Find("VideoTplMDRAT").ClassListContains("active"));
         StandInPlayer.Input("click VideoTplMDRAT2");
         Assert.False(Player.Find("VideoTplMDRAT").ClassListContains("active"));
@@ -92,17 +92,20 @@ public class TemplateTests : IDisposable
     [Fact]
     public void ANonMemberReachesNoMemberAndAFailedMakeSaysSo()
     {
+        // The templates page loads the user's own presenters, which only members have.
         using (var backend = new Backend(member: false))
         {
-            OpenTemplate();
-            StandInPlayer.Input("click VideoTplCreateBtn");
+            Player.StartApp();
+            StandInPlayer.Input("click NavVideoTpl");
             Assert.True(Player.FramesUntil(() => Player.Displayed(Player.Find("noMember"))));
         }
+        StandInPlayer.Reset();
 
-        // The server is gone: making a studio fails and says so.
-        StandInPlayer.Input("click NavVideoTpl");
-        Assert.True(Player.FramesUntil(() => Player.Displayed(Player.Find("videoTpl"))));
-        MainContainer.Instance.viewSwitch("videoTplDetail");
+        // The server is gone once the template is open: making a studio fails and says so.
+        using (var backend = new Backend())
+        {
+            OpenTemplate();
+        }
         StandInPlayer.Input("click VideoTplCreateBtn");
         Assert.True(Player.FramesUntil(() => UIName.GetAttchView("Root_Dialogs").Q<Label>("WMContent")?.text == "制作失败"));
     }

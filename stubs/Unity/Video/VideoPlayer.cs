@@ -1,6 +1,6 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): VideoPlayer, a plain video device. The video decodes
-// to nothing: it is prepared on the frame after Play or Prepare and, unless looping, reaches its end on the frame
-// after that; looping, it keeps playing and its time advances with Time.deltaTime. A url naming a local file
+// to nothing and lasts one second: it is prepared on the frame after Play or Prepare, then its time advances with
+// Time.deltaTime and, unless looping, it reaches its end when that second has played. A url naming a local file
 // that does not exist raises errorReceived instead.
 using System;
 using System.Collections.Generic;
@@ -23,7 +23,7 @@ namespace UnityEngine.Video
         [SerializeField] bool m_Looping;
         [SerializeField] bool m_PlayOnAwake = true;
         bool preparing, wantPlay;
-        int readyFrame, endFrame;
+        int readyFrame;
 
         public event EventHandler prepareCompleted;
 
@@ -54,7 +54,7 @@ namespace UnityEngine.Video
 
         public double time { get; set; }
 
-        public double length { get { return 0; } }
+        public double length { get { return 1; } }
 
         public long frame { get; private set; }
 
@@ -80,7 +80,6 @@ namespace UnityEngine.Video
                 Prepare();
                 return;
             }
-            endFrame = Time.frameCount + 1;
             if (!running.Contains(this)) running.Add(this);
         }
 
@@ -121,14 +120,13 @@ namespace UnityEngine.Video
                 time = 0;
                 frame = 0;
                 prepareCompleted?.Invoke(this);
-                if (wantPlay && isPlaying) endFrame = Time.frameCount + 1;
                 wantPlay = false;
             }
             else if (isPlaying && isPrepared)
             {
                 frame++;
-                if (m_Looping) time += Time.deltaTime;
-                else if (Time.frameCount >= endFrame)
+                time += Time.deltaTime;
+                if (!m_Looping && time >= length)
                 {
                     isPlaying = false;
                     time = length;
