@@ -12,6 +12,9 @@ public sealed class MainLink : IDisposable
 
     public MainLink()
     {
+        // netHub's workers each hold a thread of the pool for the life of their link; on a machine
+        // of two cores the pool would add the heartbeat's thread late.
+        ThreadPool.SetMinThreads(16, 16);
         Server = new StudioServerProcess(Port);
         ConnectManager.Instance.StartInit($"ws://127.0.0.1:{Port}/spider", "1001", "tok-1001", "2.1");
     }
