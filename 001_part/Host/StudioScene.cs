@@ -58,6 +58,33 @@ public static class StudioScene
         // The presenter prefabs carry their players, whose end of the lip-sync videos ends the export.
         Resources.Load<GameObject>("Prefab/AiHumanTransparent").AddComponent<AiHumanTransparent>();
         Resources.Load<GameObject>("Prefab/AiHumanGreen").AddComponent<AiHumanGreen>();
+
+        // The live's noise overlay (RoomController.13.cs noiseClick): HiddenParent, off, with its two
+        // noise videos. The live's start and end hide it, its end and leaving also as the fifth child
+        // of the front canvas's background (RoomController.3.cs, .10.cs: GetChild(4)), after two blank
+        // ones.
+        GameObject background = GameObject.Find("Front_Canvas/BackGround");
+        Child(background, "Blank1");
+        Child(background, "Blank2");
+        GameObject hiddenParent = Child(background, "HiddenParent");
+        foreach (string name in new[] { "HiddenVideo1", "HiddenVideo2" })
+        {
+            GameObject noise = new GameObject(name);
+            noise.transform.SetParent(hiddenParent.transform, false);
+            noise.AddComponent<VideoPlayer>();
+        }
+        // The presenter of a realtime live, played again when its link is made again
+        // (UICanvasManagerInit.UpdateHumanUrl).
+        Resources.Load<GameObject>("Prefab/TCPlayer").AddComponent<TCPlayer>();
+
+        // The live's comments (RoomController.5.cs, RoomController.6.cs): the Q&A PK overlay, whose
+        // viewers' answers go to its left and right sides, and the gift ranking element's rows.
+        GameObject qapk = new GameObject("QAPK");
+        Child(qapk, "PKLeft");
+        Child(qapk, "PKRight");
+        Child(qapk, "PKTimeDown");
+        qapk.AddComponent<QAPK>();
+        Resources.Load<GameObject>("Prefab/DefRanking").AddComponent<RankingComponent>();
     }
 
     /// <summary>A child object, switched off until the studio shows it.</summary>

@@ -9,8 +9,9 @@ using UnityEngine.Video;
 /// without it the list plays once as a queue from mat_localpathIndex on, PlayerIndex being the
 /// video playing. The end of a queue ends the live part it belongs to through
 /// RoomController.livingTextSync: a live loop starts again, an insert returns to the live, an
-/// export ends.
+/// export ends. A presenter object carries one player.
 /// </summary>
+[DisallowMultipleComponent]
 public abstract class AiHuman : UIControllBase, IAiHuman
 {
     public List<string> videoUrls = new List<string>();
@@ -95,10 +96,16 @@ public abstract class AiHuman : UIControllBase, IAiHuman
     /// script rows. When the queue has moved to its next video, the room goes to the next scene
     /// (sceneChange, then livingTextSync). Otherwise the script follows the video: the row whose
     /// start and end times (ms, counted from the scene's first row) hold the video's time is
-    /// scrolled to.
+    /// scrolled to. An on-demand scene a viewer asked for is inserted at once (the room saves where
+    /// the live video was and comes back to it when the insert ends).
     /// </summary>
     public void SyncScriptText(int sceneIndex, Dictionary<int, SceneData> scenes, List<VoiceData> voices)
     {
+        if (RoomController.Instance.ondemandSceneList.Count > 0)
+        {
+            RoomController.Instance.livingScriptOnDemandAuto("ondemand");
+            return;
+        }
         if (PlayerIndex != syncedIndex)
         {
             syncedIndex = PlayerIndex;

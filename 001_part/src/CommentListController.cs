@@ -233,19 +233,36 @@ public class CommentListController
     }
 
     /// <summary>
-    /// Draws the comments received since the last refresh at the end of the list.
+    /// Draws the comments received since the last refresh at the end of the list; a viewer who came
+    /// in is welcomed on the welcome bar instead.
     /// </summary>
     public void commentContentRefresh()
     {
         ScrollView commentList = UIName.GetRootView().Query<ScrollView>("LivingCommentList").First();
         while (newCommentList.Count > 0)
         {
-            commentList.Add(commentRow(newCommentList.Dequeue()));
+            InteractionData data = newCommentList.Dequeue();
+            if (data.type == "member")
+            {
+                welcomeShow(data);
+                continue;
+            }
+            commentList.Add(commentRow(data));
         }
         while (commentList.childCount > MAX_COMMENT_ROWS)
         {
             commentList.RemoveAt(0);
         }
+    }
+
+    /// <summary>
+    /// 欢迎语: the welcome bar greets the viewer who came in last.
+    /// </summary>
+    private void welcomeShow(InteractionData data)
+    {
+        VisualElement welcomeWrap = UIName.GetRootView().Query<VisualElement>("LivingWelcomeWrap").First();
+        welcomeWrap.Q<Label>("LivingWelcomeText").text = UILocalization.GetLocalText("欢迎") + data.nickname + UILocalization.GetLocalText("进入直播间");
+        welcomeWrap.style.display = DisplayStyle.Flex;
     }
 
     /// <summary>

@@ -68,9 +68,10 @@ public class Dialog_CommentSetPopup : Dialog_Base
             CommentListController.Instance.LiveUrl = liveUrl;
             CommentListController.Instance.ProxyUrl = proxyUrl;
             PlayerPrefs.SetString("studio_live_url", liveUrl);
-            // With interaction on, the popup stays open while the crawler starts; the room closes
-            // it once the crawler is up (RoomController.websocketExeSetupSuccess).
-            if (CommentListController.Instance.isInteract != "1")
+            // With interaction on and a channel that has comments, the popup stays open while the
+            // crawler starts; the room closes it once the crawler is up
+            // (RoomController.websocketExeSetupSuccess).
+            if (CommentListController.Instance.isInteract != "1" || channelType == CommentChannelType.None)
             {
                 MBSingleton<UIManager>.Instance.CloseUI(VIEW, true);
             }

@@ -218,14 +218,13 @@ public class Dialog_OnDemand : Dialog_Base
                     if (SelfView.Query<VisualElement>("OnDemandWMOIcon", "active").First() != null)
                     {
                         oddData.oncmd = "1";
-                        // The row's AI marker is shown only when AI auto-play is off. Each branch
-                        // sets the opposite display to the switch state.
-                        liveRowAi.style.display = DisplayStyle.None;
+                        // The row's AI marker shows while AI auto-play is on.
+                        liveRowAi.style.display = DisplayStyle.Flex;
                     }
                     else
                     {
                         oddData.oncmd = "0";
-                        liveRowAi.style.display = DisplayStyle.Flex;
+                        liveRowAi.style.display = DisplayStyle.None;
                     }
                     StudioSrv.addOnDemandScene(oddData, e =>
                     {
@@ -258,12 +257,12 @@ public class Dialog_OnDemand : Dialog_Base
         if (SelfView.Query<VisualElement>("OnDemandWMOIcon", "active").First() != null)
         {
             odData.oncmd = "1";
-            liveRowAi2.style.display = DisplayStyle.None;
+            liveRowAi2.style.display = DisplayStyle.Flex;
         }
         else
         {
             odData.oncmd = "0";
-            liveRowAi2.style.display = DisplayStyle.Flex;
+            liveRowAi2.style.display = DisplayStyle.None;
         }
         StudioSrv.addOnDemandScene(odData, response =>
         {
@@ -278,6 +277,7 @@ public class Dialog_OnDemand : Dialog_Base
                 if (liveSceneRowActive != null)
                 {
                     liveSceneRowActive.parent.Query<Label>("LiveMLLRODNText").First().text = sceneNameEle.value;
+                    liveSceneRowActive.Q<Label>("LiveMLLRName").text = sceneNameEle.value;
                     SelfView.Query<TextField>("OnDemandWMTIpt").First().value = sceneNameEle.value;
                     //修改数据
                     string page_id = PlayerPrefs.GetString("page_id");

@@ -68,11 +68,13 @@ public class LiveController
     }
 
     /// <summary>
-    /// Asks the server for the realtime stream once the voices are ready. The loading screen stays
-    /// up until the stream is up (Update) or the creation fails.
+    /// Asks the server for the realtime stream once the voices are ready. The room leaves the voice
+    /// download and waits (status "init"); the loading screen stays up until the stream is up
+    /// (Update) or the creation fails.
     /// </summary>
     public void realtimeCreate()
     {
+        RoomController.Instance.ViewSwitch("init");
         string studioId = PlayerPrefs.GetString("studio_id");
         RestClient.Request(realtimeCreateRequest(studioId)).Then(response =>
         {

@@ -120,6 +120,7 @@ public class QAPK : MBSingleton<QAPK>
         {
             return;
         }
+        Debug.Log("QAPK " + side.name + ": " + nickname);
         GameObject avatar = new GameObject(nickname);
         avatar.transform.SetParent(side, false);
         RawImage image = avatar.AddComponent<RawImage>();

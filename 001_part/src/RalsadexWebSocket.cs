@@ -135,9 +135,8 @@ public class RalsadexWebSocket
 	public void OnClosed(WebSocket ws, UInt16 code, string message)
 	{
 		CommonUtil.LogInfo(TAG + string.Format("OnClosed! - code: {0} - message: {1}", code, message));
-		// Clearing the reference lets Init open a fresh socket and makes the send methods do
-		// nothing.
-		webSocket = null;
+		// A closed link is a lost one: CheckConnectOK opens it again once it reads Closed.
+		HasError = true;
 	}
 
 	private void OnError(WebSocket ws, string error)

@@ -20,9 +20,9 @@ public partial class RoomController : IDisposable
     /// </summary>
     public void OnLivingSetingSave()
     {
-        // Channel type 0 and the non-interactive branch lay out the same panels. They differ only
-        // in the comment area height: 500 px here and 440 px below.
-        if (CommentListController.Instance.commentChannelType == 0)
+        // A channel without comments and the non-interactive branch lay out the same panels. They
+        // differ only in the comment area height: 500 px here and 440 px below.
+        if (CommentListController.Instance.commentChannelType == CommentChannelType.None)
         {
             rootView.Query<VisualElement>("LiveingRNoOpenWrap").First().style.display = DisplayStyle.Flex;
             rootView.Query<VisualElement>("LivingClimbTipWrap").First().style.display = DisplayStyle.Flex;
@@ -56,6 +56,9 @@ public partial class RoomController : IDisposable
                 rootView.Query<Label>("LivingClimbTip").First().text = UILocalization.GetLocalText("启动中（服务连接中...)");
                 rootView.Query<Label>("LiveCommentSLBtn").First().style.display = DisplayStyle.Flex;
                 rootView.Query<VisualElement>("DialogueWrap").First().style.display = DisplayStyle.Flex;
+                // The comment list comes back after a stop or a failed connection hid it.
+                rootView.Query<VisualElement>("LivingCommentWrap").First().style.display = DisplayStyle.Flex;
+                rootView.Query<ScrollView>("LivingCommentList").First().style.display = DisplayStyle.Flex;
                 RandomScriptController.Instance.getRule();
             }
             else
@@ -149,12 +152,12 @@ public partial class RoomController : IDisposable
         VisualElement ele2 = rootView.Query<VisualElement>("VCardIcon2").First();
         if (on)
         {
-            ele1.style.display = DisplayStyle.Flex;
-            ele2.style.display = DisplayStyle.None;
-        }
-        else {
             ele1.style.display = DisplayStyle.None;
             ele2.style.display = DisplayStyle.Flex;
+        }
+        else {
+            ele1.style.display = DisplayStyle.Flex;
+            ele2.style.display = DisplayStyle.None;
         }
         // The icon shown here and the audio state are changed together. Calling SwitchAudio
         // anywhere else leaves the icons out of step.
@@ -233,8 +236,8 @@ public partial class RoomController : IDisposable
         VisualElement visualElement2 = rootView.Query<VisualElement>("NoiseWIcon2").First();
         if (type)
         {
-            visualElement1.style.display = DisplayStyle.Flex;
-            visualElement2.style.display = DisplayStyle.None;
+            visualElement1.style.display = DisplayStyle.None;
+            visualElement2.style.display = DisplayStyle.Flex;
 
             // These handlers are added on every "on" click and removed only on an "off" click. Two
             // "on" clicks in a row attach the handler twice, and one "off" then leaves one copy
@@ -246,8 +249,8 @@ public partial class RoomController : IDisposable
         }
         else
         {
-            visualElement1.style.display = DisplayStyle.None;
-            visualElement2.style.display = DisplayStyle.Flex;
+            visualElement1.style.display = DisplayStyle.Flex;
+            visualElement2.style.display = DisplayStyle.None;
 
             noiseV1Play.loopPointReached -= noiseV1PlayComplete;
             noiseV2Play.loopPointReached -= noiseV2PlayComplete;
@@ -344,6 +347,7 @@ public partial class RoomController : IDisposable
                 // interactive mode. In any other mode the message changes nothing.
                 if (exeStartupOnOff)
                 {
+                    websocketKeepliveStatus = true;
                     exeStartupStatus = true;
                     interactEnable = true;
                 }

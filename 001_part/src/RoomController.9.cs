@@ -159,6 +159,13 @@ public partial class RoomController : IDisposable
             // This runs after the unit gets its queue path, so the first scene is selected against
             // the new playback list.
             selectLivingScene(curLivePageId);
+            // 互动面板
+            widget = rootView.Query<VisualElement>("BroadcastDWMRight").First();
+            widget.style.display = DisplayStyle.None;
+            widget = rootView.Query<VisualElement>("LiveingRight").First();
+            widget.style.display = DisplayStyle.Flex;
+            widget = rootView.Query<VisualElement>("BroadcastDWRight").First();
+            widget.style.display = DisplayStyle.None;
         }
         else if (type == "realtimeLive")
         {
@@ -580,12 +587,10 @@ public partial class RoomController : IDisposable
                 {
                     // 下一个场景播放
                     string livingSceneType = livingSceneList[curLivingSenceI].page_type;
-                    // This log reads livingSceneList[index], so index must be below the scene
-                    // count before the bound check on the next lines.
-                    UnityEngine.Debug.Log(string.Format("====== livingPause widget livingTextSync page_type: {0} - ondemandPlaying: {1} - count: {2} - index: {3} - end: {4} - curPageId: {5} - lastLivePageId: {6} - liveDetalTime: {7} - livingPauseRecovery: {8} ======", livingSceneType, ondemandPlaying, livingSceneList.Count, index, end, livingSceneList[index].id, lastLivePageId, liveDetalTime, livingPauseRecovery));
+                    UnityEngine.Debug.Log(string.Format("====== livingPause widget livingTextSync page_type: {0} - ondemandPlaying: {1} - count: {2} - index: {3} - end: {4} - curPageId: {5} - lastLivePageId: {6} - liveDetalTime: {7} - livingPauseRecovery: {8} ======", livingSceneType, ondemandPlaying, livingSceneList.Count, index, end, livingSceneList[curLivingSenceI].id, lastLivePageId, liveDetalTime, livingPauseRecovery));
                     if (livingPauseRecovery) livingPauseRecovery = false;
                     // Only normal (type "0") scenes advance, and never while an insert is playing.
-                    if (index < livingSceneList.Count && !ondemandPlaying && livingSceneType == "0")
+                    if (curLivingSenceI < livingSceneList.Count && !ondemandPlaying && livingSceneType == "0")
                     {
                         // 是否与之前场景id相同
                         string curPageId = livingSceneList[curLivingSenceI].id;

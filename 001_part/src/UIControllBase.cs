@@ -8,7 +8,7 @@ using UnityEngine.UI;
 /// it its unit; from then on the "&lt;unit_type&gt;-InputUpdateHome" channel of the EventManager
 /// brings the unit's updates, and "SetSiblingIndex" and the ChangePos event of "UIEventTrigger"
 /// its layer and its moves. Each element takes only the updates of its own unit id, which is the
-/// name of its object. An element prefab with no class of its own (text, image, ranking ...)
+/// name of its object. An element prefab with no class of its own (text, image, QA PK ...)
 /// carries this class itself. A click on the element selects its unit for editing.
 /// </summary>
 public class UIControllBase : MonoBehaviour, IPointerClickHandler

@@ -7,8 +7,9 @@ using System.Text.Json.Nodes;
 /// (1 = on the white list), studio_id (int: the studio it renders or takes over, 0 = none)}, a live
 /// machine also with the push_url and server it streams to. A render machine polls for a studio
 /// waiting to be rendered in the cloud (status "1" generating and cloud_render true) and reports the
-/// job's end. A live machine polls for a studio waiting for a cloud live (status "2" generated and
-/// cloud_live true): taking it over starts the takeover (studioStart to the owner's sockets);
+/// job's end. A live machine polls for a live studio waiting for a cloud live (studio_type 2 and
+/// cloud_live true, set by the owner's updateStudio): taking it over starts the takeover (studioStart
+/// to the owner's sockets);
 /// livingOpenStatus "15" or "20" ends it (studioEnd). Machines call without a user's token.
 /// </summary>
 public static class CloudApi
@@ -115,7 +116,7 @@ public static class CloudApi
             JsonObject studio = store.Find("studios", Store.Text(machine, "studio_id"));
             if (studio == null)
             {
-                studio = store.Rows("studios").FirstOrDefault(row => Store.Text(row, "status") == "2"
+                studio = store.Rows("studios").FirstOrDefault(row => Store.Text(row, "studio_type") == "2"
                     && Store.Text(row, "cloud_live") == "true" && !Held(store, row));
                 machine["studio_id"] = studio != null ? int.Parse(Store.Text(studio, "id")) : 0;
                 store.Save();

@@ -241,7 +241,7 @@ public class MainSocket
             }
             store.Save();
         }
-        SpiderSocket.Log($"studio {(ask ? "interact.ask" : "interact.direct")} studio={studioId} id={answer["id"]}");
+        SpiderSocket.Log($"studio {(ask ? "interact.ask" : "interact.direct")} studio={studioId} id={answer["id"]} reply={answer["reply"]}");
         JsonObject frame = Frame("system.success", "sendResponse", answer);
         List<Link> links = Links(studioId, userId);
         if (!links.Contains(client.Link))
@@ -252,9 +252,9 @@ public class MainSocket
     }
 
     /// <summary>
-    /// A comment of the studio's spider: kept in the comments table and sent to the studio's sockets
-    /// (sendContent); a comment naming the keyword of an on-demand page asks for that page, and "a" or
-    /// "b" while a QA PK runs is also a PK answer (gameData).
+    /// A comment of the studio's spider: kept in the comments table and sent with its kind to the
+    /// studio's sockets (sendContent); a comment naming the keyword of an on-demand page asks for that
+    /// page, and "a" or "b" while a QA PK runs is also a PK answer (gameData).
     /// </summary>
     private void SpiderComment(string studioId, string token, JsonObject data)
     {
@@ -299,7 +299,8 @@ public class MainSocket
             ["id"] = Store.Text(comment, "id"),
             ["nickname"] = Store.Text(comment, "nickname"),
             ["content"] = Store.Text(comment, "content"),
-            ["reply"] = ""
+            ["reply"] = "",
+            ["type"] = Store.Text(comment, "type")
         });
         JsonObject game = Frame("system.success", "gameData", new JsonObject
         {

@@ -264,7 +264,8 @@ public static class StudioApi
             return Reply.Ok(list);
         });
 
-        // 修改演播室设置: every editable field that was sent.
+        // 修改演播室设置: every editable field that was sent; cloud_live "1" asks a cloud live machine to
+        // take the studio over (CloudApi), "0" asks no more.
         api.Post("/internal/studio/updateStudio", call =>
         {
             JsonObject studio = OwnStudio(call, call["id"]);
@@ -289,6 +290,10 @@ public static class StudioApi
                 {
                     studio[field] = call[field];
                 }
+            }
+            if (call["cloud_live"] != "")
+            {
+                studio["cloud_live"] = call["cloud_live"] == "1";
             }
             return Reply.Ok();
         });
@@ -469,6 +474,8 @@ public static class StudioApi
             if (call["action"] == "save")
             {
                 studio["arousal_word"] = call["word"].Trim();
+                // A GET call is not saved by Api.
+                store.Save();
             }
             return Reply.Ok(new JsonObject { ["word"] = Store.Text(studio, "arousal_word") });
         });

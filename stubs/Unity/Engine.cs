@@ -1,5 +1,5 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): the player loop behind StandInPlayer. It keeps the
-// objects, sends Unity's messages by name, runs coroutines, Invoke and Destroy, and completes async work.
+// objects, sends Unity's messages by name, runs coroutines, Invoke and Destroy, and completes async work and awaits.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,6 +31,7 @@ namespace UnityEngine
         {
             if (inFrame) return;
             inFrame = true;
+            using UnitySynchronizationContext.Scope mainThread = UnitySynchronizationContext.Enter();
             try
             {
                 Time.Advance();
@@ -38,6 +39,7 @@ namespace UnityEngine
                 CompleteOperations();
                 RunStarts();
                 SendToBehaviours("Update");
+                UnitySynchronizationContext.ExecuteTasks();
                 Video.VideoPlayer.TickAll();
                 RunInvokes();
                 ResumeCoroutines(false);
@@ -60,6 +62,7 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             lock (operations) operations.Clear();
+            UnitySynchronizationContext.Reset();
             quit = false;
             Time.Reset();
             Input.Reset();

@@ -1,5 +1,6 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): GameObject. Scenes and prefabs are not written, so
-// Find, the tag lookups and GetComponent<T> of a concrete component type give a blank on first request.
+// Find, the tag lookups and GetComponent<T> of a concrete component type give a blank on first request (none when
+// the object holds another class of T's own base in the project, as one presenter player holds not the other).
 using System;
 using System.Collections.Generic;
 
@@ -55,9 +56,22 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             Component found = FindComponent(type);
-            if (found == null && IsBlankable(type))
+            if (found == null && IsBlankable(type) && !HoldsSibling(type))
                 found = AddComponent(type);
             return found;
+        }
+
+        // An object is one kind of a family of the project's classes: holding a component of another
+        // class on the base of T (one presenter player, not the other) means its prefab has no T, so
+        // there is no blank T and the answer is null, as in Unity.
+        bool HoldsSibling(Type type)
+        {
+            Type family = type.BaseType;
+            if (family == null || family.Assembly == typeof(GameObject).Assembly) return false;
+            foreach (Component component in components)
+                if (!component.destroyed && family.IsInstanceOfType(component) && component.GetType() != family && !type.IsInstanceOfType(component))
+                    return true;
+            return false;
         }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
@@ -90,8 +104,13 @@ namespace UnityEngine
             return null;
         }
 
-        static bool IsBlankable(Type type)
+        // No blank is added beside a component whose class allows no other of its kind
+        // ([DisallowMultipleComponent]): such a request finds nothing, as in Unity.
+        bool IsBlankable(Type type)
         {
+            for (Type t = type; t != null; t = t.BaseType)
+                if (t.IsDefined(typeof(DisallowMultipleComponent), false) && FindComponent(t) != null)
+                    return false;
             return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
                 && type.GetConstructor(Type.EmptyTypes) != null;
         }

@@ -21,7 +21,7 @@ namespace UnityEngine
 {
     public static class StandInPlayer
     {
-        // One frame: the input of the frame, async completions, Start, Update, coroutines, Invoke, LateUpdate, Destroy.
+        // One frame: the input of the frame, async completions, Start, Update, awaits, coroutines, Invoke, LateUpdate, Destroy.
         public static void Frame() { Engine.Frame(); }
 
         // Destroys every object and clears all state, for a new run in the same process.
@@ -59,6 +59,7 @@ namespace UnityEngine
         // Applies one device line; false for `quit`.
         public static bool Input(string line)
         {
+            using UnitySynchronizationContext.Scope mainThread = UnitySynchronizationContext.Enter();
             string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             string command = words.Length > 0 ? words[0] : "";
             int n = 1;

@@ -59,4 +59,18 @@ public static class Player
         }
         return true;
     }
+
+    /// <summary>Applies the input lines, each followed by two frames (a held key is down on the
+    /// first and up on the second) and by the frames until the unit saves it started are answered,
+    /// as a user's next input comes after them.</summary>
+    public static void Input(params string[] lines)
+    {
+        foreach (string line in lines)
+        {
+            StandInPlayer.Input(line);
+            StandInPlayer.Frame();
+            StandInPlayer.Frame();
+            Assert.True(FramesUntil(() => UnitSrv.UnitAttrChangeList.Count == 0));
+        }
+    }
 }

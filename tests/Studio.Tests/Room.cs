@@ -1,4 +1,6 @@
 using System.Runtime.InteropServices;
+using System.Net.WebSockets;
+using System.Text;
 using Proyecto26;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -91,5 +93,27 @@ public static class Room
         {
             setenv("STUDIO_OPEN_FILE", path, 1);
         }
+    }
+
+    /// <summary>A spider's main link to the server, bound to the studio with the user's token.</summary>
+    public static async Task<ClientWebSocket> Spider(Backend backend, string studioId)
+    {
+        var spider = new ClientWebSocket();
+        await spider.ConnectAsync(new Uri(backend.Host.Replace("http", "ws") + "/spider"), CancellationToken.None);
+        await Send(spider, "{\"cmd\":\"user.spiderRelation\",\"data\":{\"studio_id\":\"" + studioId + "\",\"token\":\"" + PlayerPrefs.GetString("token")
+            + "\",\"version\":\"2.1\",\"timesTamp\":\"1700000000000\"},\"ext\":[]}");
+        return spider;
+    }
+
+    /// <summary>One interact.spider message as netHub's getSubtitle sends it.</summary>
+    public static Task Comment(ClientWebSocket spider, string studioId, string type, string nickname, string content)
+    {
+        return Send(spider, "{\"cmd\":\"interact.spider\",\"data\":{\"type\":\"" + type + "\",\"nickname\":\"" + nickname + "\",\"content\":\"" + content
+            + "\",\"studio_id\":\"" + studioId + "\",\"token\":\"" + PlayerPrefs.GetString("token") + "\",\"version\":\"2.1\",\"timesTamp\":\"1700000000001\"},\"ext\":[]}");
+    }
+
+    private static Task Send(ClientWebSocket socket, string frame)
+    {
+        return socket.SendAsync(Encoding.UTF8.GetBytes(frame), WebSocketMessageType.Text, true, CancellationToken.None);
     }
 }

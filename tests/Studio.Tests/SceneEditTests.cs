@@ -22,20 +22,6 @@ public class SceneEditTests : IDisposable
         StandInPlayer.Reset();
     }
 
-    /// <summary>Applies the input lines, each followed by two frames (a held key is down on the
-    /// first and up on the second) and by the frames until the unit saves it started are answered,
-    /// as a user's next input comes after them.</summary>
-    private static void Input(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            StandInPlayer.Input(line);
-            StandInPlayer.Frame();
-            StandInPlayer.Frame();
-            Assert.True(Player.FramesUntil(() => UnitSrv.UnitAttrChangeList.Count == 0));
-        }
-    }
-
     private static SceneData[] Pages(string studioId)
     {
         return Room.Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studioId, cb)).data;
@@ -98,24 +84,24 @@ public class SceneEditTests : IDisposable
 
         // A blank scene: named by its place in the list; the add menu closes, and opens again when
         // the pointer enters its button.
-        Input("click LiveMLLAMBlank");
+        Player.Input("click LiveMLLAMBlank");
         Assert.True(Player.FramesUntil(() => List("LiveMLList").childCount == 3));
         Assert.Equal("场景2", Title("LiveMLList", 1));
         string blankId = List("LiveMLList")[1].Q<VisualElement>("LiveMLLRow").tooltip;
         Assert.Empty(Pages(studio.id).First(page => page.id == blankId).unit_list);
         Assert.False(Player.Displayed(Room.Root.Q<VisualElement>("LiveMLLAMenu")));
-        Input("enter LiveMLLAdd");
+        Player.Input("enter LiveMLLAdd");
         Assert.True(Player.Displayed(Room.Root.Q<VisualElement>("LiveMLLAMenu")));
 
         // 复制当前场景 copies the last live scene.
-        Input("click LiveMLLAMCopy");
+        Player.Input("click LiveMLLAMCopy");
         Assert.True(Player.FramesUntil(() => List("LiveMLList").childCount == 4));
         Assert.Equal("场景3", Title("LiveMLList", 2));
 
         // The row menu (right button) copies its own scene with its units, and closes itself only.
-        Input("enter LiveMLLAdd", "rclick LiveMLLRMain");
+        Player.Input("enter LiveMLLAdd", "rclick LiveMLLRMain");
         Assert.True(Player.Displayed(List("LiveMLList")[0].Q<VisualElement>("LiveMLLRMMenu")));
-        Input("click LiveMLLRMCopy");
+        Player.Input("click LiveMLLRMCopy");
         Assert.True(Player.FramesUntil(() => List("LiveMLList").childCount == 5));
         Assert.Equal(first.title, Title("LiveMLList", 3));
         Assert.False(Player.Displayed(List("LiveMLList")[0].Q<VisualElement>("LiveMLLRMMenu")));
@@ -125,18 +111,18 @@ public class SceneEditTests : IDisposable
         Assert.Equal(first.unit_list.Select(unit => unit.unit_type), copy.unit_list.Select(unit => unit.unit_type));
 
         // Deleted: the scenes after it are numbered again.
-        Input("rclick LiveMLLRMain 2", "click LiveMLLRMDel");
+        Player.Input("rclick LiveMLLRMain 2", "click LiveMLLRMDel");
         Assert.True(Player.FramesUntil(() => List("LiveMLList").childCount == 4));
         Assert.Equal("场景2", Title("LiveMLList", 1));
         Assert.DoesNotContain(Pages(studio.id), page => page.id == blankId);
 
         // Moved up one place, in the list and on the server.
-        Input("click SceneMenuUp 3");
+        Player.Input("click SceneMenuUp 3");
         Assert.True(Player.FramesUntil(() => List("LiveMLList")[1].Q<VisualElement>("LiveMLLRow").tooltip == copyId));
         Assert.Equal(new[] { first.id, copyId }, Pages(studio.id).Where(page => page.page_type == "0").Take(2).Select(page => page.id));
 
         // Selected: the script panel and the canvas show it; the shared presenter keeps its video.
-        Input("click LiveMLLRMain 2");
+        Player.Input("click LiveMLLRMain 2");
         Assert.Equal(copyId, PlayerPrefs.GetString("page_id"));
         Assert.True(List("LiveMLList")[1].Q<VisualElement>("LiveMLLRMain").ClassListContains("live-scene-row-active"));
         Assert.False(List("LiveMLList")[0].Q<VisualElement>("LiveMLLRMain").ClassListContains("live-scene-row-active"));
@@ -152,12 +138,12 @@ public class SceneEditTests : IDisposable
         using var backend = new Backend();
         RoomData studio = Room.OpenNew("2", "2");
 
-        Input("click SceneMenuSetting");
+        Player.Input("click SceneMenuSetting");
         Assert.Equal(Title("LiveMLList", 0), Room.Root.Q<TextField>("SceneSettingTitleIpt").value);
         // The generic action, then the presenter's actions.
         Assert.Equal(new[] { "通用动作", "介绍商品", "欢迎观众" },
             UIName.GetAttchView("Root_Dialogs").Query<Label>("SceneSettingActionRow").ToList().Select(row => row.text));
-        Input("type SceneSettingTitleIpt 新品开场", "click SceneSettingActionRow 2", "click SceneSettingSave");
+        Player.Input("type SceneSettingTitleIpt 新品开场", "click SceneSettingActionRow 2", "click SceneSettingSave");
 
         Assert.True(Player.FramesUntil(() => Room.Root.Q<TextField>("SceneSettingTitleIpt") == null));
         Assert.Equal("新品开场", Title("LiveMLList", 0));
@@ -174,13 +160,13 @@ public class SceneEditTests : IDisposable
         RoomData studio = Room.OpenNew("2", "2");
 
         // The tabs show the live or the on-demand scenes.
-        Input("click LiveMLTTab 2");
+        Player.Input("click LiveMLTTab 2");
         Assert.True(Player.Displayed(List("LiveMLOnList")));
         Assert.False(Player.Displayed(List("LiveMLList")));
 
-        Input("click LiveMLOnLAdd");
+        Player.Input("click LiveMLOnLAdd");
         Assert.Equal("添加点播场景", Room.Dialog("OnDemandWMText").text);
-        Input("type OnDemandWMTIpt 福利时间", "type OnDemandWMKIpt 福利", "click OnDemandWMOOk");
+        Player.Input("type OnDemandWMTIpt 福利时间", "type OnDemandWMKIpt 福利", "click OnDemandWMOOk");
         Assert.True(Player.FramesUntil(() => List("LiveMLOnList").childCount == 3 && !Player.Displayed(Room.Dialog("LoadingText"))));
         Assert.Equal("福利时间", Title("LiveMLOnList", 1));
         SceneData added = Pages(studio.id).Last();
@@ -188,13 +174,13 @@ public class SceneEditTests : IDisposable
         Assert.Equal(added.id, List("LiveMLOnList")[1].Q<VisualElement>("LiveMLLRow").tooltip);
 
         // The selected row shows its settings button while the pointer is over it.
-        Input("click LiveMLLRMain 2", "enter LiveMLLRow 2");
+        Player.Input("click LiveMLLRMain 2", "enter LiveMLLRow 2");
         Assert.True(Player.Displayed(List("LiveMLOnList")[1].Q<VisualElement>("LiveMLLRConfig")));
-        Input("click LiveMLLRConfig");
+        Player.Input("click LiveMLLRConfig");
         Assert.True(Player.FramesUntil(() => Room.Dialog("OnDemandWMText")?.text == "编辑点播场景" && !Player.Displayed(Room.Dialog("LoadingText"))));
         Assert.Equal("福利时间", Room.Root.Q<TextField>("OnDemandWMTIpt").value);
         Assert.Equal("福利", Room.Root.Q<TextField>("OnDemandWMKIpt").value);
-        Input("click OnDemandWMOCancel", "leave LiveMLLRow 2");
+        Player.Input("click OnDemandWMOCancel", "leave LiveMLLRow 2");
         Assert.False(Player.Displayed(List("LiveMLOnList")[1].Q<VisualElement>("LiveMLLRConfig")));
     }
 
@@ -206,7 +192,7 @@ public class SceneEditTests : IDisposable
         string pageId = Pages(studio.id)[0].id;
         int unitCount = Units(studio.id).Length;
 
-        Input("click BroadcastDWMRWLRow");
+        Player.Input("click BroadcastDWMRWLRow");
         Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 1));
         UnitData text = Newest(studio.id);
         Assert.Equal(("4", pageId, "请输入文字"), (text.unit_type, text.studio_page_id, text.attr.content));
@@ -215,7 +201,7 @@ public class SceneEditTests : IDisposable
         Assert.Equal("请输入文字", Field("WidgetContent"));
 
         // Fields are saved when they lose the focus; colour and font are picked from their lists.
-        Input("type WidgetContent 限时特价", "type WidgetY 0.2", "click WidgetTextColor 2",
+        Player.Input("type WidgetContent 限时特价", "type WidgetY 0.2", "click WidgetTextColor 2",
             "click DropdownWidgetMask 2", "click DropdownOptionText 3");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, text.id).attr.font == "鸿蒙黑体"));
         UnitAttr attr = Unit(studio.id, text.id).attr;
@@ -223,13 +209,13 @@ public class SceneEditTests : IDisposable
         Assert.Equal("鸿蒙黑体", Panel("WidgetTextFontDropdown").Q<Label>("DropdownWidgetTitle").text);
 
         // To the bottom layer: the page's layers are numbered again from 0.
-        Input("click WidgetLayerBottom");
+        Player.Input("click WidgetLayerBottom");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, text.id).attr.hierarchy == "0"));
         string[] layers = Units(studio.id).Where(unit => unit.studio_page_id == pageId && unit.unit_type != "1")
             .Select(unit => unit.attr.hierarchy).OrderBy(int.Parse).ToArray();
         Assert.Equal(Enumerable.Range(0, layers.Length).Select(i => i.ToString()), layers);
 
-        Input("click WidgettextDelWrap");
+        Player.Input("click WidgettextDelWrap");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, text.id) == null));
         Assert.False(Player.Displayed(Panel("BroadcastDWMRTextEdit")));
         Assert.False(Singleton<ServerDataControll>.Instance._allCreatObj.ContainsKey(text.id));
@@ -243,34 +229,34 @@ public class SceneEditTests : IDisposable
         UnitData text = Pages(studio.id)[0].unit_list.First(unit => unit.unit_type == "4");
 
         // A click on its element selects the unit: the right panel shows it.
-        Input("click " + text.id);
+        Player.Input("click " + text.id);
         Assert.Equal(text.id, UICanvasManagerInit.Instance.GetCurrentId());
         Assert.Equal(text.attr.content, Field("WidgetContent"));
 
         // A nudge up, undone and done again.
-        Input("key UpArrow");
+        Player.Input("key UpArrow");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, text.id).attr.y == "0.102"));
-        Input("key LeftControl Z");
+        Player.Input("key LeftControl Z");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, text.id).attr.y == text.attr.y));
-        Input("key LeftControl Y");
+        Player.Input("key LeftControl Y");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, text.id).attr.y == "0.102"));
 
         // A copy pasted on the page (the command bar does what the keys do); undo deletes it, redo
         // brings it back under its id.
         int unitCount = Units(studio.id).Length;
-        Input("click CmdPanelCopy", "click CmdPanelPaste");
+        Player.Input("click CmdPanelCopy", "click CmdPanelPaste");
         Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 1));
         UnitData pasted = Newest(studio.id);
         Assert.Equal((text.attr.content, "0.102"), (pasted.attr.content, pasted.attr.y));
-        Input("click CmdPanelUndo");
+        Player.Input("click CmdPanelUndo");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, pasted.id) == null));
         Assert.False(Singleton<ServerDataControll>.Instance._allCreatObj.ContainsKey(pasted.id));
-        Input("click CmdPanelRedo");
+        Player.Input("click CmdPanelRedo");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, pasted.id) != null));
         Assert.True(GameObject.Find(pasted.id).activeInHierarchy);
 
         // Delete removes the selected unit, not the pasted one.
-        Input("key Delete");
+        Player.Input("key Delete");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, text.id) == null));
         Assert.NotNull(Unit(studio.id, pasted.id));
         Assert.Equal("", UICanvasManagerInit.Instance.GetCurrentId());
@@ -291,43 +277,43 @@ public class SceneEditTests : IDisposable
         // A picked image is uploaded, then its unit is added; with the ratio locked, the height
         // follows the width.
         Room.PickFile(image);
-        Input("click BroadcastDWMRWLImg");
+        Player.Input("click BroadcastDWMRWLImg");
         Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 1));
         UnitData picture = Newest(studio.id);
         Assert.Equal("5", picture.unit_type);
         Assert.EndsWith(".png", picture.attr.mat_url);
         Assert.True(Player.Displayed(Panel("BroadcastDWMRImgEdit")));
-        Input("click BroadcastDWMRLockToggle", "type WidgetWidth 0.6");
+        Player.Input("click BroadcastDWMRLockToggle", "type WidgetWidth 0.6");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, picture.id).attr.height == "0.600"));
 
         // A video through the cloud upload is kept in the material cache; its volume and mute.
         Room.PickFile(video);
-        Input("click BroadcastDWMRWLVideo", "click OfflineVideoPWMMCloud");
+        Player.Input("click BroadcastDWMRWLVideo", "click OfflineVideoPWMMCloud");
         Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 2));
         UnitData clip = Newest(studio.id);
         Assert.Equal("6", clip.unit_type);
         Assert.True(File.Exists(Application.persistentDataPath + "/materialcache/" + studio.id + "/" + clip.attr.mat_id));
-        Input("click VideoVolumnUp", "click VideoVolumnUp", "click LiveVideoMute");
+        Player.Input("click VideoVolumnUp", "click VideoVolumnUp", "click LiveVideoMute");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, clip.id).attr.silence == "1"));
         Assert.Equal("2", Unit(studio.id, clip.id).attr.volume);
         Assert.Equal("2", Field("WidgetVolume"));
 
         // The local upload adds a video too; a cancelled pick adds nothing.
-        Input("click BroadcastDWMRWLVideo", "click OfflineVideoPWMMLocal");
+        Player.Input("click BroadcastDWMRWLVideo", "click OfflineVideoPWMMLocal");
         Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 3));
         Assert.Equal("6", Newest(studio.id).unit_type);
         Room.PickFile(null);
-        Input("click BroadcastDWMRWLImg");
+        Player.Input("click BroadcastDWMRWLImg");
         Player.FramesUntil(() => false, 1);
         Assert.Equal(unitCount + 3, Units(studio.id).Length);
 
         // A caption, edited in the text panel.
-        Input("click BroadcastDWMRWLCaption");
+        Player.Input("click BroadcastDWMRWLCaption");
         Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 4));
         UnitData caption = Newest(studio.id);
         Assert.Equal("10", caption.unit_type);
         Assert.True(Player.Displayed(Panel("BroadcastDWMRTextEdit")));
-        Input("type WidgetHeight 0.15");
+        Player.Input("type WidgetHeight 0.15");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, caption.id).attr.height == "0.15"));
     }
 
@@ -337,20 +323,20 @@ public class SceneEditTests : IDisposable
         using var backend = new Backend();
         RoomData studio = Room.OpenNew("2", "2");
 
-        Input("click RankingWrap");
+        Player.Input("click RankingWrap");
         Assert.True(Player.FramesUntil(() => Units(studio.id).Any(unit => unit.unit_type == "14")));
         UnitData ranking = Units(studio.id).First(unit => unit.unit_type == "14");
         Assert.Equal("礼物排行榜", Field("WidgetRankName"));
-        Input("type WidgetRankName 本场榜单", "click DropdownWidgetMask 2", "click DropdownOptionText");
+        Player.Input("type WidgetRankName 本场榜单", "click DropdownWidgetMask 2", "click DropdownOptionText");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, ranking.id).attr.activity_id == "141"));
         Assert.Equal("本场榜单", Unit(studio.id, ranking.id).attr.rank_name);
 
-        Input("click BroadcastDWMRWLQAPK");
+        Player.Input("click BroadcastDWMRWLQAPK");
         Assert.True(Player.FramesUntil(() => Units(studio.id).Count(unit => unit.unit_type == "13") == 2));
         UnitData quiz = Newest(studio.id);
         Assert.True(Player.Displayed(Panel("BroadcastDWMRQAPKEdit")));
         // The quiz's activity goes to the quiz selected on the canvas.
-        Input("type WidgetDuration 45", "click " + quiz.id, "click DropdownWidgetMask 2", "click DropdownOptionText");
+        Player.Input("type WidgetDuration 45", "click " + quiz.id, "click DropdownWidgetMask 2", "click DropdownOptionText");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, quiz.id).attr.activity_id == "142"));
         Assert.Equal("45", Unit(studio.id, quiz.id).attr.duration);
     }
@@ -362,7 +348,7 @@ public class SceneEditTests : IDisposable
         RoomData studio = Room.OpenNew("2", "2");
         Assert.Equal("", Pages(studio.id)[0].image);
 
-        Input("click BroadcastDWMRWLRow");
+        Player.Input("click BroadcastDWMRWLRow");
 
         Assert.True(Player.FramesUntil(() => Pages(studio.id)[0].image != "", 15));
         Assert.Equal(0, UnitSrv.LatestUpdate);
@@ -378,15 +364,15 @@ public class SceneEditTests : IDisposable
         Room.OpenNew("2", "2");
 
         // The only live scene is kept.
-        Input("rclick LiveMLLRMain", "click LiveMLLRMDel");
+        Player.Input("rclick LiveMLLRMain", "click LiveMLLRMDel");
         Assert.Equal("当前为直播间唯一场景，无法删除!", Room.Dialog("WMContent").text);
-        Input("click WMOK");
+        Player.Input("click WMOK");
 
         // Another user's change of the studio is refused by the server.
         SignInAs(backend, "other", true);
         string pageId = SceneListController.Instance.LiveSceneList[0].id;
         string textId = UnitSrv.PageUnitList[pageId].First(unit => unit.Value == "4").Key;
-        Input("click " + textId, "click WidgettextDelWrap");
+        Player.Input("click " + textId, "click WidgettextDelWrap");
         Assert.True(Player.FramesUntil(() => Room.Dialog("WMTitle")?.text == "删除组件失败"));
         Assert.Equal("直播间不存在", Room.Dialog("WMContent").text);
     }
@@ -398,7 +384,7 @@ public class SceneEditTests : IDisposable
         Room.OpenNew("2", "2");
         SignInAs(backend, "guest", false);
 
-        Input("click LiveMLLAMBlank");
+        Player.Input("click LiveMLLAMBlank");
 
         Assert.True(Player.FramesUntil(() => Player.Displayed(Player.Find("noMember"))));
         Assert.False(Player.Displayed(Player.Find("liveDetail")));
@@ -409,10 +395,10 @@ public class SceneEditTests : IDisposable
     {
         using var backend = new Backend();
         Room.OpenNew("2", "2");
-        Input("click SceneMenuSetting", "type SceneSettingTitleIpt 新品开场");
+        Player.Input("click SceneMenuSetting", "type SceneSettingTitleIpt 新品开场");
         backend.Server.Dispose();
 
-        Input("click SceneSettingSave");
+        Player.Input("click SceneSettingSave");
 
         Assert.True(Player.FramesUntil(() => Room.Dialog("WMTitle")?.text == "操作失败"));
         Assert.Equal("网络连接失败，请检查网络", Room.Dialog("WMContent").text);

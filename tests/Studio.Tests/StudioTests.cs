@@ -81,11 +81,8 @@ public class StudioTests : IDisposable
         var accepted = listener.GetContextAsync();
         Assert.True(Player.FramesUntil(() => accepted.IsCompleted, 10));
         var socket = (await accepted.Result.AcceptWebSocketAsync(null)).WebSocket;
-        var buffer = new byte[4096];
-        var received = socket.ReceiveAsync(buffer, CancellationToken.None);
-        Assert.True(Player.FramesUntil(() => received.IsCompleted, 5));
 
-        Assert.Matches("^{\"action\":\"CloseSpider\",\"id\":\"\\d+\",\"data\":{}}$", Encoding.UTF8.GetString(buffer, 0, received.Result.Count));
+        Assert.Matches("^{\"action\":\"CloseSpider\",\"id\":\"\\d+\",\"data\":{}}$", Receive(socket, "CloseSpider"));
     }
 
     [Fact]
@@ -103,11 +100,7 @@ public class StudioTests : IDisposable
 
         RegisterVSC.isVAudioOn = false;
         RegisterVSC.QueryVCardStatus();
-        var buffer = new byte[4096];
-        var received = socket.ReceiveAsync(buffer, CancellationToken.None);
-        Assert.True(Player.FramesUntil(() => received.IsCompleted, 5));
-        var request = Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(buffer, 0, received.Result.Count));
-        Assert.Equal("QueryVCardStatus", (string)request["action"]);
+        var request = Newtonsoft.Json.Linq.JObject.Parse(Receive(socket, "QueryVCardStatus"));
 
         foreach (var id in new[] { "1", (string)request["id"] })
         {
@@ -115,6 +108,26 @@ public class StudioTests : IDisposable
             await socket.SendAsync(Encoding.UTF8.GetBytes(answer), WebSocketMessageType.Text, true, CancellationToken.None);
             Player.FramesUntil(() => false, 0.3);
             Assert.Equal(id != "1", RegisterVSC.isVAudioOn);
+        }
+    }
+
+    /// <summary>
+    /// Runs frames until the helper's link brings a request of that action and gives it. Requests
+    /// the link still held from an earlier test's app, which the helper of that test no longer
+    /// took, come first and are passed over.
+    /// </summary>
+    private static string Receive(WebSocket socket, string action)
+    {
+        var buffer = new byte[4096];
+        while (true)
+        {
+            var received = socket.ReceiveAsync(buffer, CancellationToken.None);
+            Assert.True(Player.FramesUntil(() => received.IsCompleted, 5), "no request " + action);
+            string request = Encoding.UTF8.GetString(buffer, 0, received.Result.Count);
+            if (request.StartsWith("{\"action\":\"" + action + "\""))
+            {
+                return request;
+            }
         }
     }
 }

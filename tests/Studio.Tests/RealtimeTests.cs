@@ -1,0 +1,306 @@
+using System.Net;
+using System.Net.Http;
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+/// <summary>
+/// The realtime live of a studio taken over by a cloud live machine, joined as the host joins them:
+/// the presenter socket (/realtime) with its voices, their end on pause and a lost link found
+/// again; the dialogue's wake word and online record, and the camera, noise and sound card popups,
+/// through a websocket listener of the test's own standing for UnityWinNotify; the cloud live
+/// (studioStart / studioEnd of the main socket) and the cloud server live machine.
+/// </summary>
+public class RealtimeTests : IDisposable
+{
+    /// <summary>The white-listed cloud live machine of seed.json.</summary>
+    private const string LIVE_MACHINE = "cloud-live-402";
+
+    private readonly TextWriter console = Console.Out;
+    /// <summary>What the studio prints meanwhile.</summary>
+    private readonly StringWriter output = new StringWriter();
+
+    public RealtimeTests()
+    {
+        StandInPlayer.Reset();
+        Console.SetOut(TextWriter.Synchronized(output));
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(console);
+        CommonUtil.CloudServerLive = false;
+        // A live the test left running is not taken up by the next room.
+        RoomController.Instance.RealtimeLiving = false;
+        LiveController.Instance.RealtimeStatusCheck = false;
+        foreach (string key in new[] { "api_takeover", "takeover_studio", "takeover_stream", "takeover_streamaddr", "takeover_stream_server",
+            "cloudserver_takeover", "video_export_resolution", "living", "video_preview", "dialogue_arousal_word" })
+        {
+            PlayerPrefs.DeleteKey(key);
+        }
+        StandInPlayer.Reset();
+    }
+
+    /// <summary>A studio of template 2 (its presenter is 小美, 101, who can live in realtime, unless
+    /// another is named) that waits for a cloud live machine.</summary>
+    private static string CloudLiveStudio(Backend backend, string figureId = "")
+    {
+        string studioId = backend.Post("/internal/studio/createStudio", new Dictionary<string, string>
+        {
+            { "template_id", "2" }, { "studio_type", "2" }, { "studio_name", "云直播间" }, { "figure_id", figureId }, { "version", "2" }
+        })["data"]["id"].ToString();
+        Assert.Equal(0, (int)backend.Post("/internal/studio/updateStudio", new Dictionary<string, string> { { "id", studioId }, { "cloud_live", "1" } })["code"]);
+        return studioId;
+    }
+
+    /// <summary>The app started as the cloud live machine: in cloud server live mode with the
+    /// machine's id, as its settings start it.</summary>
+    private static void StartMachine(string machineUuid)
+    {
+        PlayerPrefs.SetString("system_uuid", machineUuid);
+        CommonUtil.CloudServerLive = true;
+        MainContainer.Instance.viewSwitch("cloudserverlive");
+    }
+
+    /// <summary>A studio waiting for a cloud live, taken over by the app started as the machine: runs
+    /// frames until its realtime live is up and linked.</summary>
+    private static string RealtimeLive(Backend backend)
+    {
+        string studioId = CloudLiveStudio(backend);
+        StartMachine(LIVE_MACHINE);
+        Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "realtimeLiving", 40));
+        Assert.True(Logged(backend.Server, 0, " realtime connected studio=" + studioId, 20));
+        return studioId;
+    }
+
+    /// <summary>The studio's row in the server's store file.</summary>
+    private static JsonNode Stored(Backend backend, string studioId)
+    {
+        return JsonNode.Parse(File.ReadAllText(Path.Combine(backend.Dir, "store.json")))["studios"].AsArray()
+            .First(studio => studio["id"].ToString() == studioId);
+    }
+
+    private static bool Shown(string name)
+    {
+        return Player.Displayed(Player.Find(name));
+    }
+
+    /// <summary>Runs frames until the server prints, from that line on, a line that ends so.</summary>
+    private static bool Logged(StudioServerProcess server, int from, string end, double seconds = 10)
+    {
+        return Player.FramesUntil(() => server.Lines.Skip(from).Any(l => l.EndsWith(end)), seconds);
+    }
+
+    [Fact]
+    public void ARealtimeLiveSpeaksItsVoicesEndsThemOnPauseAndFindsALostLinkAgain()
+    {
+        using var backend = new Backend();
+        Player.StartApp();
+        // UnityWinNotify beside the studio takes the live's requests.
+        using var helper = new WinNotify();
+        string studioId = RealtimeLive(backend);
+
+        // The scene's voice goes to the presenter socket in PCM frames.
+        Assert.True(Player.FramesUntil(() => output.ToString().Contains("RealtimeController SendVoicePCM:6828,"), 15));
+
+        // Paused, the voice is ended (a final frame) until the live goes on.
+        StandInPlayer.Input("click RoomTopBarPause");
+        Assert.True(Shown("LivingPauseMaskWrap"));
+        int paused = backend.Server.Lines.Count;
+        Assert.True(Player.FramesUntil(() => backend.Server.Lines.Skip(paused).Any(l => l.Contains(" realtime audio end studio=" + studioId + " ")), 5));
+        StandInPlayer.Input("click RoomTopBarResume");
+        Assert.False(Shown("LivingPauseMaskWrap"));
+
+        // The stream stops and the server goes away before it can be made again: the studio tries
+        // again until the server is back, then links to the new stream.
+        backend.Post("/internal/studio/realtimeClose", new Dictionary<string, string> { { "studio_id", studioId } });
+        // The studio's main socket has the stop (studioStreamStop) before the server goes.
+        Thread.Sleep(200);
+        backend.Server.Dispose();
+        Player.FramesUntil(() => false, 2);
+        using var again = new StudioServerProcess(new Uri(backend.Host).Port, Path.Combine(backend.Dir, "store.json"));
+        Assert.True(Logged(again, 0, " POST /internal/studio/realtimeCreate code=0", 15));
+        Assert.Contains("reRealtimeCreate err:", output.ToString());
+        Assert.True(Logged(again, 0, " realtime connected studio=" + studioId, 15));
+        Assert.Equal("realtimeLiving", RoomController.Instance.PageStatus);
+        int sent = output.ToString().Length;
+        Assert.True(Player.FramesUntil(() => output.ToString().Substring(sent).Contains("RealtimeController SendVoicePCM:6828,"), 5));
+    }
+
+    [Fact]
+    public void TheWakeWordIsSavedAndTheOnlineRecordStartsAndStopsThroughTheHelper()
+    {
+        using var backend = new Backend();
+        Player.StartApp();
+        using var helper = new WinNotify();
+        string studioId = RealtimeLive(backend);
+        Assert.True(Player.FramesUntil(() => Shown("DialogueWrap"), 15));
+        Assert.Equal("唤醒词:无", ((Label)Player.Find("DialogueWRWTitle")).text);
+
+        // The wake word is edited in its dialog and kept by the server.
+        StandInPlayer.Input("click DialogueWRWMask");
+        Assert.True(Player.FramesUntil(() => Shown("WakeUpWordSave")));
+        StandInPlayer.Input("type WakeUpWordIpt 小美你好");
+        StandInPlayer.Input("click WakeUpWordSave");
+        Assert.True(Player.FramesUntil(() => ((Label)Player.Find("DialogueWRWTitle")).text == "唤醒词:小美你好"));
+        Assert.Null(Player.Find("WakeUpWordSave"));
+        Assert.Equal("小美你好", Stored(backend, studioId)["arousal_word"].ToString());
+
+        // The dialogue starts the helper's online record with the studio, its token, the word and
+        // the socket path, and stops it again.
+        StandInPlayer.Input("click DialogueWSSIcon");
+        JObject record = helper.Next("OpeanIatOnlineRecord");
+        Assert.Equal(studioId, (string)record["studio_id"]);
+        Assert.Equal(PlayerPrefs.GetString("token"), (string)record["token"]);
+        Assert.Equal("小美你好", (string)record["dialogue_arousal_word"]);
+        Assert.Equal("/ws?unionid=" + PlayerPrefs.GetString("unionid"), (string)record["ws_path"]);
+        Assert.True(Shown("DialogueWSStart"));
+        Assert.False(Shown("DialogueWRow"));
+        StandInPlayer.Input("click DialogueWSRMask");
+        helper.Next("CloseIatOnlineRecord");
+        Assert.False(Shown("DialogueWSStart"));
+        Assert.True(Shown("DialogueWRow"));
+    }
+
+    [Fact]
+    public void TheCameraNoiseAndSoundCardPopupsOfTheLiveAreAnsweredByTheHelper()
+    {
+        using var backend = new Backend();
+        Player.StartApp();
+        using var helper = new WinNotify();
+        helper.Refuse("QueryVCardStatus");
+        RealtimeLive(backend);
+
+        // The live asks whether the sound card is on; the helper says no, so the switch offers it.
+        helper.Next("QueryVCardStatus");
+        Assert.True(Player.FramesUntil(() => Shown("VCardIcon1"), 5));
+        Assert.False(Shown("VCardIcon2"));
+
+        // The camera: opened with the studio's screen mode, then closed.
+        Assert.True(Shown("ExePopupWClose"));
+        StandInPlayer.Input("click ExePopupOMask");
+        Assert.Equal("2", (string)helper.Next("OpeanCamera")["screenMode"]);
+        Assert.True(Shown("ExePopupWOpen"));
+        Assert.False(Shown("ExePopupWClose"));
+        StandInPlayer.Input("click ExePopupCMask");
+        helper.Next("CloseCamera");
+        Assert.True(Shown("ExePopupWClose"));
+
+        // The noise overlay over the scene, on and off.
+        GameObject noise = Utils_tools.FindDeepChild(GameObject.Find("Front_Canvas"), "HiddenParent").gameObject;
+        StandInPlayer.Input("click NoiseWIcon1");
+        Assert.True(noise.activeSelf);
+        Assert.True(Shown("NoiseWIcon2"));
+        StandInPlayer.Input("click NoiseWIcon2");
+        Assert.False(noise.activeSelf);
+        Assert.True(Shown("NoiseWIcon1"));
+
+        // The sound card: switched on; switching it off is refused, so it stays on.
+        StandInPlayer.Input("click VCardIcon1");
+        Assert.Equal("True", (string)helper.Next("SwitchAudio")["on"]);
+        Assert.True(Player.FramesUntil(() => RegisterVSC.isVAudioOn));
+        Assert.True(Shown("VCardIcon2"));
+        helper.Refuse("SwitchAudio");
+        StandInPlayer.Input("click VCardIcon2");
+        Assert.Equal("False", (string)helper.Next("SwitchAudio")["on"]);
+        Player.FramesUntil(() => false, 0.5);
+        Assert.True(RegisterVSC.isVAudioOn);
+    }
+
+    [Fact]
+    public void AStudioStartTakesTheStudioOverForACloudLiveAndAStudioEndGivesItBack()
+    {
+        using var backend = new Backend();
+        // The app keeps the takeover setting of the cloud live machines.
+        PlayerPrefs.SetInt("api_takeover", 1);
+        Player.StartApp();
+        // UnityWinNotify beside the studio takes the live's requests.
+        using var helper = new WinNotify();
+        string studioId = CloudLiveStudio(backend);
+        // The main socket is the owner's.
+        Assert.True(Logged(backend.Server, 0, " user=tester"));
+
+        // A cloud live machine takes the studio: the server starts it on the owner's studio.
+        using var http = new HttpClient();
+        http.GetStringAsync(backend.Host + "/internal/cloud/livingData?machine_uuid=" + LIVE_MACHINE).Wait();
+        Assert.True(Player.FramesUntil(() => Shown("cloudlive") && Shown("ResourceLoadingWrap")));
+        Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "realtimeLiving", 40));
+        Assert.Equal(int.Parse(studioId), PlayerPrefs.GetInt("takeover_studio"));
+        Assert.Equal(1, PlayerPrefs.GetInt("takeover_stream"));
+        Assert.Equal("rtmp://127.0.0.1:1935/live/cloud402", PlayerPrefs.GetString("takeover_streamaddr"));
+        Assert.True(File.Exists(Application.persistentDataPath + "/aihuman/figure_101.mp4"));
+        Assert.True(Logged(backend.Server, 0, " realtime connected studio=" + studioId, 20));
+        Assert.Equal("1", Stored(backend, studioId)["living"].ToString());
+
+        // The takeover ends (studioEnd): the live stops and the app waits for the next one.
+        int ended = backend.Server.Lines.Count;
+        backend.Post("/internal/cloud/livingOpenStatus", new Dictionary<string, string> { { "studio_id", studioId }, { "status", "20" } });
+        Assert.True(Logged(backend.Server, ended, " studio callbackNotice studio=" + studioId + " action=end id="));
+        Assert.True(Logged(backend.Server, ended, " POST /internal/studio/realtimeClose code=0"));
+        Assert.True(Player.FramesUntil(() => Shown("cloudlive")));
+        Assert.Equal(0, PlayerPrefs.GetInt("takeover_studio"));
+        Assert.False(RoomController.Instance.RealtimeLiving);
+        Assert.Equal("0", Stored(backend, studioId)["living"].ToString());
+    }
+
+    [Fact]
+    public void TheCloudServerLiveMachineTakesOverTheStudioTheServerGivesIt()
+    {
+        using var backend = new Backend();
+        Player.StartApp();
+        // UnityWinNotify beside the studio takes the live's requests.
+        using var helper = new WinNotify();
+        string studioId = CloudLiveStudio(backend);
+        string owner = PlayerPrefs.GetString("token");
+        StartMachine(LIVE_MACHINE);
+
+        // The white-listed machine polls for a studio and takes it over with its owner's token.
+        Assert.True(Player.FramesUntil(() => Shown("liveDetail"), 15));
+        Assert.Equal(studioId, PlayerPrefs.GetString("studio_id"));
+        Assert.Equal(owner, PlayerPrefs.GetString("token"));
+        Assert.Equal("720P", PlayerPrefs.GetString("video_export_resolution"));
+        Assert.True(Logged(backend.Server, 0, " cloud live takeover started studio=" + studioId));
+        Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "realtimeLiving", 40));
+        Assert.True(Logged(backend.Server, 0, " POST /internal/cloud/livingOpenStatus code=0"));
+        Assert.Equal("10", Stored(backend, studioId)["living_open_status"].ToString());
+    }
+
+    [Fact]
+    public void AMachineNotWhiteListedTakesNoStudio()
+    {
+        using var backend = new Backend();
+        Player.StartApp();
+        string studioId = CloudLiveStudio(backend);
+        StartMachine("cloud-render-403");
+
+        Assert.True(Player.FramesUntil(() => Player.Displayed(Room.Dialog("WMContent"))));
+        Assert.Equal("机器不在白名单中", Room.Dialog("WMContent").text);
+        Assert.True(Logged(backend.Server, 0, " GET /internal/cloud/livingData code=404", 5));
+        Player.FramesUntil(() => false, 2);
+        Assert.True(Shown("cloudserverlive"));
+        Assert.Equal("", PlayerPrefs.GetString("token"));
+        Assert.Equal("true", Stored(backend, studioId)["cloud_live"].ToString());
+    }
+
+    [Fact]
+    public void AStudioWhosePresenterCannotLiveInRealtimeIsHandedBack()
+    {
+        using var backend = new Backend();
+        Player.StartApp();
+        // 小刚 (102) has no realtime presenter.
+        string studioId = CloudLiveStudio(backend, "102");
+        StartMachine(LIVE_MACHINE);
+
+        Assert.True(Player.FramesUntil(() => Shown("liveDetail"), 15));
+        Assert.True(Logged(backend.Server, 0, " cloud live takeover ended studio=" + studioId, 20));
+        Assert.True(Player.FramesUntil(() => Shown("cloudserverlive")));
+        Assert.Equal("15", Stored(backend, studioId)["living_open_status"].ToString());
+        Assert.Equal("false", Stored(backend, studioId)["cloud_live"].ToString());
+        Assert.DoesNotContain(backend.Server.Lines, l => l.Contains(" realtimeCreate"));
+        Assert.Equal(0, PlayerPrefs.GetInt("takeover_studio"));
+    }
+}
