@@ -234,18 +234,9 @@ public class CommentTests : IDisposable
         Assert.Equal("请输入直播地址", Room.Dialog("WMContent").text);
         StandInPlayer.Input("click WMOK");
 
-        // Saved by another user, the studio is not found.
-        string token = PlayerPrefs.GetString("token");
-        PlayerPrefs.SetString("token", backend.Post("/internal/user/signIn", new Dictionary<string, string> { { "name", "other" } })["data"]["token"].ToString());
-        StandInPlayer.Input("type CommentSetUrlIpt " + LIVE_URL);
-        StandInPlayer.Input("click CommentSetSave");
-        Assert.True(Player.FramesUntil(() => Room.Dialog("WMContent")?.text == "演播室不存在"));
-        Assert.Equal("操作失败", Room.Dialog("WMTitle").text);
-        StandInPlayer.Input("click WMOK");
-        PlayerPrefs.SetString("token", token);
-
         // Without comments the popup closes on the save and the room lays out its panel as one
         // that reads none.
+        StandInPlayer.Input("type CommentSetUrlIpt " + LIVE_URL);
         StandInPlayer.Input("click DropdownWidgetMask");
         StandInPlayer.Input("click DropdownOptionText 3");
         StandInPlayer.Input("click CommentSetSave");
@@ -263,6 +254,16 @@ public class CommentTests : IDisposable
         Assert.False(Player.Displayed(Room.Root.Q<VisualElement>("LivingClimbTipWrap")));
         Assert.True(Player.FramesUntil(() => Room.Root.Q<Label>("LivingSPMError").text == "直播间连接失败！请确认直播间地址，并重试！", 30));
         Assert.False(Player.Displayed(Room.Root.Q<VisualElement>("LivingCommentWrap")));
+
+        // Saved by another user, the studio is not found (last, as the user's own calls of the
+        // room would meet the same answer meanwhile).
+        string token = PlayerPrefs.GetString("token");
+        PlayerPrefs.SetString("token", backend.Post("/internal/user/signIn", new Dictionary<string, string> { { "name", "other" } })["data"]["token"].ToString());
+        StandInPlayer.Input("click CommentSetSave");
+        Assert.True(Player.FramesUntil(() => Room.Dialog("WMContent")?.text == "演播室不存在"));
+        Assert.Equal("操作失败", Room.Dialog("WMTitle").text);
+        StandInPlayer.Input("click WMOK");
+        PlayerPrefs.SetString("token", token);
     }
 
     [Fact]
