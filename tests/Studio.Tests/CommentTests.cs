@@ -241,9 +241,9 @@ public class CommentTests : IDisposable
         StandInPlayer.Input("click DropdownOptionText 3");
         StandInPlayer.Input("click CommentSetSave");
         Assert.True(Player.FramesUntil(() => Room.Dialog("CommentSetSave") == null));
+        Assert.True(Player.FramesUntil(() => Room.Root.Q<VisualElement>("LivingCommentWrap").style.height.value.value == 500));
         RoomData saved = Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data;
         Assert.Equal(("2", LIVE_URL), (saved.live_channel, saved.live_url));
-        Assert.Equal(500, Room.Root.Q<VisualElement>("LivingCommentWrap").style.height.value.value);
         Assert.True(Player.Displayed(Room.Root.Q<VisualElement>("LivingClimbTipWrap")));
         Assert.True(Player.Displayed(Room.Root.Q<VisualElement>("LiveingRNoOpenWrap")));
 
