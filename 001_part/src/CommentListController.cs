@@ -15,10 +15,6 @@ public class CommentListController
     private static CommentListController instance = null;
     private static object obj = new object();
 
-    /// <summary>
-    /// The list keeps at most this many rows; the oldest rows are dropped first.
-    /// </summary>
-    private const int MAX_COMMENT_ROWS = 200;
     private const string CHANNEL_DROPDOWN = "CommentSetChannelDropdown";
 
     /// <summary>
@@ -248,10 +244,6 @@ public class CommentListController
                 continue;
             }
             commentList.Add(commentRow(data));
-        }
-        while (commentList.childCount > MAX_COMMENT_ROWS)
-        {
-            commentList.RemoveAt(0);
         }
     }
 

@@ -14,7 +14,8 @@ public class ConnectManager
 {
     private const float RETRY_SECONDS = 5;
 
-    private static ConnectManager instance;
+    private static ConnectManager instance = null;
+    private static readonly object obj = new object();
 
     private WebSocket webSocket;
     private readonly Queue<SocketMessage> sendQueue = new Queue<SocketMessage>();
@@ -24,11 +25,14 @@ public class ConnectManager
     {
         get
         {
-            if (instance == null)
+            lock (obj)
             {
-                instance = new ConnectManager();
+                if (instance == null)
+                {
+                    instance = new ConnectManager();
+                }
+                return instance;
             }
-            return instance;
         }
     }
 

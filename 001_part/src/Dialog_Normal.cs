@@ -73,17 +73,24 @@ public class Dialog_Normal : Dialog_Base
             content.style.display = DisplayStyle.Flex;
         }
 
+        // Drops the previous dialog's handler first; without this a reused view would fire
+        // every earlier cancel callback too.
+        if (lastInfo.callBack_Cancel != null)
+        {
+            cancel.UnregisterCallback(lastInfo.callBack_Cancel);
+        }
+
+        // Same as for cancel: only the latest OK callback should stay registered on the reused
+        // label.
+        if (lastInfo.callBack_OK != null)
+        {
+            ok.UnregisterCallback(lastInfo.callBack_OK);
+        }
+
         if (info.cancel != null)
         {
             cancel.text = info.cancel;
             cancel.style.display = DisplayStyle.Flex;
-            // Drops the previous dialog's handler first; without this a reused view would fire
-            // every earlier cancel callback too.
-            if (lastInfo.callBack_Cancel != null)
-            {
-                cancel.UnregisterCallback(lastInfo.callBack_Cancel);
-            }
-
             cancel.RegisterCallback(info.callBack_Cancel);
         }
         else
@@ -95,13 +102,6 @@ public class Dialog_Normal : Dialog_Base
         {
             ok.text = info.ok;
             ok.style.display = DisplayStyle.Flex;
-            // Same as for cancel: only the latest OK callback should stay registered on the reused
-            // label.
-            if (lastInfo.callBack_OK != null)
-            {
-                ok.UnregisterCallback(lastInfo.callBack_OK);
-            }
-
             ok.RegisterCallback(info.callBack_OK);
         }
         else

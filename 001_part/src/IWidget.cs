@@ -1,7 +1,6 @@
 /// <summary>
-/// A part of a page that builds its own elements and releases them in Dispose.
+/// A part of a page that builds its own elements.
 /// </summary>
 public interface IWidget
 {
-    void Dispose();
 }

@@ -7,6 +7,5 @@ using System;
 public class RankData
 {
     public string nickname;
-    public string headimg;
     public int count;
 }

@@ -166,8 +166,8 @@ public partial class RoomController : IDisposable
         rootView.Query<VisualElement>("ExePopupWrap").First().style.display = DisplayStyle.None;
         rootView.Query<VisualElement>("NoiseWIcon1").First().style.display = DisplayStyle.Flex;
         rootView.Query<VisualElement>("NoiseWIcon2").First().style.display = DisplayStyle.None;
-        rootView.Query<VisualElement>("ExePopupWOpen").First().style.display = DisplayStyle.Flex;
-        rootView.Query<VisualElement>("ExePopupWClose").First().style.display = DisplayStyle.None;
+        rootView.Query<VisualElement>("ExePopupWOpen").First().style.display = DisplayStyle.None;
+        rootView.Query<VisualElement>("ExePopupWClose").First().style.display = DisplayStyle.Flex;
         ExeUtil.CloseCamera();
         RealtimeController.Instance.BestHttpWs.Close();
         // Tells the server the live has ended over REST, then over the socket when it is open,

@@ -383,7 +383,7 @@ public partial class RoomController : System.IDisposable
         StudioSrv.getLipSyncVideo(studio_id, 
             (response) =>{
                 Debug.Log("wavlip getLipSyncVideo" + response.Text);
-                var result = JsonUtility.FromJson<ResultData<LipVideoData[]>>(response.Text);
+                var result = JsonUtility.FromJson<ResultData<LipVideoData>>(response.Text);
                 // A non-zero code is reported to the cloud service as a failed render, and the
                 // view then moves to cloudrender. No download starts.
                 if(result.code != 0){
@@ -393,16 +393,11 @@ public partial class RoomController : System.IDisposable
                     });
                     return;
                 }
-                // Each scene's video is cached as lipvideocache/<studio_id>/<page_id>.mp4, the
-                // per-scene folder the loop mode uses too, and listed for runExportVideo.
+                // The whole studio's video is cached as lipvideocache/<studio_id>.mp4, next to the
+                // per-scene folder used by the loop mode.
+                var lipvideo_local_path = Application.persistentDataPath + "/lipvideocache/" + studio_id + ".mp4";
                 downloaderWidget.Init();
-                matLocalpathList = "";
-                foreach (var item in result.data)
-                {
-                    var lipvideo_local_path = Application.persistentDataPath + "/lipvideocache/" + studio_id + "/" + item.page_id + ".mp4";
-                    downloaderWidget.SetDownload("", item.final_output2, lipvideo_local_path, item.size);
-                    matLocalpathList += (matLocalpathList == "" ? "" : ",") + lipvideo_local_path;
-                }
+                downloaderWidget.SetDownload("", result.data.final_output2, lipvideo_local_path, result.data.size);
                 downloaderWidget.StartDownload();
                 ViewSwitch("lipvideoDownload");
             }, 

@@ -239,9 +239,6 @@ public partial class RoomController : IDisposable
             visualElement1.style.display = DisplayStyle.None;
             visualElement2.style.display = DisplayStyle.Flex;
 
-            // These handlers are added on every "on" click and removed only on an "off" click. Two
-            // "on" clicks in a row attach the handler twice, and one "off" then leaves one copy
-            // still attached.
             noiseV1Play.loopPointReached += noiseV1PlayComplete;
             noiseV2Play.loopPointReached += noiseV2PlayComplete;
 

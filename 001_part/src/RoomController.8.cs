@@ -243,7 +243,7 @@ public partial class RoomController : IDisposable
             (response) =>
             {
                 Debug.Log("wavlip getLipSyncVideo"+response.Text);
-                ResultData<LipVideoData[]> result = JsonUtility.FromJson<ResultData<LipVideoData[]>>(response.Text);
+                ResultData<LipVideoData> result = JsonUtility.FromJson<ResultData<LipVideoData>>(response.Text);
                 // Any code other than 0 stops the export here and closes the loading screen; the
                 // download below does not start.
                 if(result.code != 0 )
@@ -252,17 +252,12 @@ public partial class RoomController : IDisposable
                     Toast.ShowDialog("导出失败","视频导出错误，请退出后重试");
                     return;
                 }
-                // Each scene's clip is saved as <studio_id>/<page_id>.mp4 and listed in
-                // matLocalpathList, which runExportVideo later loads into the presenter.
+                // The clip is saved as <studio_id>.mp4, the same path runExportVideo later loads
+                // into the presenter, so both must build it the same way.
+                string saveFile = Application.persistentDataPath + "/lipvideocache/" + studio_id + ".mp4";
                 // 下载对嘴视频
                 downloaderWidget.Init();
-                matLocalpathList = "";
-                foreach (LipVideoData item in result.data)
-                {
-                    string saveFile = Application.persistentDataPath + "/lipvideocache/" + studio_id + "/" + item.page_id + ".mp4";
-                    downloaderWidget.SetDownload("", item.final_output2, saveFile, item.size);
-                    matLocalpathList += (matLocalpathList == "" ? "" : ",") + saveFile;
-                }
+                downloaderWidget.SetDownload("", result.data.final_output2, saveFile, result.data.size);
                 downloaderWidget.StartDownload();
                 ViewSwitch("lipvideoDownload");
 
@@ -335,6 +330,8 @@ public partial class RoomController : IDisposable
         CommonUtil.LogInfo("RoomController runExportVideo");
         Loading.Close();
         CaptionComponent.IsPlaying = true;
+        var studio_id = PlayerPrefs.GetString("studio_id");
+        string saveFile = Application.persistentDataPath + "/lipvideocache/" + studio_id + ".mp4";
 
         // With no presenter id, the scene is recorded without the lip-synced clip.
         if(SceneListController.Instance.AihumanId != "")
@@ -342,8 +339,8 @@ public partial class RoomController : IDisposable
            var humanUnit = UnitSrv.getUnit(SceneListController.Instance.AihumanId);
             if (humanUnit != null)
             {
-                humanUnit.mat_localpath = matLocalpathList; //url本地缓存src
-                // Type 1 plays the downloaded files as videos once, with no loop, so the presenter
+                humanUnit.mat_localpath = saveFile; //url本地缓存src
+                // Type 1 plays the downloaded file as a video once, with no loop, so the presenter
                 // ends with its speech.
                 humanUnit.mat_localtype = 1;//1-视频，2-序列帧
                 humanUnit.mat_localLoop = false;

@@ -590,7 +590,7 @@ public partial class RoomController : IDisposable
                     UnityEngine.Debug.Log(string.Format("====== livingPause widget livingTextSync page_type: {0} - ondemandPlaying: {1} - count: {2} - index: {3} - end: {4} - curPageId: {5} - lastLivePageId: {6} - liveDetalTime: {7} - livingPauseRecovery: {8} ======", livingSceneType, ondemandPlaying, livingSceneList.Count, index, end, livingSceneList[curLivingSenceI].id, lastLivePageId, liveDetalTime, livingPauseRecovery));
                     if (livingPauseRecovery) livingPauseRecovery = false;
                     // Only normal (type "0") scenes advance, and never while an insert is playing.
-                    if (curLivingSenceI < livingSceneList.Count && !ondemandPlaying && livingSceneType == "0")
+                    if (index < livingSceneList.Count && !ondemandPlaying && livingSceneType == "0")
                     {
                         // 是否与之前场景id相同
                         string curPageId = livingSceneList[curLivingSenceI].id;

@@ -19,7 +19,6 @@ public class UnitAttr
     public string y;
     public string width;
     public string height;
-    public string size;
     public string rotate;
     public string silence;
     public string volume;
@@ -35,7 +34,8 @@ public class UnitAttr
     public string align;
 
     /// <summary>
-    /// Writes each given value into the attribute of the same name (x, y, width, height, size).
+    /// Writes each given value into the attribute of the same name (x, y, width, height); a key
+    /// that names no attribute is left out.
     /// </summary>
     public void updateAttrValue(Dictionary<string, string> values)
     {

@@ -4,5 +4,4 @@
 public enum WebPageName
 {
     ScriptEdit,
-    InteractionSet,
 }

@@ -84,7 +84,9 @@ internal class ConnectHelper
         {
             frame.Add(127);
             for (int i = 7; i >= 0; i--)
+            {
                 frame.Add((byte)((long)data.Length >> (8 * i)));
+            }
         }
         frame.AddRange(data);
         client.Send(frame.ToArray());

@@ -169,7 +169,9 @@ internal class ReceiveThread
                 // The spider's notify link connects after the studio, so it is the newest client;
                 // while none is connected the studio is the newest and is answered False.
                 if (connectHelper.socketClienCon == client)
+                {
                     return false;
+                }
                 connectHelper.sendFrame(connectHelper.socketClienCon, mes.toByteData());
                 return true;
             case SocketMessage.QUERY_VCARD_STATUS:
@@ -200,12 +202,16 @@ internal class ReceiveThread
             byte[] extended = receive(client, length == 126 ? 2 : 8);
             length = 0;
             foreach (byte b in extended)
+            {
                 length = length << 8 | b;
+            }
         }
         byte[] mask = (head[1] & 0x80) != 0 ? receive(client, 4) : new byte[4];
         byte[] payload = receive(client, (int)length);
         for (int i = 0; i < payload.Length; i++)
+        {
             payload[i] ^= mask[i % 4];
+        }
         return payload;
     }
 
@@ -216,7 +222,9 @@ internal class ReceiveThread
             int bytes = client.Receive(buffer, read, count - read, SocketFlags.None);
             // Zero bytes means the peer closed the connection.
             if (bytes == 0)
+            {
                 throw new SocketException((int)SocketError.ConnectionReset);
+            }
             read += bytes;
         }
         return buffer;

@@ -122,6 +122,23 @@ public class Call
         }
     }
 
+    /// <summary>
+    /// The studio of that id when the user may use it: a studio of the user's own, or a template
+    /// that the call only reads (write false). Otherwise null, and refused holds the answer.
+    /// </summary>
+    public JsonObject Studio(string studioId, bool write, out Reply refused)
+    {
+        JsonObject studio = Store.Find("studios", studioId);
+        bool template = Store.Text(studio, "template") == "true";
+        if (studio != null && (template ? !write : Store.Text(studio, "user_id") == Store.Text(User, "id")))
+        {
+            refused = null;
+            return studio;
+        }
+        refused = Reply.Fail(404, "直播间不存在");
+        return null;
+    }
+
     /// <summary>The uploaded file of that form field, or null.</summary>
     public IFormFile File(string name)
     {

@@ -77,10 +77,10 @@ public static class CloudApi
         api.Post("/internal/cloud/livingOpenStatus", call =>
         {
             string status = call["status"];
-            JsonObject studio = RealtimeApi.OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "直播间不存在");
+                return refused;
             }
             if (status != "10" && status != "15" && status != "20")
             {

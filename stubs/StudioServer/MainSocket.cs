@@ -7,8 +7,9 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 
 /// <summary>
-/// The studio's main socket. A studio connects with ?unionid= of a signed-in user and is greeted with
-/// the "Opened" status; user.mainRelation registers the socket for a studio with the user's token.
+/// The studio's main socket. A studio connects with ?unionid= of a signed-in user (a cloud machine with
+/// none) and is greeted with the "Opened" status; user.mainRelation registers the socket for a studio
+/// with the user's token.
 /// The socket answers user.ping (status "10" while the studio's spider is bound, "11" when not), keeps
 /// the live state of studio.callbackNotice, answers the host's inserts (interact.direct / interact.ask)
 /// as sendResponse comments, and passes on what happens elsewhere: the spider's comments
@@ -77,7 +78,9 @@ public class MainSocket
         bool known;
         lock (store.Gate)
         {
-            known = unionid != "" && store.Where("users", "unionid", unionid).Any();
+            // A cloud machine has no unionid: its socket belongs to the user of the token that
+            // user.mainRelation sends.
+            known = unionid == "" || store.Where("users", "unionid", unionid).Any();
         }
         if (!known)
         {

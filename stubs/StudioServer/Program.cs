@@ -9,6 +9,10 @@ var port = args.Length > 0 ? args[0] : "8090";
 var storePath = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "store.json");
 var builder = WebApplication.CreateBuilder();
 builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+// The studio uploads files of up to 150 MB (LocalDialog.MAX_UPLOAD_SIZE), with their form around them.
+long uploadLimit = 151L * 1024 * 1024;
+builder.WebHost.ConfigureKestrel(options => options.Limits.MaxRequestBodySize = uploadLimit);
+builder.Services.Configure<Microsoft.AspNetCore.Http.Features.FormOptions>(options => options.MultipartBodyLengthLimit = uploadLimit);
 var app = builder.Build();
 app.UseWebSockets();
 
@@ -24,7 +28,7 @@ StudioApi.Map(api);
 UnitApi.Map(api);
 VoiceApi.Map(api);
 
-var spiders = new SpiderSocket();
+var spiders = new SpiderSocket(store);
 app.Map("/spider", spiders.Accept);
 MainSocket.Map(app, api, spiders);
 

@@ -22,7 +22,7 @@ public static class RealtimeApi
         api.Post("/internal/studio/realtimeCreate", call =>
         {
             string studioId = call["studio_id"];
-            if (OwnStudio(call, studioId) == null)
+            if (call.Studio(studioId, true, out _) == null)
             {
                 return Reply.Fail(404, "直播间不存在");
             }
@@ -46,7 +46,7 @@ public static class RealtimeApi
         api.Post("/internal/studio/realtimeClose", call =>
         {
             string studioId = call["studio_id"];
-            if (OwnStudio(call, studioId) == null)
+            if (call.Studio(studioId, true, out _) == null)
             {
                 return Reply.Fail(404, "直播间不存在");
             }
@@ -66,7 +66,7 @@ public static class RealtimeApi
         api.Get("/internal/studio/studioStreamStatus", call =>
         {
             string studioId = call["studio_id"];
-            if (OwnStudio(call, studioId) == null)
+            if (call.Studio(studioId, true, out _) == null)
             {
                 return Reply.Fail(404, "直播间不存在");
             }
@@ -77,7 +77,7 @@ public static class RealtimeApi
         {
             string studioId = call["studio_id"];
             JsonObject stream = store.Where("streams", "studio_id", studioId).FirstOrDefault();
-            if (OwnStudio(call, studioId) == null || stream == null)
+            if (call.Studio(studioId, true, out _) == null || stream == null)
             {
                 return Reply.Fail(404, "实时流不存在");
             }
@@ -126,12 +126,5 @@ public static class RealtimeApi
         string studioId = Store.Text(stream, "studio_id");
         SpiderSocket.Log($"realtime stream stopped studio={studioId}");
         hub.SendToStudio(studioId, Store.Text(stream, "user_id"), MainSocket.Frame("system.success", "studioStreamStop", new JsonObject { ["studio_id"] = studioId }));
-    }
-
-    /// <summary>The caller's own studio of that id, or null.</summary>
-    public static JsonObject OwnStudio(Call call, string studioId)
-    {
-        JsonObject studio = call.Store.Find("studios", studioId);
-        return Store.Text(studio, "user_id") == Store.Text(call.User, "id") ? studio : null;
     }
 }

@@ -1,23 +1,17 @@
 // Part of the stand-in for the control server of the live-streaming studio (see Program.cs).
 using System.Collections.Concurrent;
-using System.Net.WebSockets;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
 /// <summary>
-/// The spider's side of the control server: it answers pings, binds each spider to its studio_id
-/// and token through the binding exchange, and keeps every interact.spider message per studio.
-/// Bound, Lost and Comment tell the studio's side (MainSocket) of the binding, its loss and each
-/// comment.
+/// The spider's side of the control server: it answers pings and binds each spider to its studio_id
+/// and the token of a signed-in user through the binding exchange. Bound, Lost and Comment tell the
+/// studio's side (MainSocket) of the binding, its loss and each interact.spider message.
 /// </summary>
 public class SpiderSocket
 {
     /// <summary>The bound token of each studio.</summary>
     public readonly ConcurrentDictionary<string, string> Tokens = new();
-
-    /// <summary>The interact.spider payloads kept for each studio, oldest first.</summary>
-    public readonly ConcurrentDictionary<string, ConcurrentQueue<JsonNode>> Messages = new();
 
     /// <summary>The first link of a studio and token is bound (studio_id, token).</summary>
     public event Action<string, string> Bound;
@@ -30,6 +24,13 @@ public class SpiderSocket
 
     /// <summary>How many connected links are bound to each studio and token.</summary>
     private readonly Dictionary<(string, string), int> links = new();
+
+    private readonly Store store;
+
+    public SpiderSocket(Store store)
+    {
+        this.store = store;
+    }
 
     /// <summary>Whether a connected spider is bound to that studio with that token.</summary>
     public bool IsBound(string studioId, string token)
@@ -48,12 +49,13 @@ public class SpiderSocket
             return;
         }
         using var socket = await context.WebSockets.AcceptWebSocketAsync();
+        var link = new Link(socket);
         Log("spider connected");
         string studioId = null;
         (string, string)? binding = null;
         bool asked = false;
         string text;
-        while ((text = await Receive(socket)) != null)
+        while ((text = await link.Receive()) != null)
         {
             var message = JsonNode.Parse(text);
             var data = message?["data"];
@@ -61,20 +63,32 @@ public class SpiderSocket
             {
                 case "user.ping":
                     Log($"spider user.ping studio={data?["studio_id"]}");
-                    await Send(socket, new { cmd = "user.ping", data = new { } });
+                    link.Post(JsonSerializer.SerializeToNode(new { cmd = "user.ping", data = new { } }));
                     if (!asked)
                     {
                         asked = true;
-                        await Send(socket, new { method = "sendResponse", data = new { interact_type = "0" } });
+                        link.Post(JsonSerializer.SerializeToNode(new { method = "sendResponse", data = new { interact_type = "0" } }));
                     }
                     break;
                 case "user.spiderRelation":
-                    studioId = data?["studio_id"]?.ToString();
-                    if (string.IsNullOrEmpty(studioId))
+                    string relation = data?["studio_id"]?.ToString();
+                    if (string.IsNullOrEmpty(relation))
                     {
                         Log("spider relation refused: no studio_id");
                         break;
                     }
+                    bool signedIn;
+                    lock (store.Gate)
+                    {
+                        signedIn = store.Where("users", "token", data["token"]?.ToString() ?? "").Any();
+                    }
+                    if (!signedIn)
+                    {
+                        Log($"spider relation refused: unknown token={data["token"]}");
+                        link.Post(JsonSerializer.SerializeToNode(new { method = "spiderRelation", cmd = "system.error", message = "登录已失效，请重新登录" }));
+                        break;
+                    }
+                    studioId = relation;
                     Tokens[studioId] = data["token"]?.ToString();
                     Log($"spider bound studio={studioId} token={Tokens[studioId]}");
                     if (binding != (studioId, Tokens[studioId]))
@@ -83,7 +97,7 @@ public class SpiderSocket
                         binding = (studioId, Tokens[studioId]);
                         Bind(binding.Value);
                     }
-                    await Send(socket, new { method = "spiderRelation", cmd = "system.success" });
+                    link.Post(JsonSerializer.SerializeToNode(new { method = "spiderRelation", cmd = "system.success" }));
                     break;
                 case "user.noticeMain":
                     Log($"spider user.noticeMain studio={studioId}");
@@ -95,7 +109,6 @@ public class SpiderSocket
                         Log($"spider interact.spider refused: {text}");
                         break;
                     }
-                    Messages.GetOrAdd(id, _ => new ConcurrentQueue<JsonNode>()).Enqueue(data);
                     Log($"spider interact.spider studio={id} {data.ToJsonString()}");
                     Comment?.Invoke(id, Tokens[id], data.AsObject());
                     break;
@@ -141,35 +154,5 @@ public class SpiderSocket
     public static void Log(string line)
     {
         Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} {line}");
-    }
-
-    private static async Task<string> Receive(WebSocket socket)
-    {
-        var buffer = new byte[8192];
-        using var text = new MemoryStream();
-        try
-        {
-            WebSocketReceiveResult result;
-            do
-            {
-                result = await socket.ReceiveAsync(buffer, CancellationToken.None);
-                if (result.MessageType == WebSocketMessageType.Close)
-                {
-                    return null;
-                }
-                text.Write(buffer, 0, result.Count);
-            } while (!result.EndOfMessage);
-        }
-        catch (WebSocketException)
-        {
-            return null;
-        }
-        return Encoding.UTF8.GetString(text.ToArray());
-    }
-
-    private static Task Send(WebSocket socket, object message)
-    {
-        var bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(message));
-        return socket.SendAsync(bytes, WebSocketMessageType.Text, true, CancellationToken.None);
     }
 }

@@ -117,10 +117,10 @@ public static class StudioApi
         // 演播室信息
         api.Get("/internal/studio/studioInfo", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             Advance(store, Store.Text(studio, "user_id"));
             return Reply.Ok(Pick(studio, ROOM_FIELDS));
@@ -150,10 +150,10 @@ public static class StudioApi
         // 场景列表
         api.Get("/internal/studio/studioPageList", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             return Reply.Ok(new JsonArray(Pages(store, Store.Text(studio, "id")).Select(page => (JsonNode)Scene(page)).ToArray()));
         }, member: true);
@@ -161,10 +161,10 @@ public static class StudioApi
         // 新建场景: blank, or a copy of a page of the studio; it goes after the last page.
         api.Post("/internal/studio/createStudioPage", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             int sortIndex = NextSortIndex(store, Store.Text(studio, "id"));
             if (call["page_id"] == "")
@@ -182,7 +182,7 @@ public static class StudioApi
         // 删除场景, with its units and its on-demand settings; the last live page stays.
         api.Post("/internal/studio/delStudioPage", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out _);
             JsonObject page = OwnPage(store, studio, call["page_id"]);
             if (page == null)
             {
@@ -212,7 +212,7 @@ public static class StudioApi
         // 场景设置: title and the presenter's action.
         api.Post("/internal/studio/updateStudioPage", call =>
         {
-            JsonObject page = OwnPage(store, OwnStudio(call, call["studio_id"]), call["page_id"]);
+            JsonObject page = OwnPage(store, call.Studio(call["studio_id"], true, out _), call["page_id"]);
             if (page == null)
             {
                 return Reply.Fail(404, "场景不存在");
@@ -225,7 +225,7 @@ public static class StudioApi
         // 场景排序: swaps the page with its neighbour of the same type.
         api.Post("/internal/studio/updateSceneSort", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out _);
             JsonObject page = OwnPage(store, studio, call["page_id"]);
             if (page == null)
             {
@@ -248,10 +248,10 @@ public static class StudioApi
         // 全部场景及其组件
         api.Get("/internal/studio/pageUnitAll", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             JsonArray list = new JsonArray();
             foreach (JsonObject page in Pages(store, Store.Text(studio, "id")))
@@ -262,16 +262,16 @@ public static class StudioApi
                 list.Add(scene);
             }
             return Reply.Ok(list);
-        });
+        }, member: true);
 
         // 修改演播室设置: every editable field that was sent; cloud_live "1" asks a cloud live machine to
         // take the studio over (CloudApi), "0" asks no more.
         api.Post("/internal/studio/updateStudio", call =>
         {
-            JsonObject studio = OwnStudio(call, call["id"]);
+            JsonObject studio = call.Studio(call["id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             foreach (string field in new[] { "voice_volume", "voice_speed", "screen" })
             {
@@ -302,10 +302,10 @@ public static class StudioApi
         // asked with cloud_render "1", a cloud render machine renders it instead (CloudApi).
         api.Post("/internal/studio/updateStudioStatus", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             if (call["status"] != "1")
             {
@@ -334,10 +334,10 @@ public static class StudioApi
         // 生成进度
         api.Get("/internal/studio/genProgress", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             Advance(store, Store.Text(studio, "user_id"));
             long now = Now();
@@ -365,10 +365,10 @@ public static class StudioApi
         // 创建直播提示: the tips of the type, with the studio's name and scene count.
         api.Get("/internal/studio/createTips", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             string type = call["type"] == "" ? "1" : call["type"];
             string tips = Store.Text(store.Root["tips"]?["create_tips"]?.AsObject(), type);
@@ -386,10 +386,10 @@ public static class StudioApi
         // 敏感词检测: the sensitive words that the studio's scripts hold, "" when none.
         api.Post("/internal/studio/contentAudit", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             List<string> contents = Pages(store, Store.Text(studio, "id")).Select(p => Store.Text(p, "content")).ToList();
             List<string> found = store.Rows("sensitive_words").Select(w => Store.Text(w, "word"))
@@ -400,7 +400,7 @@ public static class StudioApi
         // 保存脚本: the page's voice has to be made again.
         api.Post("/internal/studio/saveSenceScript", call =>
         {
-            JsonObject page = OwnPage(store, OwnStudio(call, call["studio_id"]), call["page_id"]);
+            JsonObject page = OwnPage(store, call.Studio(call["studio_id"], true, out _), call["page_id"]);
             if (page == null)
             {
                 return Reply.Fail(404, "场景不存在");
@@ -423,7 +423,7 @@ public static class StudioApi
         // 直播中的场景
         api.Post("/internal/studio/notifyLivingScene", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out _);
             JsonObject page = OwnPage(store, studio, call["page_id"]);
             if (page == null)
             {
@@ -436,10 +436,10 @@ public static class StudioApi
         // 直播开始/结束记录
         api.Post("/internal/studio/liveSERecord", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             if (call["action"] == "start")
             {
@@ -466,10 +466,10 @@ public static class StudioApi
         // 对话唤醒词: action "save" keeps the word; the answer is the studio's word.
         api.Get("/internal/studio/dialogueArousalWord", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             if (call["action"] == "save")
             {
@@ -483,7 +483,7 @@ public static class StudioApi
         // 点播场景配置
         api.Get("/internal/studio/onDemandSceneConfig", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out _);
             JsonObject page = OwnPage(store, studio, call["page_id"]);
             if (page == null)
             {
@@ -509,10 +509,10 @@ public static class StudioApi
         // 新建点播场景
         api.Post("/internal/studio/createOnDemandScene", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             return Reply.Ok(Scene(NewPage(store, studio, "1", NextSortIndex(store, Store.Text(studio, "id")))));
         });
@@ -520,7 +520,7 @@ public static class StudioApi
         // 保存点播场景配置, and the page's title.
         api.Post("/internal/studio/addOnDemandScene", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out _);
             JsonObject page = OwnPage(store, studio, call["page_id"]);
             if (page == null || Store.Text(page, "page_type") != "1")
             {
@@ -552,10 +552,10 @@ public static class StudioApi
         // 场景合成状态: "1" when the page's voice is made for its current script.
         api.Get("/internal/voice/repeatStatusList", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out Reply refused);
             if (studio == null)
             {
-                return Reply.Fail(404, "演播室不存在");
+                return refused;
             }
             JsonArray list = new JsonArray();
             foreach (JsonObject page in Pages(store, Store.Text(studio, "id")))
@@ -571,7 +571,7 @@ public static class StudioApi
         // 答题PK的题目
         api.Get("/internal/studio/pkInfo", call =>
         {
-            JsonObject studio = OwnStudio(call, call["studio_id"]);
+            JsonObject studio = call.Studio(call["studio_id"], true, out _);
             JsonObject unit = store.Find("units", call["unit_id"]);
             if (studio == null || unit == null || Store.Text(unit, "studio_id") != Store.Text(studio, "id"))
             {
@@ -580,17 +580,6 @@ public static class StudioApi
             return Reply.Ok(new JsonArray(store.Where("pk_questions", "unit_id", Store.Text(unit, "id"))
                 .Select(q => (JsonNode)Pick(q, new[] { "question", "a", "b" })).ToArray()));
         });
-    }
-
-    /// <summary>A studio of the signed-in user (not a template, not another user's), or null.</summary>
-    private static JsonObject OwnStudio(Call call, string studioId)
-    {
-        JsonObject studio = call.Store.Find("studios", studioId);
-        if (studio == null || IsTemplate(studio) || Store.Text(studio, "user_id") != Store.Text(call.User, "id"))
-        {
-            return null;
-        }
-        return studio;
     }
 
     /// <summary>A page of the studio, or null (also when there is no studio).</summary>

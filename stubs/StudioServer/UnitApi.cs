@@ -14,7 +14,7 @@ public static class UnitApi
     private static readonly string[] ATTR_FIELDS =
     {
         "hierarchy", "mat_id", "mat_url", "mat_type", "transparency", "activity_id", "rank_name", "x", "y",
-        "width", "height", "size", "rotate", "silence", "volume", "duration", "pause", "animation_start",
+        "width", "height", "rotate", "silence", "volume", "duration", "pause", "animation_start",
         "content", "color", "bg_color", "font", "font_size", "font_style", "align"
     };
 
@@ -32,8 +32,7 @@ public static class UnitApi
         api.Get("/internal/studio/pageUnitList", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, false);
-            if (refused != null)
+            if (call.Studio(studioId, false, out Reply refused) == null)
             {
                 return refused;
             }
@@ -55,8 +54,7 @@ public static class UnitApi
             string studioId = call["studio_id"];
             string pageId = call["page_id"];
             string matId = call["mat_id"];
-            Reply refused = Refused(call, studioId, true);
-            if (refused != null)
+            if (call.Studio(studioId, true, out Reply refused) == null)
             {
                 return refused;
             }
@@ -100,8 +98,7 @@ public static class UnitApi
         {
             string studioId = call["studio_id"];
             string id = call["id"];
-            Reply refused = Refused(call, studioId, true);
-            if (refused != null)
+            if (call.Studio(studioId, true, out Reply refused) == null)
             {
                 return refused;
             }
@@ -144,8 +141,7 @@ public static class UnitApi
         api.Post("/internal/studio/delStudioUnit", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, true);
-            if (refused != null)
+            if (call.Studio(studioId, true, out Reply refused) == null)
             {
                 return refused;
             }
@@ -169,8 +165,7 @@ public static class UnitApi
         api.Get("/internal/studio/studioMaterialList", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, false);
-            if (refused != null)
+            if (call.Studio(studioId, false, out Reply refused) == null)
             {
                 return refused;
             }
@@ -192,8 +187,7 @@ public static class UnitApi
         api.Post("/internal/studio/uploadMaterial", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, true);
-            if (refused != null)
+            if (call.Studio(studioId, true, out Reply refused) == null)
             {
                 return refused;
             }
@@ -231,8 +225,7 @@ public static class UnitApi
         api.Post("/internal/studio/uploadPageImage", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, true);
-            if (refused != null)
+            if (call.Studio(studioId, true, out Reply refused) == null)
             {
                 return refused;
             }
@@ -405,8 +398,7 @@ public static class UnitApi
         api.Get("/internal/studio/activityList", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, false);
-            if (refused != null)
+            if (call.Studio(studioId, false, out Reply refused) == null)
             {
                 return refused;
             }
@@ -431,8 +423,7 @@ public static class UnitApi
         api.Get("/internal/studio/rankList", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, false);
-            if (refused != null)
+            if (call.Studio(studioId, false, out Reply refused) == null)
             {
                 return refused;
             }
@@ -447,7 +438,7 @@ public static class UnitApi
                 JsonObject row = rows.Find(x => Store.Text(x, "nickname") == nickname);
                 if (row == null)
                 {
-                    row = new JsonObject { ["nickname"] = nickname, ["headimg"] = Store.Text(comment, "headimg"), ["count"] = 0 };
+                    row = new JsonObject { ["nickname"] = nickname, ["count"] = 0 };
                     rows.Add(row);
                 }
                 row["count"] = (int)row["count"] + 1;
@@ -463,8 +454,7 @@ public static class UnitApi
         api.Get("/internal/studio/knowledgeBase", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, false);
-            if (refused != null)
+            if (call.Studio(studioId, false, out Reply refused) == null)
             {
                 return refused;
             }
@@ -475,8 +465,7 @@ public static class UnitApi
         api.Get("/internal/studio/optimizationScript", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, false);
-            if (refused != null)
+            if (call.Studio(studioId, false, out Reply refused) == null)
             {
                 return refused;
             }
@@ -503,8 +492,7 @@ public static class UnitApi
         api.Get("/internal/studio/commentSetting", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, false);
-            if (refused != null)
+            if (call.Studio(studioId, false, out Reply refused) == null)
             {
                 return refused;
             }
@@ -553,8 +541,7 @@ public static class UnitApi
         api.Get("/internal/studio/randRule", call =>
         {
             string studioId = call["studio_id"];
-            Reply refused = Refused(call, studioId, false);
-            if (refused != null)
+            if (call.Studio(studioId, false, out Reply refused) == null)
             {
                 return refused;
             }
@@ -571,8 +558,7 @@ public static class UnitApi
         {
             string studioId = call["studio_id"];
             string interactType = call["interact_type"];
-            Reply refused = Refused(call, studioId, true);
-            if (refused != null)
+            if (call.Studio(studioId, true, out Reply refused) == null)
             {
                 return refused;
             }
@@ -589,29 +575,6 @@ public static class UnitApi
             trigger["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             return Reply.Ok();
         });
-    }
-
-    /// <summary>
-    /// Null when the user may use the studio, else the refusal: a studio of another user, or a
-    /// template when the call changes it. A studio id the store does not hold is the user's to
-    /// fill.
-    /// </summary>
-    private static Reply Refused(Call call, string studioId, bool write)
-    {
-        if (studioId == "")
-        {
-            return Reply.Fail(400, "参数错误");
-        }
-        JsonObject studio = call.Store.Find("studios", studioId);
-        if (studio == null || Store.Text(studio, "user_id") == Store.Text(call.User, "id"))
-        {
-            return null;
-        }
-        if (!write && Store.Text(studio, "template") == "true")
-        {
-            return null;
-        }
-        return Reply.Fail(404, "直播间不存在");
     }
 
     /// <summary>

@@ -232,10 +232,21 @@ public static class VoiceApi
             return Reply.Ok();
         });
 
-        // 对嘴视频: one per page that has voices, made from them.
+        // 对嘴视频: a video studio (studio_type 1), which exports and renders, gets one video of the
+        // whole studio; a live studio one per page that has voices, made from them.
         api.Get("/internal/voice/lipSyncVideo", call =>
         {
             string studioId = call["studio_id"];
+            if (Store.Text(store.Find("studios", studioId), "studio_type") == "1")
+            {
+                string whole = $"lipsync/{studioId}.mp4";
+                return Reply.Ok(new JsonObject
+                {
+                    ["page_id"] = "",
+                    ["final_output2"] = call.Url(whole),
+                    ["size"] = FileSize(store, whole)
+                });
+            }
             JsonArray list = new JsonArray();
             foreach (JsonObject page in Pages(store, studioId, ""))
             {

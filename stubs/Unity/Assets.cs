@@ -7,9 +7,9 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal }
 
     public class Texture : Object
     {
@@ -109,8 +109,6 @@ namespace UnityEngine
 
     public struct CharacterInfo
     {
-        public int index;
-
         public int advance { get; set; }
     }
 
@@ -126,7 +124,7 @@ namespace UnityEngine
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size = 0, FontStyle style = FontStyle.Normal)
         {
             int em = size > 0 ? size : 14;
-            info = new CharacterInfo { index = ch, advance = ch < 128 ? em / 2 : em };
+            info = new CharacterInfo { advance = ch < 128 ? em / 2 : em };
             return true;
         }
     }

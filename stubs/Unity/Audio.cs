@@ -8,8 +8,7 @@ namespace UnityEngine
 {
     public enum AudioType
     {
-        UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21,
-        XMA = 22, VAG = 23, AUDIOQUEUE = 24
+        UNKNOWN = 0, MPEG = 13, OGGVORBIS = 14, WAV = 20
     }
 
     public sealed class AudioClip : Object
@@ -96,7 +95,6 @@ namespace UnityEngine
         [SerializeField] AudioClip m_Clip;
         [SerializeField] bool m_Mute;
         [SerializeField] float m_Volume = 1;
-        [SerializeField] bool m_Loop;
         bool playing;
         float startedAt, position;
 
@@ -106,9 +104,7 @@ namespace UnityEngine
 
         public float volume { get { return m_Volume; } set { m_Volume = value; } }
 
-        public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-
-        public bool isPlaying { get { return playing && m_Clip != null && (m_Loop || Elapsed < m_Clip.length); } }
+        public bool isPlaying { get { return playing && m_Clip != null && Elapsed < m_Clip.length; } }
 
         public float time
         {
@@ -116,7 +112,7 @@ namespace UnityEngine
             {
                 float length = m_Clip != null ? m_Clip.length : 0;
                 if (!playing) return position;
-                return m_Loop && length > 0 ? Elapsed % length : Math.Min(Elapsed, length);
+                return Math.Min(Elapsed, length);
             }
             set
             {

@@ -1,6 +1,5 @@
-// Part of the stand-in of the Unity engine (stubs/Unity): Component, Behaviour and MonoBehaviour (messages,
-// coroutines and Invoke run by the stand-in's player loop, Engine.cs).
-using System;
+// Part of the stand-in of the Unity engine (stubs/Unity): Component, Behaviour and MonoBehaviour (messages
+// and coroutines run by the stand-in's player loop, Engine.cs).
 using System.Collections;
 
 namespace UnityEngine
@@ -14,8 +13,6 @@ namespace UnityEngine
 
         public Transform transform { get { return go.transform; } }
 
-        public string tag { get { return go.tag; } set { go.tag = value; } }
-
         internal override string GetName() { return go != null ? go.name : base.GetName(); }
 
         internal override void SetName(string value)
@@ -23,8 +20,6 @@ namespace UnityEngine
             if (go != null) go.name = value;
             else base.SetName(value);
         }
-
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
 
         public T GetComponent<T>() { return go.GetComponent<T>(); }
 
@@ -70,26 +65,14 @@ namespace UnityEngine
 
         internal override void OnDestroyed() { Engine.Message(this, "OnDestroy"); }
 
-        public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
+        public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
         public Coroutine StartCoroutine(string methodName)
         {
             IEnumerator routine = Engine.Message(this, methodName) as IEnumerator;
-            return routine == null ? null : Engine.StartCoroutine(this, routine, methodName);
+            return routine == null ? null : Engine.StartCoroutine(this, routine);
         }
 
-        public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.routine == routine); }
-
         public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
-
-        public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, c => c.method == methodName); }
-
-        public void StopAllCoroutines() { Engine.StopCoroutines(this, c => true); }
-
-        public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time); }
-
-        public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-
-        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
-        internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float until;
@@ -29,54 +27,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current { get { return null; } }
-
-        public bool MoveNext() { return keepWaiting; }
-
-        public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float seconds;
-        float waitUntil = -1;
-
-        public WaitForSecondsRealtime(float time) { seconds = time; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (waitUntil < 0) waitUntil = Time.realtimeSinceStartup + seconds;
-                if (Time.realtimeSinceStartup < waitUntil) return true;
-                waitUntil = -1;
-                return false;
-            }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-
-        public override bool keepWaiting { get { return predicate(); } }
-    }
-
     // Work that finishes off the main thread is observed on the player loop: Engine polls IsFinished each
     // frame and then completes the operation (isDone, the completed event, waiting coroutines).
     public class AsyncOperation : YieldInstruction
@@ -84,8 +34,6 @@ namespace UnityEngine
         Action<AsyncOperation> completedHandlers;
 
         public bool isDone { get; private set; }
-
-        public virtual float progress { get { return isDone ? 1 : 0; } }
 
         public event Action<AsyncOperation> completed
         {

@@ -1,5 +1,5 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): the player loop behind StandInPlayer. It keeps the
-// objects, sends Unity's messages by name, runs coroutines, Invoke and Destroy, and completes async work and awaits.
+// objects, sends Unity's messages by name, runs coroutines and Destroy, and completes async work and awaits.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,22 +9,13 @@ namespace UnityEngine
 {
     internal static class Engine
     {
-        sealed class Invocation
-        {
-            public MonoBehaviour owner;
-            public string method;
-            public float time;
-        }
-
         internal static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<MonoBehaviour> toStart = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<Object> toDestroy = new List<Object>();
         static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        internal static bool quit;
         static bool inFrame;
 
         internal static void Frame()
@@ -41,7 +32,6 @@ namespace UnityEngine
                 SendToBehaviours("Update");
                 UnitySynchronizationContext.ExecuteTasks();
                 Video.VideoPlayer.TickAll();
-                RunInvokes();
                 ResumeCoroutines(false);
                 SendToBehaviours("LateUpdate");
                 ResumeCoroutines(true);
@@ -60,10 +50,8 @@ namespace UnityEngine
             behaviours.Clear();
             toStart.Clear();
             coroutines.Clear();
-            invokes.Clear();
             lock (operations) operations.Clear();
             UnitySynchronizationContext.Reset();
-            quit = false;
             Time.Reset();
             Input.Reset();
             Screen.SetResolution(1280, 720, false);
@@ -87,7 +75,7 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); }
         }
 
-        // Calls a parameterless method by name (a Unity message, Invoke, StartCoroutine(string)), as Unity does.
+        // Calls a parameterless method by name (a Unity message, StartCoroutine(string)), as Unity does.
         internal static object Message(object target, string name)
         {
             Type type = target.GetType();
@@ -120,7 +108,7 @@ namespace UnityEngine
                 {
                     if (b.started || !b.isActiveAndEnabled) continue;
                     b.started = true;
-                    if (Message(b, "Start") is IEnumerator routine) StartCoroutine(b, routine, null);
+                    if (Message(b, "Start") is IEnumerator routine) StartCoroutine(b, routine);
                 }
             }
         }
@@ -226,7 +214,6 @@ namespace UnityEngine
                 behaviours.Remove(m);
                 toStart.Remove(m);
                 StopCoroutines(m, co => true);
-                CancelInvoke(m, null);
             }
         }
 
@@ -323,7 +310,7 @@ namespace UnityEngine
             return !path.StartsWith("/") || t == null;
         }
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) return null;
             if (!owner.go.activeInHierarchy)
@@ -331,7 +318,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine co = new Coroutine { owner = owner, routine = routine, method = method };
+            Coroutine co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             coroutines.Add(co);
             Step(co);
@@ -395,25 +382,6 @@ namespace UnityEngine
         {
             foreach (Coroutine co in coroutines)
                 if (co.owner == (object)owner && match(co)) co.done = true;
-        }
-
-        internal static void Invoke(MonoBehaviour owner, string method, float delay)
-        {
-            invokes.Add(new Invocation { owner = owner, method = method, time = Time.time + delay });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-        }
-
-        static void RunInvokes()
-        {
-            foreach (Invocation i in invokes.ToArray())
-            {
-                if (Time.time < i.time || !invokes.Remove(i)) continue;
-                if (!i.owner.destroyed) Message(i.owner, i.method);
-            }
         }
 
         internal static void AddOperation(AsyncOperation operation)

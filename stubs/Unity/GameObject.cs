@@ -14,8 +14,6 @@ namespace UnityEngine
         internal bool active = true;
         string tagName = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, false) { }
 
         internal GameObject(string name, bool asset)
@@ -131,7 +129,5 @@ namespace UnityEngine
         public static GameObject Find(string name) { return Engine.Find(name); }
 
         public static GameObject FindGameObjectWithTag(string tag) { return Engine.FindWithTag(tag); }
-
-        public static GameObject FindWithTag(string tag) { return Engine.FindWithTag(tag); }
     }
 }

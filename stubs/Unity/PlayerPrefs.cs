@@ -49,28 +49,11 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue) { return Get(key) is int i ? i : defaultValue; }
 
-        public static float GetFloat(string key) { return GetFloat(key, 0); }
-
-        public static float GetFloat(string key, float defaultValue) { return Get(key) is float f ? f : defaultValue; }
-
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
 
         public static void SetInt(string key, int value) { Set(key, value); }
 
-        public static void SetFloat(string key, float value) { Set(key, value); }
-
-        public static bool HasKey(string key) { return Get(key) != null; }
-
         public static void DeleteKey(string key) { Set(key, null); }
-
-        public static void DeleteAll()
-        {
-            lock (gate)
-            {
-                Values.Clear();
-                Save();
-            }
-        }
 
         public static void Save()
         {

@@ -11,8 +11,6 @@ namespace UnityEngine
     {
         static string Base { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
 
-        public static string dataPath { get { return Base; } }
-
         public static string streamingAssetsPath { get { return Path.Combine(Base, "StreamingAssets"); } }
 
         public static string persistentDataPath
@@ -27,8 +25,6 @@ namespace UnityEngine
         }
 
         public static void OpenURL(string url) { Console.WriteLine("OpenURL " + url); }
-
-        public static void Quit() { Engine.quit = true; }
     }
 
     public static class Screen
@@ -80,8 +76,6 @@ namespace UnityEngine
     {
         public static void Log(object message) { Write(Text(message)); }
 
-        public static void LogWarning(object message) { Write("Warning: " + Text(message)); }
-
         public static void LogError(object message) { Write("Error: " + Text(message)); }
 
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
@@ -104,19 +98,13 @@ namespace UnityEngine
         static HashSet<KeyCode> held = new HashSet<KeyCode>();
         static HashSet<KeyCode> released = new HashSet<KeyCode>();
 
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
-
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
 
         public static bool GetKeyDown(KeyCode key) { return held.Contains(key); }
 
         public static bool GetKeyUp(KeyCode key) { return released.Contains(key); }
 
-        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
         // A pressed key is held for exactly the next frame (down on it, up on the one after).
         internal static void Press(KeyCode key) { pending.Add(key); }

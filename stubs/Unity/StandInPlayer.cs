@@ -1,13 +1,14 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): the device of the stand-in, the one API that is not
 // Unity's. It runs the player loop and turns lines into input and screen output:
-//   click NAME [N]   the Nth displayed UI element of that name gets PointerDown, PointerUp and Click (a Button also
-//                    raises clicked); with no such element, the active scene objects of that name get OnPointerClick
+//   click NAME [N]   the Nth displayed UI element of that name gets PointerDown, PointerUp and Click; with no such
+//                    element, the active scene objects of that name get OnPointerClick
 //   rclick NAME [N]  the Nth displayed UI element of that name gets PointerDown and PointerUp of the right button
 //   enter NAME [N], leave NAME [N]   MouseEnterEvent / MouseLeaveEvent
 //   type NAME TEXT   the displayed TextField of that name: focus in, value = TEXT, key up, focus out
 //   key KEYCODE...   those keys held for the next frame (several keys, e.g. `key LeftControl C`, are held together)
 //   show             prints the displayed elements, indented by depth: Type#name [text] (tooltip)
 //   quit
+// Frame and Reset are also called by the studio's tests to run and reset the loop.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -21,14 +22,14 @@ namespace UnityEngine
 {
     public static class StandInPlayer
     {
-        // One frame: the input of the frame, async completions, Start, Update, awaits, coroutines, Invoke, LateUpdate, Destroy.
+        // One frame: the input of the frame, async completions, Start, Update, awaits, coroutines, LateUpdate, Destroy.
         public static void Frame() { Engine.Frame(); }
 
         // Destroys every object and clears all state, for a new run in the same process.
         public static void Reset() { Engine.Reset(); }
 
         // The host's loop: about 60 frames a second; each line read (on a background thread) is applied at the start
-        // of a frame. Ends on `quit`, Application.Quit or the end of input, then destroys every object.
+        // of a frame. Ends on `quit` or the end of input, then destroys every object.
         public static void Run(TextReader input)
         {
             ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
@@ -41,7 +42,7 @@ namespace UnityEngine
             reader.IsBackground = true;
             reader.Start();
             Stopwatch clock = Stopwatch.StartNew();
-            while (!Engine.quit)
+            while (true)
             {
                 TimeSpan start = clock.Elapsed;
                 if (lines.TryDequeue(out string line))
@@ -128,8 +129,7 @@ namespace UnityEngine
             if (!element.enabledInHierarchy) return;
             element.Send(new PointerDownEvent());
             element.Send(new PointerUpEvent());
-            if (element is UIElements.Button button) Engine.Guard(button.Click);
-            else if (element is Toggle toggle) toggle.value = !toggle.value;
+            if (element is Toggle toggle) toggle.value = !toggle.value;
             element.Send(new ClickEvent());
         }
 

@@ -11,7 +11,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         [SerializeField] Vector3 m_LocalPosition;
         [SerializeField] Quaternion m_Rotation = Quaternion.identity;
-        [SerializeField] Vector3 m_LocalScale = Vector3.one;
 
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
 
@@ -22,8 +21,6 @@ namespace UnityEngine
         }
 
         public Quaternion rotation { get { return m_Rotation; } set { m_Rotation = value; } }
-
-        public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
 
         public Transform parent { get { return parentTransform; } set { SetParent(value); } }
 

@@ -8,21 +8,25 @@ using Xunit;
 public sealed class MainLink : IDisposable
 {
     public readonly int Port = StudioServerProcess.FreePort();
+    public readonly string Store = Path.Combine(Path.GetTempPath(), "spider-" + Guid.NewGuid().ToString("N"), "store.json");
     public StudioServerProcess Server;
+    public readonly string Token;
 
     public MainLink()
     {
         // netHub's workers each hold a thread of the pool for the life of their link; on a machine
         // of two cores the pool would add the heartbeat's thread late.
         ThreadPool.SetMinThreads(16, 16);
-        Server = new StudioServerProcess(Port);
-        ConnectManager.Instance.StartInit($"ws://127.0.0.1:{Port}/spider", "1001", "tok-1001", "2.1");
+        Server = new StudioServerProcess(Port, Store);
+        Token = Server.SignIn("spider");
+        ConnectManager.Instance.StartInit($"ws://127.0.0.1:{Port}/spider", "1001", Token, "2.1");
     }
 
     public void Dispose()
     {
         ConnectManager.Instance.destroy();
         Server.Dispose();
+        Directory.Delete(Path.GetDirectoryName(Store), true);
     }
 }
 
@@ -56,7 +60,7 @@ public class MainLinkTests : IClassFixture<MainLink>
     public void BindingExchangeCompletes()
     {
         var server = link.Server;
-        var bound = server.WaitLine(0, l => l.EndsWith(" spider bound studio=1001 token=tok-1001"), 30);
+        var bound = server.WaitLine(0, l => l.EndsWith(" spider bound studio=1001 token=" + link.Token), 30);
         server.WaitLine(bound, l => l.EndsWith(" spider user.noticeMain studio=1001"), 10);
     }
 
@@ -75,7 +79,7 @@ public class MainLinkTests : IClassFixture<MainLink>
         var line = server.Lines[at];
         Assert.Contains("\"content\":\"hello anchor\"", line);
         Assert.Contains("\"studio_id\":\"1001\"", line);
-        Assert.Contains("\"token\":\"tok-1001\"", line);
+        Assert.Contains("\"token\":\"" + link.Token + "\"", line);
         Assert.Contains("\"version\":\"2.1\"", line);
         Assert.Matches("\"timesTamp\":\"\\d{13}\"", line);
     }
@@ -85,9 +89,9 @@ public class MainLinkTests : IClassFixture<MainLink>
     {
         link.Server.WaitLine(0, l => l.Contains(" spider bound studio=1001 "), 30);
         link.Server.Dispose();
-        link.Server = new StudioServerProcess(link.Port);
+        link.Server = new StudioServerProcess(link.Port, link.Store);
 
         var connected = link.Server.WaitLine(0, l => l.EndsWith(" spider connected"), 60);
-        link.Server.WaitLine(connected, l => l.EndsWith(" spider bound studio=1001 token=tok-1001"), 10);
+        link.Server.WaitLine(connected, l => l.EndsWith(" spider bound studio=1001 token=" + link.Token), 10);
     }
 }

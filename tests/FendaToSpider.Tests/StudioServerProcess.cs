@@ -9,11 +9,13 @@ public sealed class StudioServerProcess : IDisposable
 {
     private readonly Process process;
     private readonly List<string> lines = new List<string>();
+    private readonly int port;
 
     /// <summary>Starts the server on the port; with a store file, on that store instead of the
     /// one beside the program.</summary>
     public StudioServerProcess(int port, string store = null)
     {
+        this.port = port;
         var config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/')));
         var dll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/StudioServer/bin", config, "net10.0/StudioServer.dll"));
         process = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" {port} {store}") { RedirectStandardOutput = true } };
@@ -30,6 +32,15 @@ public sealed class StudioServerProcess : IDisposable
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         return port;
+    }
+
+    /// <summary>Signs the user of that name in, as the studio's sign-in does; gives the token.</summary>
+    public string SignIn(string name)
+    {
+        using var http = new HttpClient();
+        var answer = http.PostAsync($"http://127.0.0.1:{port}/internal/user/signIn",
+            new FormUrlEncodedContent(new Dictionary<string, string> { { "name", name } })).Result.Content.ReadAsStringAsync().Result;
+        return Newtonsoft.Json.Linq.JObject.Parse(answer)["data"]["token"].ToString();
     }
 
     public List<string> Lines { get { lock (lines) return new List<string>(lines); } }

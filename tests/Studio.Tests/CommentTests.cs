@@ -260,7 +260,7 @@ public class CommentTests : IDisposable
         string token = PlayerPrefs.GetString("token");
         PlayerPrefs.SetString("token", backend.Post("/internal/user/signIn", new Dictionary<string, string> { { "name", "other" } })["data"]["token"].ToString());
         StandInPlayer.Input("click CommentSetSave");
-        Assert.True(Player.FramesUntil(() => Room.Dialog("WMContent")?.text == "演播室不存在"));
+        Assert.True(Player.FramesUntil(() => Room.Dialog("WMContent")?.text == "直播间不存在"));
         Assert.Equal("操作失败", Room.Dialog("WMTitle").text);
         StandInPlayer.Input("click WMOK");
         PlayerPrefs.SetString("token", token);

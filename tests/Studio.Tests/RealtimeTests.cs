@@ -251,6 +251,8 @@ public class RealtimeTests : IDisposable
     public void TheCloudServerLiveMachineTakesOverTheStudioTheServerGivesIt()
     {
         using var backend = new Backend();
+        // The machine has no user's unionid.
+        PlayerPrefs.DeleteKey("unionid");
         Player.StartApp();
         // UnityWinNotify beside the studio takes the live's requests.
         using var helper = new WinNotify();
@@ -267,6 +269,13 @@ public class RealtimeTests : IDisposable
         Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "realtimeLiving", 40));
         Assert.True(Logged(backend.Server, 0, " POST /internal/cloud/livingOpenStatus code=0"));
         Assert.Equal("10", Stored(backend, studioId)["living_open_status"].ToString());
+
+        // The takeover ends (status 20): studioEnd reaches the machine, whose live stops.
+        int ended = backend.Server.Lines.Count;
+        backend.Post("/internal/cloud/livingOpenStatus", new Dictionary<string, string> { { "studio_id", studioId }, { "status", "20" } });
+        Assert.True(Logged(backend.Server, ended, " studio callbackNotice studio=" + studioId + " action=end id="));
+        Assert.True(Player.FramesUntil(() => Shown("cloudserverlive")));
+        Assert.False(RoomController.Instance.RealtimeLiving);
     }
 
     [Fact]

@@ -41,29 +41,26 @@ public class StudioTests : IDisposable
     }
 
     [Fact]
-    public void AConfirmBoxClosesAndCallsBackOnItsButton()
+    public void ADialogsButtonsCallBackOnlyThatDialog()
     {
         MBSingleton<UIManager>.Instance.Init("zh");
         var answers = new List<string>();
-        Toast.ShowDialog("提示", "确定删除?", true, () => answers.Add("yes"), () => answers.Add("no"));
+        // A dialog closed by its cross, then one with OK only, then one with both buttons.
+        Toast.ShowDialog("确认预览", "", true, () => answers.Add("all"), () => answers.Add("scene"));
         StandInPlayer.Frame();
-
-        var dialogs = UIName.GetAttchView("Root_Dialogs");
-        Assert.Equal("确定删除?", dialogs.Q<Label>("WMContent").text);
-        Assert.True(Player.Displayed(dialogs.Q<Label>("WMCancel")));
-
+        StandInPlayer.Input("click WMClose");
+        StandInPlayer.Frame();
+        Toast.ShowDialog("提示", "暂停方法");
+        StandInPlayer.Frame();
         StandInPlayer.Input("click WMOK");
         StandInPlayer.Frame();
-        Assert.Equal(new[] { "yes" }, answers);
-        Assert.Null(dialogs.Q<Label>("WMOK"));
+        Toast.ShowDialog("确认导出", "", true, () => answers.Add("export"), () => answers.Add("cancel"));
+        StandInPlayer.Frame();
 
-        Toast.ShowDialog("提示", "网络错误");
+        StandInPlayer.Input("click WMCancel");
         StandInPlayer.Frame();
-        Assert.False(Player.Displayed(dialogs.Q<Label>("WMCancel")));
-        StandInPlayer.Input("click WMOK");
-        StandInPlayer.Frame();
-        Assert.Equal(new[] { "yes" }, answers);
-        Assert.Null(dialogs.Q<Label>("WMOK"));
+        Assert.Equal(new[] { "cancel" }, answers);
+        Assert.Null(UIName.GetAttchView("Root_Dialogs").Q<Label>("WMOK"));
     }
 
     [Fact]

@@ -229,15 +229,12 @@ public class VideoTests : IDisposable
         StandInPlayer.Input("type VideoExportSavePath " + folder);
         StandInPlayer.Input("click VideoExportConfirm");
 
-        // Each scene's lip-sync video is downloaded and played by the presenter while the capture
-        // records; the end of the last one ends the export.
+        // The studio's lip-sync video is downloaded and played by the presenter while the capture
+        // records; its end ends the export.
         Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "videoExporting", 20));
         Assert.Equal("导出中", StatusText().text);
         Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "videoExportSuccess", 20));
-        foreach (SceneData page in Room.Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studio.id, cb)).data)
-        {
-            Assert.True(File.Exists(Application.persistentDataPath + "/lipvideocache/" + studio.id + "/" + page.id + ".mp4"));
-        }
+        Assert.True(File.Exists(Application.persistentDataPath + "/lipvideocache/" + studio.id + ".mp4"));
         string[] captures = Directory.GetFiles(folder, "MovieCapture_*.mp4");
         Assert.Single(captures);
         Assert.Equal("导出成功", StatusText().text);
@@ -335,7 +332,7 @@ public class VideoTests : IDisposable
         Assert.True(Player.FramesUntil(() => StatusOf(studio.id) == "2"));
         // The captures and the studio's caches are cleaned away.
         Assert.Empty(Directory.GetFiles(PlayerPrefs.GetString("video_save_path"), "*MovieCapture_*"));
-        Assert.True(Player.FramesUntil(() => !Directory.Exists(Application.persistentDataPath + "/lipvideocache/" + studio.id)));
+        Assert.True(Player.FramesUntil(() => !File.Exists(Application.persistentDataPath + "/lipvideocache/" + studio.id + ".mp4")));
         File.Delete(uploaded);
     }
 }

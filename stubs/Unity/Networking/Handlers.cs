@@ -12,8 +12,6 @@ namespace UnityEngine.Networking
     {
         public bool isDone { get; internal set; }
 
-        public byte[] data { get { return GetData(); } }
-
         public string text
         {
             get
@@ -96,8 +94,6 @@ namespace UnityEngine.Networking
         Texture2D decoded;
 
         public DownloadHandlerTexture() { }
-
-        public DownloadHandlerTexture(bool readable) { }
 
         // Nothing is decoded: a blank texture, of the image's size when the body is a PNG.
         public Texture2D texture
@@ -190,8 +186,6 @@ namespace UnityEngine.Networking
             this.contentType = contentType ?? "application/octet-stream";
         }
 
-        public MultipartFormFileSection(string fileName, byte[] data) : this("file", data, fileName, null) { }
-
         public string sectionName { get; }
 
         public byte[] sectionData { get; }
@@ -214,8 +208,6 @@ namespace UnityEngine
         bool binary;
 
         public void AddField(string fieldName, string value) { fields.Add(new MultipartFormDataSection(fieldName, value)); }
-
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
         public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
         {

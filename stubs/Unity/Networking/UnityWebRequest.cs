@@ -12,7 +12,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         internal sealed class Outcome
         {
@@ -26,10 +26,6 @@ namespace UnityEngine.Networking
         readonly CancellationTokenSource aborted = new CancellationTokenSource();
         UnityWebRequestAsyncOperation operation;
         volatile float progress;
-
-        public UnityWebRequest() : this(null, "GET") { }
-
-        public UnityWebRequest(string url) : this(url, "GET") { }
 
         public UnityWebRequest(string url, string method) : this(url, method, null, null) { }
 
@@ -66,19 +62,10 @@ namespace UnityEngine.Networking
         // Stops the transfer; the request then ends as a ConnectionError "Request aborted".
         public void Abort() { aborted.Cancel(); }
 
-        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null); }
-
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             return new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(),
                 new UploadHandlerRaw(formData.data) { contentType = formData.headers["Content-Type"] });
-        }
-
-        public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
-        {
-            WWWForm form = new WWWForm();
-            foreach (KeyValuePair<string, string> field in formFields) form.AddField(field.Key, field.Value);
-            return Post(uri, form);
         }
 
         public static UnityWebRequest Post(string uri, List<IMultipartFormSection> multipartFormSections)
@@ -195,8 +182,6 @@ namespace UnityEngine.Networking
         }
 
         public UnityWebRequest webRequest { get; }
-
-        public override float progress { get { return webRequest.downloadProgress; } }
 
         internal override bool IsFinished() { return transfer.IsCompleted; }
 

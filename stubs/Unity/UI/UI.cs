@@ -1,6 +1,5 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): the UGUI components the studio keeps on scene
-// objects. Nothing is drawn: they keep their settings; a Button's onClick runs on a pointer click.
-using System;
+// objects. Nothing is drawn: they keep their settings; a Button takes pointer clicks.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -21,12 +20,7 @@ namespace UnityEngine.UI
         public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
     }
 
-    public class Image : MaskableGraphic
-    {
-        [SerializeField] Sprite m_Sprite;
-
-        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-    }
+    public class Image : MaskableGraphic { }
 
     public class Text : MaskableGraphic
     {
@@ -46,24 +40,6 @@ namespace UnityEngine.UI
 
     public class Button : MonoBehaviour, IPointerClickHandler
     {
-        public class ButtonClickedEvent
-        {
-            Action listeners;
-
-            public void AddListener(Action call) { listeners += call; }
-
-            public void RemoveListener(Action call) { listeners -= call; }
-
-            public void RemoveAllListeners() { listeners = null; }
-
-            public void Invoke() { listeners?.Invoke(); }
-        }
-
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled) onClick.Invoke();
-        }
+        public virtual void OnPointerClick(PointerEventData eventData) { }
     }
 }

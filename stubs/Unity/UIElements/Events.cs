@@ -19,25 +19,14 @@ namespace UnityEngine.UIElements
 
         public bool isPropagationStopped { get; private set; }
 
-        public bool isImmediatePropagationStopped { get; private set; }
-
-        public bool isDefaultPrevented { get; private set; }
-
         internal virtual bool bubbles { get { return true; } }
 
         public void StopPropagation() { isPropagationStopped = true; }
-
-        public void StopImmediatePropagation() { isPropagationStopped = isImmediatePropagationStopped = true; }
-
-        public void PreventDefault() { isDefaultPrevented = true; }
     }
 
     public abstract class EventBase<T> : EventBase where T : EventBase<T>, new() { }
 
-    public sealed class ClickEvent : EventBase<ClickEvent>
-    {
-        public int button { get; internal set; }
-    }
+    public sealed class ClickEvent : EventBase<ClickEvent> { }
 
     public sealed class PointerDownEvent : EventBase<PointerDownEvent>
     {
@@ -45,16 +34,6 @@ namespace UnityEngine.UIElements
     }
 
     public sealed class PointerUpEvent : EventBase<PointerUpEvent>
-    {
-        public int button { get; internal set; }
-    }
-
-    public sealed class MouseDownEvent : EventBase<MouseDownEvent>
-    {
-        public int button { get; internal set; }
-    }
-
-    public sealed class MouseUpEvent : EventBase<MouseUpEvent>
     {
         public int button { get; internal set; }
     }
@@ -78,24 +57,5 @@ namespace UnityEngine.UIElements
 
     public sealed class FocusOutEvent : EventBase<FocusOutEvent> { }
 
-    public sealed class KeyDownEvent : EventBase<KeyDownEvent>
-    {
-        public KeyCode keyCode { get; internal set; }
-
-        public char character { get; internal set; }
-    }
-
-    public sealed class KeyUpEvent : EventBase<KeyUpEvent>
-    {
-        public KeyCode keyCode { get; internal set; }
-
-        public char character { get; internal set; }
-    }
-
-    public sealed class ChangeEvent<T> : EventBase<ChangeEvent<T>>
-    {
-        public T previousValue { get; internal set; }
-
-        public T newValue { get; internal set; }
-    }
+    public sealed class KeyUpEvent : EventBase<KeyUpEvent> { }
 }

@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine.UIElements
 {
-    public enum StyleKeyword { Undefined, Null, Auto, None, Initial }
+    public enum StyleKeyword { Undefined, Null }
 
     public enum DisplayStyle { Flex, None }
 
@@ -14,8 +14,6 @@ namespace UnityEngine.UIElements
 
     public record struct Length(float value, LengthUnit unit = LengthUnit.Pixel)
     {
-        public static implicit operator Length(float value) { return new Length(value); }
-
         public override string ToString() { return value + (unit == LengthUnit.Percent ? "%" : "px"); }
     }
 
@@ -28,20 +26,6 @@ namespace UnityEngine.UIElements
         public static implicit operator StyleLength(Length v) { return new StyleLength(v); }
 
         public static implicit operator StyleLength(StyleKeyword keyword) { return new StyleLength(default, keyword); }
-    }
-
-    public record struct StyleFloat(float value, StyleKeyword keyword = StyleKeyword.Undefined)
-    {
-        public static implicit operator StyleFloat(float v) { return new StyleFloat(v); }
-
-        public static implicit operator StyleFloat(StyleKeyword keyword) { return new StyleFloat(0, keyword); }
-    }
-
-    public record struct StyleColor(Color value, StyleKeyword keyword = StyleKeyword.Undefined)
-    {
-        public static implicit operator StyleColor(Color v) { return new StyleColor(v); }
-
-        public static implicit operator StyleColor(StyleKeyword keyword) { return new StyleColor(default, keyword); }
     }
 
     public record struct StyleEnum<T>(T value, StyleKeyword keyword = StyleKeyword.Undefined) where T : struct, IConvertible
@@ -64,10 +48,6 @@ namespace UnityEngine.UIElements
     {
         public StyleBackground(Texture2D v) : this(Background.FromTexture2D(v)) { }
 
-        public static implicit operator StyleBackground(Background v) { return new StyleBackground(v); }
-
-        public static implicit operator StyleBackground(Texture2D v) { return new StyleBackground(v); }
-
         public static implicit operator StyleBackground(StyleKeyword keyword) { return new StyleBackground(default(Background), keyword); }
     }
 
@@ -89,17 +69,7 @@ namespace UnityEngine.UIElements
 
         public StyleLength left { get; set; } = StyleKeyword.Null;
 
-        public StyleLength right { get; set; } = StyleKeyword.Null;
-
-        public StyleLength bottom { get; set; } = StyleKeyword.Null;
-
         public StyleBackground backgroundImage { get; set; } = StyleKeyword.Null;
-
-        public StyleFloat opacity { get; set; } = StyleKeyword.Null;
-
-        public StyleColor color { get; set; } = StyleKeyword.Null;
-
-        public StyleColor backgroundColor { get; set; } = StyleKeyword.Null;
 
         internal static float Pixels(StyleLength length)
         {
@@ -117,11 +87,5 @@ namespace UnityEngine.UIElements
         public DisplayStyle display { get { return style.display.keyword == StyleKeyword.Undefined ? style.display.value : DisplayStyle.Flex; } }
 
         public Visibility visibility { get { return style.visibility.keyword == StyleKeyword.Undefined ? style.visibility.value : Visibility.Visible; } }
-
-        public float width { get { return IStyle.Pixels(style.width); } }
-
-        public float height { get { return IStyle.Pixels(style.height); } }
-
-        public float opacity { get { return style.opacity.keyword == StyleKeyword.Undefined ? style.opacity.value : 1; } }
     }
 }

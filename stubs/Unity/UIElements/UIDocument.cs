@@ -8,7 +8,6 @@ namespace UnityEngine.UIElements
 {
     public sealed class UIDocument : MonoBehaviour
     {
-        [SerializeField] VisualTreeAsset m_VisualTreeAsset;
         [SerializeField] float m_SortingOrder;
         VisualElement root;
 
@@ -16,24 +15,8 @@ namespace UnityEngine.UIElements
         {
             get
             {
-                if (root == null)
-                {
-                    root = new TemplateContainer { name = name + "-container" };
-                    if (m_VisualTreeAsset != null) m_VisualTreeAsset.CloneTree(root);
-                }
+                if (root == null) root = new TemplateContainer { name = name + "-container" };
                 return root;
-            }
-        }
-
-        public VisualTreeAsset visualTreeAsset
-        {
-            get { return m_VisualTreeAsset; }
-            set
-            {
-                m_VisualTreeAsset = value;
-                if (root == null) return;
-                root.Clear();
-                if (value != null) value.CloneTree(root);
             }
         }
 

@@ -37,12 +37,6 @@ namespace UnityEngine.UIElements
             return found.Count > 0 ? found[0] : null;
         }
 
-        public T Last()
-        {
-            List<T> found = ToList();
-            return found.Count > 0 ? found[found.Count - 1] : null;
-        }
-
         public T AtIndex(int index)
         {
             List<T> found = ToList();
@@ -57,11 +51,6 @@ namespace UnityEngine.UIElements
         public UQueryBuilder<T2> Children<T2>(string name = null, string className = null) where T2 : VisualElement
         {
             return Then<T2>(new QueryStep { type = typeof(T2), name = name, className = className, childrenOnly = true });
-        }
-
-        public UQueryBuilder<T2> Descendents<T2>(string name = null, string className = null) where T2 : VisualElement
-        {
-            return Then<T2>(new QueryStep { type = typeof(T2), name = name, className = className });
         }
 
         UQueryBuilder<T2> Then<T2>(QueryStep step) where T2 : VisualElement
@@ -117,11 +106,6 @@ namespace UnityEngine.UIElements
         public static T Q<T>(this VisualElement e, string name = null, string className = null) where T : VisualElement
         {
             return e.Query<T>(name, className).First();
-        }
-
-        public static VisualElement Q(this VisualElement e, string name = null, string className = null)
-        {
-            return e.Query<VisualElement>(name, className).First();
         }
     }
 }

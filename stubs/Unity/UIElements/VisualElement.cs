@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine.UIElements
 {
-    public enum PickingMode { Position, Ignore }
-
     public class VisualElement : IEventHandler
     {
         sealed class Registration
@@ -35,10 +33,6 @@ namespace UnityEngine.UIElements
         public string tooltip { get; set; } = "";
 
         public bool focusable { get; set; }
-
-        public object userData { get; set; }
-
-        public PickingMode pickingMode { get; set; }
 
         public IStyle style { get { return inline; } }
 
@@ -106,13 +100,9 @@ namespace UnityEngine.UIElements
 
         public bool ClassListContains(string cls) { return classes.Contains(cls); }
 
-        public IEnumerable<string> GetClasses() { return classes.ToArray(); }
-
         public bool enabledSelf { get; private set; } = true;
 
         public bool enabledInHierarchy { get { return enabledSelf && (hierarchyParent == null || hierarchyParent.enabledInHierarchy); } }
-
-        public void SetEnabled(bool value) { enabledSelf = value; }
 
         public void Focus()
         {
@@ -187,7 +177,6 @@ namespace UnityEngine.UIElements
             evt.currentTarget = this;
             foreach (Registration r in registrations.ToArray())
             {
-                if (evt.isImmediatePropagationStopped) return;
                 if (r.type == evt.GetType() && r.phase == phase && registrations.Contains(r))
                     Engine.Guard(() => r.invoke(evt, r));
             }
@@ -199,15 +188,7 @@ namespace UnityEngine.UIElements
 
             internal Hierarchy(VisualElement owner) { this.owner = owner; }
 
-            public VisualElement parent { get { return owner.hierarchyParent; } }
-
             public int childCount { get { return owner.hierarchyChildren.Count; } }
-
-            public VisualElement this[int key] { get { return owner.hierarchyChildren[key]; } }
-
-            public VisualElement ElementAt(int index) { return this[index]; }
-
-            public IEnumerable<VisualElement> Children() { return owner.hierarchyChildren.ToArray(); }
 
             public void Add(VisualElement child) { Insert(childCount, child); }
 

@@ -1,7 +1,7 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): VisualTreeAsset, read from the project's own UXML
 // files. Tags (with or without a prefix such as ui:): VisualElement, Label, Button, TextField, ScrollView, Toggle,
-// Image, Template/Instance; any other tag is a plain VisualElement. Attributes: name, class, text, tooltip, value,
-// focusable, picking-mode and style (display and visibility).
+// Template/Instance; any other tag is a plain VisualElement. Attributes: name, class, text, tooltip, value,
+// focusable and style (display and visibility).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,7 +66,6 @@ namespace UnityEngine.UIElements
                 case "TextField": e = new TextField(); break;
                 case "ScrollView": e = new ScrollView(); break;
                 case "Toggle": e = new Toggle(); break;
-                case "Image": e = new Image(); break;
                 default: e = new VisualElement(); break;
             }
             foreach (XAttribute a in x.Attributes()) Apply(e, a.Name.LocalName, a.Value);
@@ -97,9 +96,6 @@ namespace UnityEngine.UIElements
                     break;
                 case "tooltip": e.tooltip = value; break;
                 case "focusable": e.focusable = value == "true"; break;
-                case "picking-mode":
-                    if (Enum.TryParse(value, true, out PickingMode mode)) e.pickingMode = mode;
-                    break;
                 case "text":
                 case "value":
                     if (e is TextElement t) t.text = value;

@@ -1,35 +1,28 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): VideoPlayer, a plain video device. The video decodes
 // to nothing and lasts one second: it is prepared on the frame after Play or Prepare, then its time advances with
 // Time.deltaTime and, unless looping, it reaches its end when that second has played. A url naming a local file
-// that does not exist raises errorReceived instead.
+// that does not exist logs an error instead.
 using System;
 using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine.Video
 {
-    public enum VideoSource { VideoClip, Url }
-
     public sealed class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
 
-        public delegate void ErrorEventHandler(VideoPlayer source, string message);
-
         static readonly List<VideoPlayer> running = new List<VideoPlayer>();
 
         [SerializeField] string m_Url = "";
-        [SerializeField] VideoSource m_Source;
         [SerializeField] bool m_Looping;
         [SerializeField] bool m_PlayOnAwake = true;
-        bool preparing, wantPlay;
+        bool preparing;
         int readyFrame;
 
         public event EventHandler prepareCompleted;
 
         public event EventHandler loopPointReached;
-
-        public event ErrorEventHandler errorReceived;
 
         public string url
         {
@@ -42,11 +35,7 @@ namespace UnityEngine.Video
             }
         }
 
-        public VideoSource source { get { return m_Source; } set { m_Source = value; } }
-
         public bool isLooping { get { return m_Looping; } set { m_Looping = value; } }
-
-        public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
 
         public bool isPlaying { get; private set; }
 
@@ -76,7 +65,6 @@ namespace UnityEngine.Video
             isPlaying = true;
             if (!isPrepared)
             {
-                wantPlay = true;
                 Prepare();
                 return;
             }
@@ -86,12 +74,11 @@ namespace UnityEngine.Video
         public void Pause()
         {
             isPlaying = false;
-            wantPlay = false;
         }
 
         public void Stop()
         {
-            isPlaying = isPrepared = preparing = wantPlay = false;
+            isPlaying = isPrepared = preparing = false;
             time = 0;
             frame = 0;
             running.Remove(this);
@@ -111,16 +98,14 @@ namespace UnityEngine.Video
                 preparing = false;
                 if (string.IsNullOrEmpty(m_Url) || Missing(m_Url))
                 {
-                    isPlaying = wantPlay = false;
+                    isPlaying = false;
                     Debug.LogError("VideoPlayer cannot play url: " + m_Url);
-                    errorReceived?.Invoke(this, "Cannot read file.");
                     return;
                 }
                 isPrepared = true;
                 time = 0;
                 frame = 0;
                 prepareCompleted?.Invoke(this);
-                wantPlay = false;
             }
             else if (isPlaying && isPrepared)
             {

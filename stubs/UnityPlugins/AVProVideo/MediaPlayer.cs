@@ -1,9 +1,7 @@
 // Stand-in for RenderHeads AVPro Video (RenderHeads.Media.AVProVideo, v2 API), a video renderer:
 // a plain player that decodes nothing and keeps what the code reads (the opened path, loop,
-// playing, time). In the frame after OpenMedia it is ready to play and raises MetaDataReady and
-// ReadyToPlay. As the screen of this device, it prints what it opens, plays and pauses.
-using System;
-using System.Collections.Generic;
+// playing, time). In the frame after OpenMedia it is ready to play. As the screen of this device,
+// it prints what it opens, plays and pauses.
 using UnityEngine;
 
 namespace RenderHeads.Media.AVProVideo
@@ -32,28 +30,7 @@ namespace RenderHeads.Media.AVProVideo
     {
         public enum EventType
         {
-            MetaDataReady,
-            ReadyToPlay
-        }
-
-        private readonly List<Action<MediaPlayer, EventType, ErrorCode>> listeners = new List<Action<MediaPlayer, EventType, ErrorCode>>();
-
-        public void AddListener(Action<MediaPlayer, EventType, ErrorCode> listener)
-        {
-            listeners.Add(listener);
-        }
-
-        public void RemoveListener(Action<MediaPlayer, EventType, ErrorCode> listener)
-        {
-            listeners.Remove(listener);
-        }
-
-        internal void Invoke(MediaPlayer player, EventType eventType)
-        {
-            foreach (Action<MediaPlayer, EventType, ErrorCode> listener in listeners.ToArray())
-            {
-                listener(player, eventType, ErrorCode.None);
-            }
+            MetaDataReady
         }
     }
 
@@ -116,7 +93,6 @@ namespace RenderHeads.Media.AVProVideo
         public MediaPath MediaPath { get; private set; }
         public bool Loop { get; set; }
         public MediaControl Control { get; } = new MediaControl();
-        public MediaPlayerEvent Events { get; } = new MediaPlayerEvent();
 
         public bool OpenMedia(MediaPath path, bool autoPlay)
         {
@@ -135,8 +111,6 @@ namespace RenderHeads.Media.AVProVideo
             {
                 opening = false;
                 Control.ready = true;
-                Events.Invoke(this, MediaPlayerEvent.EventType.MetaDataReady);
-                Events.Invoke(this, MediaPlayerEvent.EventType.ReadyToPlay);
                 if (autoPlay)
                 {
                     Control.Play();

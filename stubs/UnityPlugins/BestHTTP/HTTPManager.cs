@@ -24,14 +24,6 @@ namespace BestHTTP
 
     public class Credentials
     {
-        public Credentials(string userName, string password)
-        {
-            UserName = userName;
-            Password = password;
-        }
-
-        public string UserName { get; private set; }
-        public string Password { get; private set; }
     }
 
     public class HTTPRequest

@@ -1,9 +1,8 @@
 // Stand-in for BestHTTP (Best HTTP/2 for Unity): a real websocket client on
-// System.Net.WebSockets.ClientWebSocket, through the proxy when one is set. Its events run on
-// Unity's main thread; a failed connection raises OnError, the server's close raises OnClosed.
+// System.Net.WebSockets.ClientWebSocket. Its events run on Unity's main thread; a failed
+// connection raises OnError, the server's close raises OnClosed.
 using System;
 using System.IO;
-using System.Net;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -49,17 +48,8 @@ namespace BestHTTP.WebSocket
         {
             HTTPRequest request = new HTTPRequest();
             OnInternalRequestCreated?.Invoke(this, request);
-            // No proxy set means a direct connection, not the system's proxy.
-            WebProxy proxy = null;
-            if (request.Proxy != null)
-            {
-                proxy = new WebProxy(request.Proxy.Address);
-                if (request.Proxy.Credentials != null)
-                {
-                    proxy.Credentials = new NetworkCredential(request.Proxy.Credentials.UserName, request.Proxy.Credentials.Password);
-                }
-            }
-            client.Options.Proxy = proxy;
+            // A direct connection, not the system's proxy.
+            client.Options.Proxy = null;
             client.Options.KeepAliveInterval = StartPingThread ? TimeSpan.FromSeconds(1) : TimeSpan.Zero;
             state = WebSocketStates.Connecting;
             MainThread.Ensure();

@@ -30,9 +30,7 @@ namespace Proyecto26
 
         public UnityWebRequest Request { get; private set; }
         public long StatusCode => Request.responseCode;
-        public string Error => Request.error;
         public string Text => Request.downloadHandler?.text;
-        public byte[] Data => Request.downloadHandler?.data;
     }
 
     public class RequestException : Exception

@@ -15,8 +15,6 @@ namespace Proyecto26
     {
         public static IPromise<ResponseHelper> Get(RequestHelper options) => Request(options, "GET");
         public static IPromise<ResponseHelper> Post(RequestHelper options) => Request(options, "POST");
-        public static IPromise<ResponseHelper> Put(RequestHelper options) => Request(options, "PUT");
-        public static IPromise<ResponseHelper> Delete(RequestHelper options) => Request(options, "DELETE");
 
         private static IPromise<ResponseHelper> Request(RequestHelper options, string method)
         {
