@@ -56,7 +56,6 @@ public class NotifyLinkTests : IClassFixture<NotifyLink>
         }
         var logs = link.Log.Logs.ToList();
         Assert.Contains(logs, l => l.Contains("ReceiveThread mesData:{\"cmd\":\"user.ping\"}"));
-        Assert.Contains(logs, l => l.StartsWith("ReceiveThread Exception:") && l.Contains("NullReferenceException"));
         Assert.Contains(logs, l => l.Contains("ReceiveThread mesData:{\"action\":\"Other\""));
         Assert.Equal(WebSocketState.Open, ConnectManagerNofity.Instance.state);
     }

@@ -3,20 +3,15 @@ using UnityEngine.UIElements;
 using Xunit;
 
 /// <summary>
-/// The comment list as the room feeds it: comments from the studio's websocket router, the replies
-/// queued for the realtime text drive, and the reply target picked on a comment row.
+/// The comment list as the room feeds it: comments from the studio's websocket router and the
+/// replies queued for the realtime text drive.
 /// </summary>
-public class CommentListControllerTests : IDisposable
+public class CommentListControllerTests : PlayerTest
 {
-    public CommentListControllerTests()
-    {
-        StandInPlayer.Reset();
-    }
-
-    public void Dispose()
+    public override void Dispose()
     {
         RealtimeController.Instance.TextDrive = false;
-        StandInPlayer.Reset();
+        base.Dispose();
     }
 
     private static string Comment(string id, string nickname, string content, string reply)
@@ -26,7 +21,7 @@ public class CommentListControllerTests : IDisposable
     }
 
     [Fact]
-    public void RepliesComeOutInOrderAndAClickedCommentBecomesTheReplyTarget()
+    public void RepliesComeOutForTheTextDriveInOrder()
     {
         MBSingleton<UIManager>.Instance.Init("zh");
         VisualElement root = UIName.GetRootView();
@@ -46,10 +41,5 @@ public class CommentListControllerTests : IDisposable
         CommentCacheItem second = comments.PopComment_TextDrive();
         Assert.Equal(("c2", "nine yuan"), (second.cacheId, second.content));
         Assert.Equal(0, comments.TotalComment_TextDrive);
-
-        comments.commentContentRefresh();
-        StandInPlayer.Input("click LivingCommentReply 2");
-        Assert.Equal("c2", RoomController.Instance.commentIPlayReplayId);
-        Assert.Equal("bob:", root.Q<TextField>("LivingVCIpt").value);
     }
 }

@@ -13,14 +13,10 @@ using Xunit;
 /// script panel that follows the presenter, pause and resume, the stop and the start again with a
 /// loop mode, and the OBS push of a takeover in both screen orientations.
 /// </summary>
-public class LiveTests : IDisposable
+public class LiveTests : PlayerTest
 {
-    private WinNotify helper;
-
     public LiveTests()
     {
-        StandInPlayer.Reset();
-        PlayerPrefs.DeleteKey("room_material_downloaded");
         // The stores of the tests number their studios alike, so no voice or video of another
         // test's studio is kept.
         foreach (string cache in new[] { "/voicecache", "/lipvideocache" })
@@ -32,22 +28,14 @@ public class LiveTests : IDisposable
         }
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        // The helper takes what the live sent it, and a live left running is ended, so neither
-        // the link's queue nor the room's state reaches the next test.
-        helper = helper ?? new WinNotify();
-        if (RoomController.Instance.PageStatus == "living")
-        {
-            StandInPlayer.Input("click RoomTopBarStop");
-        }
-        Player.FramesUntil(() => false, 0.5);
-        helper.Dispose();
+        StopLive();
         foreach (string key in new[] { "api_takeover", "takeover_streamaddr", "living" })
         {
             PlayerPrefs.DeleteKey(key);
         }
-        StandInPlayer.Reset();
+        base.Dispose();
     }
 
     [Fact]
@@ -204,7 +192,7 @@ public class LiveTests : IDisposable
         RoomData studio = Room.OpenNew("2", "2");
         CreateLive();
         Assert.True(Player.FramesUntil(() => StudioRow(backend, studio.id)?["live_start"] != null));
-        helper = new WinNotify();
+        WinNotify helper = Player.Helper;
 
         StandInPlayer.Input("click RoomTopBarStop");
         StandInPlayer.Frame();
@@ -321,7 +309,7 @@ public class LiveTests : IDisposable
         rows["users"] = new JsonArray(new JsonObject
         {
             ["id"] = "949", ["name"] = "tester", ["token"] = Guid.NewGuid().ToString("N"), ["unionid"] = Guid.NewGuid().ToString("N"),
-            ["system_uuid"] = Guid.NewGuid().ToString(), ["member"] = true, ["voice_seconds"] = memberSeconds
+            ["system_uuid"] = Guid.NewGuid().ToString(), ["voice_seconds"] = memberSeconds
         });
         using var backend = new Backend(rows: rows);
 

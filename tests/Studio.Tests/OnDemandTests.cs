@@ -10,24 +10,12 @@ using Xunit;
 /// naming its keyword inserting it into the running live, and a local video picked in the video
 /// dialog, checked (size, codec by the ffprobe stand-in), uploaded and added as a unit.
 /// </summary>
-public class OnDemandTests : IDisposable
+public class OnDemandTests : PlayerTest
 {
-    public OnDemandTests()
+    public override void Dispose()
     {
-        StandInPlayer.Reset();
-        PlayerPrefs.DeleteKey("room_material_downloaded");
-    }
-
-    public void Dispose()
-    {
-        Room.PickFile(null);
-        // A live left running is ended by its stop, so that the next room does not open on it.
-        if (RoomController.Instance.PageStatus == "living")
-        {
-            StandInPlayer.Input("click RoomTopBarStop");
-            Player.FramesUntil(() => false, 0.5);
-        }
-        StandInPlayer.Reset();
+        StopLive();
+        base.Dispose();
     }
 
     private static ScrollView List(string name)
@@ -130,7 +118,7 @@ public class OnDemandTests : IDisposable
 
         // The live, started as the room starts it, with UnityWinNotify's part beside it, which the
         // live asks for the sound card's state.
-        using var helper = new WinNotify();
+        WinNotify helper = Player.Helper;
         Player.Input("click createLive");
         Assert.True(Player.FramesUntil(() => Room.Dialog("LivingSettingCreate") != null));
         Player.Input("click LivingSettingCreate");
@@ -193,6 +181,11 @@ public class OnDemandTests : IDisposable
         Player.Input("click BroadcastDWMRWLVideo", "click OfflineVideoPWMMLocal");
         Assert.True(Player.FramesUntil(() => Videos(studio.id).Length == 1));
         Assert.Equal("3", Videos(studio.id)[0].attr.mat_type);
+
+        // Its volume and mute.
+        Player.Input("click VideoVolumnUp", "click VideoVolumnUp", "click LiveVideoMute");
+        Assert.True(Player.FramesUntil(() => Videos(studio.id)[0].attr.silence == "1"));
+        Assert.Equal("2", Videos(studio.id)[0].attr.volume);
     }
 
     [Fact]
@@ -219,7 +212,6 @@ public class OnDemandTests : IDisposable
 
         Room.PickFile(null);
         Player.Input("click BroadcastDWMRWLVideo", "click OfflineVideoPWMMCloud");
-        Player.FramesUntil(() => false, 1);
         Assert.Null(Room.Dialog("WMContent"));
         Assert.Null(Room.Root.Q<VisualElement>("OfflineVideoPopupWrap"));
 

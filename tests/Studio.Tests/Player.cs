@@ -11,15 +11,26 @@ using Xunit;
 /// </summary>
 public static class Player
 {
+    /// <summary>UnityWinNotify's part beside the app started last.</summary>
+    public static WinNotify Helper { get; private set; }
+
     /// <summary>
-    /// Loads the studio's scene as the host does (the helper's link goes to a port nothing listens
-    /// on) and runs frames until the first page shows.
+    /// Loads the studio's scene as the host does, with the helper already listening where the app
+    /// links to it, and runs frames until the first page shows.
     /// </summary>
     public static void StartApp()
     {
+        StopHelper();
         CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{StudioServerProcess.FreePort()}/";
+        Helper = new WinNotify();
         StudioScene.Load(CommonConfig.Load());
         Assert.True(FramesUntil(() => MainContainer.Instance != null && Displayed(Find("myLive"))));
+    }
+
+    public static void StopHelper()
+    {
+        Helper?.Dispose();
+        Helper = null;
     }
 
     /// <summary>The first element of that name in the app's view, or null.</summary>

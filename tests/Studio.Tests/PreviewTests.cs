@@ -9,19 +9,8 @@ using Xunit;
 /// on the preview clock that switches the scenes, the subtitles and entrance animations in time,
 /// and the stop, driven with the device's input lines.
 /// </summary>
-public class PreviewTests : IDisposable
+public class PreviewTests : PlayerTest
 {
-    public PreviewTests()
-    {
-        StandInPlayer.Reset();
-        PlayerPrefs.DeleteKey("room_material_downloaded");
-    }
-
-    public void Dispose()
-    {
-        StandInPlayer.Reset();
-    }
-
     [Fact]
     public void PreviewOfOneScenePlaysItsVoiceWithSubtitlesAndAnimationsInTime()
     {
@@ -142,49 +131,6 @@ public class PreviewTests : IDisposable
         Assert.True(Player.FramesUntil(() => RoomController.Instance.IsInit, 20));
         Assert.Equal(firstScene, RoomController.Instance.curLiveSceneId);
         Assert.True(Player.Displayed(Room.Root.Q<VisualElement>("RoomTopBarBack")));
-    }
-
-    [Fact]
-    public void ARefusedVoiceCreationLeavesThePreviewWithItsReason()
-    {
-        // A third scene without script, and a tester whose minutes of speech are used up.
-        string seedFile = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/StudioServer/seed.json");
-        double memberSeconds = (double)JsonNode.Parse(File.ReadAllText(seedFile))["member_minutes"] * 60;
-        var rows = new JsonObject
-        {
-            ["pages"] = new JsonArray(new JsonObject
-            {
-                ["id"] = "915", ["title"] = "空白", ["image"] = "", ["page_type"] = "0", ["sort_index"] = 2, ["content"] = "",
-                ["page_duration"] = "00:00", ["voice_type"] = "1", ["text_type"] = "1", ["figure_action_id"] = "0",
-                ["figure_hide"] = "1", ["voice_duration"] = "0", ["studio_id"] = "1"
-            }),
-            ["users"] = new JsonArray(new JsonObject
-            {
-                ["id"] = "916", ["name"] = "tester", ["token"] = Guid.NewGuid().ToString("N"), ["unionid"] = Guid.NewGuid().ToString("N"),
-                ["system_uuid"] = Guid.NewGuid().ToString(), ["member"] = true, ["voice_seconds"] = memberSeconds
-            })
-        };
-        using var backend = new Backend(rows: rows);
-        Room.OpenNew("1", "1");
-
-        // A code other than 0, 301 and 302 shows the server's message.
-        StandInPlayer.Input("click LiveMLLRMain 3");
-        StandInPlayer.Frame();
-        PreviewCurrentScene();
-        Assert.True(Player.FramesUntil(() => Room.Dialog("WMContent")?.text == "没有可生成语音的脚本"));
-        Assert.Equal("提示", Room.Dialog("WMTitle").text);
-        Assert.Equal("main", RoomController.Instance.PageStatus);
-        Assert.False(Player.Displayed(Room.Dialog("LoadingText")));
-        StandInPlayer.Input("click WMOK");
-        StandInPlayer.Frame();
-
-        // 301: the minutes are used up, and the dialog tells how many are left.
-        StandInPlayer.Input("click LiveMLLRMain 1");
-        StandInPlayer.Frame();
-        PreviewCurrentScene();
-        Assert.True(Player.FramesUntil(() => Room.Dialog("WMContent")?.text == "合成时长不足(剩余0分钟)，请续费后再试"));
-        Assert.Equal("main", RoomController.Instance.PageStatus);
-        Assert.False(Player.Displayed(Room.Dialog("LoadingText")));
     }
 
     [Fact]

@@ -12,10 +12,10 @@ using Xunit;
 /// The realtime live of a studio taken over by a cloud live machine, joined as the host joins them:
 /// the presenter socket (/realtime) with its voices, their end on pause and a lost link found
 /// again; the dialogue's wake word and online record, and the camera, noise and sound card popups,
-/// through a websocket listener of the test's own standing for UnityWinNotify; the cloud live
+/// through the tests' listener standing for UnityWinNotify (Player.Helper); the cloud live
 /// (studioStart / studioEnd of the main socket) and the cloud server live machine.
 /// </summary>
-public class RealtimeTests : IDisposable
+public class RealtimeTests : PlayerTest
 {
     /// <summary>The white-listed cloud live machine of seed.json.</summary>
     private const string LIVE_MACHINE = "cloud-live-402";
@@ -26,11 +26,10 @@ public class RealtimeTests : IDisposable
 
     public RealtimeTests()
     {
-        StandInPlayer.Reset();
         Console.SetOut(TextWriter.Synchronized(output));
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         Console.SetOut(console);
         CommonUtil.CloudServerLive = false;
@@ -42,7 +41,7 @@ public class RealtimeTests : IDisposable
         {
             PlayerPrefs.DeleteKey(key);
         }
-        StandInPlayer.Reset();
+        base.Dispose();
     }
 
     /// <summary>A studio of template 2 (its presenter is 小美, 101, who can live in realtime, unless
@@ -96,12 +95,10 @@ public class RealtimeTests : IDisposable
     }
 
     [Fact]
-    public void ARealtimeLiveSpeaksItsVoicesEndsThemOnPauseAndFindsALostLinkAgain()
+    public async Task ARealtimeLiveSpeaksItsVoicesEndsThemOnPauseAndFindsALostLinkAgain()
     {
         using var backend = new Backend();
         Player.StartApp();
-        // UnityWinNotify beside the studio takes the live's requests.
-        using var helper = new WinNotify();
         string studioId = RealtimeLive(backend);
 
         // The scene's voice goes to the presenter socket in PCM frames.
@@ -116,15 +113,17 @@ public class RealtimeTests : IDisposable
         Assert.False(Shown("LivingPauseMaskWrap"));
 
         // The stream stops and the server goes away before it can be made again: the studio tries
-        // again until the server is back, then links to the new stream.
+        // again until the server is back, then links to the new stream. The studio's main socket
+        // has the stop (studioStreamStop), as a socket of the test's own for the studio sees, before
+        // the server goes.
+        using ClientWebSocket watcher = await Room.MainSocket(backend, studioId);
+        await Room.Receive(watcher, "mainRelation");
         backend.Post("/internal/studio/realtimeClose", new Dictionary<string, string> { { "studio_id", studioId } });
-        // The studio's main socket has the stop (studioStreamStop) before the server goes.
-        Thread.Sleep(200);
+        await Room.Receive(watcher, "studioStreamStop");
         backend.Server.Dispose();
-        Player.FramesUntil(() => false, 2);
+        Assert.True(Player.FramesUntil(() => output.ToString().Contains("reRealtimeCreate err:")));
         using var again = new StudioServerProcess(new Uri(backend.Host).Port, Path.Combine(backend.Dir, "store.json"));
         Assert.True(Logged(again, 0, " POST /internal/studio/realtimeCreate code=0", 15));
-        Assert.Contains("reRealtimeCreate err:", output.ToString());
         Assert.True(Logged(again, 0, " realtime connected studio=" + studioId, 15));
         Assert.Equal("realtimeLiving", RoomController.Instance.PageStatus);
         int sent = output.ToString().Length;
@@ -136,7 +135,7 @@ public class RealtimeTests : IDisposable
     {
         using var backend = new Backend();
         Player.StartApp();
-        using var helper = new WinNotify();
+        WinNotify helper = Player.Helper;
         string studioId = RealtimeLive(backend);
         Assert.True(Player.FramesUntil(() => Shown("DialogueWrap"), 15));
         Assert.Equal("唤醒词:无", ((Label)Player.Find("DialogueWRWTitle")).text);
@@ -171,7 +170,7 @@ public class RealtimeTests : IDisposable
     {
         using var backend = new Backend();
         Player.StartApp();
-        using var helper = new WinNotify();
+        WinNotify helper = Player.Helper;
         helper.Refuse("QueryVCardStatus");
         RealtimeLive(backend);
 
@@ -207,7 +206,10 @@ public class RealtimeTests : IDisposable
         helper.Refuse("SwitchAudio");
         StandInPlayer.Input("click VCardIcon2");
         Assert.Equal("False", (string)helper.Next("SwitchAudio")["on"]);
-        Player.FramesUntil(() => false, 0.5);
+        // The helper answers in order, so the refusal is handled once a later request is answered.
+        bool answered = false;
+        ConnectManager.Instance.send(SocketMessage.getQueryVCardStatus(), reply => answered = true);
+        Assert.True(Player.FramesUntil(() => answered));
         Assert.True(RegisterVSC.isVAudioOn);
     }
 
@@ -218,8 +220,6 @@ public class RealtimeTests : IDisposable
         // The app keeps the takeover setting of the cloud live machines.
         PlayerPrefs.SetInt("api_takeover", 1);
         Player.StartApp();
-        // UnityWinNotify beside the studio takes the live's requests.
-        using var helper = new WinNotify();
         string studioId = CloudLiveStudio(backend);
         // The main socket is the owner's.
         Assert.True(Logged(backend.Server, 0, " user=tester"));
@@ -254,8 +254,6 @@ public class RealtimeTests : IDisposable
         // The machine has no user's unionid.
         PlayerPrefs.DeleteKey("unionid");
         Player.StartApp();
-        // UnityWinNotify beside the studio takes the live's requests.
-        using var helper = new WinNotify();
         string studioId = CloudLiveStudio(backend);
         string owner = PlayerPrefs.GetString("token");
         StartMachine(LIVE_MACHINE);
@@ -289,8 +287,7 @@ public class RealtimeTests : IDisposable
         Assert.True(Player.FramesUntil(() => Player.Displayed(Room.Dialog("WMContent"))));
         Assert.Equal("机器不在白名单中", Room.Dialog("WMContent").text);
         Assert.True(Logged(backend.Server, 0, " GET /internal/cloud/livingData code=404", 5));
-        Player.FramesUntil(() => false, 2);
-        Assert.True(Shown("cloudserverlive"));
+        Assert.True(Player.FramesUntil(() => Shown("cloudserverlive")));
         Assert.Equal("", PlayerPrefs.GetString("token"));
         Assert.Equal("true", Stored(backend, studioId)["cloud_live"].ToString());
     }

@@ -112,6 +112,28 @@ public static class Room
             + "\",\"studio_id\":\"" + studioId + "\",\"token\":\"" + PlayerPrefs.GetString("token") + "\",\"version\":\"2.1\",\"timesTamp\":\"1700000000001\"},\"ext\":[]}");
     }
 
+    /// <summary>A main socket of the test's own, registered for the studio with the user's token
+    /// as the studio registers its own.</summary>
+    public static async Task<ClientWebSocket> MainSocket(Backend backend, string studioId)
+    {
+        var socket = new ClientWebSocket();
+        await socket.ConnectAsync(new Uri(CommonUtil.API_WEBSOCKET_HOST + "?unionid=" + PlayerPrefs.GetString("unionid")), CancellationToken.None);
+        await Send(socket, "{\"cmd\":\"user.mainRelation\",\"data\":{\"studio_id\":\"" + studioId + "\",\"token\":\"" + PlayerPrefs.GetString("token") + "\"}}");
+        return socket;
+    }
+
+    /// <summary>Reads the socket's frames until one of that method has come.</summary>
+    public static async Task Receive(ClientWebSocket socket, string method)
+    {
+        var buffer = new byte[16384];
+        string frame;
+        do
+        {
+            WebSocketReceiveResult received = await socket.ReceiveAsync(buffer, new CancellationTokenSource(10000).Token);
+            frame = Encoding.UTF8.GetString(buffer, 0, received.Count);
+        } while (!frame.Contains("\"method\":\"" + method + "\""));
+    }
+
     private static Task Send(ClientWebSocket socket, string frame)
     {
         return socket.SendAsync(Encoding.UTF8.GetBytes(frame), WebSocketMessageType.Text, true, CancellationToken.None);

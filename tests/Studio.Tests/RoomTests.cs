@@ -10,20 +10,8 @@ using Xunit;
 /// as the host starts it, a studio made from a template by the createStudio request, the room
 /// opened on it and driven with the device's input lines.
 /// </summary>
-public class RoomTests : IDisposable
+public class RoomTests : PlayerTest
 {
-    public RoomTests()
-    {
-        StandInPlayer.Reset();
-        // A new install has downloaded no studio's materials.
-        PlayerPrefs.DeleteKey("room_material_downloaded");
-    }
-
-    public void Dispose()
-    {
-        StandInPlayer.Reset();
-    }
-
     [Fact]
     public void TheRoomOpensWithItsScenesAndMaterials()
     {
@@ -186,8 +174,11 @@ public class RoomTests : IDisposable
         PlayerPrefs.SetString("token", token);
         Assert.Equal(404, Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).code);
 
+        int asked = backend.Server.Lines.Count;
         Room.Open(studio.id);
-        Player.FramesUntil(() => false, 2);
+        // The room's own studioInfo is refused, and a request sent after it is answered after it.
+        Assert.True(Player.FramesUntil(() => backend.Server.Lines.Skip(asked).Any(l => l.EndsWith(" GET /internal/studio/studioInfo code=404"))));
+        Assert.Equal(404, Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).code);
         Assert.False(RoomController.Instance.IsInit);
         Assert.Empty(Room.Root.Q<ScrollView>("LiveMLList").Query<VisualElement>("LiveMLLRow").ToList());
         Assert.True(Player.Displayed(Room.Dialog("LoadingText")));

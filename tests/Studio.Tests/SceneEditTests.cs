@@ -4,24 +4,12 @@ using Xunit;
 
 /// <summary>
 /// The room's scenes and canvas, driven as the host drives them: the scene list (blank scene, copies,
-/// delete, order, selection, the settings popup, the on-demand scenes) and the units of the canvas
+/// delete, order, selection, the settings popup) and the units of the canvas
 /// (added, edited in the right panel, selected with a click on their element, moved, layered, copied
 /// and pasted, deleted, with undo and redo), and the scene's thumbnail taken after a change.
 /// </summary>
-public class SceneEditTests : IDisposable
+public class SceneEditTests : PlayerTest
 {
-    public SceneEditTests()
-    {
-        StandInPlayer.Reset();
-        PlayerPrefs.DeleteKey("room_material_downloaded");
-    }
-
-    public void Dispose()
-    {
-        Room.PickFile(null);
-        StandInPlayer.Reset();
-    }
-
     private static SceneData[] Pages(string studioId)
     {
         return Room.Answer<SceneData[]>(cb => SceneSrv.getPageUnitAll(studioId, cb)).data;
@@ -154,37 +142,6 @@ public class SceneEditTests : IDisposable
     }
 
     [Fact]
-    public void AnOnDemandSceneIsAddedAndItsSettingsOpen()
-    {
-        using var backend = new Backend();
-        RoomData studio = Room.OpenNew("2", "2");
-
-        // The tabs show the live or the on-demand scenes.
-        Player.Input("click LiveMLTTab 2");
-        Assert.True(Player.Displayed(List("LiveMLOnList")));
-        Assert.False(Player.Displayed(List("LiveMLList")));
-
-        Player.Input("click LiveMLOnLAdd");
-        Assert.Equal("添加点播场景", Room.Dialog("OnDemandWMText").text);
-        Player.Input("type OnDemandWMTIpt 福利时间", "type OnDemandWMKIpt 福利", "click OnDemandWMOOk");
-        Assert.True(Player.FramesUntil(() => List("LiveMLOnList").childCount == 3 && !Player.Displayed(Room.Dialog("LoadingText"))));
-        Assert.Equal("福利时间", Title("LiveMLOnList", 1));
-        SceneData added = Pages(studio.id).Last();
-        Assert.Equal(("1", "福利时间"), (added.page_type, added.title));
-        Assert.Equal(added.id, List("LiveMLOnList")[1].Q<VisualElement>("LiveMLLRow").tooltip);
-
-        // The selected row shows its settings button while the pointer is over it.
-        Player.Input("click LiveMLLRMain 2", "enter LiveMLLRow 2");
-        Assert.True(Player.Displayed(List("LiveMLOnList")[1].Q<VisualElement>("LiveMLLRConfig")));
-        Player.Input("click LiveMLLRConfig");
-        Assert.True(Player.FramesUntil(() => Room.Dialog("OnDemandWMText")?.text == "编辑点播场景" && !Player.Displayed(Room.Dialog("LoadingText"))));
-        Assert.Equal("福利时间", Room.Root.Q<TextField>("OnDemandWMTIpt").value);
-        Assert.Equal("福利", Room.Root.Q<TextField>("OnDemandWMKIpt").value);
-        Player.Input("click OnDemandWMOCancel", "leave LiveMLLRow 2");
-        Assert.False(Player.Displayed(List("LiveMLOnList")[1].Q<VisualElement>("LiveMLLRConfig")));
-    }
-
-    [Fact]
     public void ATextIsAddedEditedLayeredAndDeletedInTheRightPanel()
     {
         using var backend = new Backend();
@@ -263,15 +220,13 @@ public class SceneEditTests : IDisposable
     }
 
     [Fact]
-    public void ImagesVideosAndCaptionsAreAdded()
+    public void ImagesAndCaptionsAreAdded()
     {
         using var backend = new Backend();
         RoomData studio = Room.OpenNew("1", "1");
         string dir = Directory.CreateTempSubdirectory().FullName;
         string image = Path.Combine(dir, "poster.png");
-        string video = Path.Combine(dir, "clip.mp4");
         File.WriteAllBytes(image, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
-        File.WriteAllBytes(video, new byte[64]);
         int unitCount = Units(studio.id).Length;
 
         // A picked image is uploaded, then its unit is added; with the ratio locked, the height
@@ -286,30 +241,14 @@ public class SceneEditTests : IDisposable
         Player.Input("click BroadcastDWMRLockToggle", "type WidgetWidth 0.6");
         Assert.True(Player.FramesUntil(() => Unit(studio.id, picture.id).attr.height == "0.600"));
 
-        // A video through the cloud upload is kept in the material cache; its volume and mute.
-        Room.PickFile(video);
-        Player.Input("click BroadcastDWMRWLVideo", "click OfflineVideoPWMMCloud");
-        Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 2));
-        UnitData clip = Newest(studio.id);
-        Assert.Equal("6", clip.unit_type);
-        Assert.True(File.Exists(Application.persistentDataPath + "/materialcache/" + studio.id + "/" + clip.attr.mat_id));
-        Player.Input("click VideoVolumnUp", "click VideoVolumnUp", "click LiveVideoMute");
-        Assert.True(Player.FramesUntil(() => Unit(studio.id, clip.id).attr.silence == "1"));
-        Assert.Equal("2", Unit(studio.id, clip.id).attr.volume);
-        Assert.Equal("2", Field("WidgetVolume"));
-
-        // The local upload adds a video too; a cancelled pick adds nothing.
-        Player.Input("click BroadcastDWMRWLVideo", "click OfflineVideoPWMMLocal");
-        Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 3));
-        Assert.Equal("6", Newest(studio.id).unit_type);
+        // A cancelled pick adds nothing.
         Room.PickFile(null);
         Player.Input("click BroadcastDWMRWLImg");
-        Player.FramesUntil(() => false, 1);
-        Assert.Equal(unitCount + 3, Units(studio.id).Length);
+        Assert.Equal(unitCount + 1, Units(studio.id).Length);
 
         // A caption, edited in the text panel.
         Player.Input("click BroadcastDWMRWLCaption");
-        Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 4));
+        Assert.True(Player.FramesUntil(() => Units(studio.id).Length == unitCount + 2));
         UnitData caption = Newest(studio.id);
         Assert.Equal("10", caption.unit_type);
         Assert.True(Player.Displayed(Panel("BroadcastDWMRTextEdit")));

@@ -6,20 +6,13 @@ using Xunit;
 /// The script panel of the room: a scene's script edited and saved in plain and timed format, and
 /// its recorded voices uploaded through the file-open dialog, listed, moved up and deleted.
 /// </summary>
-public class ScriptTests : IDisposable
+public class ScriptTests : PlayerTest
 {
     private readonly string dir = Directory.CreateTempSubdirectory().FullName;
 
-    public ScriptTests()
+    public override void Dispose()
     {
-        StandInPlayer.Reset();
-        PlayerPrefs.DeleteKey("room_material_downloaded");
-    }
-
-    public void Dispose()
-    {
-        Room.PickFile(null);
-        StandInPlayer.Reset();
+        base.Dispose();
         Directory.Delete(dir, true);
     }
 
@@ -138,6 +131,17 @@ public class ScriptTests : IDisposable
     }
 
     [Fact]
+    public void AFailedRequestHandsTheScriptSaveNoText()
+    {
+        CommonUtil.API_HOST = $"http://127.0.0.1:{StudioServerProcess.FreePort()}";
+        bool answered = false;
+        string text = "";
+        StudioSrv.saveSenceScript("1", "11", "大家好", "1", t => { answered = true; text = t; });
+        Assert.True(Player.FramesUntil(() => answered));
+        Assert.Null(text);
+    }
+
+    [Fact]
     public void RecordedVoicesAreUploadedListedMovedUpAndDeleted()
     {
         using var backend = new Backend();
@@ -183,7 +187,6 @@ public class ScriptTests : IDisposable
 
         Room.PickFile(null);
         Input("click ScriptVoiceWBtn");
-        Player.FramesUntil(() => false, 0.5);
         Assert.False(Player.Displayed(Room.Dialog("LoadingText")));
         Assert.Empty(Voices(studio.id, pageId));
 

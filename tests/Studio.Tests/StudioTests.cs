@@ -9,18 +9,8 @@ using Xunit;
 /// The studio's start-up jobs on the engine stand-in, joined as the host joins them. One class, so
 /// the tests take the single player loop in turn.
 /// </summary>
-public class StudioTests : IDisposable
+public class StudioTests : PlayerTest
 {
-    public StudioTests()
-    {
-        StandInPlayer.Reset();
-    }
-
-    public void Dispose()
-    {
-        StandInPlayer.Reset();
-    }
-
     [Fact]
     public void AppStartShowsTheUsersLivesAndARowOpensItsRoom()
     {
@@ -70,7 +60,6 @@ public class StudioTests : IDisposable
         CommonUtil.NOTIFY_HOST = $"ws://127.0.0.1:{port}/";
         ConnectManager.Instance.StartInit();
         ConnectManager.Instance.send(SocketMessage.getCloseSpider());
-        Player.FramesUntil(() => false, 1);
 
         using var listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
@@ -99,13 +88,13 @@ public class StudioTests : IDisposable
         RegisterVSC.QueryVCardStatus();
         var request = Newtonsoft.Json.Linq.JObject.Parse(Receive(socket, "QueryVCardStatus"));
 
-        foreach (var id in new[] { "1", (string)request["id"] })
+        // An answer of another id, refusing, comes first; the request's own answer turns the card on.
+        foreach (var (id, success) in new[] { ("1", "False"), ((string)request["id"], "True") })
         {
-            var answer = $"{{\"action\":\"QueryVCardStatus\",\"id\":\"{id}\",\"data\":{{\"success\":\"True\"}}}}";
+            var answer = $"{{\"action\":\"QueryVCardStatus\",\"id\":\"{id}\",\"data\":{{\"success\":\"{success}\"}}}}";
             await socket.SendAsync(Encoding.UTF8.GetBytes(answer), WebSocketMessageType.Text, true, CancellationToken.None);
-            Player.FramesUntil(() => false, 0.3);
-            Assert.Equal(id != "1", RegisterVSC.isVAudioOn);
         }
+        Assert.True(Player.FramesUntil(() => RegisterVSC.isVAudioOn));
     }
 
     /// <summary>

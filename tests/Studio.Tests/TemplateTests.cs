@@ -8,18 +8,8 @@ using Xunit;
 /// The video templates: the list, the template's detail page with its video, the avatar picked, and
 /// "制作", which makes a studio of the template and opens its room.
 /// </summary>
-public class TemplateTests : IDisposable
+public class TemplateTests : PlayerTest
 {
-    public TemplateTests()
-    {
-        StandInPlayer.Reset();
-    }
-
-    public void Dispose()
-    {
-        StandInPlayer.Reset();
-    }
-
     /// <summary>Starts the app, opens the video templates and, once the user's own presenters have
     /// loaded with them, the landscape template's detail.</summary>
     private static void OpenTemplate(int ownPresenters = 0)
@@ -54,13 +44,13 @@ public class TemplateTests : IDisposable
 
         StandInPlayer.Input("click VideoTplDWOPlay");
         Assert.True(Video().IsPlaying());
+        Assert.True(Player.FramesUntil(() => Video().GetCurrentTime() > 0));
         StandInPlayer.Input("click VideoTplDWOPause");
         Assert.False(Video().IsPlaying());
-        Player.FramesUntil(() => false, 0.2);
         double paused = Video().GetCurrentTime();
         StandInPlayer.Input("click VideoTplDWOReplace");
         Assert.True(Video().IsPlaying());
-        Assert.True(Video().GetCurrentTime() < paused || paused == 0);
+        Assert.True(Video().GetCurrentTime() < paused);
     }
 
     [Fact]

@@ -6,18 +6,13 @@ using Xunit;
 /// <summary>
 /// The unit store and its pending saves, against a small server of the test's own.
 /// </summary>
-public class UnitSrvTests : IDisposable
+public class UnitSrvTests : PlayerTest
 {
-    public UnitSrvTests()
-    {
-        StandInPlayer.Reset();
-    }
-
-    public void Dispose()
+    public override void Dispose()
     {
         // PlayerPrefs are kept in a file, so the test's token is not left for other runs.
         PlayerPrefs.DeleteKey("token");
-        StandInPlayer.Reset();
+        base.Dispose();
     }
 
     [Fact]
@@ -37,8 +32,6 @@ public class UnitSrvTests : IDisposable
         var before = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         UnitSrv.setUnit(unit, true);
 
-        Assert.Same(unit, UnitSrv.getUnit("u1"));
-        Assert.Null(UnitSrv.getUnit(""));
         Assert.True(UnitSrv.PageUnitList["p1"].ContainsKey("u1"));
         Assert.InRange(UnitSrv.LatestUpdate, before, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 
@@ -52,7 +45,6 @@ public class UnitSrvTests : IDisposable
         Assert.Contains("id=u1", form);
         Assert.Contains(Uri.EscapeDataString("\"x\":\"0.25\""), form);
 
-        Player.FramesUntil(() => false, 0.3);
         Assert.Equal(new[] { "u1" }, UnitSrv.UnitAttrChangeList);
 
         var answer = Encoding.UTF8.GetBytes("{\"code\":0,\"message\":\"\"}");

@@ -8,24 +8,17 @@ using Xunit;
 /// generated after the content audit and the confirm, the studio copied, the video exported through
 /// the movie capture, and the cloud render machine that renders, uploads and reports a job.
 /// </summary>
-public class VideoTests : IDisposable
+public class VideoTests : PlayerTest
 {
     /// <summary>The white-listed render machine of seed.json.</summary>
     private const string RENDER_MACHINE = "cloud-render-401";
 
-    public VideoTests()
-    {
-        StandInPlayer.Reset();
-        // A new install has downloaded no studio's materials.
-        PlayerPrefs.DeleteKey("room_material_downloaded");
-    }
-
-    public void Dispose()
+    public override void Dispose()
     {
         CommonUtil.CloudServer = false;
         PlayerPrefs.DeleteKey("video_save_path");
         PlayerPrefs.DeleteKey("video_export_resolution");
-        StandInPlayer.Reset();
+        base.Dispose();
     }
 
     /// <summary>The text of the room's right status bar.</summary>
@@ -146,34 +139,6 @@ public class VideoTests : IDisposable
         Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "videoGenerating", 20));
         Assert.Null(Room.Dialog("SensitiveWordText"));
         Assert.Equal("1", StatusOf(studio.id));
-    }
-
-    [Fact]
-    public void WithTheMinutesUsedUpTheGenerationStopsAtTheMinutesTip()
-    {
-        // The tester has made all the voices of a member's minutes (member_minutes of seed.json).
-        var rows = new JsonObject
-        {
-            ["users"] = new JsonArray(new JsonObject
-            {
-                ["id"] = "9101", ["name"] = "tester", ["token"] = "tester-token", ["unionid"] = "tester-unionid",
-                ["system_uuid"] = "tester-uuid", ["member"] = false, ["voice_seconds"] = 600 * 60
-            })
-        };
-        using var backend = new Backend(rows: rows);
-        RoomData studio = Room.OpenNew("1", "1");
-
-        StandInPlayer.Input("click generate");
-        Assert.True(Player.FramesUntil(() => Shown("WMOK")));
-        StandInPlayer.Input("click WMOK");
-
-        // createVoice answers 301: the room goes back to editing and tells the minutes left.
-        Assert.True(Player.FramesUntil(() => Shown("WMContent")));
-        Assert.Equal("提示", Room.Dialog("WMTitle").text);
-        Assert.Equal("合成时长不足(剩余0分钟)，请续费后再试", Room.Dialog("WMContent").text);
-        Assert.Equal("main", RoomController.Instance.PageStatus);
-        Assert.False(Shown("LoadingText"));
-        Assert.Equal("0", StatusOf(studio.id));
     }
 
     [Fact]

@@ -8,15 +8,14 @@ using Xunit;
 /// <summary>
 /// UnityWinNotify as the tests stand for it: a websocket listener on the studio's NOTIFY_HOST that
 /// keeps each request and answers it with its action, its id and success "True", or "False" for
-/// the actions it is told to refuse. The studio's link connects to it when it tries again (every
-/// 5 s); the constructor runs frames until it has come.
+/// the actions it is told to refuse. It listens before the app starts (Player.StartApp), and takes
+/// each link the studio opens to it.
 /// </summary>
 public sealed class WinNotify : IDisposable
 {
     private readonly HttpListener listener = new HttpListener();
     private readonly List<JObject> requests = new List<JObject>();
     private readonly HashSet<string> refused = new HashSet<string>();
-    private volatile bool connected;
     /// <summary>How many requests Next has taken.</summary>
     private int taken;
 
@@ -24,14 +23,21 @@ public sealed class WinNotify : IDisposable
     {
         listener.Prefixes.Add(CommonUtil.NOTIFY_HOST.Replace("ws://", "http://"));
         listener.Start();
-        Task.Run(Serve);
-        Assert.True(Player.FramesUntil(() => connected, 10), "the studio's link to UnityWinNotify did not come");
+        Task.Run(Accept);
     }
 
-    private async Task Serve()
+    private async Task Accept()
     {
-        WebSocket socket = (await (await listener.GetContextAsync()).AcceptWebSocketAsync(null)).WebSocket;
-        connected = true;
+        while (listener.IsListening)
+        {
+            HttpListenerContext context = await listener.GetContextAsync();
+            WebSocket socket = (await context.AcceptWebSocketAsync(null)).WebSocket;
+            _ = Task.Run(() => Serve(socket));
+        }
+    }
+
+    private async Task Serve(WebSocket socket)
+    {
         var buffer = new byte[8192];
         while (true)
         {

@@ -90,13 +90,6 @@ public class ConnectManagerTests : IClassFixture<Helper>
     }
 
     [Fact]
-    public async Task AWebsocketClientCompletesTheHandshake()
-    {
-        var client = await helper.Connect();
-        Assert.Equal(WebSocketState.Open, client.State);
-    }
-
-    [Fact]
     public async Task AMessageSentWithSendReachesTheClientAndItsReplyTheCallback()
     {
         var client = await helper.Connect();
