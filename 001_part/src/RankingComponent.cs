@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -39,19 +40,14 @@ public class RankingComponent : UIControllBase
             row.transform.SetParent(transform, false);
             rows.Add(row.AddComponent<TextMeshProUGUI>());
         }
-        List<string> shown = new List<string>();
         for (int i = 0; i < rows.Count; i++)
         {
             rows[i].gameObject.SetActive(i < list.Length);
             rows[i].text = i < list.Length ? string.Format("{0} {1} {2}", i + 1, list[i].nickname, list[i].count) : "";
-            if (i < list.Length)
-            {
-                shown.Add(rows[i].text);
-            }
         }
-        if (shown.Count > 0)
+        if (list.Length > 0)
         {
-            Debug.Log("RankList " + name + ": " + string.Join(", ", shown));
+            Debug.Log("RankList " + name + ": " + string.Join(", ", rows.Take(list.Length).Select(row => row.text)));
         }
     }
 }

@@ -22,9 +22,9 @@ public static class RealtimeApi
         api.Post("/internal/studio/realtimeCreate", call =>
         {
             string studioId = call["studio_id"];
-            if (call.Studio(studioId, true, out _) == null)
+            if (call.Studio(studioId, true, out Reply refused) == null)
             {
-                return Reply.Fail(404, "直播间不存在");
+                return refused;
             }
             foreach (JsonObject old in store.Where("streams", "studio_id", studioId).ToList())
             {
@@ -46,9 +46,9 @@ public static class RealtimeApi
         api.Post("/internal/studio/realtimeClose", call =>
         {
             string studioId = call["studio_id"];
-            if (call.Studio(studioId, true, out _) == null)
+            if (call.Studio(studioId, true, out Reply refused) == null)
             {
-                return Reply.Fail(404, "直播间不存在");
+                return refused;
             }
             List<JsonObject> streams = store.Where("streams", "studio_id", studioId).ToList();
             foreach (JsonObject stream in streams)
@@ -66,9 +66,9 @@ public static class RealtimeApi
         api.Get("/internal/studio/studioStreamStatus", call =>
         {
             string studioId = call["studio_id"];
-            if (call.Studio(studioId, true, out _) == null)
+            if (call.Studio(studioId, true, out Reply refused) == null)
             {
-                return Reply.Fail(404, "直播间不存在");
+                return refused;
             }
             return Reply.Ok(new JsonObject { ["status"] = Status(store.Where("streams", "studio_id", studioId).FirstOrDefault()) });
         });
