@@ -1,4 +1,5 @@
 using System.Net.Http;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using UnityEngine;
 
@@ -54,6 +55,20 @@ public sealed class Backend : IDisposable
         var request = new HttpRequestMessage(HttpMethod.Post, Host + path) { Content = new FormUrlEncodedContent(fields) };
         request.Headers.Add("Token", PlayerPrefs.GetString("token"));
         return JsonNode.Parse(http.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+    }
+
+    /// <summary>The studio's row in the server's store file, or null while the file is written.</summary>
+    public JsonObject StudioRow(string studioId)
+    {
+        try
+        {
+            JsonNode store = JsonNode.Parse(File.ReadAllText(Path.Combine(Dir, "store.json")));
+            return store["studios"].AsArray().First(studio => studio["id"].ToString() == studioId).AsObject();
+        }
+        catch (Exception e) when (e is IOException || e is JsonException)
+        {
+            return null;
+        }
     }
 
     public void Dispose()

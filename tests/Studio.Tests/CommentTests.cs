@@ -221,8 +221,8 @@ public class CommentTests : PlayerTest
         StandInPlayer.Input("click CommentSetSave");
         Assert.True(Player.FramesUntil(() => Room.Dialog("CommentSetSave") == null));
         Assert.True(Player.FramesUntil(() => Room.Root.Q<VisualElement>("LivingCommentWrap").style.height.value.value == 500));
-        RoomData saved = Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data;
-        Assert.Equal(("2", LIVE_URL), (saved.live_channel, saved.live_url));
+        Assert.True(Player.FramesUntil(() => Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data.live_channel == "2"));
+        Assert.Equal(LIVE_URL, Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data.live_url);
         Assert.True(Player.Displayed(Room.Root.Q<VisualElement>("LivingClimbTipWrap")));
         Assert.True(Player.Displayed(Room.Root.Q<VisualElement>("LiveingRNoOpenWrap")));
 

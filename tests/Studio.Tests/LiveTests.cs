@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.WebSockets;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -80,8 +79,9 @@ public class LiveTests : PlayerTest
         Assert.True(Player.Displayed(Room.Root.Q<Label>("RoomTopBarPause")));
         Assert.False(Player.Displayed(Room.Root.Q<Label>("RoomTopBarBack")));
         backend.Server.WaitLine(0, line => line.EndsWith($" studio callbackNotice studio={studio.id} action=start id="), 10);
-        Assert.True(Player.FramesUntil(() => StudioRow(backend, studio.id)?["live_start"] != null));
-        Assert.Equal("1", StudioRow(backend, studio.id)["living"].ToString());
+        JsonObject row = null;
+        Assert.True(Player.FramesUntil(() => (row = backend.StudioRow(studio.id))?["live_start"] != null));
+        Assert.Equal("1", row["living"].ToString());
     }
 
     [Fact]
@@ -143,7 +143,7 @@ public class LiveTests : PlayerTest
         }));
         Assert.Equal(new[] { 0, 1, 0, 1 }, rows);
         Assert.Equal(new[] { scenes[0], scenes[1], scenes[0], scenes[1] }, shown);
-        Assert.True(Player.FramesUntil(() => StudioRow(backend, studio.id)?["living_page_id"]?.ToString() == scenes[1]));
+        Assert.True(Player.FramesUntil(() => backend.StudioRow(studio.id)?["living_page_id"]?.ToString() == scenes[1]));
         Label timer = Room.Root.Q<Label>("LiveingWTTime");
         Assert.True(Player.Displayed(timer));
         Assert.True(Player.FramesUntil(() => timer.text == "00:05"));
@@ -191,7 +191,7 @@ public class LiveTests : PlayerTest
         using var backend = new Backend();
         RoomData studio = Room.OpenNew("2", "2");
         CreateLive();
-        Assert.True(Player.FramesUntil(() => StudioRow(backend, studio.id)?["live_start"] != null));
+        Assert.True(Player.FramesUntil(() => backend.StudioRow(studio.id)?["live_start"] != null));
         WinNotify helper = Player.Helper;
 
         StandInPlayer.Input("click RoomTopBarStop");
@@ -203,8 +203,8 @@ public class LiveTests : PlayerTest
 
         // The server records the end, and the studio is no longer live.
         backend.Server.WaitLine(0, line => line.EndsWith($" studio callbackNotice studio={studio.id} action=end id="), 10);
-        Assert.True(Player.FramesUntil(() => StudioRow(backend, studio.id)?["live_end"] != null));
-        JsonObject row = StudioRow(backend, studio.id);
+        JsonObject row = null;
+        Assert.True(Player.FramesUntil(() => (row = backend.StudioRow(studio.id))?["live_end"] != null));
         Assert.Equal("0", row["living"].ToString());
         Assert.True((long)row["live_end"] >= (long)row["live_start"]);
 
@@ -261,8 +261,8 @@ public class LiveTests : PlayerTest
         }, 40));
         Assert.Equal(new[] { scenes[0], scenes[1] }, shown);
         Assert.Equal(scenes[1], RoomController.Instance.curLiveSceneId);
+        Assert.True(Player.FramesUntil(() => PlayerPrefs.GetString("studio_live_randomtype") == "1"));
         Assert.Equal("1", Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data.random_type);
-        Assert.Equal("1", PlayerPrefs.GetString("studio_live_randomtype"));
     }
 
     [Fact]
@@ -395,20 +395,6 @@ public class LiveTests : PlayerTest
     private static int ActiveScriptRow()
     {
         return Room.Root.Query<Label>("LiveingLSLRContent").ToList().FindIndex(label => label.ClassListContains("liveing-lslr-content-active"));
-    }
-
-    /// <summary>The studio's row in the server's store file, or null while the file is written.</summary>
-    private static JsonObject StudioRow(Backend backend, string studioId)
-    {
-        try
-        {
-            JsonNode store = JsonNode.Parse(File.ReadAllText(Path.Combine(backend.Dir, "store.json")));
-            return store["studios"].AsArray().First(studio => studio["id"].ToString() == studioId).AsObject();
-        }
-        catch (Exception e) when (e is IOException || e is JsonException)
-        {
-            return null;
-        }
     }
 
     /// <summary>Template 2 with a second live scene, with its presenter, after its on-demand scene.</summary>

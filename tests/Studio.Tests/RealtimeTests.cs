@@ -76,11 +76,10 @@ public class RealtimeTests : PlayerTest
         return studioId;
     }
 
-    /// <summary>The studio's row in the server's store file.</summary>
-    private static JsonNode Stored(Backend backend, string studioId)
+    /// <summary>Whether the studio's row in the server's store file comes to hold the value.</summary>
+    private static bool Stored(Backend backend, string studioId, string field, string value)
     {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(backend.Dir, "store.json")))["studios"].AsArray()
-            .First(studio => studio["id"].ToString() == studioId);
+        return Player.FramesUntil(() => backend.StudioRow(studioId)?[field]?.ToString() == value);
     }
 
     private static bool Shown(string name)
@@ -147,7 +146,7 @@ public class RealtimeTests : PlayerTest
         StandInPlayer.Input("click WakeUpWordSave");
         Assert.True(Player.FramesUntil(() => ((Label)Player.Find("DialogueWRWTitle")).text == "唤醒词:小美你好"));
         Assert.Null(Player.Find("WakeUpWordSave"));
-        Assert.Equal("小美你好", Stored(backend, studioId)["arousal_word"].ToString());
+        Assert.True(Stored(backend, studioId, "arousal_word", "小美你好"));
 
         // The dialogue starts the helper's online record with the studio, its token, the word and
         // the socket path, and stops it again.
@@ -234,7 +233,7 @@ public class RealtimeTests : PlayerTest
         Assert.Equal("rtmp://127.0.0.1:1935/live/cloud402", PlayerPrefs.GetString("takeover_streamaddr"));
         Assert.True(File.Exists(Application.persistentDataPath + "/aihuman/figure_101.mp4"));
         Assert.True(Logged(backend.Server, 0, " realtime connected studio=" + studioId, 20));
-        Assert.Equal("1", Stored(backend, studioId)["living"].ToString());
+        Assert.True(Stored(backend, studioId, "living", "1"));
 
         // The takeover ends (studioEnd): the live stops and the app waits for the next one.
         int ended = backend.Server.Lines.Count;
@@ -244,7 +243,7 @@ public class RealtimeTests : PlayerTest
         Assert.True(Player.FramesUntil(() => Shown("cloudlive")));
         Assert.Equal(0, PlayerPrefs.GetInt("takeover_studio"));
         Assert.False(RoomController.Instance.RealtimeLiving);
-        Assert.Equal("0", Stored(backend, studioId)["living"].ToString());
+        Assert.True(Stored(backend, studioId, "living", "0"));
     }
 
     [Fact]
@@ -266,7 +265,7 @@ public class RealtimeTests : PlayerTest
         Assert.True(Logged(backend.Server, 0, " cloud live takeover started studio=" + studioId));
         Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "realtimeLiving", 40));
         Assert.True(Logged(backend.Server, 0, " POST /internal/cloud/livingOpenStatus code=0"));
-        Assert.Equal("10", Stored(backend, studioId)["living_open_status"].ToString());
+        Assert.True(Stored(backend, studioId, "living_open_status", "10"));
 
         // The takeover ends (status 20): studioEnd reaches the machine, whose live stops.
         int ended = backend.Server.Lines.Count;
@@ -289,7 +288,7 @@ public class RealtimeTests : PlayerTest
         Assert.True(Logged(backend.Server, 0, " GET /internal/cloud/livingData code=404", 5));
         Assert.True(Player.FramesUntil(() => Shown("cloudserverlive")));
         Assert.Equal("", PlayerPrefs.GetString("token"));
-        Assert.Equal("true", Stored(backend, studioId)["cloud_live"].ToString());
+        Assert.True(Stored(backend, studioId, "cloud_live", "true"));
     }
 
     [Fact]
@@ -304,8 +303,8 @@ public class RealtimeTests : PlayerTest
         Assert.True(Player.FramesUntil(() => Shown("liveDetail"), 15));
         Assert.True(Logged(backend.Server, 0, " cloud live takeover ended studio=" + studioId, 20));
         Assert.True(Player.FramesUntil(() => Shown("cloudserverlive")));
-        Assert.Equal("15", Stored(backend, studioId)["living_open_status"].ToString());
-        Assert.Equal("false", Stored(backend, studioId)["cloud_live"].ToString());
+        Assert.True(Stored(backend, studioId, "living_open_status", "15"));
+        Assert.True(Stored(backend, studioId, "cloud_live", "false"));
         Assert.DoesNotContain(backend.Server.Lines, l => l.Contains(" realtimeCreate"));
         Assert.Equal(0, PlayerPrefs.GetInt("takeover_studio"));
     }
