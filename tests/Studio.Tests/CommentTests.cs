@@ -209,6 +209,8 @@ public class CommentTests : PlayerTest
         Assert.Equal(new[] { "直播地址+代理", "直播地址", "不接入评论" },
             Room.Root.Q<ScrollView>("DropDownWidgetContainer").Query<Label>("DropdownOptionText").ToList().Select(label => label.text));
         StandInPlayer.Input("click DropdownOptionText 2");
+        // Each pick is stored before the next, as a user's clicks are.
+        Assert.True(Player.FramesUntil(() => Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).data.live_channel == "1"));
         StandInPlayer.Input("click CommentSetSave");
         Assert.Equal("请输入直播地址", Room.Dialog("WMContent").text);
         StandInPlayer.Input("click WMOK");
