@@ -1,5 +1,6 @@
 // Part of the stand-in of the Unity engine (stubs/Unity): UnityWebRequest doing real HTTP with System.Net.Http
-// (file:// urls read local files). The transfer runs on a worker; its end is observed on the player loop.
+// (file:// urls read local files). The transfer runs asynchronously, holding no worker while it waits; its end
+// is observed on the player loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -92,7 +93,7 @@ namespace UnityEngine.Networking
             if (downloadHandler != null) downloadHandler.isDone = true;
         }
 
-        Outcome Transfer()
+        async Task<Outcome> Transfer()
         {
             try
             {
@@ -101,7 +102,7 @@ namespace UnityEngine.Networking
                     string path = Uri.UnescapeDataString(url.Substring(7));
                     while (path.StartsWith("//")) path = path.Substring(1);
                     byte[] bytes = File.ReadAllBytes(path);
-                    Receive(new MemoryStream(bytes), bytes.Length, CancellationToken.None);
+                    await Receive(new MemoryStream(bytes), bytes.Length, CancellationToken.None);
                     return new Outcome { code = 200, result = Result.Success };
                 }
                 using (HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), url))
@@ -119,9 +120,9 @@ namespace UnityEngine.Networking
                         request.Content.Headers.Remove(header.Key);
                         request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
                     }
-                    using (HttpResponseMessage response = client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancel.Token).GetAwaiter().GetResult())
+                    using (HttpResponseMessage response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancel.Token))
                     {
-                        Receive(response.Content.ReadAsStream(cancel.Token), response.Content.Headers.ContentLength ?? -1, cancel.Token);
+                        await Receive(await response.Content.ReadAsStreamAsync(cancel.Token), response.Content.Headers.ContentLength ?? -1, cancel.Token);
                         int code = (int)response.StatusCode;
                         if (code >= 400)
                             return new Outcome { code = code, result = Result.ProtocolError, error = "HTTP/1.1 " + code + " " + response.ReasonPhrase };
@@ -147,14 +148,14 @@ namespace UnityEngine.Networking
             }
         }
 
-        void Receive(Stream body, long length, CancellationToken cancel)
+        async Task Receive(Stream body, long length, CancellationToken cancel)
         {
             using (body)
             {
                 downloadHandler?.Begin();
                 byte[] buffer = new byte[81920];
                 long total = 0;
-                for (int n; (n = body.ReadAsync(buffer, 0, buffer.Length, cancel).GetAwaiter().GetResult()) > 0;)
+                for (int n; (n = await body.ReadAsync(buffer, 0, buffer.Length, cancel)) > 0;)
                 {
                     downloadHandler?.Receive(buffer, n);
                     total += n;
