@@ -239,7 +239,7 @@ public class CommentTests : PlayerTest
         // Saved by another user, the studio is not found (last, as the user's own calls of the
         // room would meet the same answer meanwhile).
         string token = PlayerPrefs.GetString("token");
-        PlayerPrefs.SetString("token", backend.Post("/internal/user/signIn", new Dictionary<string, string> { { "name", "other" } })["data"]["token"].ToString());
+        PlayerPrefs.SetString("token", backend.Server.SignIn("other"));
         StandInPlayer.Input("click CommentSetSave");
         Assert.True(Player.FramesUntil(() => Room.Dialog("WMContent")?.text == "直播间不存在"));
         Assert.Equal("操作失败", Room.Dialog("WMTitle").text);

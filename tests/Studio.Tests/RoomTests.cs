@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using Proyecto26;
 using UnityEngine;
@@ -166,10 +165,8 @@ public class RoomTests : PlayerTest
         using var backend = new Backend();
         Player.StartApp();
         string token = PlayerPrefs.GetString("token");
-        var http = new HttpClient();
-        var other = new FormUrlEncodedContent(new Dictionary<string, string> { { "name", "other" } });
-        PlayerPrefs.SetString("token", JsonNode.Parse(http.PostAsync(backend.Host + "/internal/user/signIn", other).Result.Content.ReadAsStringAsync().Result)["data"]["token"].ToString());
-        http.PostAsync(backend.Host + "/internal/test/makeMember", other).Wait();
+        PlayerPrefs.SetString("token", backend.Server.SignIn("other"));
+        backend.Post("/internal/test/makeMember", new Dictionary<string, string> { { "name", "other" } });
         RoomData studio = Room.CreateStudio("2", "2");
         PlayerPrefs.SetString("token", token);
         Assert.Equal(404, Room.Answer<RoomData>(cb => StudioSrv.studioInfo(studio.id, cb)).code);

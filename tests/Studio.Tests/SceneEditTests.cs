@@ -55,7 +55,7 @@ public class SceneEditTests : PlayerTest
     private static void SignInAs(Backend backend, string name, bool member)
     {
         var user = new Dictionary<string, string> { { "name", name } };
-        string token = backend.Post("/internal/user/signIn", user)["data"]["token"].ToString();
+        string token = backend.Server.SignIn(name);
         if (member)
         {
             backend.Post("/internal/test/makeMember", user);

@@ -175,7 +175,7 @@ public class VideoTests : PlayerTest
         Assert.True(Player.FramesUntil(() => Shown("WMOK")));
 
         // The user signed in now is not a member: createStudio answers 403.
-        PlayerPrefs.SetString("token", backend.Post("/internal/user/signIn", new Dictionary<string, string> { { "name", "other" } })["data"]["token"].ToString());
+        PlayerPrefs.SetString("token", backend.Server.SignIn("other"));
         StandInPlayer.Input("click WMOK");
 
         Assert.True(Player.FramesUntil(() => Player.Displayed(Room.Root.Q<VisualElement>("noMember"))));
