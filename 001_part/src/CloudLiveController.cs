@@ -207,6 +207,15 @@ public class CloudLiveController : IDisposable
             return;
         }
 
+        // A failed download asks for the materials again, before any takeover studio is entered.
+        // Load is not run again, as it would archive the log once more.
+        if (downloaderWidget.Failed)
+        {
+            downloaderWidget.Init();
+            resourceLoadHandle();
+            return;
+        }
+
         intervalTime += Time.deltaTime;
 
         int takeover = PlayerPrefs.GetInt("api_takeover");

@@ -101,8 +101,7 @@ public class Dialog_OnDemand : Dialog_Base
     }
     private void onDemandSceneConfigEdit(string title)
     {
-        // The loading overlay is closed only on success. On a nonzero code the toast is shown, but
-        // no Close is called in this callback.
+        // The loading overlay is closed on success, and before the toast of a nonzero code.
         Loading.Show("加载中...");
         string studio_id = PlayerPrefs.GetString("studio_id");
         string page_id = PlayerPrefs.GetString("page_id");
@@ -142,6 +141,7 @@ public class Dialog_OnDemand : Dialog_Base
                 Loading.Close();
                 return;
             }
+            Loading.Close();
             Toast.ShowDialog("提示", result.message, false, null, null);
         });
     }
@@ -235,10 +235,12 @@ public class Dialog_OnDemand : Dialog_Base
                             Loading.Close();
                             return;
                         }
+                        Loading.Close();
                         Toast.ShowDialog("提示", result1.message, false, null, null);
                     });
                     return;
                 }
+                Loading.Close();
                 Toast.ShowDialog("提示", result.message, false, null, null);
             });
             return;
@@ -286,6 +288,7 @@ public class Dialog_OnDemand : Dialog_Base
                 Loading.Close();
                 return;
             }
+            Loading.Close();
             Toast.ShowDialog("提示", result.message, false, null, null);
         });
     }

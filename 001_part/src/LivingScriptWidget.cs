@@ -115,12 +115,12 @@ public class LivingScriptWidget : IWidget
     private void tabToggleChange(ClickEvent evt)
     {
         evt.StopPropagation();
-        // Clicks that land on a non-Label child give a null target here.
+        // Clicks that land on a non-Label child give a null target here, which matches no tab.
         var target = evt.target as Label;
         var tabs = rootView.Query<VisualElement>("LiveingLTop").First();
         var scrollViewLeft = rootView.Query<ScrollView>("LiveingLScriptList").First();
         var scrollViewRight = rootView.Query<ScrollView>("LiveingLOnList").First();
-        switch (target.tooltip)
+        switch (target?.tooltip)
         {
         case "script":
             scrollViewLeft.style.display = DisplayStyle.Flex;

@@ -133,9 +133,8 @@ public class RandomScriptController
     }
 
     /// <summary>
-    /// Same schedule as randomScriptQuery but for type "45", with no fallbacks. A negative or
-    /// fractional result, or an interval of 0 when frequency_time exceeds frequency_every*60, can
-    /// divide or take modulo by zero.
+    /// Same schedule as randomScriptQuery but for type "45", with no fallbacks. An interval that is
+    /// not positive, such as 0 when frequency_time exceeds frequency_every*60, never triggers.
     /// </summary>
     public void CommentNoticeQuery(int time)
     {
@@ -168,7 +167,7 @@ public class RandomScriptController
                 {
                     int elapsed = time % frequencyEvery;
                     int interval = frequencyEvery / frequencyTime;
-                    if (elapsed % interval == 0)
+                    if (interval > 0 && elapsed % interval == 0)
                     {
                         triggerRule("45", "CommentNoticeQuery");
                         return;

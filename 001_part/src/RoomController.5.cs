@@ -486,6 +486,11 @@ public partial class RoomController : IDisposable
                                     ViewSwitch("prepareUnit");
                                 }
                             }
+                            else
+                            {
+                                // A refused list is handled by the Catch below, as a failed request.
+                                throw new Exception(result.message);
+                            }
                         }).Catch(err => {
                             CommonUtil.LogError(err.ToString());
                             Loading.Close();
@@ -559,6 +564,10 @@ public partial class RoomController : IDisposable
                                     preparedUnit = true;
                                 }
                                 ViewSwitch("prepareUnit");
+                            }
+                            else
+                            {
+                                throw new Exception(result.message);
                             }
                         }).Catch(err => {
                             UnityEngine.Debug.LogError(err);

@@ -199,7 +199,7 @@ public partial class RoomController: IDisposable
                             filePath = Application.persistentDataPath + "/aihuman/" + fileName;
                         }
                         else if(material.url.IndexOf(".webm") != -1){
-                            filePath = Application.persistentDataPath + "/materialcache/" + material.studio_id + "/{fileName}.webm";
+                            filePath = Application.persistentDataPath + "/materialcache/" + material.studio_id + $"/{fileName}.webm";
                         }
                         // ulong.Parse throws if size is missing or not numeric.
                         downloaderWidget.SetDownload(material.id, material.url, filePath, ulong.Parse(material.size));

@@ -213,18 +213,19 @@ public partial class RoomController : System.IDisposable
 
                 UQueryBuilder<Label> liveingSPMCancelquery = rootView.Query<Label>("LivingSPMOCancel");
                 VisualElement liveingSPMCancel = liveingSPMCancelquery.First();
-                // Cancel is swapped for its disabled form, and Save for its loading indicator.
-                liveingSPMCancel.style.display = DisplayStyle.None;
+                // Cancel and Save come back in place of their disabled and loading forms, so the
+                // user can retry.
+                liveingSPMCancel.style.display = DisplayStyle.Flex;
                 UQueryBuilder<Label> liveingSPMCancelDisablequery = rootView.Query<Label>("LivingSPMOCancelDisable");
                 VisualElement liveingSPMCancelDisable = liveingSPMCancelDisablequery.First();
-                liveingSPMCancelDisable.style.display = DisplayStyle.Flex;
+                liveingSPMCancelDisable.style.display = DisplayStyle.None;
 
                 UQueryBuilder<Label> liveingSPMSavequery = rootView.Query<Label>("LivingSPMOSave");
                 VisualElement liveingSPMSave = liveingSPMSavequery.First();
-                liveingSPMSave.style.display = DisplayStyle.None;
+                liveingSPMSave.style.display = DisplayStyle.Flex;
                 UQueryBuilder<VisualElement> livingSPMOSaveLoadingWrapquery = rootView.Query<VisualElement>("LivingSPMOSaveLoadingWrap");
                 VisualElement livingSPMOSaveLoadingWrap = livingSPMOSaveLoadingWrapquery.First();
-                livingSPMOSaveLoadingWrap.style.display = DisplayStyle.Flex;
+                livingSPMOSaveLoadingWrap.style.display = DisplayStyle.None;
                 // 2. 爬虫是否异常监听close
                 exeStartupOnOff = false;
                 exeStartupStatus = false;
@@ -630,6 +631,8 @@ public partial class RoomController : System.IDisposable
                                 size = t.video_size;
                                 downloaderWidget.SetDownload(t.page_id, t.video, localpath, ulong.Parse(size));
                                 t.video_path = localpath;
+                                // The playlists below take the voice's file again.
+                                localpath = t.store_path;
                             }
 
                             // Live rows (page_type "0") go to allVoiceList, the per-page

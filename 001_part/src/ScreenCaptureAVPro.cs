@@ -83,6 +83,8 @@ public class ScreenCaptureAVPro : MonoBehaviour
 
     void OnDisable()
     {
+        // The texture OnEnable took goes back; the next OnEnable takes a new one.
+        RenderTexture.ReleaseTemporary(outputTexture);
     }
 
     public void StartCapture()

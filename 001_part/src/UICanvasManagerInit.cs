@@ -147,8 +147,9 @@ public class UICanvasManagerInit : MonoBehaviour
 
     /// <summary>
     /// Destroys every front element and rebuilds it from stored data. Names are collected first
-    /// because Destroy is deferred to the end of the frame. Each name must be a key in
-    /// ModuleDataDic, or the lookup throws.
+    /// because Destroy is deferred to the end of the frame, and the cache entries go with them, so
+    /// that LoadModuleData builds new objects instead of reusing the dying ones. Each name must be
+    /// a key in ModuleDataDic, or the lookup throws.
     /// </summary>
     public void DragWindow()
     {
@@ -161,6 +162,7 @@ public class UICanvasManagerInit : MonoBehaviour
             GameObject t = _frontCanvasParent.transform.GetChild(i).gameObject;
             tempKeyList.Add(t.name);
             GameObject.Destroy(t);
+            Singleton<ServerDataControll>.Instance._allCreatObj.Remove(t.name);
         }
         foreach (var item in tempKeyList)
         {
@@ -407,8 +409,8 @@ public class UICanvasManagerInit : MonoBehaviour
             Singleton<ServerDataControll>.Instance.ModuleDataDic[unitData.id] = unitData.clone();
         }
         // First pass: reuse an existing object for this id when possible and return early. An
-        // unparsable unit_type skips both passes and falls through to the final return with go
-        // unchanged.
+        // unparsable unit_type skips both passes and falls through to the final return with no
+        // object.
         if (int.TryParse(unitData.unit_type, out int num))
         {
 
@@ -501,7 +503,8 @@ public class UICanvasManagerInit : MonoBehaviour
         }
            
         // Second pass: build a new object. Types 3, 7 and 8, and unknown values, create nothing,
-        // so go keeps the last object built and that object is cached under this id.
+        // so no object is cached under this id.
+        go = null;
         UnitDataPro tUnit = new UnitDataPro();
         Singleton<ServerDataControll>.Instance.studio_id = unitData.studio_id;
         
@@ -767,8 +770,8 @@ public class UICanvasManagerInit : MonoBehaviour
                 }
             }
         }
-        // Throws if nothing was ever built (go is still null) and this call created nothing.
-        return go.GetInstanceID();
+        // 0 when this call created nothing.
+        return go ? go.GetInstanceID() : 0;
     }
 
     public void UpdateHumanUrl()

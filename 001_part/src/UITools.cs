@@ -45,7 +45,13 @@ public static class UITools
         foreach (char c in text.ToCharArray())
         {
             CharacterInfo info;
-            if (outText.font.GetCharacterInfo(c, out info, outText.fontSize, outText.fontStyle))
+            // A line break of the text is kept and starts the width count again.
+            if (c == '\n')
+            {
+                textChars.Add(c);
+                lineW = 0;
+            }
+            else if (outText.font.GetCharacterInfo(c, out info, outText.fontSize, outText.fontStyle))
             {
                 lineW += info.advance;
                 lineW += spacing;

@@ -60,6 +60,7 @@ public class VideoWebm : UIControllBase
         audioSource = transform.Find("VideoPlayer").GetComponent<AudioSource>();
         videoImg = Utils_tools.FindDeepChild(currentTrans.gameObject, "VideoImg").GetComponent<RawImage>();
         videoPlayer = Utils_tools.FindDeepChild(currentTrans.gameObject, "VideoPlayer").GetComponent<VideoPlayer>();
+        vplayer = videoPlayer;
         videoPlayer.prepareCompleted += prepareCompleted;
 
         if (modeule.attr.silence == "1")
@@ -83,7 +84,7 @@ public class VideoWebm : UIControllBase
             Debug.Log("存在该视频::地址::" + Singleton<ServerDataControll>.Instance.VideoDataDic[modeule.id].url);
             string movPath = Singleton<ServerDataControll>.Instance.VideoDataDic[modeule.id].url;
             Debug.Log(movPath);
-            if (System.IO.File.Exists(movPath))
+            if (System.IO.File.Exists(movPath + ".webm"))
             {
                 videoPlayer.url = "file:///" + movPath + ".webm";
             }

@@ -4,4 +4,5 @@
 public enum WebPageName
 {
     ScriptEdit,
+    InteractionSet,
 }

@@ -73,22 +73,6 @@ public class CommentTests : PlayerTest
         return Room.Root.Q<ScrollView>("LivingCommentList").Query<Label>("LivingCommentText").ToList().Select(label => label.text).ToList();
     }
 
-    /// <summary>Runs frames with the console kept, until its output holds the text.</summary>
-    private static bool ConsoleShows(string text, double seconds = 10)
-    {
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            return Player.FramesUntil(() => output.ToString().Contains(text), seconds);
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-    }
-
     [Fact]
     public void TheSpiderStartsWithTheStudiosArgumentsAndClosesThroughTheHelper()
     {
@@ -149,11 +133,11 @@ public class CommentTests : PlayerTest
         // The gift ranking unit shows the givers, most gifts first; an answer "a" of a viewer goes
         // to the left side of the Q&A PK.
         string rankingId = UnitSrv.PageUnitList.Values.SelectMany(units => units.Keys).First(id => UnitSrv.getUnit(id).unit_type == "14");
-        Assert.True(ConsoleShows("RankList " + rankingId + ": 1 ann 2, 2 bob 1"));
+        Assert.True(Player.ConsoleShows("RankList " + rankingId + ": 1 ann 2, 2 bob 1"));
         // The PK's question opens after its pause (10 s) and stays open 30 s.
         Assert.True(Player.FramesUntil(() => GameObject.Find("QAPK").transform.GetChild(0).gameObject.activeSelf, 15));
         await Room.Comment(spider, studio.id, "chat", "dora", "a");
-        Assert.True(ConsoleShows("QAPK PKLeft: dora"));
+        Assert.True(Player.ConsoleShows("QAPK PKLeft: dora"));
 
         // The spider goes away: the server tells the studio, which shows the spider's error.
         spider.Abort();
@@ -235,6 +219,10 @@ public class CommentTests : PlayerTest
         Assert.False(Player.Displayed(Room.Root.Q<VisualElement>("LivingClimbTipWrap")));
         Assert.True(Player.FramesUntil(() => Room.Root.Q<Label>("LivingSPMError").text == "直播间连接失败！请确认直播间地址，并重试！", 30));
         Assert.False(Player.Displayed(Room.Root.Q<VisualElement>("LivingCommentWrap")));
+        // The retry it asks for is offered: cancel and save, not their waiting forms.
+        Assert.True(Player.Displayed(Room.Root.Q<Label>("LivingSPMOCancel")));
+        Assert.True(Player.Displayed(Room.Root.Q<Label>("LivingSPMOSave")));
+        Assert.False(Player.Displayed(Room.Root.Q<VisualElement>("LivingSPMOSaveLoadingWrap")));
 
         // Saved by another user, the studio is not found (last, as the user's own calls of the
         // room would meet the same answer meanwhile).
@@ -273,15 +261,16 @@ public class CommentTests : PlayerTest
     [Fact]
     public void ARandomScriptRuleTriggersOnItsSchedule()
     {
-        // The studio made next has rules of its own: a random script every second, and a comment
-        // notice that is never due.
+        // The studio made next has rules of its own: a random script every second, and comment
+        // notices that are never due (none a time, or more times than seconds).
         string seedFile = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/StudioServer/seed.json");
         string studioId = ((int)JsonNode.Parse(File.ReadAllText(seedFile))["next_id"] + 2).ToString();
         var rule = new JsonObject { ["interact_type"] = "40", ["trig"] = "1", ["trig_time"] = "0", ["frequency_every"] = "1", ["frequency_time"] = "60" };
         var never = new JsonObject { ["interact_type"] = "45", ["trig"] = "1", ["trig_time"] = "0", ["frequency_every"] = "1", ["frequency_time"] = "0" };
+        var tooOften = new JsonObject { ["interact_type"] = "45", ["trig"] = "1", ["trig_time"] = "0", ["frequency_every"] = "1", ["frequency_time"] = "61" };
         var rows = new JsonObject
         {
-            ["rand_rules"] = new JsonArray(new JsonObject { ["id"] = "9101", ["studio_id"] = studioId, ["status"] = "1", ["rules"] = new JsonArray(rule, never) })
+            ["rand_rules"] = new JsonArray(new JsonObject { ["id"] = "9101", ["studio_id"] = studioId, ["status"] = "1", ["rules"] = new JsonArray(rule, never, tooOften) })
         };
         using var backend = new Backend(rows: rows);
         RoomData studio = StartLive();
@@ -299,6 +288,7 @@ public class CommentTests : PlayerTest
             Console.SetOut(console);
         }
         Assert.DoesNotContain("CommentNoticeQuery", output.ToString());
+        Assert.DoesNotContain("DivideByZeroException", output.ToString());
         Assert.True(backend.Server.Lines.Count(l => l.EndsWith(" POST /internal/studio/triggerRand code=0")) >= 2);
     }
 }

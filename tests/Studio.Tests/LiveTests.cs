@@ -70,6 +70,10 @@ public class LiveTests : PlayerTest
             Assert.True(File.Exists(Application.persistentDataPath + "/voicecache/" + studio.id + "/" + voice.page_id + "/" + Path.GetFileName(voice.voice)));
             Assert.True(File.Exists(Application.persistentDataPath + "/lipvideocache/" + studio.id + "/" + voice.page_id + ".mp4"));
         }
+        // The playlists of the live scenes and of the on-demand scenes hold the voices' files.
+        Assert.Equal(voices.Select(voice => Application.persistentDataPath + "/voicecache/" + studio.id + "/" + voice.page_id + "/" + Path.GetFileName(voice.voice)),
+            RoomController.Instance.StudioVoicePathList.Values.Concat(RoomController.Instance.StudioOnDemandVoiceList.Values.SelectMany(list => list))
+                .Select(entry => entry.voicePath));
 
         // The live is on: the presenter plays the live scene's lip-sync video, the top bar offers
         // stop and pause, and the server keeps the studio live from its start.
@@ -148,6 +152,10 @@ public class LiveTests : PlayerTest
         Assert.True(Player.Displayed(timer));
         Assert.True(Player.FramesUntil(() => timer.text == "00:05"));
         Assert.InRange(Time.time - start, 4f, 6f);
+
+        // A click on the tab bar beside its tabs changes no tab.
+        Assert.False(Player.ConsoleShows("NullReferenceException", 1, "click LiveingLTop"));
+        Assert.True(Player.Displayed(Room.Root.Q<ScrollView>("LiveingLScriptList")));
     }
 
     [Fact]

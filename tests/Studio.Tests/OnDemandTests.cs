@@ -105,6 +105,11 @@ public class OnDemandTests : PlayerTest
         Player.Input("type OnDemandWMTIpt 新名字", "click OnDemandWMOOk");
         Assert.Equal(("提示", "点播场景不存在"), Message());
         Assert.Equal(scene.title, List("LiveMLOnList")[0].Q<Label>("LiveMLLRODNText").text);
+        Assert.False(Player.Displayed(Room.Dialog("LoadingText")));
+        // Its settings cannot be opened again either, and the room is left usable.
+        Player.Input("enter LiveMLLRow 1", "click LiveMLLRConfig");
+        Assert.Equal(("提示", "场景不存在"), Message());
+        Assert.False(Player.Displayed(Room.Dialog("LoadingText")));
     }
 
     [Fact]

@@ -71,6 +71,27 @@ public static class Player
         return true;
     }
 
+    /// <summary>Applies the input lines, then runs frames with the console kept, until its output
+    /// holds the text.</summary>
+    public static bool ConsoleShows(string text, double seconds = 10, params string[] lines)
+    {
+        TextWriter console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            foreach (string line in lines)
+            {
+                StandInPlayer.Input(line);
+            }
+            return FramesUntil(() => output.ToString().Contains(text), seconds);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+    }
+
     /// <summary>Applies the input lines, each followed by two frames (a held key is down on the
     /// first and up on the second) and by the frames until the unit saves it started are answered,
     /// as a user's next input comes after them.</summary>

@@ -223,10 +223,21 @@ public class RealtimeTests : PlayerTest
         // The main socket is the owner's.
         Assert.True(Logged(backend.Server, 0, " user=tester"));
 
-        // A cloud live machine takes the studio: the server starts it on the owner's studio.
+        // The presenter's video cannot be saved (a folder stands in its place), so its download
+        // fails.
+        string figure = Application.persistentDataPath + "/aihuman/figure_101.mp4";
+        File.Delete(figure);
+        Directory.CreateDirectory(figure);
+
+        // A cloud live machine takes the studio: the server starts it on the owner's studio. The
+        // materials are loaded again until the presenter's video is there, then the live starts.
         using var http = new HttpClient();
         http.GetStringAsync(backend.Host + "/internal/cloud/livingData?machine_uuid=" + LIVE_MACHINE).Wait();
         Assert.True(Player.FramesUntil(() => Shown("cloudlive") && Shown("ResourceLoadingWrap")));
+        Assert.True(Player.FramesUntil(() => output.ToString().Contains("DownloaderWidget failed  " + backend.Host + "/files/aihuman/figure_101.mp4")));
+        Assert.False(Player.FramesUntil(() => Shown("liveDetail"), 2));
+        Directory.Delete(figure);
+        Assert.True(Player.FramesUntil(() => Shown("liveDetail")));
         Assert.True(Player.FramesUntil(() => RoomController.Instance.PageStatus == "realtimeLiving", 40));
         Assert.Equal(int.Parse(studioId), PlayerPrefs.GetInt("takeover_studio"));
         Assert.Equal(1, PlayerPrefs.GetInt("takeover_stream"));

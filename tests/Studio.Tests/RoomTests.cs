@@ -17,6 +17,13 @@ public class RoomTests : PlayerTest
         using var backend = new Backend();
         Player.StartApp();
         RoomData studio = Room.CreateStudio("2", "2");
+        // Two WebM videos of the user's among the studio's materials.
+        string webm = Path.Combine(backend.Dir, "clip.webm");
+        File.WriteAllBytes(webm, new byte[] { 0x1A, 0x45, 0xDF, 0xA3 });
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.Equal(0, Room.Answer<MaterialData>(cb => UnitSrv.uploadLocalVideo(studio.id, "", webm, cb)).code);
+        }
         Room.Open(studio.id);
         // The loading overlay tells the materials' progress until the scenes are loaded too.
         var loadingTexts = new List<string>();
@@ -53,9 +60,9 @@ public class RoomTests : PlayerTest
         Assert.NotEmpty(materials);
         foreach (MaterialData material in materials)
         {
-            // A presenter's video goes to the shared aihuman folder.
+            // A presenter's video goes to the shared aihuman folder, a WebM video keeps its extension.
             Assert.True(File.Exists(Application.persistentDataPath + (material.id.StartsWith("figure")
-                ? "/aihuman/" + material.id + ".mp4" : "/materialcache/" + studio.id + "/" + material.id)));
+                ? "/aihuman/" + material.id + ".mp4" : "/materialcache/" + studio.id + "/" + material.id + (material.url.EndsWith(".webm") ? ".webm" : ""))));
         }
         Assert.Equal(studio.id, PlayerPrefs.GetString("room_material_downloaded"));
     }
@@ -76,6 +83,15 @@ public class RoomTests : PlayerTest
         Assert.True(Player.Displayed(room.Q<VisualElement>("BroadcastDWMRWLCaption")));
         Assert.False(Player.Displayed(room.Q<VisualElement>("LiveScriptDropdownWrap")));
         Assert.False(Player.Displayed(room.Q<VisualElement>("RankingWrap")));
+    }
+
+    [Fact]
+    public void TheInteractionSettingsOpenInTheBrowser()
+    {
+        using var backend = new Backend();
+        RoomData studio = Room.OpenNew("2", "2");
+
+        Assert.True(Player.ConsoleShows("OpenURL " + backend.Host + "/web/InteractionSet?studio_id=" + studio.id, 5, "click InteractionSetIcon"));
     }
 
     [Fact]
