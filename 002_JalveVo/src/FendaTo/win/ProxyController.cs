@@ -1296,9 +1296,7 @@ namespace FendaTo.win
                             {
 
                                 var id = msg1["id"].Value<long>();
-                                // uid is read as int, so a uid beyond Int32 throws and drops the
-                                // rest of the response.
-                                var uid = msg1["uid"].Value<int>();
+                                var uid = msg1["uid"].Value<long>();
                                 var nickname = msg1["nickname"].Value<string>();
 
                                 // The content field is a JSON string that has to be parsed a
@@ -1368,7 +1366,7 @@ namespace FendaTo.win
 
                     }
 
-                    else if (e.HttpClient.Request.RequestUri.AbsolutePath.Contains("message/subscribe?"))//commentmessage
+                    else if (e.HttpClient.Request.RequestUri.AbsolutePath.Contains("message/subscribe"))//commentmessage
                     {
                         var bodyBytes = await e.GetResponseBody();
                         e.SetResponseBody(bodyBytes);
@@ -1719,17 +1717,17 @@ namespace FendaTo.win
                 {
                     //promotion  公告 购物车相关
                     Newtonsoft.Json.Linq.JObject data = (Newtonsoft.Json.Linq.JObject)comment1["data"];
-                    // A component without data or origin ends the whole method, so later
-                    // components and this item's liveMsgInfo are skipped.
+                    // A component without data or origin is skipped; later components and this
+                    // item's liveMsgInfo are still read.
                     if (data is null)
                     {
-                        return;
+                        continue;
                     }
 
                     Newtonsoft.Json.Linq.JObject origin = (Newtonsoft.Json.Linq.JObject)data["origin"];
                     if (origin is null)
                     {
-                        return;
+                        continue;
                     }
                     if ((string)origin["noticeBizType"] == "1004") // 进直播间
                     {

@@ -150,7 +150,7 @@ namespace JalveVo.win
         public static async Task<bool> HandleLoginALibabaAsync(CoreWebView2 webView)
         {
             // Any failure, including a DevTools context that cannot be created, falls through to
-            // true, so an error is reported the same as being logged in.
+            // false, so the login page stays until a check succeeds.
             try
             {
 
@@ -178,7 +178,7 @@ namespace JalveVo.win
 
             }
 
-            return true;
+            return false;
 
         }
 
