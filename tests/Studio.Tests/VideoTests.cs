@@ -205,19 +205,8 @@ public class VideoTests : PlayerTest
         Assert.Equal("导出成功", StatusText().text);
         Assert.True(Player.Displayed(Room.Root.Q<VisualElement>("SuccessOpenFolder")));
 
-        // The folder opens in the system's file browser.
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            StandInPlayer.Input("click SuccessOpenFolder");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Contains("OpenURL " + folder, output.ToString());
+        // The folder opens in the system's file browser, at the click.
+        Assert.True(Player.ConsoleShows("OpenURL " + folder, 0, "click SuccessOpenFolder"));
 
         StandInPlayer.Input("click ok");
         StandInPlayer.Frame();
