@@ -28,8 +28,14 @@ internal class PackageMonitor
         _instance = new PackageMonitor();
     }
 
+    /// <summary>
+    /// The send thread adds, the receive tasks and the scan remove: each use of the set holds its lock.
+    /// </summary>
     internal void preSend(SendBuffer buffer)    {
-        hashSet.Add(buffer);
+        lock (hashSet)
+        {
+            hashSet.Add(buffer);
+        }
     }
 
     internal void StartTask()    {
@@ -42,13 +48,25 @@ internal class PackageMonitor
         {
             await Task.Delay(SCAN_BEGIN_DELAY);
             // Scans a copy, so removing expired entries does not break the enumeration.
-            foreach (SendBuffer temp in hashSet.ToList())
+            List<SendBuffer> list;
+            lock (hashSet)
+            {
+                list = hashSet.ToList();
+            }
+            foreach (SendBuffer temp in list)
             {
                 var time = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 long msinterval = (long)time.TotalMilliseconds;
                 if (msinterval - temp.sendTime > temp.timeout)
                 {
-                    hashSet.Remove(temp);
+                    lock (hashSet)
+                    {
+                        // A reply that came since the copy has taken it already.
+                        if (!hashSet.Remove(temp))
+                        {
+                            continue;
+                        }
+                    }
                     var dict = new Dictionary<string, string>();
                     // Callers see a timeout as a "timeout" key with an empty value.
                     dict.Add("timeout", "");
@@ -59,14 +77,17 @@ internal class PackageMonitor
     }
 
     internal SendBuffer preReceive(SocketMessage mes)    {
-        foreach (SendBuffer temp in hashSet)
+        lock (hashSet)
         {
-            if (mes.getMessageId() == temp.getRequestId())
+            foreach (SendBuffer temp in hashSet)
             {
-                // Returning right after Remove ends the enumeration, so the set is not read again
-                // after the change. Returns null when no pending id matches.
-                hashSet.Remove(temp);
-                return temp;
+                if (mes.getMessageId() == temp.getRequestId())
+                {
+                    // Returning right after Remove ends the enumeration, so the set is not read again
+                    // after the change. Returns null when no pending id matches.
+                    hashSet.Remove(temp);
+                    return temp;
+                }
             }
         }
         return null;

@@ -75,7 +75,10 @@ internal class SendThread
     }
 
     private SendBuffer getNextTask()    {
-        return sendQueue.Dequeue();
+        lock (sendQueue)
+        {
+            return sendQueue.Dequeue();
+        }
     }
 
     internal void setCountdown(CountdownEvent countdownEvent)    {
@@ -86,7 +89,11 @@ internal class SendThread
         // Tasks pushed before ConnectTask has passed the countdown are dropped without notice.
         if (isSendTaskRunning)
         {
-            this.sendQueue.Enqueue(task);
+            // Callers push from their own threads while the send task dequeues.
+            lock (sendQueue)
+            {
+                this.sendQueue.Enqueue(task);
+            }
         }
     }
 }

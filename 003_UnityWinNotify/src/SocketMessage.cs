@@ -105,12 +105,19 @@ public class SocketMessage    {
         public string action;
         public string id;
         public Dictionary<string, string> data;
+        private static readonly object obj = new object();
+        private static long lastId;
         public ActionEntity()        {
             var time = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             long msinterval = (long)time.TotalMilliseconds;
-            // Defaults to Unix-epoch milliseconds, so entities made in the same millisecond share
-            // an id. Replies are matched on this id; setID overrides it.
-            id = msinterval.ToString();
+            // Defaults to Unix-epoch milliseconds, one past the last id where entities are made in
+            // the same millisecond, so no two share an id. Replies are matched on this id; setID
+            // overrides it.
+            lock (obj)
+            {
+                lastId = Math.Max(lastId + 1, msinterval);
+                id = lastId.ToString();
+            }
         }
 
         internal void setAction(string v)        {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
@@ -105,6 +106,33 @@ public class ConnectManagerTests : IClassFixture<Helper>
 
         Assert.Same(answer.Task, await Task.WhenAny(answer.Task, Task.Delay(10000)));
         Assert.Equal(reply.action.data, await answer.Task);
+    }
+
+    [Fact]
+    public async Task MessagesSentTogetherEachGetTheirOwnReply()
+    {
+        var client = await helper.Connect();
+        var ids = new List<string>();
+        var answers = new List<Task<Dictionary<string, string>>>();
+        for (int i = 0; i < 10000; i++)
+        {
+            var message = SocketMessage.getCloseSpider();
+            var answer = new TaskCompletionSource<Dictionary<string, string>>();
+            ids.Add(message.action.id);
+            answers.Add(answer.Task);
+            helper.Form.connectManager.send(message, map => answer.TrySetResult(map));
+        }
+        // Replies come in while later messages are still being sent.
+        for (int i = 0; i < 10000; i++)
+        {
+            var sent = await client.Receive();
+            sent.data = new Dictionary<string, string> { { "success", sent.id } };
+            await client.Send(new SocketMessage { action = sent });
+        }
+
+        var all = Task.WhenAll(answers);
+        Assert.Same(all, await Task.WhenAny(all, Task.Delay(10000)));
+        Assert.Equal(ids, answers.Select(answer => answer.Result["success"]));
     }
 
     [Fact]
