@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using FendaTo.Spider.netHub;
 using Xunit;
 
@@ -75,13 +76,52 @@ public class MainLinkTests : IClassFixture<MainLink>
             { "type", "1" }, { "nickname", "viewer" }, { "content", "hello anchor" }
         }), true);
 
-        var at = server.WaitLine(0, l => l.Contains(" spider interact.spider studio=1001 "), 10);
+        var at = server.WaitLine(0, l => l.Contains(" spider interact.spider studio=1001 ") && l.Contains("hello anchor"), 10);
         var line = server.Lines[at];
         Assert.Contains("\"content\":\"hello anchor\"", line);
         Assert.Contains("\"studio_id\":\"1001\"", line);
         Assert.Contains("\"token\":\"" + link.Token + "\"", line);
         Assert.Contains("\"version\":\"2.1\"", line);
         Assert.Matches("\"timesTamp\":\"\\d{13}\"", line);
+    }
+
+    [Fact]
+    public void SubtitlesSentTogetherFromManyThreadsAllReachTheServer()
+    {
+        var server = link.Server;
+        server.WaitLine(0, l => l.Contains(" spider bound studio=1001 "), 30);
+
+        // The proxy's threads each send the comments that they read.
+        Parallel.For(0, 5000, i => ConnectManager.Instance.send(SocketMessage.getSubtitle(new Dictionary<string, object>
+        {
+            { "type", "1" }, { "nickname", "viewer" }, { "content", "comment " + i }
+        }), true));
+
+        List<string> Contents() => server.Lines.Select(l => Regex.Match(l, "\"content\":\"(comment \\d+)\"")).Where(m => m.Success).Select(m => m.Groups[1].Value).ToList();
+        var end = DateTime.Now.AddSeconds(60);
+        while (DateTime.Now < end && Contents().Count < 5000)
+        {
+            Thread.Sleep(500);
+        }
+        Assert.Equal(Enumerable.Range(0, 5000).Select(i => "comment " + i).ToHashSet(), Contents().ToHashSet());
+        Assert.Equal(5000, Contents().Count);
+    }
+
+    [Fact]
+    public void NoConnectIsTriedOnceTheLinkIsDestroyed()
+    {
+        link.Server.WaitLine(0, l => l.Contains(" spider bound studio=1001 "), 30);
+        link.Server.Dispose();
+        ConnectManager.Instance.reLogin();
+        // The connect is refused, and the link waits to try again; the spider closes it meanwhile.
+        Thread.Sleep(1000);
+        ConnectManager.Instance.destroy();
+        link.Server = new StudioServerProcess(link.Port, link.Store);
+
+        Thread.Sleep(8000);
+        Assert.DoesNotContain(link.Server.Lines, l => l.EndsWith(" spider connected"));
+        ConnectManager.Instance.login();
+        link.Server.WaitLine(0, l => l.Contains(" spider bound studio=1001 "), 30);
     }
 
     [Fact]

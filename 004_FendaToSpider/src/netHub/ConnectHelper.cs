@@ -26,8 +26,8 @@ namespace FendaTo.Spider.netHub
 
         public ClientWebSocket socket;
         /// <summary>
-        /// Set by Start and cleared by destoryThread; StartTask does not read it, so retries go on
-        /// after destroy.
+        /// Set by Start and cleared by destoryThread; a failed connect is tried again only while it
+        /// is set.
         /// </summary>
         private bool isStart = true;
         private CountdownEvent countdownEvent;
@@ -97,13 +97,17 @@ namespace FendaTo.Spider.netHub
             }
             catch (Exception e)
             {
+                logger.Error("ConnectHelper Socket 连接失败:{e}", e.Message);
                 SocketDispose();
                 // Waits perFrameTime seconds (5) before retrying, and retries without limit while
-                // the address cannot be reached.
+                // the address cannot be reached, until destoryThread.
                 Thread.Sleep(TimeSpan.FromSeconds(perFrameTime));
                 // The retry is a recursive call that is not awaited, so each failed attempt adds a
                 // frame until a connect succeeds.
-                StartTask();
+                if (isStart)
+                {
+                    StartTask();
+                }
                 return;
             }
 

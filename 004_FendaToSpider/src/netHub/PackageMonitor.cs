@@ -39,9 +39,16 @@ namespace FendaTo.Spider.netHub
         }
         HashSet<SendBuffer> hashSet = new HashSet<SendBuffer>();
 
+        /// <summary>
+        /// The send task adds, the receive task and the scan read and remove: each use of the set
+        /// holds its lock.
+        /// </summary>
         internal void preSend(SendBuffer buffer)
         {
-            this.hashSet.Add(buffer);
+            lock (hashSet)
+            {
+                this.hashSet.Add(buffer);
+            }
         }
 
         internal void StartTask()
@@ -57,7 +64,12 @@ namespace FendaTo.Spider.netHub
                 // Iterates a copy so that entries can be removed during the loop; the loop has no
                 // exit.
                 await Task.Delay(SCAN_INTERVAL_TIME);
-                foreach (SendBuffer sendBuffer in new List<SendBuffer>(hashSet))
+                List<SendBuffer> list;
+                lock (hashSet)
+                {
+                    list = new List<SendBuffer>(hashSet);
+                }
+                foreach (SendBuffer sendBuffer in list)
                 {
                     // Milliseconds since the Unix epoch; sendTime has to use the same unit for the
                     // timeout test.
@@ -65,7 +77,14 @@ namespace FendaTo.Spider.netHub
 
                     if (num - sendBuffer.sendTime > sendBuffer.timeout)
                     {
-                        hashSet.Remove(sendBuffer);
+                        lock (hashSet)
+                        {
+                            // A reply that came since the copy has taken it already.
+                            if (!hashSet.Remove(sendBuffer))
+                            {
+                                continue;
+                            }
+                        }
                         Dictionary<string, string> map = new Dictionary<string, string>();
                         map.Add("timeout", "");
                         // A timed-out request gets a map holding only "timeout"; a null response
@@ -78,14 +97,17 @@ namespace FendaTo.Spider.netHub
 
         public SendBuffer preReceive(SocketMessage.ActionEntity mes)
         {
-            foreach (SendBuffer sendBuffer in hashSet)
+            lock (hashSet)
             {
-                if (mes.id == sendBuffer.getRequestId())
+                foreach (SendBuffer sendBuffer in hashSet)
                 {
-                    // Returns right after Remove, so the enumeration is not used again once the
-                    // set has changed.
-                    hashSet.Remove(sendBuffer);
-                    return sendBuffer;
+                    if (mes.id == sendBuffer.getRequestId())
+                    {
+                        // Returns right after Remove, so the enumeration is not used again once the
+                        // set has changed.
+                        hashSet.Remove(sendBuffer);
+                        return sendBuffer;
+                    }
                 }
             }
             return null;
@@ -97,11 +119,14 @@ namespace FendaTo.Spider.netHub
         /// </summary>
         public SendBuffer preReceiveAction(string mestype)
         {
-            foreach (SendBuffer sendBuffer in hashSet)
+            lock (hashSet)
             {
-                if (mestype == sendBuffer.getAction())
+                foreach (SendBuffer sendBuffer in hashSet)
                 {
-                    return sendBuffer;
+                    if (mestype == sendBuffer.getAction())
+                    {
+                        return sendBuffer;
+                    }
                 }
             }
             return null;

@@ -38,9 +38,16 @@ namespace FendaTo.Spider.netHub
         }
         HashSet<SendBuffer> hashSet = new HashSet<SendBuffer>();
 
+        /// <summary>
+        /// The send task adds, the receive task and the scan read and remove: each use of the set
+        /// holds its lock.
+        /// </summary>
         internal void preSend(SendBuffer buffer)
         {
-            this.hashSet.Add(buffer);
+            lock (hashSet)
+            {
+                this.hashSet.Add(buffer);
+            }
         }
 
         internal void StartTask()
@@ -55,7 +62,12 @@ namespace FendaTo.Spider.netHub
             {
                 // Iterates a copy so that timed-out entries can be removed; the loop has no exit.
                 await Task.Delay(SCAN_INTERVAL_TIME);
-                foreach (SendBuffer sendBuffer in new List<SendBuffer>(hashSet))
+                List<SendBuffer> list;
+                lock (hashSet)
+                {
+                    list = new List<SendBuffer>(hashSet);
+                }
+                foreach (SendBuffer sendBuffer in list)
                 {
                     long num = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 
@@ -63,7 +75,14 @@ namespace FendaTo.Spider.netHub
                     // dropped and answered with "timeout".
                     if (num - sendBuffer.sendTime > sendBuffer.timeout)
                     {
-                        hashSet.Remove(sendBuffer);
+                        lock (hashSet)
+                        {
+                            // A reply that came since the copy has taken it already.
+                            if (!hashSet.Remove(sendBuffer))
+                            {
+                                continue;
+                            }
+                        }
                         Dictionary<string, string> map = new Dictionary<string, string>();
                         map.Add("timeout", "");
                         sendBuffer.response.Invoke(map);
@@ -74,12 +93,15 @@ namespace FendaTo.Spider.netHub
 
         public SendBuffer preReceive(SocketMessage.ActionEntity mes)
         {
-            foreach (SendBuffer sendBuffer in hashSet)
+            lock (hashSet)
             {
-                if (mes.id == sendBuffer.getRequestId())
+                foreach (SendBuffer sendBuffer in hashSet)
                 {
-                    hashSet.Remove(sendBuffer);
-                    return sendBuffer;
+                    if (mes.id == sendBuffer.getRequestId())
+                    {
+                        hashSet.Remove(sendBuffer);
+                        return sendBuffer;
+                    }
                 }
             }
             return null;
@@ -90,11 +112,14 @@ namespace FendaTo.Spider.netHub
         /// </summary>
         public SendBuffer preReceiveAction(string mestype)
         {
-            foreach (SendBuffer sendBuffer in hashSet)
+            lock (hashSet)
             {
-                if (mestype == sendBuffer.getAction())
+                foreach (SendBuffer sendBuffer in hashSet)
                 {
-                    return sendBuffer;
+                    if (mestype == sendBuffer.getAction())
+                    {
+                        return sendBuffer;
+                    }
                 }
             }
             return null;

@@ -92,8 +92,8 @@ namespace FendaTo.Spider.netHub
                                             string mesData = Encoding.UTF8.GetString(buff);
 
                                             JObject jsonObject = JObject.Parse(mesData);
-                                            // A null result or missing data ends the whole receive
-                                            // loop, not only the current message.
+                                            // A null result ends the whole receive loop; a notice
+                                            // or response without data is skipped.
                                             if (jsonObject == null)
                                                 return;
 
@@ -119,7 +119,7 @@ namespace FendaTo.Spider.netHub
                                             else if (jsonObject["method"]?.ToString() == "noticeSpider")
                                             {
                                                 if (jsonObject["data"] == null)
-                                                    return;
+                                                    continue;
 
                                                 // Type 99 with code 20001 hands close_date to the
                                                 // waiter registered for action "99".
@@ -139,7 +139,7 @@ namespace FendaTo.Spider.netHub
                                             else if (jsonObject["method"]?.ToString() == "sendResponse")
                                             {
                                                 if (jsonObject["data"] == null)
-                                                    return;
+                                                    continue;
 
                                                 WriteToConsole(@"websocket "+mesData, ConsoleColor.Red);
 

@@ -99,6 +99,8 @@ namespace FendaTo.Spider.netHub
                     catch (Exception e)
                     {
                         logger.Error("ReceiveThread Exception:{e}", e.ToString());
+                        // The part of a message read before the failure is not put before the next.
+                        ms.SetLength(0);
                     }
                 }
             }

@@ -47,7 +47,10 @@ namespace FendaTo.Spider.netHub
                 SendBuffer task = null;
                 if (sendQueue.Count > 0 && ConnectManager.Instance.state == WebSocketState.Open)
                 {
-                    task = sendQueue.Dequeue();
+                    lock (sendQueue)
+                    {
+                        task = sendQueue.Dequeue();
+                    }
                     if (task != null)
                     {
                         // Only buffers that expect a reply are registered with the monitor, and
@@ -92,7 +95,10 @@ namespace FendaTo.Spider.netHub
         public void destoryThread()
         {
             isSendTaskRunning = false;
-            sendQueue.Clear();
+            lock (sendQueue)
+            {
+                sendQueue.Clear();
+            }
         }
 
         private void HandleError(Exception exception)
@@ -136,9 +142,16 @@ namespace FendaTo.Spider.netHub
             }
         }
 
+        /// <summary>
+        /// Callers push from their own threads while the send task dequeues, so the queue is used
+        /// under its lock.
+        /// </summary>
         internal void pushTask(SendBuffer task)
         {
-            sendQueue.Enqueue(task);
+            lock (sendQueue)
+            {
+                sendQueue.Enqueue(task);
+            }
         }
 
         internal void setCountdown(CountdownEvent countdownEvent)

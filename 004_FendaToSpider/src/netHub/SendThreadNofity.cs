@@ -45,7 +45,10 @@ namespace FendaTo.Spider.netHub
                 SendBuffer task = null;
                 if (sendQueue.Count > 0 && ConnectManagerNofity.Instance.state == WebSocketState.Open)
                 {
-                    task = sendQueue.Dequeue();
+                    lock (sendQueue)
+                    {
+                        task = sendQueue.Dequeue();
+                    }
                     if (task != null)
                     {
                         if (task.response != null)
@@ -54,9 +57,16 @@ namespace FendaTo.Spider.netHub
                         }
                         if (task.message.action.data != null)
                         {
-                            // toByteDataNofity serializes action, id and data together; an
-                            // exception here has no catch and ends the loop.
-                            await connectHelper.socket.SendAsync(new ArraySegment<byte>(task.message.toByteDataNofity()), task.message.type, true, CancellationToken.None);
+                            // toByteDataNofity serializes action, id and data together; a failed
+                            // send is logged and the loop goes on.
+                            try
+                            {
+                                await connectHelper.socket.SendAsync(new ArraySegment<byte>(task.message.toByteDataNofity()), task.message.type, true, CancellationToken.None);
+                            }
+                            catch (Exception e)
+                            {
+                                logger.Error("SendThreadNofity 发送消息失败:{e}", e.Message);
+                            }
                         }
                     }
                 }
@@ -74,7 +84,10 @@ namespace FendaTo.Spider.netHub
 
         internal void pushTask(SendBuffer task)
         {
-            sendQueue.Enqueue(task);
+            lock (sendQueue)
+            {
+                sendQueue.Enqueue(task);
+            }
         }
 
         internal void setCountdown(CountdownEvent countdownEvent)
