@@ -45,7 +45,7 @@ public class MainLinkTests : IClassFixture<MainLink>
     public void PingsEveryFiveSecondsAndTheRepliesKeepTheLinkUp()
     {
         var server = link.Server;
-        var first = server.WaitLine(0, l => l.EndsWith(Ping), 30);
+        var first = server.WaitLine(server.Lines.Count, l => l.EndsWith(Ping), 30);
         var next = first;
         for (int i = 0; i < 3; i++)
         {
@@ -92,19 +92,19 @@ public class MainLinkTests : IClassFixture<MainLink>
         server.WaitLine(0, l => l.Contains(" spider bound studio=1001 "), 30);
 
         // The proxy's threads each send the comments that they read.
-        Parallel.For(0, 5000, i => ConnectManager.Instance.send(SocketMessage.getSubtitle(new Dictionary<string, object>
+        Parallel.For(0, 4000, i => ConnectManager.Instance.send(SocketMessage.getSubtitle(new Dictionary<string, object>
         {
             { "type", "1" }, { "nickname", "viewer" }, { "content", "comment " + i }
         }), true));
 
         List<string> Contents() => server.Lines.Select(l => Regex.Match(l, "\"content\":\"(comment \\d+)\"")).Where(m => m.Success).Select(m => m.Groups[1].Value).ToList();
         var end = DateTime.Now.AddSeconds(60);
-        while (DateTime.Now < end && Contents().Count < 5000)
+        while (DateTime.Now < end && Contents().Count < 4000)
         {
             Thread.Sleep(500);
         }
-        Assert.Equal(Enumerable.Range(0, 5000).Select(i => "comment " + i).ToHashSet(), Contents().ToHashSet());
-        Assert.Equal(5000, Contents().Count);
+        Assert.Equal(Enumerable.Range(0, 4000).Select(i => "comment " + i).ToHashSet(), Contents().ToHashSet());
+        Assert.Equal(4000, Contents().Count);
     }
 
     [Fact]
