@@ -178,6 +178,8 @@ public class CloudLiveController : IDisposable
         req.Catch(err =>
         {
             Debug.LogError("unity error:" + err);
+            // The loading waits on the list, so it is asked for again after a pause.
+            MBSingleton<UICustomUpdater>.Instance.SetTimer(5f, resourceLoadHandle);
         });
     }
 

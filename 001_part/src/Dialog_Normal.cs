@@ -114,13 +114,8 @@ public class Dialog_Normal : Dialog_Base
         if ((info.type & DialogType.WithClose) > 0)
         {
             close.style.display = DisplayStyle.Flex;
-            // A new lambda is added on each Show and never removed, so repeated shows stack close
-            // handlers; each only calls Close.
-            close.RegisterCallback<ClickEvent>(evt =>
-            {
-                evt.StopPropagation();
-                Close();
-            });
+            // The same handler on each Show, so it is registered once.
+            close.RegisterCallback<ClickEvent>(closeClick);
         }
         else
         {
@@ -130,5 +125,11 @@ public class Dialog_Normal : Dialog_Base
 
         // Remembered so the next Show can unregister these callbacks.
         lastInfo = info;
+    }
+
+    private void closeClick(ClickEvent evt)
+    {
+        evt.StopPropagation();
+        Close();
     }
 }

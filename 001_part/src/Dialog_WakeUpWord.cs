@@ -20,15 +20,10 @@ public class Dialog_WakeUpWord : Dialog_Base
         return true;
     }
 
-    /// <summary>
-    /// The room stores the localized "none" text when no word is set, so the field starts empty
-    /// then.
-    /// </summary>
     public override void Show(object param)
     {
         base.Show(param);
-        string word = PlayerPrefs.GetString("dialogue_arousal_word");
-        SelfView.Q<TextField>("WakeUpWordIpt").value = word == UILocalization.GetLocalText("无") ? "" : word;
+        SelfView.Q<TextField>("WakeUpWordIpt").value = PlayerPrefs.GetString("dialogue_arousal_word");
     }
 
     private void cancelClick(ClickEvent evt)

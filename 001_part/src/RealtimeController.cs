@@ -723,6 +723,11 @@ public class RealtimeController : IDisposable
                     {
                         List<VoiceData> studioTextList = RoomController.Instance.AllScriptTextList;
                         int studioVoicePathListLen = studioTextList.Count;
+                        // Without script text there is nothing to send.
+                        if (studioVoicePathListLen == 0)
+                        {
+                            return;
+                        }
                         // Wraps the script to the start once every item has been sent.
                         if (studioVoicePathListLen == curVoicePathI)
                         {

@@ -319,7 +319,7 @@ public partial class RoomController : IDisposable
     {
         // The clicked Label's tooltip holds the tab key. A click on a target that is not a Label
         // leaves type null here.
-        string type = (evt.target as Label).tooltip;
+        string type = (evt.target as Label)?.tooltip;
         VisualElement sceneTabTop = rootView.Query<VisualElement>("LiveMLTop").First();
         ScrollView sceneTabLiveList = rootView.Query<ScrollView>("LiveMLList").First();
         ScrollView sceneTabOnDemandList = rootView.Query<ScrollView>("LiveMLOnList").First();

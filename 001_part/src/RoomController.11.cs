@@ -194,8 +194,8 @@ public partial class RoomController : IDisposable
         VisualElement scriptVoiceDom = rootView.Query<VisualElement>("ScriptVoiceWrap").First();
 
         // The tab is chosen from the clicked Label's tooltip. A click on the wrapper itself, or on
-        // a child that is not a Label, gives null here, and .tooltip then throws.
-        string target = (evt.target as Label).tooltip;
+        // a child that is not a Label, leaves target null and switches nothing.
+        string target = (evt.target as Label)?.tooltip;
         if (target == "script-text")
         {
             scriptTabTypeWrap.ElementAt(0).EnableInClassList("active", true);

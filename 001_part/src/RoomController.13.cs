@@ -239,7 +239,10 @@ public partial class RoomController : IDisposable
             visualElement1.style.display = DisplayStyle.None;
             visualElement2.style.display = DisplayStyle.Flex;
 
+            // Removed first, so two "on" clicks in a row attach each handler once.
+            noiseV1Play.loopPointReached -= noiseV1PlayComplete;
             noiseV1Play.loopPointReached += noiseV1PlayComplete;
+            noiseV2Play.loopPointReached -= noiseV2PlayComplete;
             noiseV2Play.loopPointReached += noiseV2PlayComplete;
 
             hiddenBg.SetActive(true);

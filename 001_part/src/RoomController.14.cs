@@ -34,7 +34,7 @@ public partial class RoomController:IDisposable
                 liveList2.EnableInClassList("live-scene-row-active", false);
                 liveList2.parent.Query("LiveMLLRMask").First().style.display = DisplayStyle.Flex;
                 liveList2.parent.Query("LiveMLLRPlay").First().style.display = DisplayStyle.Flex;
-                liveList2.parent.Query("LiveMLLRPause").First().style.display = DisplayStyle.Flex;
+                liveList2.parent.Query("LiveMLLRPause").First().style.display = DisplayStyle.None;
                 var liveListScript = rootView.Query<ScrollView>("LiveingLScriptList").First();
                 liveListScript.style.display = DisplayStyle.None;
                 var onList = rootView.Query<ScrollView>("LiveingLOnList").First();
@@ -168,11 +168,11 @@ public partial class RoomController:IDisposable
                 var dialogueArousalWordData=JsonUtility.FromJson<ResultData<DialogueArousalWordData>>(response.Text);
                 if (dialogueArousalWordData.code == 0)
                 {
-                    // An empty word is stored as the localized "none" text rather than "", and
-                    // dialogueStartClick passes that stored value on as the wake word.
+                    // An empty word shows the localized "none" text; the word itself is stored, as
+                    // dialogueStartClick passes the stored value on as the wake word.
                     var word = dialogueArousalWordData.data.word == "" ? UILocalization.GetLocalText("无"):dialogueArousalWordData.data.word;
                     dialogueWRWTitleEle.text = $"{UILocalization.GetLocalText("唤醒词:")}{word}";
-                    PlayerPrefs.SetString("dialogue_arousal_word",word);
+                    PlayerPrefs.SetString("dialogue_arousal_word",dialogueArousalWordData.data.word);
                 }
            });
         }

@@ -200,6 +200,9 @@ public partial class RoomController : IDisposable {
 		studioOnDemandVoiceList.Clear();
 		livingAllVoiceList.Clear();
 		studioVoicePathList.Clear();
+		livingVoiceList.Clear();
+		onDemandList.Clear();
+		onDemandCurSceneVoiceList.Clear();
 	}
 #endregion
 

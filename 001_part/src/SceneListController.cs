@@ -161,10 +161,11 @@ public class SceneListController
                 sceneCount = sceneDatas.Count;
                 active = true;
                 // With no scenes there are no units to wait for, so loading is marked done at
-                // once.
+                // once, and the presenters are shown as Update would show them.
                 if (sceneCount == 0)
                 {
                     isInit = true;
+                    VManListController.Instance.vManShow();
                     return;
                 }
                 int i = 0;

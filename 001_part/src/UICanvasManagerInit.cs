@@ -660,9 +660,13 @@ public class UICanvasManagerInit : MonoBehaviour
                 case 9://数字人
                     {
                         UnityEngine.Debug.Log("loadModuleData unitData:" + JsonUtility.ToJson(unitData));
-                        // Only stops the presenters that are playing. Earlier presenter objects
-                        // are not destroyed here.
+                        // Stops the presenters that are playing; the one built earlier under this
+                        // id is destroyed, as the new one takes its place in the cache.
                         removeAiHuman();
+                        if (Singleton<ServerDataControll>.Instance._allCreatObj.ContainsKey(unitData.id))
+                        {
+                            GameObject.Destroy(Singleton<ServerDataControll>.Instance._allCreatObj[unitData.id].newObj);
+                        }
                         //直接参照正确的人数据
                         if (unitData.attr.figure_type == 11)
                         {

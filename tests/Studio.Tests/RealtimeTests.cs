@@ -139,6 +139,14 @@ public class RealtimeTests : PlayerTest
         Assert.True(Player.FramesUntil(() => Shown("DialogueWrap"), 15));
         Assert.Equal("唤醒词:无", ((Label)Player.Find("DialogueWRWTitle")).text);
 
+        // Without a word, the online record starts with none.
+        Assert.True(Logged(backend.Server, 0, " GET /internal/studio/dialogueArousalWord code=0"));
+        Player.FramesUntil(() => PlayerPrefs.GetString("dialogue_arousal_word") != "", 2);
+        StandInPlayer.Input("click DialogueWSSIcon");
+        Assert.Equal("", (string)helper.Next("OpeanIatOnlineRecord")["dialogue_arousal_word"]);
+        StandInPlayer.Input("click DialogueWSRMask");
+        helper.Next("CloseIatOnlineRecord");
+
         // The wake word is edited in its dialog and kept by the server.
         StandInPlayer.Input("click DialogueWRWMask");
         Assert.True(Player.FramesUntil(() => Shown("WakeUpWordSave")));
@@ -230,10 +238,15 @@ public class RealtimeTests : PlayerTest
         Directory.CreateDirectory(figure);
 
         // A cloud live machine takes the studio: the server starts it on the owner's studio. The
-        // materials are loaded again until the presenter's video is there, then the live starts.
+        // material list is asked for again until it is answered (the first request finds no
+        // server), and the materials until the presenter's video is there; then the live starts.
         using var http = new HttpClient();
+        CommonUtil.API_HOST = "http://127.0.0.1:" + StudioServerProcess.FreePort();
+        int asked = output.ToString().Length;
         http.GetStringAsync(backend.Host + "/internal/cloud/livingData?machine_uuid=" + LIVE_MACHINE).Wait();
         Assert.True(Player.FramesUntil(() => Shown("cloudlive") && Shown("ResourceLoadingWrap")));
+        Assert.True(Player.FramesUntil(() => output.ToString().Substring(asked).Contains("unity error:")));
+        CommonUtil.API_HOST = backend.Host;
         Assert.True(Player.FramesUntil(() => output.ToString().Contains("DownloaderWidget failed  " + backend.Host + "/files/aihuman/figure_101.mp4")));
         Assert.False(Player.FramesUntil(() => Shown("liveDetail"), 2));
         Directory.Delete(figure);

@@ -133,6 +133,10 @@ public class RoomTests : PlayerTest
         Assert.True(Room.Root.Q<Label>("BroadcastDWMRWLORight").ClassListContains("broadcast-dwmrwl-item-active"));
         Assert.False(Room.Root.Q<Label>("BroadcastDWMRWLOMiddle").ClassListContains("broadcast-dwmrwl-item-active"));
         Assert.True(Room.Root.Q<Label>("BroadcastDWMRWDODetail").ClassListContains("broadcast-dwmrwd-item-active"));
+
+        // The presenter is built again where it now stands, in place of the one before.
+        Transform modules = Singleton<ServerDataControll>.Instance._allCreatObj[presenterId].newObj.transform.parent;
+        Assert.True(Player.FramesUntil(() => Enumerable.Range(0, modules.childCount).Count(i => modules.GetChild(i).GetComponent<VO.IAiHuman>() != null) == 1));
     }
 
     [Fact]
