@@ -47,7 +47,7 @@ public sealed class Helper : IDisposable
         ui.Start();
         if (!shown.WaitOne(TimeSpan.FromSeconds(60)) || failure != null)
         {
-            throw new InvalidOperationException("UnityWinNotify's window did not show: " + (failure?.ToString() ?? "no Shown within 60 s"));
+            throw new InvalidOperationException("UnityWinNotify's window did not show on DISPLAY " + Environment.GetEnvironmentVariable("DISPLAY") + ": " + (failure?.ToString() ?? "no Shown within 60 s"));
         }
     }
 
