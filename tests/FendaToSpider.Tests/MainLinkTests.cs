@@ -103,8 +103,9 @@ public class MainLinkTests : IClassFixture<MainLink>
         {
             Thread.Sleep(500);
         }
-        Assert.Equal(Enumerable.Range(0, 4000).Select(i => "comment " + i).ToHashSet(), Contents().ToHashSet());
-        Assert.Equal(4000, Contents().Count);
+        var contents = Contents();
+        Assert.Equal(Enumerable.Range(0, 4000).Select(i => "comment " + i).ToHashSet(), contents.ToHashSet());
+        Assert.Equal(4000, contents.Count);
     }
 
     [Fact]
