@@ -209,8 +209,7 @@ public class CommentGroupController
         var target = evt.target as VisualElement;
         var targetParent = target.parent;
         VisualElement activeWrap = targetParent;
-        // Leaving a row also drops "active" from the selected row, so its highlight is lost until
-        // the list is rebuilt.
-        activeWrap.EnableInClassList("active", false);
+        // The selected group's row keeps "active" when the pointer leaves it.
+        activeWrap.EnableInClassList("active", data.id == PlayerPrefs.GetString("studio_interact_group_id", "1"));
     }
 }

@@ -594,8 +594,9 @@ public class RealtimeController : IDisposable
             {
                 // SendTextSwitch is cleared after each send and must be set again from elsewhere.
                 // Text containing an SSML-style break tag re-enables it straight away, so the next
-                // item follows after 1 s.
-                if (SendTextSwitch && realtimeTime > 1)
+                // item follows after 1 s. Nothing is taken from the queues until the realtime
+                // socket is open, so no text is lost while it reconnects.
+                if (SendTextSwitch && realtimeTime > 1 && bestHttpWs.Status == WebSocketStates.Open)
                 {
                     CommonUtil.LogDebug("Realtime txtdrive:" + TextDrive.ToString()+ " SendTextSwitch:" + SendTextSwitch.ToString());                  
                     if (CommentListController.Instance.TotalComment_TextDrive > 0)

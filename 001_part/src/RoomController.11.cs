@@ -433,10 +433,9 @@ public partial class RoomController : IDisposable
                     // e.g. 1700 - 1000 = 700. Each of the four fields is parsed with Parse, so a
                     // null or non-numeric value throws inside the callback.
                     long surplusTime = long.Parse(result.data.current_time) - long.Parse(result.data.created_at);
-                    // Integer division: a long divided by an int truncates before widening to
-                    // float. With 700 / 3 the result is 233, not 233.33, and a multiple of "0"
-                    // throws DivideByZeroException.
-                    float sTime = surplusTime / int.Parse(result.data.multiple);
+                    // Float division: 700 / 3 gives 233.33, and a multiple of "0" gives infinity,
+                    // which reads as finished below.
+                    float sTime = (float)surplusTime / int.Parse(result.data.multiple);
                     // Once the scaled elapsed time reaches the duration, the job is treated as
                     // finished by zeroing surplusTime. The created_at > 0 guard keeps an unset
                     // start time from being read as complete.

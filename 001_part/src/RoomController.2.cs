@@ -24,6 +24,7 @@ public partial class RoomController : IDisposable
     sceneListInit = false;
 
     isInit = false;
+    cloudFailReported = false;
 
     // PlayerPrefs.GetInt returns 0 for a missing key. So the takeover studio replaces the saved
     // studio_id only when a positive takeover id is stored and api_takeover is exactly 1.

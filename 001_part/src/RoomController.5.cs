@@ -72,10 +72,15 @@ public partial class RoomController : IDisposable
             if (CommonUtil.CloudServer)
             {
                 // On the cloud render server a failed download is fatal. The failure is reported
-                // and the view leaves the room. The return skips the rest of Update for the frame,
-                // so isInit never becomes true on this path.
+                // once and the view leaves the room. The return skips the rest of Update for the
+                // frame, so isInit never becomes true on this path.
                 if (downloaderWidget.Failed)
                 {
+                    if (cloudFailReported)
+                    {
+                        return;
+                    }
+                    cloudFailReported = true;
                     CloudSrv.processRenderData(PlayerPrefs.GetString("system_uuid"), "fail"
                         , strStudioID, "", "素材下载失败", (helper) =>
                         {

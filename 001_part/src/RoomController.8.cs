@@ -211,7 +211,7 @@ public partial class RoomController : IDisposable
             ResultData<RoomData> result = JsonUtility.FromJson<ResultData<RoomData>>(response.Text);
             // On success the new id replaces studio_id before Init, so the screen reloads as the
             // copy; code 403 sends the user to the membership view, and any other code or a failed
-            // request leaves the dialog open with nothing shown.
+            // request shows why in the dialog instead.
             if (result.code == 0)
             {
                 Dialog_Normal.Close();
@@ -222,9 +222,14 @@ public partial class RoomController : IDisposable
             {
                 MainContainer.Instance.viewSwitch("noMember");
             }
+            else
+            {
+                Toast.ShowDialog("提示", result.message);
+            }
         });
         p.Catch(err =>
         {
+            Toast.ShowDialog("操作失败", "网络连接失败，请检查网络", false);
         });
     }
 

@@ -116,6 +116,10 @@ public partial class RoomController : IDisposable {
 	private string matLocalpathList = "";
 	private bool sceneListInit = false;
 	/// <summary>
+	/// Set once the cloud render server has reported a failed download, so it is sent once per Init.
+	/// </summary>
+	private bool cloudFailReported;
+	/// <summary>
 	/// Starts true: no recording is in progress when the room opens.
 	/// </summary>
 	private bool finishRecording = true;
