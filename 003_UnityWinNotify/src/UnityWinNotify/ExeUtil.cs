@@ -113,6 +113,8 @@ namespace UnityWinNotify
                 }
             };
             p.Start();
+            // Its handles are released at once; the started program runs on.
+            p.Dispose();
 
             return p != null;
         }
