@@ -189,9 +189,11 @@ namespace FendaTo.Spider.netHub
             {
                 try
                 {
-                    // The close is not awaited; the field is set to null at once, so a receive
-                    // already in progress may still hold the old socket.
-                    socket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
+                    // The close is not awaited; the old socket is disposed once it ends. The field is
+                    // set to null at once, so a receive already in progress may still hold the old
+                    // socket.
+                    ClientWebSocket closing = socket;
+                    socket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None).ContinueWith(t => closing.Dispose());
                 }
                 catch (IOException e)
                 {

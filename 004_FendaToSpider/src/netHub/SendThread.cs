@@ -21,6 +21,8 @@ namespace FendaTo.Spider.netHub
         private CountdownEvent countdownEvent;
         private bool isSendTaskRunning;
         private PackageMonitor packageMonitor;
+        // The socket takes one send at a time, so the send task and the heartbeat take turns.
+        private SemaphoreSlim sendLock = new SemaphoreSlim(1);
 
         public SendThread(ConnectHelper connectHelper, PackageMonitor packageMonitor)
         {
@@ -62,6 +64,7 @@ namespace FendaTo.Spider.netHub
                         // A message with no payload is dequeued and dropped without being sent.
                         if (task.message.action.data != null)
                         {
+                            await sendLock.WaitAsync();
                             try
                             {
                                 // Serializes only action.data, not the whole ActionEntity, so the
@@ -73,6 +76,10 @@ namespace FendaTo.Spider.netHub
                                 // The failed message is not requeued; it is lost after the console
                                 // notice.
                                 WriteToConsole("SendThread 发送消息失败", ConsoleColor.Red);
+                            }
+                            finally
+                            {
+                                sendLock.Release();
                             }
 
                         }
@@ -111,10 +118,10 @@ namespace FendaTo.Spider.netHub
         }
 
         /// <summary>
-        /// Sends a heartbeat directly instead of queueing it, so it is not delayed behind queued
-        /// traffic; nothing is sent unless the socket is open.
+        /// Sends a heartbeat directly instead of queueing it, so it waits only for a send in
+        /// progress, not behind queued traffic; nothing is sent unless the socket is open.
         /// </summary>
-        public void handlerHeartBeat(SendBuffer? buffer)
+        public async void handlerHeartBeat(SendBuffer? buffer)
         {
             if (ConnectManager.Instance.state == WebSocketState.Open)
             {
@@ -128,15 +135,20 @@ namespace FendaTo.Spider.netHub
                     return;
                 }
 
+                await sendLock.WaitAsync();
                 try
                 {
-                    // Not awaited, so the catch only sees exceptions thrown synchronously; a fault
-                    // in the send task itself is not reported here.
-                    connectHelper.socket.SendAsync(new ArraySegment<byte>(buffer.message.toByteData()), buffer.message.type, true, CancellationToken.None);
+                    // Awaited, so a failed send is reported here; the heartbeat's thread does not
+                    // wait for it.
+                    await connectHelper.socket.SendAsync(new ArraySegment<byte>(buffer.message.toByteData()), buffer.message.type, true, CancellationToken.None);
                 }
                 catch (Exception ex)
                 {
                     WriteToConsole("SendThread 发送消息失败", ConsoleColor.Red);
+                }
+                finally
+                {
+                    sendLock.Release();
                 }
 
             }
