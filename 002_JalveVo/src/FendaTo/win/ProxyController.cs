@@ -1667,9 +1667,8 @@ namespace FendaTo.win
 
         }
         /// <summary>
-        /// Each byte is written in lowercase hex with no zero padding. Byte 0x0A becomes "a", not
-        /// "0a", so the string can be shorter than 32 characters. Empty input still hashes; null
-        /// input throws from GetBytes.
+        /// Each byte is written as two lowercase hex digits, so byte 0x0A becomes "0a" and the
+        /// string is 32 characters. Empty input still hashes; null input throws from GetBytes.
         /// </summary>
         public static string GetMD5(string myString)
         {
@@ -1679,7 +1678,7 @@ namespace FendaTo.win
             string sMD5 = null;
             for (int i = 0; i < byteMD5.Length; i++)
             {
-                sMD5 += byteMD5[i].ToString("x");
+                sMD5 += byteMD5[i].ToString("x2");
             }
             return sMD5;
 

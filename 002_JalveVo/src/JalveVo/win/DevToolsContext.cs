@@ -149,12 +149,13 @@ namespace JalveVo.win
         /// </summary>
         public static async Task<bool> HandleLoginALibabaAsync(CoreWebView2 webView)
         {
-            // Any failure, including a DevTools context that cannot be created, falls through to
-            // false, so the login page stays until a check succeeds.
+            // Any failure, including a DevTools context that cannot be created, is logged and falls
+            // through to false, so the login page stays until a check succeeds. The using disposes
+            // the context when a query throws.
             try
             {
 
-                var ctx = await webView.CreateDevToolsContextAsync();
+                await using var ctx = await webView.CreateDevToolsContextAsync();
 
 
                 var result = await ctx.QuerySelectorAsync<WebView2.DevTools.Dom.HtmlDivElement>("#login-form-wrapper"); //#login-form-wrapper
@@ -175,7 +176,7 @@ namespace JalveVo.win
             }
             catch (Exception e)
             {
-
+                logger.Error("HandleLoginALibabaAsync 登陆检查失败:{e}", e.Message);
             }
 
             return false;
@@ -190,16 +191,16 @@ namespace JalveVo.win
         /// </summary>
         public static async void  sendcommentsMT(string content, CoreWebView2 webView)
         {
-            // Failures are swallowed, so a comment that was not sent gives no sign to the caller.
+            // A failure is logged; the caller gets no sign of a comment that was not sent.
             try
             {
 
 
 
 
-                // The context is disposed on every return path in the try block, but not when an
-                // exception is thrown.
-                var ctx = await webView.CreateDevToolsContextAsync();
+                // The context is disposed on every return path in the try block, and by the using
+                // when an exception is thrown.
+                await using var ctx = await webView.CreateDevToolsContextAsync();
 
                 var textFiled = await ctx.QuerySelectorAsync<WebView2.DevTools.Dom.HtmlTextAreaElement>(".mtd-textarea");
 
@@ -231,7 +232,7 @@ namespace JalveVo.win
             }
             catch (Exception e)
             {
-
+                logger.Error("sendcommentsMT 发送弹幕失败:{e}", e.Message);
             }
 
 
