@@ -151,7 +151,7 @@ namespace JalveVo.win
         {
             // Any failure, including a DevTools context that cannot be created, is logged and falls
             // through to false, so the login page stays until a check succeeds. The using disposes
-            // the context when a query throws.
+            // the context on every path, a thrown one too.
             try
             {
 
@@ -165,12 +165,10 @@ namespace JalveVo.win
                 // returns false.
                 if (result != null)
                 {
-                    await ctx.DisposeAsync();
                     return false;
                 }
 
 
-                await ctx.DisposeAsync();
                 return true;
 
             }
@@ -198,15 +196,13 @@ namespace JalveVo.win
 
 
 
-                // The context is disposed on every return path in the try block, and by the using
-                // when an exception is thrown.
+                // The using disposes the context on every path, a thrown one too.
                 await using var ctx = await webView.CreateDevToolsContextAsync();
 
                 var textFiled = await ctx.QuerySelectorAsync<WebView2.DevTools.Dom.HtmlTextAreaElement>(".mtd-textarea");
 
                 if (textFiled == null)
                 {
-                    await ctx.DisposeAsync();
                     return;
                 }
 
@@ -219,14 +215,10 @@ namespace JalveVo.win
                 if (kgtextFiled == null)
                 {
                   await  ctx.Keyboard.PressAsync("Enter");
-                    await ctx.DisposeAsync();
                     return;
                 }
 
               await  kgtextFiled.ClickAsync();
-
-
-                await ctx.DisposeAsync();
 
 
             }
