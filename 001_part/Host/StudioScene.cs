@@ -31,11 +31,11 @@ public static class StudioScene
         video.AddComponent<VideoTplPause>();
         video.SetActive(true);
 
-        // The preview and the export (RoomController.8.cs) and the scene editor's thumbnails
-        // (MainContainer.ScreenCapture): the main and the capture camera by tag, the canvases
-        // they render, the recorder boxes whose first child the preview switches on and off, the
-        // frame that shows the capture texture, and the export's capture on the first child of the
-        // VideoRecorder.
+        // The preview and the export (RoomController.PreviewAndExport.cs) and the scene editor's
+        // thumbnails (MainContainer.ScreenCapture): the main and the capture camera by tag, the
+        // canvases they render, the recorder boxes whose first child the preview switches on and
+        // off, the frame that shows the capture texture, and the export's capture on the first child
+        // of the VideoRecorder.
         GameObject mainCamera = new GameObject("Main Camera");
         mainCamera.tag = "MainCamera";
         mainCamera.AddComponent<Camera>();
@@ -59,10 +59,10 @@ public static class StudioScene
         Resources.Load<GameObject>("Prefab/AiHumanTransparent").AddComponent<AiHumanTransparent>();
         Resources.Load<GameObject>("Prefab/AiHumanGreen").AddComponent<AiHumanGreen>();
 
-        // The live's noise overlay (RoomController.13.cs noiseClick): HiddenParent, off, with its two
-        // noise videos. The live's start and end hide it, its end and leaving also as the fifth child
-        // of the front canvas's background (RoomController.3.cs, .10.cs: GetChild(4)), after two blank
-        // ones.
+        // The live's noise overlay (RoomController.LiveSettings.cs noiseClick): HiddenParent, off,
+        // with its two noise videos. The live's start and end hide it, its end and leaving also as
+        // the fifth child of the front canvas's background (RoomController.ViewSwitch.cs,
+        // RoomController.StopLiveAndOnDemand.cs: GetChild(4)), after two blank ones.
         GameObject background = GameObject.Find("Front_Canvas/BackGround");
         Child(background, "Blank1");
         Child(background, "Blank2");
@@ -77,8 +77,9 @@ public static class StudioScene
         // (UICanvasManagerInit.UpdateHumanUrl).
         Resources.Load<GameObject>("Prefab/TCPlayer").AddComponent<TCPlayer>();
 
-        // The live's comments (RoomController.5.cs, RoomController.6.cs): the Q&A PK overlay, whose
-        // viewers' answers go to its left and right sides, and the gift ranking element's rows.
+        // The live's comments (RoomController.Update.cs, RoomController.LivingScene.cs): the Q&A PK
+        // overlay, whose viewers' answers go to its left and right sides, and the gift ranking
+        // element's rows.
         GameObject qapk = new GameObject("QAPK");
         Child(qapk, "PKLeft");
         Child(qapk, "PKRight");
