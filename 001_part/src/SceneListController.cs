@@ -29,8 +29,7 @@ public class SceneListController
     /// </summary>
     public SceneData GetScene(string id)
     {
-        SceneData sceneData = null;
-        sceneData = liveSceneList.Find(x => x.id == id);
+        SceneData sceneData = liveSceneList.Find(x => x.id == id);
         if (sceneData == null)
         {
             sceneData = demandSceneList.Find(x => x.id == id);
@@ -117,16 +116,16 @@ public class SceneListController
         int childCount = sceneListEle.contentContainer.childCount;
         // The last child of each list is kept and re-added after Clear. Every scene row is
         // inserted in front of it, so new rows are always added at childCount - 1.
-        VisualElement visualElement = sceneListEle.contentContainer[childCount - 1];
+        VisualElement liveListTail = sceneListEle.contentContainer[childCount - 1];
         sceneListEle.contentContainer.Clear();
-        sceneListEle.Add(visualElement);
+        sceneListEle.Add(liveListTail);
 
 
         VisualElement onDemandSceneListEle = rootView.Query<VisualElement>("LiveMLOnList").First();
         int onDemandChildCount = onDemandSceneListEle.contentContainer.childCount;
-        VisualElement onDemandSceneListVisualElement = onDemandSceneListEle.contentContainer[onDemandChildCount - 1];
+        VisualElement onDemandListTail = onDemandSceneListEle.contentContainer[onDemandChildCount - 1];
         onDemandSceneListEle.contentContainer.Clear();
-        onDemandSceneListEle.Add(onDemandSceneListVisualElement);
+        onDemandSceneListEle.Add(onDemandListTail);
 
         //背景图清空
         UnitSrv.clearUnitList();
@@ -271,12 +270,11 @@ public class SceneListController
             }).Then(() =>
             {
 
-                // The local variable shadows the aihumanId field. It holds the presenter's
-                // material id, which is the key for AihumanDic.
-                string aihumanId = UnitSrv.getUnit(Instance.AihumanId).attr.mat_id;
-                if (UnitSrv.getAihuman(aihumanId) != null)
+                // The presenter's material id, which is the key for AihumanDic.
+                string aihumanMatId = UnitSrv.getUnit(Instance.AihumanId).attr.mat_id;
+                if (UnitSrv.getAihuman(aihumanMatId) != null)
                 {
-                    FigureSceneAction[] sceneActions = UnitSrv.AihumanDic[aihumanId].scene_actions;
+                    FigureSceneAction[] sceneActions = UnitSrv.AihumanDic[aihumanMatId].scene_actions;
 
 
                     if (sceneActions.Length > 0)
@@ -294,28 +292,28 @@ public class SceneListController
         }
 
         //设置场景名称
-        Label labelSceneName1 = rootView.Query<Label>("LiveMLLRName").First();
-        VisualElement visualElement2 = rootView.Query<VisualElement>("LiveMLLRODName").First();
-        labelSceneName1.tooltip = data.id;
+        Label labelSceneName = rootView.Query<Label>("LiveMLLRName").First();
+        VisualElement onDemandName = rootView.Query<VisualElement>("LiveMLLRODName").First();
+        labelSceneName.tooltip = data.id;
         if (type == "")
         {
             if (data.page_type == "0")
             {
                 // A live scene with no title shows a localized "scene" label followed by its
                 // 1-based position. For example, sort_index 2 shows as scene 3.
-                labelSceneName1.text = data.title != "" ? data.title : UILocalization.GetLocalText("场景") + (data.sort_index + 1);
+                labelSceneName.text = data.title != "" ? data.title : UILocalization.GetLocalText("场景") + (data.sort_index + 1);
             }
             else if (data.page_type == "1")
             {
-                labelSceneName1.text = data.title;
+                labelSceneName.text = data.title;
                 // 场景配置
                 rootView.Query<VisualElement>("LiveMLLRConfig").First().RegisterCallback<ClickEvent, string>(onDemandSceneConfigClick, data.title);
 
-                VisualElement soudbgitem = rootView.Query<VisualElement>("LiveMLLRow").First();
+                VisualElement sceneRow = rootView.Query<VisualElement>("LiveMLLRow").First();
                 // The class embeds the scene id, so the row can be found later by a class query.
-                soudbgitem.EnableInClassList("live-ondemand-" + data.id, true);
-                soudbgitem.RegisterCallback<MouseEnterEvent, SceneData>(onDemandSceneMouseEnter, data);
-                soudbgitem.RegisterCallback<MouseLeaveEvent, SceneData>(onDemandSceneMouseLeave, data);
+                sceneRow.EnableInClassList("live-ondemand-" + data.id, true);
+                sceneRow.RegisterCallback<MouseEnterEvent, SceneData>(onDemandSceneMouseEnter, data);
+                sceneRow.RegisterCallback<MouseLeaveEvent, SceneData>(onDemandSceneMouseLeave, data);
                 //生成配置信息
                 string studioId = PlayerPrefs.GetString("studio_id");
                 string pageId = data.id;
@@ -345,20 +343,20 @@ public class SceneListController
             rootView.Query<Label>("LiveMLLRMCopy").First().RegisterCallback<ClickEvent, SceneData>(copyHandle, data);
             rootView.Query<Label>("LiveMLLRMDel").First().RegisterCallback<ClickEvent, SceneData>(delHandle, data);
 
-            labelSceneName1.style.display = DisplayStyle.None;
+            labelSceneName.style.display = DisplayStyle.None;
             // Falls back to the computed live name when the title is empty.
-            visualElement2.Query<Label>("LiveMLLRODNText").First().text = data.title == "" ? labelSceneName1.text : data.title;
-            visualElement2.Query<Label>("LiveMLLRODNTime").First().text = data.page_duration;
-            visualElement2.style.display = DisplayStyle.Flex;
+            onDemandName.Query<Label>("LiveMLLRODNText").First().text = data.title == "" ? labelSceneName.text : data.title;
+            onDemandName.Query<Label>("LiveMLLRODNTime").First().text = data.page_duration;
+            onDemandName.style.display = DisplayStyle.Flex;
         }
         else if (type == "ondemand")
         {
-            VisualElement soudbgitem = rootView.Query<VisualElement>("LiveMLLRow").First();
-            soudbgitem.EnableInClassList("ondemand-" + data.id, true);
-            labelSceneName1.style.display = DisplayStyle.None;
-            visualElement2.Query<Label>("LiveMLLRODNText").First().text = data.title;
-            visualElement2.Query<Label>("LiveMLLRODNTime").First().text = data.page_duration;
-            visualElement2.style.display = DisplayStyle.Flex;
+            VisualElement sceneRow = rootView.Query<VisualElement>("LiveMLLRow").First();
+            sceneRow.EnableInClassList("ondemand-" + data.id, true);
+            labelSceneName.style.display = DisplayStyle.None;
+            onDemandName.Query<Label>("LiveMLLRODNText").First().text = data.title;
+            onDemandName.Query<Label>("LiveMLLRODNTime").First().text = data.page_duration;
+            onDemandName.style.display = DisplayStyle.Flex;
 
             Label labelSlNameText = rootView.Query<Label>("LiveMLLRMContent").First();
             labelSlNameText.text = data.content;
@@ -427,8 +425,7 @@ public class SceneListController
             ele = rootView.Query<VisualElement>("LiveMLOnList").First();
         }
 
-        IEnumerable<VisualElement> tmpChildren = ele.Children();
-        foreach (VisualElement child in tmpChildren)
+        foreach (VisualElement child in ele.Children())
         {
             VisualElement visualElement = child.Q<VisualElement>("LiveMLLRow");
             if (visualElement.tooltip == data.id)
@@ -522,9 +519,8 @@ public class SceneListController
             {
                 foreach (KeyValuePair<string, string> kv in UnitSrv.PageUnitList[data.id])
                 {
-                    string unit_id = kv.Key;
                     unitCount++;
-                    UnitData unit = UnitSrv.getUnit(unit_id);
+                    UnitData unit = UnitSrv.getUnit(kv.Key);
                     if (unit.studio_page_id == data.id)
                     {
                         // Type 8 units are never drawn. Type 1 units load right away. All other
@@ -652,8 +648,7 @@ public class SceneListController
         // map from Init.
         foreach (KeyValuePair<string, string> kv in UnitSrv.PageUnitList[sceneData.id])
         {
-            string unit_id = kv.Key;
-            UnitData unitData = UnitSrv.getUnit(unit_id);
+            UnitData unitData = UnitSrv.getUnit(kv.Key);
             if (unitData.unit_type == "8")
             {
                 continue;
@@ -691,21 +686,21 @@ public class SceneListController
         }
 
         //背景图和数字人选中
-        int backGorundIndex = -1;
-        int aihumanListIndex = -1;
+        int vmanListIndex = -1;
+        int backgroundIndex = -1;
         int vmanIndex = -1;
-        string localVurl = "";
-        // backGorundIndex becomes the position of vmanUnit's material in the vman list. It stays
+        string backgroundMatId = "";
+        // vmanListIndex becomes the position of vmanUnit's material in the vman list. It stays
         // -1 when there is no match, so nothing is highlighted.
         if (vmanUnit != null)
         {
-            string vurl = vmanUnit.attr.mat_id;
+            string vmanMatId = vmanUnit.attr.mat_id;
             foreach (VManData vd in VManListController.Instance.vmanList)
             {
                 vmanIndex++;
-                if (vd.id == vurl)
+                if (vd.id == vmanMatId)
                 {
-                    backGorundIndex = vmanIndex;
+                    vmanListIndex = vmanIndex;
                     break;
                 }
             }
@@ -717,19 +712,19 @@ public class SceneListController
             var unit = UnitSrv.getUnit(kv.Key);
             if (unit.unit_type == "1")
             {
-                localVurl = unit.attr.mat_id;
+                backgroundMatId = unit.attr.mat_id;
             }
         }
         vmanIndex = 0;
-        // aihumanListIndex is the position of that material in the image list. With duplicates the
+        // backgroundIndex is the position of that material in the image list. With duplicates the
         // last match wins, because this loop does not break.
         if (ImgBgListController.Instance.imgList != null && ImgBgListController.Instance.imgList.Length > 0)
         {
             foreach (UnitData imgItem in ImgBgListController.Instance.imgList)
             {
-                if (imgItem.attr.mat_id == localVurl)
+                if (imgItem.attr.mat_id == backgroundMatId)
                 {
-                    aihumanListIndex = vmanIndex;
+                    backgroundIndex = vmanIndex;
                 }
                 vmanIndex++;
             }
@@ -741,7 +736,7 @@ public class SceneListController
         {
             unitCount = unitCount + 1;
             imgBgItem.Query<VisualElement>("BroadcastDWMRLRImg").First().EnableInClassList("img100-active", false);
-            if (unitCount == backGorundIndex)
+            if (unitCount == vmanListIndex)
             {
                 imgBgItem.Query<VisualElement>("BroadcastDWMRLRImg").First().EnableInClassList("img100-active", true);
             }
@@ -751,11 +746,11 @@ public class SceneListController
         vmanIndex = -1;
         if (aihumanUnit != null)
         {
-            string avatarUrl = aihumanUnit.attr.mat_id;
+            string avatarMatId = aihumanUnit.attr.mat_id;
             foreach (AihumanData imgItem in AihumanListController.Instance.aihumanList)
             {
                 vmanIndex++;
-                if (imgItem.id == avatarUrl)
+                if (imgItem.id == avatarMatId)
                 {
                     avatarIndex = vmanIndex;
                     break;
@@ -780,11 +775,11 @@ public class SceneListController
             vmanIndex = -1;
             if (aihumanUnit != null)
             {
-                string avatarUrl = aihumanUnit.attr.mat_id;
+                string avatarMatId = aihumanUnit.attr.mat_id;
                 foreach (AihumanData imgItem in AihumanListController.Instance.myAihumanList)
                 {
                     vmanIndex++;
-                    if (imgItem.id == avatarUrl)
+                    if (imgItem.id == avatarMatId)
                     {
                         myAvatarIndex = vmanIndex;
                         break;
@@ -824,7 +819,7 @@ public class SceneListController
             }
             imgItem.Query<VisualElement>("BroadcastDWMBLAWRImg").First().EnableInClassList("img100-active", false);
             // Entry n of the list is matched against child n + 1, because child 0 is skipped.
-            if (unitCount == aihumanListIndex + 1)
+            if (unitCount == backgroundIndex + 1)
             {
                 imgItem.Query<VisualElement>("BroadcastDWMBLAWRImg").First().EnableInClassList("img100-active", true);
                 break;
@@ -943,8 +938,7 @@ public class SceneListController
                                         Debug.Log("pkInfo: studio_id:" + studio_id + " ,unit_id:" + tdata.id + " :" + res.Text);
                                         if (resultData.code == 0)
                                         {
-                                            List<PKQuestion> PKQuestionList = new List<PKQuestion>(resultData.data);
-                                            RoomController.Instance.PKQuestionList[tdata.id] = PKQuestionList;
+                                            RoomController.Instance.PKQuestionList[tdata.id] = new List<PKQuestion>(resultData.data);
                                         }
                                         else
                                         {
@@ -1100,8 +1094,7 @@ public class SceneListController
                                                     Debug.Log("pkInfo: studio_id:" + studio_id + " ,unit_id:" + tdata.id + " :" + res.Text);
                                                     if (resultData.code == 0)
                                                     {
-                                                        List<PKQuestion> PKQuestionList = new List<PKQuestion>(resultData.data);
-                                                        RoomController.Instance.PKQuestionList[tdata.id] = PKQuestionList;
+                                                        RoomController.Instance.PKQuestionList[tdata.id] = new List<PKQuestion>(resultData.data);
                                                     }
                                                     else
                                                     {
@@ -1386,7 +1379,6 @@ public class SceneListController
         SceneData lastElementData = liveSceneList[liveSceneList.Count - 1];
 
         Debug.Log("添加场景-复制上一个:" + JsonUtility.ToJson(lastElementData));
-        var target = evt.target as VisualElement;
         rootView.Query<VisualElement>("LiveMLLAMenu").First().style.display = DisplayStyle.None;
 
         var req = new RequestHelper
@@ -1476,7 +1468,7 @@ public class SceneListController
                 CommonUtil.LogInfo(string.Format("liveSceneList sort_index:{0},content:{1}", sceneData.sort_index, sceneData.content));
             }
 
-            if (refreahUI == true)
+            if (refreahUI)
             {
                 ScrollView childs = rootView.Q<ScrollView>("LiveMLList");
                 foreach (VisualElement visualElement in childs.contentContainer.Children())
@@ -1560,8 +1552,8 @@ public class SceneListController
     {
         evt.StopPropagation();
         VisualElement visualElement = evt.target as VisualElement;
-        VisualElement visualElement2 = visualElement.Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
-        if (visualElement2 != null)
+        VisualElement activeMain = visualElement.Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
+        if (activeMain != null)
         {
             visualElement.Query<VisualElement>("LiveMLLRConfig").First().style.display = DisplayStyle.Flex;
         }
@@ -1674,11 +1666,11 @@ public class SceneListController
                     return;
                 }
                 //取消正在播放或暂停的点播场景
-                VisualElement visualElement1 = rootView.Query<ScrollView>("LiveingLOnList").First().Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
-                if (visualElement1 != null)
+                VisualElement activeMain = rootView.Query<ScrollView>("LiveingLOnList").First().Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
+                if (activeMain != null)
                 {
-                    visualElement1.EnableInClassList("live-scene-row-active", false);
-                    VisualElement parentEle1 = visualElement1.parent;
+                    activeMain.EnableInClassList("live-scene-row-active", false);
+                    VisualElement parentEle1 = activeMain.parent;
                     parentEle1.Query<VisualElement>("LiveMLLRMask").First().style.display = DisplayStyle.None;
                     parentEle1.Query<VisualElement>("LiveMLLRPlay").First().style.display = DisplayStyle.None;
                     parentEle1.Query<VisualElement>("LiveMLLRPause").First().style.display = DisplayStyle.None;
@@ -1731,11 +1723,11 @@ public class SceneListController
     /// </summary>
     public void ondemandEndRest()
     {
-        VisualElement visualElement1 = rootView.Query<ScrollView>("LiveingLOnList").First().Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
+        VisualElement activeMain = rootView.Query<ScrollView>("LiveingLOnList").First().Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
         //取消播放点播场景
-        if (visualElement1 != null)
+        if (activeMain != null)
         {
-            VisualElement parentEle = visualElement1.parent;
+            VisualElement parentEle = activeMain.parent;
             parentEle.Query<VisualElement>("LiveMLLRPlay").First().style.display = DisplayStyle.Flex;
             parentEle.Query<VisualElement>("LiveMLLRPause").First().style.display = DisplayStyle.None;
         }
@@ -1760,7 +1752,7 @@ public class SceneListController
             }
             target = target.parent;
         }
-        Debug.Log("settingClick:" + target.name + "");
+        Debug.Log("settingClick:" + target.name);
 
         if (data.page_type == "0")
         {
@@ -1951,7 +1943,7 @@ public class SceneListController
         videoComposePop[0].style.display = DisplayStyle.None;
         videoComposePop[1].style.display = DisplayStyle.None;
         if (PlayerPrefs.GetInt("studio_type") == 1) { return; }
-        if (show == true && type != "init") { sceneListComposeChange(show, pageId); return; }
+        if (show && type != "init") { sceneListComposeChange(show, pageId); return; }
     }
 
     /// <summary>
@@ -1991,8 +1983,7 @@ public class SceneListController
     public void UpdateSceneView(SceneData scene)
     {
         CommonUtil.LogInfo("SceneListController:UpdateSceneView: " + JsonUtility.ToJson(scene));
-        var tmpChildren = rootView.Query<ScrollView>("LiveMLList");
-        foreach (var child in tmpChildren.First().contentContainer.Children())
+        foreach (var child in rootView.Query<ScrollView>("LiveMLList").First().contentContainer.Children())
         {
             string id = child.Q<VisualElement>("LiveMLLRow")?.tooltip;
             CommonUtil.LogDebug("SceneListController::UpdateSceneView tooltip:" + id);
@@ -2024,10 +2015,10 @@ public class SceneListController
     /// </summary>
     public void CancelSceneSelcet(string listEleName)
     {
-        VisualElement visualElement1 = rootView.Query<ScrollView>(listEleName).First().Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
-        if (visualElement1 != null)
+        VisualElement activeMain = rootView.Query<ScrollView>(listEleName).First().Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
+        if (activeMain != null)
         {
-            visualElement1.EnableInClassList("live-scene-row-active", false);
+            activeMain.EnableInClassList("live-scene-row-active", false);
         }
     }
 
