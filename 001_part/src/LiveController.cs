@@ -164,7 +164,7 @@ public class LiveController
             {
                 RoomController.Instance.reConnectRealtime = false;
                 RoomController.Instance.reConnectRealtimeLock = false;
-                RealtimeController.Instance.wssInit2();
+                RealtimeController.Instance.wssInit();
                 UICanvasManagerInit.Instance.UpdateHumanUrl();
             }
             else

@@ -33,7 +33,7 @@ public class RealtimeController : IDisposable
 
     private VisualElement rootView;
     private float realtimeTime;
-    private AudioClip recordedClip2;
+    private AudioClip recordedClip;
     private AudioClip recordedClipFirstSecond;
     private AudioSource audio;
     public bool TextDrive = false;
@@ -42,7 +42,7 @@ public class RealtimeController : IDisposable
     private float silentTimer;
     private int silentDuration;
     private int streamI;
-    private int streamI2;
+    private int chunkIndex;
     private int curVoicePathI;
     private int curVoicePathO;
     private string nextSceneId = "";
@@ -60,7 +60,7 @@ public class RealtimeController : IDisposable
 
     // 成员变量（非 static）
     int seq;
-    private RalsadexWebSocket bestHttpWs;
+    private RalsadexWebSocket realtimeWs;
     private float statusSyncTime;
     private DateTime lastSendTime;
 
@@ -113,9 +113,9 @@ public class RealtimeController : IDisposable
     /// </summary>
     public bool CommentInsertPlay {  get { return AudioStreamSpeaker.Instance.VoiceIsReady; } }
 
-    public RalsadexWebSocket BestHttpWs
+    public RalsadexWebSocket RealtimeWs
     {
-        get { return bestHttpWs; }
+        get { return realtimeWs; }
     }
 
     /// <summary>
@@ -126,19 +126,18 @@ public class RealtimeController : IDisposable
     public void Init(VisualElement mainView)
     { 
         rootView = mainView;
-        string textFilePath = Application.streamingAssetsPath + "/Audio/zeropcm.wav";
+        string zeroPcmPath = Application.streamingAssetsPath + "/Audio/zeropcm.wav";
 
         var promise = RestClient.Get(new RequestHelper
         {
-            Uri = "file://" + textFilePath,
-            DownloadHandler = new DownloadHandlerAudioClip("file://" + textFilePath, AudioType.WAV)
+            Uri = "file://" + zeroPcmPath,
+            DownloadHandler = new DownloadHandlerAudioClip("file://" + zeroPcmPath, AudioType.WAV)
         })
             .Then(response =>
             {
                 try
                 {
-                    var audio = ((DownloadHandlerAudioClip)response.Request.downloadHandler).audioClip;
-                    recordedClipFirstSecond = audio;
+                    recordedClipFirstSecond = ((DownloadHandlerAudioClip)response.Request.downloadHandler).audioClip;
                 }
                 catch (Exception e)
                 {
@@ -147,7 +146,7 @@ public class RealtimeController : IDisposable
             });
         promise.Catch(err => Debug.LogError(err));
 
-        bestHttpWs = new RalsadexWebSocket();
+        realtimeWs = new RalsadexWebSocket();
     }
     /// <summary>
     /// Resets all send cursors before a new live session. This must run before the first Update,
@@ -157,7 +156,7 @@ public class RealtimeController : IDisposable
     {
         silentVoice = false;
         nextSceneId = "";
-        streamI2 = 0;
+        chunkIndex = 0;
         curVoicePathI = 0;
         curVoicePathO = 0;
         toggleCompleteI = 0;
@@ -177,16 +176,14 @@ public class RealtimeController : IDisposable
 
     }
 
-    // 1
-    private void getAudioClipData3()
+    private void getAudioClipData()
     {
-        byte[] data = ConvertAudioClipToBytes3(this.recordedClip2);
+        byte[] data = ConvertAudioClipToBytes(this.recordedClip);
         SendVoicePCM(data);
-        streamI2++;
+        chunkIndex++;
     }
 
-    // 1
-    private byte[] ConvertAudioClipToBytes3(AudioClip clip) //pcm
+    private byte[] ConvertAudioClipToBytes(AudioClip clip) //pcm
     {
         float[] floatData = new float[clip.samples];
         clip.GetData(floatData, 0);
@@ -196,19 +193,19 @@ public class RealtimeController : IDisposable
         int totalSize = (int)Math.Ceiling((double)floatData.Length / stepSize);
 
         float[] floatDataStep;
-        if (streamI2 == 0)
+        if (chunkIndex == 0)
         {
-             floatDataStep = floatData.Skip(0).Take(stepSize).ToArray();
+             floatDataStep = floatData.Take(stepSize).ToArray();
         }
         else
         {
-            floatDataStep = floatData.Skip(stepSize * streamI2).Take(stepSize).ToArray();
-            // Once the index reaches totalSize (one past the last chunk), streamI2 is set to -1
+            floatDataStep = floatData.Skip(stepSize * chunkIndex).Take(stepSize).ToArray();
+            // Once the index reaches totalSize (one past the last chunk), chunkIndex is set to -1
             // and the caller's ++ brings it back to 0. This marks the clip as finished and lets
             // readVoice load the next one. The chunk sent on this call is entirely padding.
-            if (totalSize == streamI2)
+            if (totalSize == chunkIndex)
             {
-                streamI2 = -1;
+                chunkIndex = -1;
                 OnAudioSendCompleted();
             }
         }
@@ -224,7 +221,7 @@ public class RealtimeController : IDisposable
         recordedClipFirstSecond.GetData(floatDataFirstSecond, 0);
         // Only the tail length is taken from the padding clip. For example, 1000 real samples need
         // 1560 padding samples.
-        float[] floatDataFirstSecondStep = floatDataFirstSecond.Skip(0).Take(stepSize - prefix).ToArray();
+        float[] floatDataFirstSecondStep = floatDataFirstSecond.Take(stepSize - prefix).ToArray();
         int j = 0;
         for (int i = 0; i < stepSize; i++)
         {
@@ -251,7 +248,7 @@ public class RealtimeController : IDisposable
     /// Fetches the socket URL and session payload for the studio and then connects. wssConfig is
     /// replaced here, so the ReqId and SessionId used by later sends come from the latest fetch.
     /// </summary>
-    public void wssInit2()
+    public void wssInit()
     {
         string studio_id = PlayerPrefs.GetString("studio_id");
         StudioSrv.getLiveStreamWssInfo(studio_id, res => {
@@ -267,7 +264,7 @@ public class RealtimeController : IDisposable
         // The socket is only opened when a login token is stored.
         if (token != "")
         {
-            bestHttpWs.Init(wssConfig.url);
+            realtimeWs.Init(wssConfig.url);
         }
     }
     public void reconnectionComplete()
@@ -278,11 +275,11 @@ public class RealtimeController : IDisposable
     /// <summary>
     /// Runs once per 0.16 s tick in audio mode. Priority order: on-demand clips, then the
     /// comment-reply cache, then a silent pause, then scripted clips. A new clip is only started
-    /// when streamI2 is 0, meaning no clip is mid-stream.
+    /// when chunkIndex is 0, meaning no clip is mid-stream.
     /// </summary>
     public void readVoice()
     {
-        if (streamI2 == 0 && RoomController.Instance.OndemandPlaying && onDemandBegin)
+        if (chunkIndex == 0 && RoomController.Instance.OndemandPlaying && onDemandBegin)
         {
             Dictionary<string, List<VoicePathListData>> ondemandVoiceData = RoomController.Instance.StudioOnDemandVoiceList;
             if (ondemandVoiceData.ContainsKey(ondemandSceneId))
@@ -315,8 +312,8 @@ public class RealtimeController : IDisposable
                 AudioSpeaker.Instance.Load(voicePath, (AudioClip audioClip) => {
                     if(audioClip != null)
                     {
-                        recordedClip2 = audioClip;
-                        getAudioClipData3();
+                        recordedClip = audioClip;
+                        getAudioClipData();
                     }
                 });
             }
@@ -324,7 +321,7 @@ public class RealtimeController : IDisposable
         }
         else
         {
-            if (streamI2 == 0 && CommentInsertPlay && !onDemandBegin)
+            if (chunkIndex == 0 && CommentInsertPlay && !onDemandBegin)
             {
                 byte[] data = AudioStreamSpeaker.Instance.GetCacheVoice(5120);
 
@@ -333,7 +330,7 @@ public class RealtimeController : IDisposable
                 // so the service can close the utterance.
                 if (silentVoice && Time.realtimeSinceStartup - silentTimer < silentDuration)
                 {
-                    isFinal = AudioStreamSpeaker.Instance.CacheCount > 0 ? false : true;
+                    isFinal = AudioStreamSpeaker.Instance.CacheCount <= 0;
                 }
 
                 SendVoicePCM(data, isFinal); //5120
@@ -343,7 +340,7 @@ public class RealtimeController : IDisposable
 
             // Silent pause: no audio is sent, so a heartbeat every 4 s (counted in 0.16 s ticks)
             // keeps the session alive.
-            if (streamI2 == 0 && silentVoice)
+            if (chunkIndex == 0 && silentVoice)
             {
                 sendAudioKeepLiveTime += REAL_TIME_UPDATE_INTERVAL;
                 if (sendAudioKeepLiveTime > 4)
@@ -370,7 +367,7 @@ public class RealtimeController : IDisposable
             }
             else
             {
-                if (streamI2 == 0 && !onDemandBegin)
+                if (chunkIndex == 0 && !onDemandBegin)
                 {
                     if (RoomController.Instance.StudioVoicePathList.Count == 0)
                     {
@@ -405,8 +402,8 @@ public class RealtimeController : IDisposable
                     AudioSpeaker.Instance.Load(voicePathData.voicePath, (AudioClip audioClip) => {
                         if (audioClip != null)
                         {
-                            recordedClip2 = audioClip;
-                            getAudioClipData3();
+                            recordedClip = audioClip;
+                            getAudioClipData();
                         }
                         else
                         {
@@ -416,8 +413,8 @@ public class RealtimeController : IDisposable
                 }
                 else
                 {
-                    // A clip is mid-stream, so the next chunk of recordedClip2 is sent.
-                    getAudioClipData3();
+                    // A clip is mid-stream, so the next chunk of recordedClip is sent.
+                    getAudioClipData();
                 }
             }
         }
@@ -550,27 +547,27 @@ public class RealtimeController : IDisposable
             // frame.
             if (!RoomController.Instance.reConnectRealtimeLock)
             {
-                bestHttpWs.Close();
+                realtimeWs.Close();
                 RoomController.Instance.reConnectRealtimeLock = true;
                 LiveController.Instance.reRealtimeCreate();
             }
             return false;
         }
 
-        if (bestHttpWs.HasError)
+        if (realtimeWs.HasError)
         {
             wssLossCnt += Time.deltaTime;
-            if (wssLossCnt > (2))
+            if (wssLossCnt > 2)
             {
                 wssLossCnt = 0;
-                if (bestHttpWs.Status == WebSocketStates.Open)
+                if (realtimeWs.Status == WebSocketStates.Open)
                 {
-                    bestHttpWs.Close();
+                    realtimeWs.Close();
                 }
-                else if (bestHttpWs.Status == WebSocketStates.Closed)
+                else if (realtimeWs.Status == WebSocketStates.Closed)
                 {
                     CommonUtil.LogInfo("RalsadexWebSocket Reconnect socket error!");
-                    wssInit2();
+                    wssInit();
                 }
             }
             return false;
@@ -596,14 +593,14 @@ public class RealtimeController : IDisposable
                 // Text containing an SSML-style break tag re-enables it straight away, so the next
                 // item follows after 1 s. Nothing is taken from the queues until the realtime
                 // socket is open, so no text is lost while it reconnects.
-                if (SendTextSwitch && realtimeTime > 1 && bestHttpWs.Status == WebSocketStates.Open)
+                if (SendTextSwitch && realtimeTime > 1 && realtimeWs.Status == WebSocketStates.Open)
                 {
                     CommonUtil.LogDebug("Realtime txtdrive:" + TextDrive.ToString()+ " SendTextSwitch:" + SendTextSwitch.ToString());                  
                     if (CommentListController.Instance.TotalComment_TextDrive > 0)
                     {
-                        var ctn = CommentListController.Instance.PopComment_TextDrive();
-                        string voiceId = ctn.cacheId;
-                        string scriptText = ctn.content;
+                        var comment = CommentListController.Instance.PopComment_TextDrive();
+                        string voiceId = comment.cacheId;
+                        string scriptText = comment.content;
 
                         CommonUtil.LogInfo("Realtime txtdrive PopComment voiceId:" + voiceId + ",scriptText:" + scriptText);
 
@@ -631,7 +628,7 @@ public class RealtimeController : IDisposable
                             MainContainer.Instance.BestHttpWs.send(data);
                         }
 
-                        if (bestHttpWs.getWebSocket())
+                        if (realtimeWs.getWebSocket())
                         {
                             var data = new LiveStreamWssPayloadData
                             {
@@ -646,7 +643,7 @@ public class RealtimeController : IDisposable
                             data.Payload.Data.Text = scriptText;
                             data.Payload.Data.Interrupt = false;
                             string jsonData = UnityEngine.JsonUtility.ToJson(data);
-                            bestHttpWs.sendStr(jsonData);
+                            realtimeWs.sendStr(jsonData);
 
                             SendTextSwitch = false;
                             realtimeTime = 0;
@@ -668,7 +665,7 @@ public class RealtimeController : IDisposable
                             // No bounds check is made here; the cursor is reset to 0 below, once
                             // it reaches the list length.
                             string text = ondemandVoiceList[curVoicePathO].content;
-                            if (bestHttpWs.getWebSocket())
+                            if (realtimeWs.getWebSocket())
                             {
                                 var data = new LiveStreamWssPayloadData
                                 {
@@ -682,7 +679,7 @@ public class RealtimeController : IDisposable
                                 };
                                 data.Payload.Data.Text = text;
                                 string jsonData = UnityEngine.JsonUtility.ToJson(data);
-                                bestHttpWs.sendStr(jsonData);
+                                realtimeWs.sendStr(jsonData);
                                 curVoicePathO++;
                                 realtimeTime = 0;
 
@@ -723,14 +720,14 @@ public class RealtimeController : IDisposable
                     else
                     {
                         List<VoiceData> studioTextList = RoomController.Instance.AllScriptTextList;
-                        int studioVoicePathListLen = studioTextList.Count;
+                        int studioTextListLen = studioTextList.Count;
                         // Without script text there is nothing to send.
-                        if (studioVoicePathListLen == 0)
+                        if (studioTextListLen == 0)
                         {
                             return;
                         }
                         // Wraps the script to the start once every item has been sent.
-                        if (studioVoicePathListLen == curVoicePathI)
+                        if (studioTextListLen == curVoicePathI)
                         {
                             curVoicePathI = 0;
                         }
@@ -738,7 +735,7 @@ public class RealtimeController : IDisposable
                         string text = studioTextList[curVoicePathI].content;
                         CommonUtil.LogInfo($"Realtime txtdrive curVoicePathI:{curVoicePathI},text:{text}");
 
-                        if (bestHttpWs.getWebSocket())
+                        if (realtimeWs.getWebSocket())
                         {
                             var data = new LiveStreamWssPayloadData
                             {
@@ -753,7 +750,7 @@ public class RealtimeController : IDisposable
                             data.Payload.Data.Text = text;
                             data.Payload.Data.Interrupt = false;
                             string jsonData = UnityEngine.JsonUtility.ToJson(data);
-                            bestHttpWs.sendStr(jsonData);
+                            realtimeWs.sendStr(jsonData);
 
                             curVoicePathI++;
                             realtimeTime = 0;
@@ -772,9 +769,9 @@ public class RealtimeController : IDisposable
                             // end by then.
                             Timer.Register(2f, () =>
                             {
-                                if (studioVoicePathListLen == curVoicePathI - 1)
+                                if (studioTextListLen == curVoicePathI - 1)
                                 {
-                                    RoomController.Instance.realtimeTextAsync(0, studioVoicePathListLen);
+                                    RoomController.Instance.realtimeTextAsync(0, studioTextListLen);
                                     if (RoomController.Instance.curLiveSceneId != studioTextList[0].page_id)
                                     {
                                         RoomController.Instance.selectLivingScene(studioTextList[0].page_id);
@@ -782,7 +779,7 @@ public class RealtimeController : IDisposable
                                 }
                                 else
                                 {
-                                    RoomController.Instance.realtimeTextAsync(curVoicePathI - 1, studioVoicePathListLen);
+                                    RoomController.Instance.realtimeTextAsync(curVoicePathI - 1, studioTextListLen);
                                     if (RoomController.Instance.curLiveSceneId != studioTextList[curVoicePathI - 1].page_id)
                                     {
                                         RoomController.Instance.selectLivingScene(studioTextList[curVoicePathI - 1].page_id);
@@ -855,7 +852,7 @@ public class RealtimeController : IDisposable
         body.payload.Payload.Command = "SEND_HEARTBEAT";
         body.payload.Payload.Data = new LiveStreamWssPayloadDataPingData();
         body.payload.Payload.Data.Text = "PING";
-        bestHttpWs.sendStr(UnityEngine.JsonUtility.ToJson(body.payload));
+        realtimeWs.sendStr(UnityEngine.JsonUtility.ToJson(body.payload));
         CommonUtil.LogInfo("RealtimeController SendHeartBeat: " + UnityEngine.JsonUtility.ToJson(body.payload) + " ======");
     }
     private void SendZeroPCM()
@@ -873,7 +870,7 @@ public class RealtimeController : IDisposable
     public void Dispose()
     {
         CommonUtil.LogInfo("Realtime Dispose");
-        bestHttpWs.Close();
+        realtimeWs.Close();
         reconnecting = false;
         reconnectOk = false;
         SendTextSwitch = false;
@@ -889,14 +886,14 @@ public class RealtimeController : IDisposable
     {
         string s_base64 = System.Convert.ToBase64String(data, Base64FormattingOptions.None);
 
-        if (s_base64 != "" && BestHttpWs.getWebSocket())
+        if (s_base64 != "" && RealtimeWs.getWebSocket())
         {
             var audioData = new LiveStreamWssPayloadData();
             wssConfig.payload.Payload.Data.Audio = s_base64;
             wssConfig.payload.Payload.Data.Seq = ++this.seq;
             wssConfig.payload.Payload.Data.IsFinal = isFinal;
             audioData.Payload = wssConfig.payload.Payload;
-            BestHttpWs.sendPcm(UnityEngine.JsonUtility.ToJson(audioData));
+            RealtimeWs.sendPcm(UnityEngine.JsonUtility.ToJson(audioData));
             TimeSpan timeSpan = DateTime.Now - lastSendTime;
             // TimeSpan.Milliseconds is only the millisecond component (0 to 999), not the whole
             // interval.

@@ -200,7 +200,7 @@ public partial class RoomController : IDisposable
             livingScriptWidget.AddScrollContent("");
 
             // 开启直播长链接websocket
-            RealtimeController.Instance.wssInit2();
+            RealtimeController.Instance.wssInit();
             RealtimeController.Instance.startInit();
             widgetWrap.style.display = DisplayStyle.Flex;
             // 实时等交互初始化

@@ -169,7 +169,7 @@ public partial class RoomController : IDisposable
         rootView.Query<VisualElement>("ExePopupWOpen").First().style.display = DisplayStyle.None;
         rootView.Query<VisualElement>("ExePopupWClose").First().style.display = DisplayStyle.Flex;
         ExeUtil.CloseCamera();
-        RealtimeController.Instance.BestHttpWs.Close();
+        RealtimeController.Instance.RealtimeWs.Close();
         // Tells the server the live has ended over REST, then over the socket when it is open,
         // then to the cloud service when cloud live is on. Each report only logs its reply.
         StudioSrv.liveSERecord(PlayerPrefs.GetString("studio_id"), "end", response =>
