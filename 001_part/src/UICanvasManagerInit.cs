@@ -156,13 +156,13 @@ public class UICanvasManagerInit : MonoBehaviour
         //移除已有的数据
         List<string> tempKeyList = new List<string>();
         //移除前景
-        int childIndex = _frontCanvasParent.transform.childCount;
-        for (int i = 0; i < childIndex; i++)
+        int childCount = _frontCanvasParent.transform.childCount;
+        for (int i = 0; i < childCount; i++)
         {
-            GameObject t = _frontCanvasParent.transform.GetChild(i).gameObject;
-            tempKeyList.Add(t.name);
-            GameObject.Destroy(t);
-            Singleton<ServerDataControll>.Instance._allCreatObj.Remove(t.name);
+            GameObject child = _frontCanvasParent.transform.GetChild(i).gameObject;
+            tempKeyList.Add(child.name);
+            GameObject.Destroy(child);
+            Singleton<ServerDataControll>.Instance._allCreatObj.Remove(child.name);
         }
         foreach (var item in tempKeyList)
         {
@@ -221,8 +221,8 @@ public class UICanvasManagerInit : MonoBehaviour
 
 
         targetObj.transform.GetComponent<RectTransform>().localPosition = Vector3.zero;
-        targetObj.transform.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (float)right_width);
-        targetObj.transform.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, (float)Height);
+        targetObj.transform.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, right_width);
+        targetObj.transform.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Height);
 
     }
 
@@ -257,19 +257,19 @@ public class UICanvasManagerInit : MonoBehaviour
     public void ShowHideObj(bool isShow)
     {
         //背景控制
-        int childIndex = _backCavasParent.transform.childCount;
-        for (int i = 0; i < childIndex; i++)
+        int childCount = _backCavasParent.transform.childCount;
+        for (int i = 0; i < childCount; i++)
         {
             _backCavasParent.transform.GetChild(i).gameObject.SetActive(isShow);
         }
         //前景
-        childIndex = _frontCanvasParent.transform.childCount;
-        for (int i = 0; i < childIndex; i++)
+        childCount = _frontCanvasParent.transform.childCount;
+        for (int i = 0; i < childCount; i++)
         {
             _frontCanvasParent.transform.GetChild(i).gameObject.SetActive(isShow);
         }
-        childIndex = _modelParent.transform.childCount;
-        for (int i = 0; i < childIndex; i++)
+        childCount = _modelParent.transform.childCount;
+        for (int i = 0; i < childCount; i++)
         {
             _modelParent.transform.GetChild(i).gameObject.SetActive(isShow);
         }
@@ -279,10 +279,10 @@ public class UICanvasManagerInit : MonoBehaviour
     public void ResetScene()
     {
         //背景控制
-        int childIndex = _backCavasParent.transform.childCount;
-        for (int i = 0; i < childIndex; i++)
+        int childCount = _backCavasParent.transform.childCount;
+        for (int i = 0; i < childCount; i++)
         {
-            _backCavasParent.transform.GetChild(i).gameObject.SetActive(false); ;
+            _backCavasParent.transform.GetChild(i).gameObject.SetActive(false);
         }
         List<string> backKeyList = new List<string>();
         List<string> otherKeyList = new List<string>();
@@ -300,16 +300,16 @@ public class UICanvasManagerInit : MonoBehaviour
             }
         }
         //移除前景
-        childIndex = _frontCanvasParent.transform.childCount;
-        for (int i = 0; i < childIndex; i++)
+        childCount = _frontCanvasParent.transform.childCount;
+        for (int i = 0; i < childCount; i++)
         {
-            GameObject t = _frontCanvasParent.transform.GetChild(i).gameObject;
-            if (!backKeyList.Contains(t.name))
+            GameObject child = _frontCanvasParent.transform.GetChild(i).gameObject;
+            if (!backKeyList.Contains(child.name))
             {
-                t.SetActive(false);
+                child.SetActive(false);
             }
         }
-        CommonUtil.LogInfo($"ResetScene count:{childIndex}");
+        CommonUtil.LogInfo($"ResetScene count:{childCount}");
 
     }
     /// <summary>
@@ -321,10 +321,10 @@ public class UICanvasManagerInit : MonoBehaviour
     {
 
         //背景控制
-        int childIndex = _backCavasParent.transform.childCount;
-        for (int i = 0; i < childIndex; i++)
+        int childCount = _backCavasParent.transform.childCount;
+        for (int i = 0; i < childCount; i++)
         {
-            GameObject.Destroy(_backCavasParent.transform.GetChild(i).gameObject); ;
+            GameObject.Destroy(_backCavasParent.transform.GetChild(i).gameObject);
         }
 
         List<string> backKeyList = new List<string>();
@@ -343,13 +343,13 @@ public class UICanvasManagerInit : MonoBehaviour
             }
         }
         //移除前景
-        childIndex = _frontCanvasParent.transform.childCount;
-        for (int i = 0; i < childIndex; i++)
+        childCount = _frontCanvasParent.transform.childCount;
+        for (int i = 0; i < childCount; i++)
         {
-            GameObject t = _frontCanvasParent.transform.GetChild(i).gameObject;
-            if (!backKeyList.Contains(t.name))
+            GameObject child = _frontCanvasParent.transform.GetChild(i).gameObject;
+            if (!backKeyList.Contains(child.name))
             {
-                GameObject.Destroy(t);
+                GameObject.Destroy(child);
             }
         }
         //前景元素数据移除
@@ -411,15 +411,15 @@ public class UICanvasManagerInit : MonoBehaviour
         // First pass: reuse an existing object for this id when possible and return early. An
         // unparsable unit_type skips both passes and falls through to the final return with no
         // object.
-        if (int.TryParse(unitData.unit_type, out int num))
+        if (int.TryParse(unitData.unit_type, out int unitType))
         {
 
             GameObject existObj = null;
-            if (num == 1)
+            if (unitType == 1)
             {
                 //先隐藏现有背景
-                int childIndex1 = _backCavasParent.transform.childCount;
-                for (int i = 0; i < childIndex1; i++)
+                int childCount = _backCavasParent.transform.childCount;
+                for (int i = 0; i < childCount; i++)
                 {
                     _backCavasParent.transform.GetChild(i).gameObject.SetActive(false);
                 }
@@ -431,10 +431,10 @@ public class UICanvasManagerInit : MonoBehaviour
                         Singleton<ServerDataControll>.Instance._allBackObj[unitData.id].newObj.SetActive(true);
                         existObj = Singleton<ServerDataControll>.Instance._allBackObj[unitData.id].newObj;
                         //是否是视频背景
-                        BgVideoControl b1 = existObj.GetComponent<BgVideoControl>();
-                        if(b1 != null)
+                        BgVideoControl bgVideo = existObj.GetComponent<BgVideoControl>();
+                        if(bgVideo != null)
                         {
-                            b1.ResetVideo(unitData.id);
+                            bgVideo.ResetVideo(unitData.id);
                         }
 
                     }
@@ -446,7 +446,7 @@ public class UICanvasManagerInit : MonoBehaviour
                     }
                 }
             }
-            else if(num!=9)
+            else if(unitType!=9)
             {
                 if (Singleton<ServerDataControll>.Instance._allCreatObj.ContainsKey(unitData.id))
                 {
@@ -457,46 +457,46 @@ public class UICanvasManagerInit : MonoBehaviour
                     existObj = Singleton<ServerDataControll>.Instance._allCreatObj[unitData.id].newObj;
                 }
             }
-            if (existObj != null && num==10)
+            if (existObj != null && unitType==10)
             {
                 existObj.SetActive(true);
                 existObj.transform.SetSiblingIndex(int.Parse(unitData.attr.hierarchy));
                 existObj.GetComponent<CaptionComponent>().UpdateSubtitles();
                 return existObj.GetInstanceID();
             }
-            if (existObj != null && num == 13)
+            if (existObj != null && unitType == 13)
             {
                 existObj.SetActive(true);
                 existObj.transform.SetSiblingIndex(int.Parse(unitData.attr.hierarchy));
                 ActivityController.Instance.refreshActivityList(ActivityController.UseActivityType.PK, unitData.attr.activity_id);
                 return existObj.GetInstanceID();
             }
-            if (existObj != null && num == 14)
+            if (existObj != null && unitType == 14)
             {
                 existObj.SetActive(true);
                 existObj.transform.SetSiblingIndex(int.Parse(unitData.attr.hierarchy));
                 ActivityController.Instance.refreshActivityList(ActivityController.UseActivityType.Ranking, unitData.attr.activity_id);
                 return existObj.GetInstanceID();
             }
-            if (existObj != null && num != 9)
+            if (existObj != null && unitType != 9)
             {
                 // For text, image and video, an "animation" load starts transparent, presumably to
                 // be faded in elsewhere. Any other load forces full opacity.
-                if(( num == 4 || num == 5 || num == 6) && type=="animation")//动画时，已经创建
+                if(( unitType == 4 || unitType == 5 || unitType == 6) && type=="animation")//动画时，已经创建
                 {
                     existObj.GetComponent<CanvasGroup>().alpha = 0;
                 }
-                else if (num == 4 || num == 5 || num == 6)
+                else if (unitType == 4 || unitType == 5 || unitType == 6)
                 {
                     existObj.GetComponent<CanvasGroup>().alpha = 1;
                 }
 
                 existObj.SetActive(true);
                 existObj.transform.SetSiblingIndex(int.Parse(unitData.attr.hierarchy));
-                VideoScale2 vs1 = existObj.GetComponent<VideoScale2>();
-                if(vs1 != null)
+                VideoScale2 videoScale = existObj.GetComponent<VideoScale2>();
+                if(videoScale != null)
                 {
-                    vs1.ResetVideo(isEdit);
+                    videoScale.ResetVideo(isEdit);
                 }
                 return existObj.GetInstanceID();
             }
@@ -517,8 +517,8 @@ public class UICanvasManagerInit : MonoBehaviour
                 case 1:
                     UnityEngine.Debug.Log("LoadModuleData: new load");
                     //背景控制
-                    int childIndex = _backCavasParent.transform.childCount;
-                    for (int i = 0; i < childIndex; i++)
+                    int childCount = _backCavasParent.transform.childCount;
+                    for (int i = 0; i < childCount; i++)
                     {
                         _backCavasParent.transform.GetChild(i).gameObject.SetActive(false);
                     }
@@ -527,7 +527,7 @@ public class UICanvasManagerInit : MonoBehaviour
                     // image.
                     if (unitData.attr.mat_type == "2")//视频背景
                     {
-                        go = GameObject.Instantiate(BgVideoObj.gameObject, _backCavasParent.transform);
+                        go = GameObject.Instantiate(BgVideoObj, _backCavasParent.transform);
                         go.name = unitData.id;
                         go.GetComponent<BgVideoControl>().SetData(unitData);
                     }
@@ -556,24 +556,24 @@ public class UICanvasManagerInit : MonoBehaviour
                             targetStuId = unitData.studio_id;
                         }
                         //加载图片
-                        CoroutineHelper.Instance.DownLoadCourseImage(new List<ImageData>() { new ImageData { name = unitData.id, url = unitData.attr.mat_url, mat_id= unitData.attr.mat_id,studio_id= targetStuId} }, delegate (ImageData a)
+                        CoroutineHelper.Instance.DownLoadCourseImage(new List<ImageData>() { new ImageData { name = unitData.id, url = unitData.attr.mat_url, mat_id= unitData.attr.mat_id,studio_id= targetStuId} }, delegate (ImageData image)
                         {
-                            Debug.Log("LoadModuleData DownLoadCourseImage:" + a.name);
+                            Debug.Log("LoadModuleData DownLoadCourseImage:" + image.name);
                             // The download can finish after the background was cleared or
                             // replaced. The key check stops the texture from being applied to a
                             // removed entry.
-                            if (!Singleton<ServerDataControll>.Instance._allBackObj.ContainsKey(a.name))
+                            if (!Singleton<ServerDataControll>.Instance._allBackObj.ContainsKey(image.name))
                             {
                                 return;
                             }
-                            Debug.Log("LoadModuleData DownLoadCourseImage existkey: " + a.name);
-                            Singleton<ServerDataControll>.Instance._allBackObj[a.name].newObj.GetComponent<RawImage>().texture = a.texture;
-                            float w;
+                            Debug.Log("LoadModuleData DownLoadCourseImage existkey: " + image.name);
+                            Singleton<ServerDataControll>.Instance._allBackObj[image.name].newObj.GetComponent<RawImage>().texture = image.texture;
+                            float alpha;
                             // Alpha is applied only when transparency parses. Otherwise the
                             // RawImage keeps the prefab colour.
-                            if (float.TryParse(unitData.attr.transparency, out w))
+                            if (float.TryParse(unitData.attr.transparency, out alpha))
                             {
-                                Singleton<ServerDataControll>.Instance._allBackObj[a.name].newObj.GetComponent<RawImage>().color = new Color(1, 1, 1, w);
+                                Singleton<ServerDataControll>.Instance._allBackObj[image.name].newObj.GetComponent<RawImage>().color = new Color(1, 1, 1, alpha);
                             }
                         });
                     }
@@ -784,10 +784,10 @@ public class UICanvasManagerInit : MonoBehaviour
         int childCount = transModuleParent.childCount;
         for (int i = 0; i < childCount; i++)
         {
-            Transform go = transModuleParent.GetChild(i);
-            if (go)
+            Transform child = transModuleParent.GetChild(i);
+            if (child)
             {
-                TCPlayer scp = go.GetComponent<TCPlayer>();
+                TCPlayer scp = child.GetComponent<TCPlayer>();
                 if (scp)
                 {
                     scp.rePlay();
@@ -801,10 +801,10 @@ public class UICanvasManagerInit : MonoBehaviour
         int childCount = transModuleParent.childCount;
         for (int i = 0; i < childCount; i++)
         {
-            Transform go = transModuleParent.GetChild(i);
-            if (go)
+            Transform child = transModuleParent.GetChild(i);
+            if (child)
             {
-                IAiHuman scp = go.GetComponent<IAiHuman>();
+                IAiHuman scp = child.GetComponent<IAiHuman>();
                 if (scp != null)
                 {
                     CommonUtil.LogDebug("StopAniHuman:"+ scp);
@@ -853,10 +853,10 @@ public class UICanvasManagerInit : MonoBehaviour
         if (Singleton<ServerDataControll>.Instance.ModuleDataDic.ContainsKey(unitData.id))
         {
             Singleton<ServerDataControll>.Instance.ModuleDataDic[unitData.id] = unitData;
-            if (int.TryParse(unitData.unit_type, out int num))
+            if (int.TryParse(unitData.unit_type, out int unitType))
             {
-                UnityEngine.Debug.Log($"====== num1: {num} ======");
-                switch (num)
+                UnityEngine.Debug.Log($"====== num1: {unitType} ======");
+                switch (unitType)
                 {
                     case 2:
                     case 4:
@@ -866,15 +866,14 @@ public class UICanvasManagerInit : MonoBehaviour
                     case 10:
                     case 13:
                     case 14:
-                        string mat_url = unitData.attr.mat_url;
                         // WebM videos also get the "1000" event, on top of the normal "6" event
                         // below.
-                        if (num == 6 && mat_url.IndexOf(".webm") != -1)
+                        if (unitType == 6 && unitData.attr.mat_url.IndexOf(".webm") != -1)
                         {
                             Singleton<EventManager>.Instance.Send("1000-InputUpdateHome",
                                 Singleton<ServerDataControll>.Instance.ModuleDataDic[unitData.id]);
                         }
-                        if (num == 14 )
+                        if (unitType == 14 )
                         {
                             var titleObj = Utils_tools.FindDeepChild(GameObject.Find(unitData.id), "hdtitle");//修改名称
                             if (titleObj != null)
@@ -887,7 +886,7 @@ public class UICanvasManagerInit : MonoBehaviour
                         }
                         else
                         {
-                            Singleton<EventManager>.Instance.Send($"{num}-InputUpdateHome",
+                            Singleton<EventManager>.Instance.Send($"{unitType}-InputUpdateHome",
                                 Singleton<ServerDataControll>.Instance.ModuleDataDic[unitData.id]);
                         }
                         break;
@@ -922,7 +921,7 @@ public class UICanvasManagerInit : MonoBehaviour
         }
         else
         {
-            editDIs.RemoveAll(x => { return x == id; });
+            editDIs.RemoveAll(x => x == id);
         }
         CommonUtil.LogInfo($"SetCurrentId id:{id},on:{on}");
     }
@@ -1124,11 +1123,11 @@ public class UICanvasManagerInit : MonoBehaviour
         int childCount = transModuleParent.childCount;
         for (int i = 0; i < childCount; i++)
         {
-            Transform go = transModuleParent.GetChild(i);
-            if (go)
+            Transform child = transModuleParent.GetChild(i);
+            if (child)
             {
 
-                AiHuman scp = go.GetComponent<AiHuman>();
+                AiHuman scp = child.GetComponent<AiHuman>();
 
                 if (scp)
                 {
