@@ -139,36 +139,36 @@ public class BestHttpWebSocket
     {
         // Every frame is first parsed with the status shape only to read cmd, method and data.
         // Branches that need more fields parse the message again with their own type.
-        ResultWebSocketData<InteractionDataStatus> callback = JsonUtility.FromJson<ResultWebSocketData<InteractionDataStatus>>(message);
-        if (callback.cmd != "user.ping")
+        ResultWebSocketData<InteractionDataStatus> frame = JsonUtility.FromJson<ResultWebSocketData<InteractionDataStatus>>(message);
+        if (frame.cmd != "user.ping")
         {
             CommonUtil.LogInfo("WebSocket message: " + message);
         }
         // The order of the branches matters. The generic system.success case at the end must stay
         // last, or it would swallow opened, mainRelation, gameData, studioStart and studioEnd.
-        if (callback.cmd == "system.success" && callback.data.status == "Opened")
+        if (frame.cmd == "system.success" && frame.data.status == "Opened")
         {
             openedMsg = "opened";
         }
-        else if (callback.cmd == "system.success" && callback.method == "mainRelation")
+        else if (frame.cmd == "system.success" && frame.method == "mainRelation")
         {
             startExeMsg = "startExe";
             CommonUtil.LogInfo("websocket注册成功, 启动exe");
         }
-        else if (callback.cmd == "user.ping" && callback.data.status == "10")
+        else if (frame.cmd == "user.ping" && frame.data.status == "10")
         {
             keepliveMsg = "keepliveNormal";
         }
-        else if (callback.cmd == "user.ping" && callback.data.status == "11")
+        else if (frame.cmd == "user.ping" && frame.data.status == "11")
         {
             pcNotConnectedMsg = "pcNotConnected";
         }
-        else if (callback.cmd == "system.success" && callback.method == "gameData")
+        else if (frame.cmd == "system.success" && frame.method == "gameData")
         {
             gameText = message;
             gameMessageMsg = "gameMessage";
         }
-        else if (callback.cmd == "system.success" && callback.method == "studioStart")
+        else if (frame.cmd == "system.success" && frame.method == "studioStart")
         {
             Debug.Log("websocket:" + message);
             ResultWebSocketData<ApiControl> apiControl = JsonUtility.FromJson<ResultWebSocketData<ApiControl>>(message);
@@ -186,7 +186,7 @@ public class BestHttpWebSocket
                 mainControl.viewSwitch("cloudlive", "");
             }
         }
-        else if (callback.cmd == "system.success" && callback.method == "studioEnd")
+        else if (frame.cmd == "system.success" && frame.method == "studioEnd")
         {
             responseText = message;
             int takeover = PlayerPrefs.GetInt("api_takeover");
@@ -222,17 +222,17 @@ public class BestHttpWebSocket
                 }
             }
         }
-        else if (callback.cmd == "system.success")
+        else if (frame.cmd == "system.success")
         {
             ResultWebSocketData<InteractionData> result = JsonUtility.FromJson<ResultWebSocketData<InteractionData>>(message);
             if (result.data.interact_type == "99")
             {
-                CommonUtil.LogInfo("====== exe启动成功 code:" + callback.data.code + ", data:" + JsonUtility.ToJson(result.data) + " ======");
-                if (callback.method == "noticeMain" && callback.data.code == "10001")
+                CommonUtil.LogInfo("====== exe启动成功 code:" + frame.data.code + ", data:" + JsonUtility.ToJson(result.data) + " ======");
+                if (frame.method == "noticeMain" && frame.data.code == "10001")
                 {
                     pc10001Msg = "pc10001";
                 }
-                else if (callback.method == "noticeMain" && callback.data.code == "10002")
+                else if (frame.method == "noticeMain" && frame.data.code == "10002")
                 {
                     pc10002Msg = "pc10002";
                 }
@@ -241,12 +241,12 @@ public class BestHttpWebSocket
                     pcReplaceMsg = "pcReplace";
                 }
             }
-            else if (callback.method == "studioStreamStop")
+            else if (frame.method == "studioStreamStop")
             {
                 CommonUtil.LogDebug("studioStreamStop");
                 RoomController.Instance.reConnectRealtime = true;
             }
-            else if (callback.method == "sendResponse" || callback.method == "sendContent")
+            else if (frame.method == "sendResponse" || frame.method == "sendContent")
             {
                 // sendResponse and sendContent may arrive in bursts, so they are queued in full
                 // rather than flagged.

@@ -40,11 +40,11 @@ public class CommentGroupController
     public void Init(VisualElement mainView)
     {
         this.rootView = mainView;
-        var CommentGroupShow = rootView.Query<VisualElement>("CommentGroupWMSMask").First();
-        CommentGroupShow.RegisterCallback<ClickEvent>(commentGroupShow);
+        var commentGroupMask = rootView.Query<VisualElement>("CommentGroupWMSMask").First();
+        commentGroupMask.RegisterCallback<ClickEvent>(commentGroupShow);
         // Leaving either the mask or the list hides the list; the list's own enter handler shows
         // it again when the pointer moves onto it.
-        CommentGroupShow.RegisterCallback<MouseLeaveEvent>(commentGroupHide);
+        commentGroupMask.RegisterCallback<MouseLeaveEvent>(commentGroupHide);
 
         var commentGroupList = rootView.Query<ScrollView>("CommentGroupWMList").First();
         commentGroupList.RegisterCallback<MouseLeaveEvent>(commentGroupHide);
@@ -195,8 +195,7 @@ public class CommentGroupController
         evt.StopPropagation();
         // The target is the mask, so its parent is the whole row, which takes the hover class.
         var target = evt.target as VisualElement;
-        var targetParent = target.parent;
-        VisualElement activeWrap = targetParent;
+        VisualElement activeWrap = target.parent;
         activeWrap.EnableInClassList("active", true);
     }
 
@@ -207,8 +206,7 @@ public class CommentGroupController
     {
         evt.StopPropagation();
         var target = evt.target as VisualElement;
-        var targetParent = target.parent;
-        VisualElement activeWrap = targetParent;
+        VisualElement activeWrap = target.parent;
         // The selected group's row keeps "active" when the pointer leaves it.
         activeWrap.EnableInClassList("active", data.id == PlayerPrefs.GetString("studio_interact_group_id", "1"));
     }

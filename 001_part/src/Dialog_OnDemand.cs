@@ -226,17 +226,17 @@ public class Dialog_OnDemand : Dialog_Base
                         oddData.oncmd = "0";
                         liveRowAi.style.display = DisplayStyle.None;
                     }
-                    StudioSrv.addOnDemandScene(oddData, e =>
+                    StudioSrv.addOnDemandScene(oddData, addResponse =>
                     {
-                        Debug.Log(e.Text);
-                        ResultData<OnDemandData> result1 = JsonUtility.FromJson<ResultData<OnDemandData>>(e.Text);
-                        if (result1.code == 0)
+                        Debug.Log(addResponse.Text);
+                        ResultData<OnDemandData> addResult = JsonUtility.FromJson<ResultData<OnDemandData>>(addResponse.Text);
+                        if (addResult.code == 0)
                         {
                             Loading.Close();
                             return;
                         }
                         Loading.Close();
-                        Toast.ShowDialog("提示", result1.message, false, null, null);
+                        Toast.ShowDialog("提示", addResult.message, false, null, null);
                     });
                     return;
                 }

@@ -50,15 +50,15 @@ public class DropdownController
         }
 
         var widget = rootView.Query<VisualElement>(widgetName).First();
-        VisualTreeAsset commentTemplate = Resources.Load<VisualTreeAsset>("UI/Widget/Dropdown");
+        VisualTreeAsset optionTemplate = Resources.Load<VisualTreeAsset>("UI/Widget/Dropdown");
 
         // Old options are dropped so the list shows only this dropdownList, in its order.
         widget.contentContainer.Clear();
         var insertIndex = 0;
         foreach (var item in dropdownList) {
-            TemplateContainer instance = commentTemplate.Instantiate();
-            setData(instance, item);
-            widget.contentContainer.Insert(insertIndex ++, instance);
+            TemplateContainer option = optionTemplate.Instantiate();
+            setData(option, item);
+            widget.contentContainer.Insert(insertIndex ++, option);
         }
     }
 
@@ -149,7 +149,7 @@ public class DropdownController
     public void dropdownInit(VisualElement curTarget, string eleName, int paddingBorder = 0, int realWidth = 0, int top = 0) {
         VisualElement dropdownEle = rootView.Query<VisualElement>(eleName).First();
         // Toggles the menu, so a second call on the same button closes it.
-        if ((dropdownEle.resolvedStyle.display.ToString()??"").ToLower() == "none") {
+        if (dropdownEle.resolvedStyle.display.ToString().ToLower() == "none") {
             dropdownEle.style.display = DisplayStyle.Flex;
         }
         else {

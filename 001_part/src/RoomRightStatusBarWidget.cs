@@ -18,17 +18,17 @@ public class RoomRightStatusBarWidget : IWidget
         UIName.GetRootView().Q<VisualElement>("MaskRight").contentContainer.Add(rootView);
         Debug.Log("RoomRightStatus:" + rootView?.ToString());
 
-        var successOpenFolderX = rootView.Query<VisualElement>("SuccessOpenFolder").First();
+        var successOpenFolder = rootView.Query<VisualElement>("SuccessOpenFolder").First();
 
         // The open-folder area is shown only for this exact untranslated status text, so the match
         // happens before SetText localizes it.
         if (statusText == "导出成功")
         {
-            successOpenFolderX.style.display = DisplayStyle.Flex;
+            successOpenFolder.style.display = DisplayStyle.Flex;
         }
         else
         {
-            successOpenFolderX.style.display = DisplayStyle.None;
+            successOpenFolder.style.display = DisplayStyle.None;
         }
 
         SetText(statusText);

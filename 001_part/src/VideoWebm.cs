@@ -71,12 +71,12 @@ public class VideoWebm : UIControllBase
         {
             audioSource.mute = false;
         }
-        float temp = 1;
+        float volume = 1;
         // TryParse writes 0 when parsing fails, so an empty or non-numeric volume gives 0, not 1.
         // Volume runs 0 to 10 and maps to 0 to 1, so "7" becomes 0.7.
-        float.TryParse(modeule.attr.volume, out temp);
-        temp /= 10;
-        audioSource.volume = temp;
+        float.TryParse(modeule.attr.volume, out volume);
+        volume /= 10;
+        audioSource.volume = volume;
 
         //判断视频资源是否存在
         if ( Singleton<ServerDataControll>.Instance.VideoDataDic.ContainsKey(modeule.id))
@@ -124,7 +124,7 @@ public class VideoWebm : UIControllBase
     {
         Debug.Log("VideoWebm: InputUpdateHome");
         UnitData modeule = param[0] as UnitData;
-        float temp = 1;
+        float volume = 1;
         // An update applies only when its id matches this element's transform name. param[0] must
         // be a UnitData.
         if (currentTrans != null && modeule.id == currentTrans.name)
@@ -141,9 +141,9 @@ public class VideoWebm : UIControllBase
             {
                 audioSource.mute = false;
             }
-            float.TryParse(modeule.attr.volume, out temp);
-            temp /= 10;
-            audioSource.volume = temp;
+            float.TryParse(modeule.attr.volume, out volume);
+            volume /= 10;
+            audioSource.volume = volume;
         }
     }
 

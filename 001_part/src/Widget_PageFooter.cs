@@ -29,9 +29,9 @@ public class Widget_PageFooter : UIBase
         // Every child of the PageFooter ScrollView is treated as a Button, so any other child
         // element fails here.
         var allButtons = SelfView.Q<ScrollView>("PageFooter").Children();
-        foreach (var tempButton in allButtons)
+        foreach (var child in allButtons)
         {
-            var btn = tempButton as Button;
+            var btn = child as Button;
             if (btn.name == "ArrowLeft")
             {
                 prePageButton = btn;
@@ -69,7 +69,7 @@ public class Widget_PageFooter : UIBase
                 // Zero pages hides the whole footer, and no page is requested.
                 if (count == 0)
                 {
-                    CommonUtil.LogInfo(($"UIManager =>UpdatePageCount is zero hide ui."));
+                    CommonUtil.LogInfo("UIManager =>UpdatePageCount is zero hide ui.");
                     Hide();
                     return;
                 }
@@ -79,7 +79,7 @@ public class Widget_PageFooter : UIBase
                 // example 7 pages, index 9 becomes 6). It never goes below 0.
                 while (pageInfo.curPageIndex >= pageInfo.totalPageCount)
                 {
-                    CommonUtil.LogInfo(($"UIManager =>" + $"RefreshCurrentPage index check curPageIndex:{pageInfo.curPageIndex},totalPageCount:{pageInfo.totalPageCount}"));
+                    CommonUtil.LogInfo("UIManager =>" + $"RefreshCurrentPage index check curPageIndex:{pageInfo.curPageIndex},totalPageCount:{pageInfo.totalPageCount}");
                     pageInfo.curPageIndex--;
                     if (pageInfo.curPageIndex<0)
                     {
@@ -130,7 +130,7 @@ public class Widget_PageFooter : UIBase
     /// <param name="pageIndex">当前页</param>
     private void RefreshPage(int pageIndex)
     {
-        CommonUtil.LogInfo(($"UIManager =>RefreshPage pageIndex:"+pageIndex));
+        CommonUtil.LogInfo("UIManager =>RefreshPage pageIndex:" + pageIndex);
         // min is the page number, counted from 1, in the first slot. curIdx is the page number
         // that gets focus.
         int min = 1;
@@ -229,8 +229,8 @@ public class Widget_PageFooter : UIBase
             {
                 // The last visible slot: totalPageCount-1 for small lists, otherwise slot 9, which
                 // always shows the last page.
-                var temp = pageInfo.totalPageCount < MAX_PAGE_NUMBER_COUNT ? pageInfo.totalPageCount - 1 : MAX_PAGE_NUMBER_COUNT - 1;
-                numberButtons[temp].Focus();
+                var lastSlot = pageInfo.totalPageCount < MAX_PAGE_NUMBER_COUNT ? pageInfo.totalPageCount - 1 : MAX_PAGE_NUMBER_COUNT - 1;
+                numberButtons[lastSlot].Focus();
             }
         }
         else//数字
