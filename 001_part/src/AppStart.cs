@@ -91,7 +91,7 @@ public class AppStart : MonoBehaviour
         if (errstr != "")
         {
             errstr = "";
-            CommonUtil.LogError($"UIManager =>互动功能异常");   
+            CommonUtil.LogError("UIManager =>互动功能异常");   
         }
     }
 
@@ -125,17 +125,17 @@ public class AppStart : MonoBehaviour
         // other messages go to the saved procedure.
         if (msg == WinUser32.WM_SYSCOMMAND)
         {
-            if ((IntPtr)wParam == (IntPtr)WinUser32.SC_MINIMIZE)
+            if (wParam == (IntPtr)WinUser32.SC_MINIMIZE)
             {
                 // 最小化
                 WinUser32.ShowWindow(hWnd, 0);
                 return IntPtr.Zero;
             }
-            else if ((IntPtr)wParam == (IntPtr)WinUser32.SC_MAXIMIZE)
+            else if (wParam == (IntPtr)WinUser32.SC_MAXIMIZE)
             {
                 // 点击最大化
             }
-            else if ((IntPtr)wParam == (IntPtr)WinUser32.SC_CLOSE)
+            else if (wParam == (IntPtr)WinUser32.SC_CLOSE)
             {
                 // 关闭
                 WinUser32.ShowWindow(hWnd, 0);

@@ -152,7 +152,7 @@ public class CloudLiveController : IDisposable
                             Debug.LogError("invalid material name:" + item.name);
                             continue;
                         }
-                        downloaderWidget.SetDownload("", item.url, savePath, (UInt64)item.size);
+                        downloaderWidget.SetDownload("", item.url, savePath, item.size);
                     }
                     else if (item.type == 3)
                     {
@@ -163,7 +163,7 @@ public class CloudLiveController : IDisposable
                             Debug.LogError("invalid material name:" + item.name);
                             continue;
                         }
-                        downloaderWidget.SetDownload("", item.url, savePath, (UInt64)item.size);
+                        downloaderWidget.SetDownload("", item.url, savePath, item.size);
                     }
                 }
 
@@ -196,13 +196,13 @@ public class CloudLiveController : IDisposable
     {
         VisualElement root = mainControl.RootView;
         root.Query<Label>("ResourceLWPTT2").First().text = downloaderWidget.Progress.ToString() + "%";
-        root.Query<VisualElement>("ResourceLWPPTop").First().style.width = new Length((downloaderWidget.Progress + 0), LengthUnit.Percent);
+        root.Query<VisualElement>("ResourceLWPPTop").First().style.width = new Length(downloaderWidget.Progress, LengthUnit.Percent);
     }
 
     public void Update()
     {
         // Until the download has both started and finished, only progress is pumped and shown.
-        if (downloaderWidget.Started == false || downloaderWidget.Finised == false)
+        if (!downloaderWidget.Started || !downloaderWidget.Finised)
         {
             downloaderWidget.Update();
             updateLoading();

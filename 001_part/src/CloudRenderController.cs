@@ -122,7 +122,7 @@ public class CloudRenderController : IDisposable
                             Debug.LogError("invalid material name:" + item.name);
                             continue;
                         }
-                        downloaderWidget.SetDownload("", item.url, savePath, (UInt64)item.size);
+                        downloaderWidget.SetDownload("", item.url, savePath, item.size);
                     }
                     else if (item.type == 3)
                     {
@@ -135,7 +135,7 @@ public class CloudRenderController : IDisposable
                             Debug.LogError("invalid material name:" + item.name);
                             continue;
                         }
-                        downloaderWidget.SetDownload("", item.url, savePath, (UInt64)item.size);
+                        downloaderWidget.SetDownload("", item.url, savePath, item.size);
                     }
                 }
 
@@ -168,7 +168,7 @@ public class CloudRenderController : IDisposable
     {
         VisualElement root = mainControl.RootView;
         root.Query<Label>("ResourceLWPTT2").First().text = downloaderWidget.Progress.ToString() + "%";
-        root.Query<VisualElement>("ResourceLWPPTop").First().style.width = new Length((downloaderWidget.Progress + 0), LengthUnit.Percent);
+        root.Query<VisualElement>("ResourceLWPPTop").First().style.width = new Length(downloaderWidget.Progress, LengthUnit.Percent);
     }
 
     public void Update()
@@ -186,7 +186,7 @@ public class CloudRenderController : IDisposable
                 Directory.Delete(str, true);
         }
 
-        if (downloaderWidget.Started == false || downloaderWidget.Finised == false)
+        if (!downloaderWidget.Started || !downloaderWidget.Finised)
         {
             downloaderWidget.Update();
             updateLoading();

@@ -103,7 +103,7 @@ public class CloudServerLiveController : IDisposable
     {
         VisualElement root = mainControl.RootView;
         root.Query<Label>("ResourceLWPTT2").First().text = downloaderWidget.Progress.ToString() + "%";
-        root.Query<VisualElement>("ResourceLWPPTop").First().style.width = new Length((downloaderWidget.Progress + 0), LengthUnit.Percent);
+        root.Query<VisualElement>("ResourceLWPPTop").First().style.width = new Length(downloaderWidget.Progress, LengthUnit.Percent);
     }
 
     public void Update()

@@ -81,7 +81,7 @@ public class RalsadexWebSocket
 	
 	public void OnOpen(WebSocket ws)
 	{
-		CommonUtil.LogInfo($"RalsadexWebSocket OnOpen: ");
+		CommonUtil.LogInfo("RalsadexWebSocket OnOpen: ");
 		// In text-drive mode, opening the link allows the first text segment to be sent.
 		if(RealtimeController.Instance.TextDrive)
 		{
@@ -101,7 +101,7 @@ public class RalsadexWebSocket
 			{
 				//发生错误或者说话结束，均下一条数据
 				RealtimeController.Instance.SendTextSwitch = true;
-				CommonUtil.LogInfo($"Realtime txtdrive TextOver!");
+				CommonUtil.LogInfo("Realtime txtdrive TextOver!");
 			}
 		}
 	}

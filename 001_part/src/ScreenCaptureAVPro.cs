@@ -1,7 +1,5 @@
 using RenderHeads.Media.AVProMovieCapture;
 using UnityEngine;
-#if UNITY_STANDALONE_WIN
-#endif
 
 public class ScreenCaptureAVPro : MonoBehaviour
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using Application = UnityEngine.Application;
 
 /// <summary>
-/// Declares user32 imports; outside Windows they reach the stand-in that stubs/User32 builds.
+/// Declares user32 imports.
 /// </summary>
 public class SetWindowText : MonoBehaviour
 {

@@ -450,8 +450,7 @@ public class VideoTplDetailContainer
     /// first match or null.
     /// </summary>
     public static Transform FindDeepChild(GameObject go, string childName) {
-        Transform rtransfrom = null;
-        rtransfrom = go.transform.Find(childName);
+        Transform rtransfrom = go.transform.Find(childName);
         if (rtransfrom == null) {
             foreach (Transform childgo in go.transform) {
                 rtransfrom = FindDeepChild(childgo.gameObject, childName);

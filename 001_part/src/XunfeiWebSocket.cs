@@ -89,13 +89,13 @@ public class XunfeiWebSocket
     }
     public void OnOpen(WebSocket ws)
     {
-        CommonUtil.LogInfo($"XFWebSocket OnOpen: ");
+        CommonUtil.LogInfo("XFWebSocket OnOpen: ");
         OnStatusChanged(XFStatus.Connect);
     }
 
     private void OnMessageReceived(WebSocket ws, string message)
     {
-        CommonUtil.LogInfo($"XFWebSocket OnMessageReceived: " + message);
+        CommonUtil.LogInfo("XFWebSocket OnMessageReceived: " + message);
         var data = JsonConvert.DeserializeObject<XFVoiceResult>(message);
         OnVoiceReceived(data);
     }
@@ -103,7 +103,7 @@ public class XunfeiWebSocket
     {
         if (webSocket != null)
         {
-            CommonUtil.LogInfo($"XFWebSocket Send: " + msg);
+            CommonUtil.LogInfo("XFWebSocket Send: " + msg);
             webSocket.Send(msg);
         } 
     }
