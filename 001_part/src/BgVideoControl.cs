@@ -28,10 +28,10 @@ public class BgVideoControl : MonoBehaviour
         player.isLooping = true;
         player.Play();
 
-        float w;
-        if (float.TryParse(unitData.attr.transparency, out w))
+        float alpha;
+        if (float.TryParse(unitData.attr.transparency, out alpha))
         {
-            GetComponent<RawImage>().color = new Color(1, 1, 1, w);
+            GetComponent<RawImage>().color = new Color(1, 1, 1, alpha);
         }
     }
 

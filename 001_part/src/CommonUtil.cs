@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using UnityEngine;
 
 /// <summary>
 /// The app's environment (hosts and modes from CommonConfig, base canvas sizes), its logging and a

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using BestHTTP.WebSocket;
 using Newtonsoft.Json;
-using UnityEngine;
 
 /// <summary>
 /// The studio's link to the UnityWinNotify helper on this machine (CommonUtil.NOTIFY_HOST). It

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Proyecto26;
-using UnityEngine;
 
 /// <summary>
 /// The scene API: the units of all pages, the scene order and the compose status. Every call goes

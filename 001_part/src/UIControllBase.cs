@@ -88,9 +88,9 @@ public class UIControllBase : MonoBehaviour, IPointerClickHandler
     /// </summary>
     protected void TextureScale(Vector2 size)
     {
-        RawImage texture = GetComponentInChildren<RawImage>();
+        RawImage image = GetComponentInChildren<RawImage>();
         float scale = Math.Min(size.x / DefaultSize.x, size.y / DefaultSize.y);
-        texture.GetComponent<RectTransform>().sizeDelta = new Vector2(DefaultSize.x * scale, DefaultSize.y * scale);
+        image.GetComponent<RectTransform>().sizeDelta = new Vector2(DefaultSize.x * scale, DefaultSize.y * scale);
     }
 
     /// <summary>
