@@ -87,8 +87,8 @@ public partial class RoomController : IDisposable
         rootView.Query<TextField>("LivingVCIpt").First().value = "";
         rootView.Query<Label>("LivingVCBtn").First().EnableInClassList("living-comment-sendbtn-active", false);
         rootView.Query<Label>("LivingVCBtn").First().EnableInClassList("cursor-click", false);
-        VisualElement LivingVCST1 = rootView.Query<VisualElement>("DialogueWrap").First();
-        LivingVCST1.style.display = DisplayStyle.Flex;
+        VisualElement dialogueWrap = rootView.Query<VisualElement>("DialogueWrap").First();
+        dialogueWrap.style.display = DisplayStyle.Flex;
         rootView.Query<Label>("LivingVCST1").First().text = "0";
         Label dialogueHintLabel = rootView.Query<Label>("LivingVCTip").First();
         dialogueHintLabel.style.display = DisplayStyle.None;
@@ -113,7 +113,7 @@ public partial class RoomController : IDisposable
             LivingRBTab1.EnableInClassList("active", false);
             LivingRBTab2.EnableInClassList("active", true);
             // Question mode hides DialogueWrap, which the reset above had shown.
-            LivingVCST1.style.display = DisplayStyle.None;
+            dialogueWrap.style.display = DisplayStyle.None;
         }
     }
     /// <summary>
@@ -131,12 +131,12 @@ public partial class RoomController : IDisposable
         VisualElement exePopupCMask = rootView.Query<VisualElement>("ExePopupCMask").First();
         exePopupCMask.RegisterCallback<MouseEnterEvent>(exePopupCloseMouseEnter);
         exePopupCMask.RegisterCallback<MouseLeaveEvent>(exePopupCloseMouseLeave);
-        VisualElement visualElement1 = rootView.Query<VisualElement>("NoiseWIcon1").First();
-        // The bool passed as user data becomes the "type" argument of noiseClick. Icon 1 turns the
+        VisualElement noiseIcon1 = rootView.Query<VisualElement>("NoiseWIcon1").First();
+        // The bool passed as user data becomes the "on" argument of noiseClick. Icon 1 turns the
         // overlay on and icon 2 turns it off.
-        visualElement1.RegisterCallback<ClickEvent, bool>(noiseClick, true);
-        VisualElement visualElement2 = rootView.Query<VisualElement>("NoiseWIcon2").First();
-        visualElement2.RegisterCallback<ClickEvent, bool>(noiseClick, false);
+        noiseIcon1.RegisterCallback<ClickEvent, bool>(noiseClick, true);
+        VisualElement noiseIcon2 = rootView.Query<VisualElement>("NoiseWIcon2").First();
+        noiseIcon2.RegisterCallback<ClickEvent, bool>(noiseClick, false);
 
         VisualElement vCardIcon1 = rootView.Query<VisualElement>("VCardIcon1").First();
         VisualElement vCardIcon2 = rootView.Query<VisualElement>("VCardIcon2").First();
@@ -148,16 +148,16 @@ public partial class RoomController : IDisposable
     {
         // evt may be null so that code can switch the card state without a click.
         evt?.StopPropagation();
-        VisualElement ele1 = rootView.Query<VisualElement>("VCardIcon1").First();
-        VisualElement ele2 = rootView.Query<VisualElement>("VCardIcon2").First();
+        VisualElement vCardIcon1 = rootView.Query<VisualElement>("VCardIcon1").First();
+        VisualElement vCardIcon2 = rootView.Query<VisualElement>("VCardIcon2").First();
         if (on)
         {
-            ele1.style.display = DisplayStyle.None;
-            ele2.style.display = DisplayStyle.Flex;
+            vCardIcon1.style.display = DisplayStyle.None;
+            vCardIcon2.style.display = DisplayStyle.Flex;
         }
         else {
-            ele1.style.display = DisplayStyle.Flex;
-            ele2.style.display = DisplayStyle.None;
+            vCardIcon1.style.display = DisplayStyle.Flex;
+            vCardIcon2.style.display = DisplayStyle.None;
         }
         // The icon shown here and the audio state are changed together. Calling SwitchAudio
         // anywhere else leaves the icons out of step.
@@ -216,13 +216,13 @@ public partial class RoomController : IDisposable
     /// <summary>
     /// 对视频启动暂停
     /// </summary>
-    /// <param name="type"></param>
-    private void noiseClick(ClickEvent evt, bool type=false) {
+    /// <param name="on"></param>
+    private void noiseClick(ClickEvent evt, bool on=false) {
         // A null evt is allowed so the overlay can be switched from code.
         if (evt != null) { 
             evt.StopPropagation();
         }
-        Debug.LogError(type);
+        Debug.LogError(on);
         GameObject hiddenBg = Utils_tools.FindDeepChild(GameObject.Find("Front_Canvas"), "HiddenParent").gameObject;
         GameObject hiddenVideo1 = Utils_tools.FindDeepChild(GameObject.Find("Front_Canvas"), "HiddenVideo1").gameObject;
         // The players are looked up again on each click and stored in fields, because the loop
@@ -232,12 +232,12 @@ public partial class RoomController : IDisposable
         GameObject hiddenVideo2 = Utils_tools.FindDeepChild(GameObject.Find("Front_Canvas"), "HiddenVideo2").gameObject;
         noiseV2Play = hiddenVideo2.GetComponent<VideoPlayer>();
 
-        VisualElement visualElement1 = rootView.Query<VisualElement>("NoiseWIcon1").First();
-        VisualElement visualElement2 = rootView.Query<VisualElement>("NoiseWIcon2").First();
-        if (type)
+        VisualElement noiseIcon1 = rootView.Query<VisualElement>("NoiseWIcon1").First();
+        VisualElement noiseIcon2 = rootView.Query<VisualElement>("NoiseWIcon2").First();
+        if (on)
         {
-            visualElement1.style.display = DisplayStyle.None;
-            visualElement2.style.display = DisplayStyle.Flex;
+            noiseIcon1.style.display = DisplayStyle.None;
+            noiseIcon2.style.display = DisplayStyle.Flex;
 
             // Removed first, so two "on" clicks in a row attach each handler once.
             noiseV1Play.loopPointReached -= noiseV1PlayComplete;
@@ -249,8 +249,8 @@ public partial class RoomController : IDisposable
         }
         else
         {
-            visualElement1.style.display = DisplayStyle.Flex;
-            visualElement2.style.display = DisplayStyle.None;
+            noiseIcon1.style.display = DisplayStyle.Flex;
+            noiseIcon2.style.display = DisplayStyle.None;
 
             noiseV1Play.loopPointReached -= noiseV1PlayComplete;
             noiseV2Play.loopPointReached -= noiseV2PlayComplete;
@@ -282,19 +282,19 @@ public partial class RoomController : IDisposable
         string studio_id_str = PlayerPrefs.GetString("studio_id");
         string oauth_token_str = PlayerPrefs.GetString("token");
 
-        WebsocketStruct update = new WebsocketStruct();
-        update.cmd = "user.mainRelation";
-        update.data = new WebsocketStructData();
+        WebsocketStruct register = new WebsocketStruct();
+        register.cmd = "user.mainRelation";
+        register.data = new WebsocketStructData();
 
-        update.data.studio_id = studio_id_str;
-        update.data.token = oauth_token_str;
+        register.data.studio_id = studio_id_str;
+        register.data.token = oauth_token_str;
 
-        update.ext = new WebsocketStructExt();
-        update.ext.title = "注册";
+        register.ext = new WebsocketStructExt();
+        register.ext.title = "注册";
 
         // The registration carries the stored studio id and token. If either has not been saved,
         // it is sent as an empty string.
-        MainContainer.Instance.BestHttpWs.send(update);
+        MainContainer.Instance.BestHttpWs.send(register);
         commentContentRefreshSwitch = true;
     }
 
@@ -369,7 +369,7 @@ public partial class RoomController : IDisposable
                         crawlerException = true;
                         crawlerExceptionCode = 11;
                         pcKeepLiveStatus = false;
-                        CommonUtil.LogError(string.Format("====== 爬虫异常-未连接 user.ping status 11 ======"));
+                        CommonUtil.LogError("====== 爬虫异常-未连接 user.ping status 11 ======");
                     }
                 }
                 break;
@@ -389,7 +389,7 @@ public partial class RoomController : IDisposable
                 crawlerExceptionCode = 10001;
                 pcKeepLiveStatus = false;
                 commentContentRefreshSwitch = true;
-                CommonUtil.LogError(string.Format("====== 爬虫异常-出错 user.ping code 10001 ======"));
+                CommonUtil.LogError("====== 爬虫异常-出错 user.ping code 10001 ======");
                 break;
             // 爬虫异常-修复
             case "pc10002":

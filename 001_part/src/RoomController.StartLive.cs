@@ -78,30 +78,30 @@ public partial class RoomController : IDisposable
             curScriptList.style.height = 740;
 
             // 生成脚本
-            foreach (KeyValuePair<string, List<VoiceData>> list1 in livingVoiceList)        // 循环正常语音，不包含插播语音
+            foreach (KeyValuePair<string, List<VoiceData>> pageVoices in livingVoiceList)        // 循环正常语音，不包含插播语音
             {
-                string pageId = list1.Key;
+                string pageId = pageVoices.Key;
                 // This only fires when livingSceneList[0].id is empty. In that case the first
                 // voice group's page id is used as the starting scene.
                 if (curLivePageId == "")
                 {
                     curLivePageId = pageId;
                 }
-                List<VoiceData> voiceList = list1.Value;
+                List<VoiceData> pageVoiceList = pageVoices.Value;
 
                 // Only page type "0" voice groups go into the script panel. Any other page type is
                 // left off the list, though it can still set curLivePageId when it comes first.
-                if (voiceList[0].page_type == "0")
+                if (pageVoiceList[0].page_type == "0")
                 {
-                    string titleStr = SceneListController.Instance.GetSceneTitle(voiceList[0].page_id);
+                    string titleStr = SceneListController.Instance.GetSceneTitle(pageVoiceList[0].page_id);
                     // When a scene has no title, this falls back to the localized "scene" label
                     // plus the voice id. The other branches number the titles 1, 2, 3 instead.
-                    string title = titleStr != "" ? titleStr : UILocalization.GetLocalText("场景") + voiceList[0].id;
+                    string title = titleStr != "" ? titleStr : UILocalization.GetLocalText("场景") + pageVoiceList[0].id;
                     livingScriptWidget.AddScrollTitle(title);
                     // 把脚本加入到页面中去
-                    foreach (VoiceData scene in voiceList)
+                    foreach (VoiceData voice in pageVoiceList)
                     {
-                        livingScriptWidget.AddScrollContent(scene.content);
+                        livingScriptWidget.AddScrollContent(voice.content);
                     }
                 }
             }
@@ -174,26 +174,26 @@ public partial class RoomController : IDisposable
 
             // 生成脚本
             int listTitleNum = 1;
-            foreach (KeyValuePair<string, List<VoiceData>> list1 in voiceList)        // 循环正常语音，不包含插播语音
+            foreach (KeyValuePair<string, List<VoiceData>> pageVoices in voiceList)        // 循环正常语音，不包含插播语音
             {
-                string pageId = list1.Key;
+                string pageId = pageVoices.Key;
                 if (curLivePageId == "")
                 {
                     curLivePageId = pageId;
                 }
-                List<VoiceData> voiceList = list1.Value;
+                List<VoiceData> pageVoiceList = pageVoices.Value;
 
-                if (voiceList[0].page_type == "0")
+                if (pageVoiceList[0].page_type == "0")
                 {
-                    string titleStr = SceneListController.Instance.GetSceneTitle(voiceList[0].page_id);
+                    string titleStr = SceneListController.Instance.GetSceneTitle(pageVoiceList[0].page_id);
                     string title = titleStr != "" ? titleStr : UILocalization.GetLocalText("场景") + listTitleNum.ToString();
                     listTitleNum += 1;
                     livingScriptWidget.AddScrollTitle(title);
 
                     // 把脚本加入到页面中去
-                    foreach (VoiceData scene in voiceList)
+                    foreach (VoiceData voice in pageVoiceList)
                     {
-                        livingScriptWidget.AddScrollContent(scene.content);
+                        livingScriptWidget.AddScrollContent(voice.content);
                     }
                 }
             }
@@ -220,26 +220,26 @@ public partial class RoomController : IDisposable
 
             // 生成脚本
             int lscriptNum = 1;
-            foreach (KeyValuePair<string, List<VoiceData>> list1 in voiceList)        // 循环正常语音，不包含插播语音
+            foreach (KeyValuePair<string, List<VoiceData>> pageVoices in voiceList)        // 循环正常语音，不包含插播语音
             {
-                var pageId = list1.Key;
+                var pageId = pageVoices.Key;
                 if (curLivePageId == "")
                 {
                     curLivePageId = pageId;
                 }
-                var voiceList = list1.Value;
+                var pageVoiceList = pageVoices.Value;
 
-                if (voiceList[0].page_type == "0")
+                if (pageVoiceList[0].page_type == "0")
                 {
-                    string titleStr = SceneListController.Instance.GetSceneTitle(voiceList[0].page_id);
+                    string titleStr = SceneListController.Instance.GetSceneTitle(pageVoiceList[0].page_id);
                     string title = titleStr != "" ? titleStr : UILocalization.GetLocalText("场景") + lscriptNum.ToString();
                     lscriptNum += 1;
                     livingScriptWidget.AddScrollTitle(title);
 
                     // 把脚本加入到页面中去
-                    foreach (VoiceData scene in voiceList)
+                    foreach (VoiceData voice in pageVoiceList)
                     {
-                        livingScriptWidget.AddScrollContent(scene.content);
+                        livingScriptWidget.AddScrollContent(voice.content);
                     }
                 }
             }
@@ -277,11 +277,11 @@ public partial class RoomController : IDisposable
         }
 
         // 解决录制黑色问题
-        GameObject callCamera = GameObject.FindGameObjectWithTag("CaptureCamera");
+        GameObject captureCamera = GameObject.FindGameObjectWithTag("CaptureCamera");
         // Both canvases must render through the capture camera, or they are missing from the
         // captured texture.
-        GameObject.Find("Front_Canvas").GetComponent<Canvas>().worldCamera = callCamera.GetComponent<Camera>();
-        GameObject.Find("Back_Canvas").GetComponent<Canvas>().worldCamera = callCamera.GetComponent<Camera>();
+        GameObject.Find("Front_Canvas").GetComponent<Canvas>().worldCamera = captureCamera.GetComponent<Camera>();
+        GameObject.Find("Back_Canvas").GetComponent<Canvas>().worldCamera = captureCamera.GetComponent<Camera>();
 
         GameObject LiveRecorderBox = GameObject.Find("LiveRecorderBox");
         GameObject RecorderCanvasBox = GameObject.Find("RecorderCanvasBox");
@@ -311,7 +311,7 @@ public partial class RoomController : IDisposable
             }
 
             // The landscape preview spans x 0.2568–0.7432 (width 0.4864) and y 0.3–0.697674 of the
-            // parent. The portrait preview at 303 spans x 0.32–0.68 and y 0–0.9302.
+            // parent. The portrait preview below spans x 0.32–0.68 and y 0–0.9302.
             GameObject.FindGameObjectWithTag("RecorderCanvasBackground").GetComponent<RectTransform>().anchorMin = new Vector2(0.2568f, 0.3f);
             GameObject.FindGameObjectWithTag("RecorderCanvasBackground").GetComponent<RectTransform>().anchorMax = new Vector2(0.7432f, 0.697674f);
         }
@@ -339,7 +339,7 @@ public partial class RoomController : IDisposable
         // The same RenderTexture is both the camera target and the RawImage source, so the UI
         // shows exactly what is being captured.
         GameObject.FindGameObjectWithTag("RecorderCanvasBackground").GetComponent<UnityEngine.UI.RawImage>().texture = curRenderTexture;   // 把录制范围放到UI上例遮盖
-        callCamera.GetComponent<Camera>().targetTexture = curRenderTexture;
+        captureCamera.GetComponent<Camera>().targetTexture = curRenderTexture;
 
         int takeoverFlag = PlayerPrefs.GetInt("api_takeover");
         streamPushUrl = PlayerPrefs.GetString("takeover_streamaddr");
@@ -624,26 +624,26 @@ public partial class RoomController : IDisposable
         // 生成脚本
         string curLivePageId = "";
         int listNum = 1;
-        foreach (KeyValuePair<string, List<VoiceData>> list1 in voiceList)        // 循环正常语音，不包含插播语音
+        foreach (KeyValuePair<string, List<VoiceData>> pageVoices in voiceList)        // 循环正常语音，不包含插播语音
         {
-            string pageId = list1.Key;
+            string pageId = pageVoices.Key;
             if (curLivePageId == "")
             {
                 curLivePageId = pageId;
             }
-            List<VoiceData> voiceList = list1.Value;
+            List<VoiceData> pageVoiceList = pageVoices.Value;
 
-            if (voiceList[0].page_type == "0")
+            if (pageVoiceList[0].page_type == "0")
             {
-                string titleStr = SceneListController.Instance.GetSceneTitle(voiceList[0].page_id);
+                string titleStr = SceneListController.Instance.GetSceneTitle(pageVoiceList[0].page_id);
                 string title = titleStr != "" ? titleStr : UILocalization.GetLocalText("场景") + listNum.ToString();
                 listNum += 1;
                 livingScriptWidget.AddScrollTitle(title);
 
                 // 把脚本加入到页面中去
-                foreach (VoiceData scene in voiceList)
+                foreach (VoiceData voice in pageVoiceList)
                 {
-                    livingScriptWidget.AddScrollContent(scene.content);
+                    livingScriptWidget.AddScrollContent(voice.content);
                 }
             }
         }
@@ -670,9 +670,9 @@ public partial class RoomController : IDisposable
         GameObject RecorderCanvasBox = GameObject.Find("RecorderCanvasBox");
         LiveRecorderBox.transform.GetChild(0).gameObject.SetActive(true);
         RecorderCanvasBox.transform.GetChild(0).gameObject.SetActive(true);
-        GameObject callCamera = GameObject.FindGameObjectWithTag("CaptureCamera");
-        GameObject.Find("Front_Canvas").GetComponent<Canvas>().worldCamera = callCamera.GetComponent<Camera>();
-        GameObject.Find("Back_Canvas").GetComponent<Canvas>().worldCamera = callCamera.GetComponent<Camera>();
+        GameObject captureCamera = GameObject.FindGameObjectWithTag("CaptureCamera");
+        GameObject.Find("Front_Canvas").GetComponent<Canvas>().worldCamera = captureCamera.GetComponent<Camera>();
+        GameObject.Find("Back_Canvas").GetComponent<Canvas>().worldCamera = captureCamera.GetComponent<Camera>();
 
         RenderTexture curRenderTexture;
         // Local starts always use the 1080 textures, and the stored preference is set to match.
@@ -696,7 +696,7 @@ public partial class RoomController : IDisposable
 
 
         GameObject.FindGameObjectWithTag("RecorderCanvasBackground").GetComponent<UnityEngine.UI.RawImage>().texture = curRenderTexture;   // 把录制范围放到UI上例遮盖
-        callCamera.GetComponent<Camera>().targetTexture = curRenderTexture;
+        captureCamera.GetComponent<Camera>().targetTexture = curRenderTexture;
 
         // 是否选择接管
         int takeoverFlag = PlayerPrefs.GetInt("api_takeover");

@@ -128,14 +128,14 @@ public partial class RoomController : IDisposable
             if (SceneListController.Instance.aihumanUnit != null)
             {
                 UICanvasManagerInit.Instance.StopAniHuman();
-                UnitData from = SceneListController.Instance.aihumanUnit;
-                string mat_id = from.attr.mat_id;
+                UnitData aihumanUnit = SceneListController.Instance.aihumanUnit;
+                string mat_id = aihumanUnit.attr.mat_id;
                 // Returns the presenter to its looping idle figure video, which is cached per
                 // mat_id.
-                from.mat_localpath = "file:///" + Application.persistentDataPath + "/aihuman/figure_" + mat_id + ".mp4";
-                from.mat_localtype = 2;
-                from.mat_localLoop = true;
-                UICanvasManagerInit.Instance.UpdateModuleData(from);
+                aihumanUnit.mat_localpath = "file:///" + Application.persistentDataPath + "/aihuman/figure_" + mat_id + ".mp4";
+                aihumanUnit.mat_localtype = 2;
+                aihumanUnit.mat_localLoop = true;
+                UICanvasManagerInit.Instance.UpdateModuleData(aihumanUnit);
             }
             MBSingleton<AudioSpeaker>.Instance.Stop();
 
@@ -178,18 +178,18 @@ public partial class RoomController : IDisposable
         });
         if (MainContainer.Instance.BestHttpWs.getWebSocket())
         {
-            WebsocketStruct t = new WebsocketStruct();
-            t.cmd = "studio.callbackNotice";
-            WebsocketStructData bean = new WebsocketStructData();
-            bean.studio_id = PlayerPrefs.GetString("studio_id");
-            bean.action = "end";
-            bean.token = PlayerPrefs.GetString("token");
-            bean.status = "1";
-            t.data = bean;
-            MainContainer.Instance.BestHttpWs.send(t);
+            WebsocketStruct wsStruct = new WebsocketStruct();
+            wsStruct.cmd = "studio.callbackNotice";
+            WebsocketStructData wsData = new WebsocketStructData();
+            wsData.studio_id = PlayerPrefs.GetString("studio_id");
+            wsData.action = "end";
+            wsData.token = PlayerPrefs.GetString("token");
+            wsData.status = "1";
+            wsStruct.data = wsData;
+            MainContainer.Instance.BestHttpWs.send(wsStruct);
         }
 
-        if (CommonUtil.CloudServerLive == true)
+        if (CommonUtil.CloudServerLive)
         {
             // "20" is the status code this call sends when the live ends.
             CloudSrv.livingOpenStatus(PlayerPrefs.GetString("studio_id"), "20", res =>
@@ -216,12 +216,12 @@ public partial class RoomController : IDisposable
         // because it is indexed before page_type is checked.
         foreach (SceneData sceneData in SceneListController.Instance.LiveSceneList)
         {
-            Dictionary<string, string> pageUnitIds1 = UnitSrv.PageUnitList[sceneData.id];
+            Dictionary<string, string> pageUnitIds = UnitSrv.PageUnitList[sceneData.id];
             if (sceneData.page_type != "0")
             {
                 continue;
             }
-            foreach (string unitId in pageUnitIds1.Keys)
+            foreach (string unitId in pageUnitIds.Keys)
             {
                 UnitData unitData = UnitSrv.getUnit(unitId);
                 if (unitData.unit_type == "9") continue;
@@ -410,15 +410,15 @@ public partial class RoomController : IDisposable
             selectLivingScene(newsceneId, false);
             return;
         }
-        UnitData unitDataaa = null;
+        UnitData aihumanUnit = null;
         if (SceneListController.Instance.AihumanId != "")
         {
-            unitDataaa = UnitSrv.getUnit(SceneListController.Instance.AihumanId);
+            aihumanUnit = UnitSrv.getUnit(SceneListController.Instance.AihumanId);
         }
         // An on-demand scene is only swapped into the presenter video when the presenter unit has
         // a non-empty mat_type other than "0". Any other presenter gets no scene switch here,
         // although the on-demand play flags above are already set.
-        if (unitDataaa != null && unitDataaa.attr.mat_type != "0" && unitDataaa.attr.mat_type != "")
+        if (aihumanUnit != null && aihumanUnit.attr.mat_type != "0" && aihumanUnit.attr.mat_type != "")
         {
             GameObject unitObj = Singleton<ServerDataControll>.Instance._allCreatObj[SceneListController.Instance.AihumanId]
                 .newObj;
@@ -478,7 +478,7 @@ public partial class RoomController : IDisposable
             string humanlocalPath = "";
             // Each on-demand scene plays its own cached lip-sync clip, stored per studio and scene
             // id under persistentDataPath.
-            String url = "" + Application.persistentDataPath + "/lipvideocache/" + scene.studio_id + "/" + scene.id + ".mp4";
+            String url = Application.persistentDataPath + "/lipvideocache/" + scene.studio_id + "/" + scene.id + ".mp4";
             //数字人视频贴图自定义素材
             if (humanlocalPath == "")
                 humanlocalPath = "file:///" + url;
