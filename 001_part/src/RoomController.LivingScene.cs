@@ -29,7 +29,7 @@ public partial class RoomController: IDisposable
         liveAnimationTime = 0;
         realtimeLiveAnimationTime = 0;
 
-        List<string> ModuleHierarchyDic = new List<string>();
+        List<string> moduleHierarchyKeys = new List<string>();
         Dictionary<string, UnitData> ModuleUnitDic = new Dictionary<string, UnitData>();
 
         bool hasGift=false;
@@ -68,7 +68,7 @@ public partial class RoomController: IDisposable
                 // "012-id", so layer 7 sorts first. Unpadded, "12" would sort before "7". This
                 // holds for hierarchy values 0 to 999. The "-id" suffix keeps keys distinct when
                 // two units share a layer.
-                ModuleHierarchyDic.Add(int.Parse(unitData.attr.hierarchy).ToString("D3") + "-" + unitData.id);
+                moduleHierarchyKeys.Add(int.Parse(unitData.attr.hierarchy).ToString("D3") + "-" + unitData.id);
                 ModuleUnitDic.Add(int.Parse(unitData.attr.hierarchy).ToString("D3") + "-" + unitData.id, unitData);
 
                 if (unitData.unit_type == "14")
@@ -93,14 +93,14 @@ public partial class RoomController: IDisposable
 
         // Units are drawn in ascending layer order. Type "1" units were already loaded in the
         // first loop, so they come before every sorted unit.
-        ModuleHierarchyDic.Sort();
-        foreach (var dicsingle in ModuleHierarchyDic)
+        moduleHierarchyKeys.Sort();
+        foreach (var hierarchyKey in moduleHierarchyKeys)
         {
-            UnitData item = ModuleUnitDic[dicsingle];
+            UnitData item = ModuleUnitDic[hierarchyKey];
             string animationStatus = "noAnimation";
             // Only types 4, 5 and 6 can play an entrance animation, and only when animation_start
             // is not "0".
-            if ((item.unit_type == "4" || item.unit_type == "5" || item.unit_type == "6") )
+            if (item.unit_type == "4" || item.unit_type == "5" || item.unit_type == "6")
             {
                 if(item.attr.animation_start != "0") {
                     animationStatus = "animation";
@@ -131,7 +131,7 @@ public partial class RoomController: IDisposable
                 if(pageStatus == "preview"){
                     animationStatus = "";
                 }
-                UICanvasManagerInit.Instance.LoadModuleData(ModuleUnitDic[dicsingle], isEdit, animationStatus);
+                UICanvasManagerInit.Instance.LoadModuleData(ModuleUnitDic[hierarchyKey], isEdit, animationStatus);
             }
         }
 
@@ -151,7 +151,7 @@ public partial class RoomController: IDisposable
         if (eventType == MediaPlayerEvent.EventType.MetaDataReady) {
             // The scene id is the name of the player's grandparent GameObject, so this depends on
             // the video sitting exactly two levels under its scene object.
-            String sceneId = mp.transform.parent.transform.parent.transform.gameObject.name;
+            String sceneId = mp.transform.parent.parent.gameObject.name;
             // Once metadata arrives, the scene is dropped from sceneVideo. The map therefore holds
             // only scenes still waiting for video metadata.
             if(sceneVideo.ContainsKey(sceneId)){
@@ -223,18 +223,17 @@ public partial class RoomController: IDisposable
 
     void scriptContentKeyUpHandle(KeyUpEvent evt) {
         evt.StopPropagation();
-        TextField scriptueTextarea = evt.target as TextField;
-        string scriptueTextareaContent = scriptueTextarea.text;
-        int scriptueObjectSearchLen = scriptIptTotal;
-        int scriptearchLen = scriptueTextareaContent.Length;
+        TextField scriptTextarea = evt.target as TextField;
+        string scriptContent = scriptTextarea.text;
+        int scriptMaxLen = scriptIptTotal;
+        int scriptLen = scriptContent.Length;
     }
     void vManLangSelect() {
         StudioSrv.getLanguageList(delegate(ResponseHelper response) {
             Debug.Log("====== Language List: "+response.Text+" ======");
             ResultData<LanguageData[]> resultData = JsonUtility.FromJson<ResultData<LanguageData[]>>(response.Text);
             if (resultData.code == 0) {
-                var dropdownWrap = rootView.Query<VisualElement>("LiveVmanLangWrap").First().Query<VisualElement>("DropdownWidgetMask").First();
-                var mask = rootView.Query<VisualElement>("DropDownWidgetContainer").First();
+                var dropdownMask = rootView.Query<VisualElement>("LiveVmanLangWrap").First().Query<VisualElement>("DropdownWidgetMask").First();
 
                 string curLang = PlayerPrefs.GetString("studio_lang");
                 string curLangText = "";
@@ -250,7 +249,7 @@ public partial class RoomController: IDisposable
                 }
 
                 DropdownController.Instance.dropdownChange("LiveVmanLangWrap", curLang, curLangText);
-                dropdownWrap.RegisterCallback<ClickEvent>(delegate (ClickEvent evt) {
+                dropdownMask.RegisterCallback<ClickEvent>(delegate (ClickEvent evt) {
                     evt.StopPropagation();
                     DropdownController.Instance.dataInit(dropdownList, "lang", false);
                     VisualElement targetObj = evt.target as VisualElement;
@@ -580,7 +579,7 @@ public partial class RoomController: IDisposable
                 websocket_data.data = new WebsocketStructData();
                 websocket_data.data.studio_id = PlayerPrefs.GetString("studio_id");
                 websocket_data.data.type = "20";
-                websocket_data.data.interact_id = _commentIPlayReplayId != "" ? _commentIPlayReplayId : "";
+                websocket_data.data.interact_id = _commentIPlayReplayId;
                 websocket_data.data.content = comment;
                 websocket_data.data.token = token;
                 websocket_data.ext = new WebsocketStructExt();
@@ -608,8 +607,8 @@ public partial class RoomController: IDisposable
             pcKeepLiveStatus = false;
             // The comment collector is told to close before the timer restarts it, so the new
             // instance does not run alongside the old one.
-            SocketMessage _spider = SocketMessage.getCloseSpider();
-            ConnectManager.Instance.send(_spider);
+            SocketMessage closeSpider = SocketMessage.getCloseSpider();
+            ConnectManager.Instance.send(closeSpider);
             MBSingleton<UICustomUpdater>.Instance.SetTimer(1, delegate {
                 exeStartup();
             });

@@ -44,13 +44,13 @@ public partial class RoomController : System.IDisposable
             if(pcKeepLiveStatus) {
                 // Every element looked up by name here must exist in rootView; First() returns
                 // null otherwise and the style access throws.
-                UQueryBuilder<VisualElement> livingCommentSIDef = rootView.Query<VisualElement>("LivingClimbTipWrap");
-                VisualElement liveingCommentSIDef = livingCommentSIDef.First();
-                liveingCommentSIDef.style.display = DisplayStyle.Flex;
+                UQueryBuilder<VisualElement> livingClimbTipWrapquery = rootView.Query<VisualElement>("LivingClimbTipWrap");
+                VisualElement livingClimbTipWrap = livingClimbTipWrapquery.First();
+                livingClimbTipWrap.style.display = DisplayStyle.Flex;
 
-                UQueryBuilder<VisualElement> livingCommentCom = rootView.Query<VisualElement>("LivingCommentWrap");
-                VisualElement liveingCommentCom = livingCommentCom.First();
-                liveingCommentCom.style.height = new Length(500, LengthUnit.Pixel);
+                UQueryBuilder<VisualElement> livingCommentWrapquery = rootView.Query<VisualElement>("LivingCommentWrap");
+                VisualElement livingCommentWrap = livingCommentWrapquery.First();
+                livingCommentWrap.style.height = new Length(500, LengthUnit.Pixel);
             }
 
             // 弹幕刷新
@@ -176,19 +176,19 @@ public partial class RoomController : System.IDisposable
     #region 互动流程
     private void websocketExeSetupSuccess() {
         // websocket 服务开启中。。。
-        UnityEngine.Debug.Log($"====== websocketExeSetupSuccess ======");
+        UnityEngine.Debug.Log("====== websocketExeSetupSuccess ======");
         // UIManager关闭弹幕设置页面
         MBSingleton<UIManager>.Instance.CloseUI("UI/Uxml/CommentSetPopup", true);
 
         // websocket 服务开启后    开播提示显示
         if (!dialogueSwitch)
         {
-            UQueryBuilder<VisualElement> LivingDialogueTitleLoadQuery = rootView.Query<VisualElement>("LiveingRNoOpenWrap");
-            VisualElement liveingDialogueTitleLoad = LivingDialogueTitleLoadQuery.First();
+            UQueryBuilder<VisualElement> livingRNoOpenWrapquery = rootView.Query<VisualElement>("LiveingRNoOpenWrap");
+            VisualElement livingRNoOpenWrap = livingRNoOpenWrapquery.First();
             // This is the only lookup here that tolerates a missing element.
-            if (liveingDialogueTitleLoad != null)
+            if (livingRNoOpenWrap != null)
             {
-                liveingDialogueTitleLoad.style.display = DisplayStyle.Flex;
+                livingRNoOpenWrap.style.display = DisplayStyle.Flex;
             }
         }
     }
@@ -269,8 +269,8 @@ public partial class RoomController : System.IDisposable
         aiManSwitchIcon.style.backgroundImage = new StyleBackground(aiIcon);
 
         UQueryBuilder<VisualElement> aiManSwitchWrapquery = rootView.Query<VisualElement>("AiManSwitchWrap");
-        Label aiManSwitchWrap = aiManSwitchWrapquery.Children<Label>("AiManSwitchWText").First();
-        aiManSwitchWrap.text = "设为不可见";
+        Label aiManSwitchText = aiManSwitchWrapquery.Children<Label>("AiManSwitchWText").First();
+        aiManSwitchText.text = "设为不可见";
 
         UQueryBuilder<VisualElement> aiManSwitchWMaskquery = rootView.Query<VisualElement>("AiManSwitchWMask");
         VisualElement aiManSwitchWMask = aiManSwitchWMaskquery.First();
@@ -288,20 +288,20 @@ public partial class RoomController : System.IDisposable
         VisualElement target = evt.target as VisualElement;
         string tooltip = target.tooltip;
         UQueryBuilder<VisualElement> aiManSwitchWrapquery = rootView.Query<VisualElement>("AiManSwitchWrap");
-        Label aiManSwitchWrap = aiManSwitchWrapquery.Children<Label>("AiManSwitchWText").First();
+        Label aiManSwitchText = aiManSwitchWrapquery.Children<Label>("AiManSwitchWText").First();
         UQueryBuilder<VisualElement> aiManSwitchIconUQueryBuilder = rootView.Query<VisualElement>("AiManSwitchWIcon");
         VisualElement aiManSwitchIcon = aiManSwitchIconUQueryBuilder.First();
 
         // 可见/不可见 状态切换
         UnityEngine.Debug.Log($"====== tooltip: {tooltip} ======");
         if(tooltip == "visible") {
-            aiManSwitchWrap.text = "设为不可见";
+            aiManSwitchText.text = "设为不可见";
             target.tooltip = "hidden";
             // 设为不可见图片
             Texture2D aiIcon = Resources.Load<Texture2D>("UI/Icons/livebroadcast/ic-hide@3x");
             aiManSwitchIcon.style.backgroundImage = new StyleBackground(aiIcon);
         } else if (tooltip == "hidden") {
-            aiManSwitchWrap.text = "设为可见";
+            aiManSwitchText.text = "设为可见";
             target.tooltip = "visible";
             // 设为可见图片
             Texture2D aiIcon2 = Resources.Load<Texture2D>("UI/Icons/livebroadcast/ic-visible@3x");
@@ -452,7 +452,7 @@ public partial class RoomController : System.IDisposable
 
     public void initStudioVoice(string pageId = "")
     {
-        UnityEngine.Debug.Log($"widget: initStudioVoice");
+        UnityEngine.Debug.Log("widget: initStudioVoice");
         // 如果已经下载语音 直接进入 页面配音已经完成
         if( voiceFinished == 2 ){
             ViewSwitch("voiceDownload");
@@ -524,7 +524,7 @@ public partial class RoomController : System.IDisposable
                         }
                         // aihumanUnit stays null when no presenter id is set, and the filter below
                         // then lets every page through.
-                        UnityEngine.Debug.Log($"Living aihumanUnit:" + JsonUtility.ToJson(aihumanUnit));
+                        UnityEngine.Debug.Log("Living aihumanUnit:" + JsonUtility.ToJson(aihumanUnit));
 
                         int index = 0;
                         liveVoiceList = new Dictionary<string, List<VoiceData>>();
@@ -532,7 +532,7 @@ public partial class RoomController : System.IDisposable
                         {
                             CommonUtil.LogInfo("====== initStudioVoice row: " + JsonUtility.ToJson(t) + " ======", null);
                             SceneData sceneData = SceneListController.Instance.GetScene(t.page_id);
-                            UnityEngine.Debug.Log($"Living sceneData:" + JsonUtility.ToJson(sceneData));
+                            UnityEngine.Debug.Log("Living sceneData:" + JsonUtility.ToJson(sceneData));
                             // When the presenter's mat_type is "0" or empty, only pages whose
                             // scene page_type is "0" are kept. With no presenter set, every page
                             // is kept. GetScene must return a scene here or the access throws.
@@ -540,14 +540,14 @@ public partial class RoomController : System.IDisposable
                                 // 扮演者形象类型为0或未设定时，只处理类型为0的页面
                                 if (aihumanUnit.attr.mat_type == "0" || aihumanUnit.attr.mat_type == "")
                                 {
-                                    UnityEngine.Debug.Log($"Living aihumanUnit3:" + JsonUtility.ToJson(aihumanUnit));
+                                    UnityEngine.Debug.Log("Living aihumanUnit3:" + JsonUtility.ToJson(aihumanUnit));
                                     if (sceneData.page_type != "0")
                                     {
                                         continue;
                                     }
                                 }
                             }
-                            UnityEngine.Debug.Log($"Living aihumanUnit2:" + JsonUtility.ToJson(aihumanUnit));
+                            UnityEngine.Debug.Log("Living aihumanUnit2:" + JsonUtility.ToJson(aihumanUnit));
                             // The page key is added before the row is validated, so an aborted run
                             // can leave an empty list for that page.
                             if (!voiceList.ContainsKey(t.page_id))
@@ -555,14 +555,14 @@ public partial class RoomController : System.IDisposable
                                 voiceList.Add(t.page_id, new List<VoiceData>());
                             }
 
-                            UnityEngine.Debug.Log($"t.voice_status:" + t.voice_status);
+                            UnityEngine.Debug.Log("t.voice_status:" + t.voice_status);
                             // Any row that is failed, still generating or has a non-positive
                             // duration aborts the whole build. StartDownload runs only after the
                             // loop, so an abort leaves nothing downloading, and voiceFinished
                             // stays 1.
                             if (t.voice_status == "-1")
                             {
-                                UnityEngine.Debug.LogError($"语音状态不正确");
+                                UnityEngine.Debug.LogError("语音状态不正确");
                                 Loading.Close();
                                 Toast.ShowDialog(
                                 text1: "以下语音内容生成失败，请重新生成",
@@ -572,7 +572,7 @@ public partial class RoomController : System.IDisposable
                                 return;
                             }
                             else if (t.voice_status != "2") {
-                                UnityEngine.Debug.LogError($"语音状态不正确");
+                                UnityEngine.Debug.LogError("语音状态不正确");
                                 Loading.Close();
                                 Toast.ShowDialog(
                                 text1: "以下语音内容生成中，请稍后再试",
@@ -583,7 +583,7 @@ public partial class RoomController : System.IDisposable
                             }
 
                             if (t.end_time <= t.start_time) {
-                                UnityEngine.Debug.LogError($"语音状态不正确");
+                                UnityEngine.Debug.LogError("语音状态不正确");
                                 Loading.Close();
                                 Toast.ShowDialog(
                                 text1: "脚本时长与视频时长不符，请调整后重新生成",
@@ -616,8 +616,8 @@ public partial class RoomController : System.IDisposable
                             // aihuman视频下载link映射
                             if (t.video != null && t.video != "")
                             {
-                                string filename2 = Path.GetFileName(t.video);
-                                localpath = Application.persistentDataPath + "/videocache/" + studio_id + "/" + t.page_id + "/" + filename2;
+                                string videoFilename = Path.GetFileName(t.video);
+                                localpath = Application.persistentDataPath + "/videocache/" + studio_id + "/" + t.page_id + "/" + videoFilename;
 
                                 if (matLocalpathList == "")
                                 {
@@ -704,7 +704,7 @@ public partial class RoomController : System.IDisposable
                         // 直播视频播放状态 0 null 1 播放中
                         int livingAihumanFlag = PlayerPrefs.GetInt("living");
 
-                        CommonUtil.LogInfo($"InitStudioVoice download start", null);
+                        CommonUtil.LogInfo("InitStudioVoice download start", null);
                         // Downloads start only after every row has passed validation and been
                         // mapped.
                         downloaderWidget.StartDownload();
