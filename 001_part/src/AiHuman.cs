@@ -135,7 +135,7 @@ public abstract class AiHuman : UIControllBase, IAiHuman
                 if (i != syncedRow)
                 {
                     syncedRow = i;
-                    RoomController.Instance.realtimeTextAsync(i, voices.Count);
+                    RoomController.Instance.realtimeTextSync(i, voices.Count);
                 }
                 return;
             }

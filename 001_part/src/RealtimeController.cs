@@ -376,7 +376,7 @@ public class RealtimeController : IDisposable
 
                     if (curVoicePathI == 0)
                     {
-                        RoomController.Instance.realtimeTextAsync(0, RoomController.Instance.StudioVoicePathList.Count);
+                        RoomController.Instance.realtimeTextSync(0, RoomController.Instance.StudioVoicePathList.Count);
                     }
                     VoicePathListData voicePathData = RoomController.Instance.StudioVoicePathList[curVoicePathI];
                     Debug.Log(TAG + $"====== Realtime Load Audio - curVoicePathI: {curVoicePathI} - pageId: {voicePathData.pageId} - localPath: {voicePathData.voicePath} ======");
@@ -460,12 +460,12 @@ public class RealtimeController : IDisposable
         var totalStudioText = RoomController.Instance.StudioVoicePathList.Count;
         if (totalStudioText == curVoicePathI)
         {
-            RoomController.Instance.realtimeTextAsync(0, totalStudioText);
+            RoomController.Instance.realtimeTextSync(0, totalStudioText);
             curVoicePathI = 0;
         }
         else
         {
-            RoomController.Instance.realtimeTextAsync(curVoicePathI, totalStudioText);
+            RoomController.Instance.realtimeTextSync(curVoicePathI, totalStudioText);
         }
     }
 
@@ -771,7 +771,7 @@ public class RealtimeController : IDisposable
                             {
                                 if (studioTextListLen == curVoicePathI - 1)
                                 {
-                                    RoomController.Instance.realtimeTextAsync(0, studioTextListLen);
+                                    RoomController.Instance.realtimeTextSync(0, studioTextListLen);
                                     if (RoomController.Instance.curLiveSceneId != studioTextList[0].page_id)
                                     {
                                         RoomController.Instance.selectLivingScene(studioTextList[0].page_id);
@@ -779,7 +779,7 @@ public class RealtimeController : IDisposable
                                 }
                                 else
                                 {
-                                    RoomController.Instance.realtimeTextAsync(curVoicePathI - 1, studioTextListLen);
+                                    RoomController.Instance.realtimeTextSync(curVoicePathI - 1, studioTextListLen);
                                     if (RoomController.Instance.curLiveSceneId != studioTextList[curVoicePathI - 1].page_id)
                                     {
                                         RoomController.Instance.selectLivingScene(studioTextList[curVoicePathI - 1].page_id);

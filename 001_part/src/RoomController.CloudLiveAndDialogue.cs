@@ -27,14 +27,14 @@ public partial class RoomController:IDisposable
                 return;
             // Finds the active scene row. The value is null when no row is active, and then only
             // the top bar and mask are reset.
-            var liveList2 = rootView.Query<ScrollView>("LiveingLOnList")
+            var curOndemandRow = rootView.Query<ScrollView>("LiveingLOnList")
                 .First().Query<VisualElement>("LiveMLLRMain", "live-scene-row-active").First();
-            if (liveList2 != null)
+            if (curOndemandRow != null)
             {
-                liveList2.EnableInClassList("live-scene-row-active", false);
-                liveList2.parent.Query("LiveMLLRMask").First().style.display = DisplayStyle.Flex;
-                liveList2.parent.Query("LiveMLLRPlay").First().style.display = DisplayStyle.Flex;
-                liveList2.parent.Query("LiveMLLRPause").First().style.display = DisplayStyle.None;
+                curOndemandRow.EnableInClassList("live-scene-row-active", false);
+                curOndemandRow.parent.Query("LiveMLLRMask").First().style.display = DisplayStyle.Flex;
+                curOndemandRow.parent.Query("LiveMLLRPlay").First().style.display = DisplayStyle.Flex;
+                curOndemandRow.parent.Query("LiveMLLRPause").First().style.display = DisplayStyle.None;
                 var liveListScript = rootView.Query<ScrollView>("LiveingLScriptList").First();
                 liveListScript.style.display = DisplayStyle.None;
                 var onList = rootView.Query<ScrollView>("LiveingLOnList").First();
@@ -331,13 +331,13 @@ public partial class RoomController:IDisposable
                     {
                         // A page id missing from PageUnitList throws here. The rest of the loading
                         // is abandoned and the flag stays false.
-                        foreach (string s in UnitSrv.PageUnitList[data.id].Keys)
+                        foreach (string unitId in UnitSrv.PageUnitList[data.id].Keys)
                         {
-                            UnitData ud = UnitSrv.getUnit(s);
+                            UnitData unit = UnitSrv.getUnit(unitId);
                             // Units of type "9" are never preloaded.
-                            if (ud.unit_type != "9")
+                            if (unit.unit_type != "9")
                             {
-                                UICanvasManagerInit.Instance.LoadModuleData(ud, false, "realtime");
+                                UICanvasManagerInit.Instance.LoadModuleData(unit, false, "realtime");
                             }
                         }
                     }
@@ -374,7 +374,7 @@ public partial class RoomController:IDisposable
                 // The last '/' segment becomes the key and every earlier segment is rejoined with
                 // a trailing '/'. For example, parts [s, "", h, app, k] give server "s//h/app/"
                 // and key "k".
-                var key = arr[(arr.Count - 1)];
+                var key = arr[arr.Count - 1];
                 for (int i = 0; i < arr.Count - 1; i++)
                 {
                     server += arr[i] + "/";

@@ -458,11 +458,11 @@ public partial class RoomController : IDisposable
     KnowledgeController.Instance.baseInit();
 
     // 点击后查看知识库数据
-    VisualElement cardBar2Ele = rootView.Query<VisualElement>("LivingRCKnowledge").First();
+    VisualElement knowledgeEle = rootView.Query<VisualElement>("LivingRCKnowledge").First();
     // Unregistering first stops repeated Init calls from stacking duplicate click handlers on the
     // same element.
-    cardBar2Ele.UnregisterCallback<ClickEvent, string>(MainContainer.Instance.webViewPopup2Handle);
-    cardBar2Ele.RegisterCallback<ClickEvent, string>(MainContainer.Instance.webViewPopup2Handle, "interactionSet");//直接加载跳转明确的地址
+    knowledgeEle.UnregisterCallback<ClickEvent, string>(MainContainer.Instance.webViewPopup2Handle);
+    knowledgeEle.RegisterCallback<ClickEvent, string>(MainContainer.Instance.webViewPopup2Handle, "interactionSet");//直接加载跳转明确的地址
 
 
     // 成员（助手）管理

@@ -19,12 +19,12 @@ public partial class RoomController : System.IDisposable
 
         rootView.Query<Label>("LivingVCTip").First().text = UILocalization.GetLocalText("输入文本将自动转换为数字人语音");
         rightContentType = "aihuman";
-        VisualElement t1 = rootView.Query<VisualElement>("LivingRBTabs").First().ElementAt(0);
-        t1.EnableInClassList("active", true);
-        t1.RegisterCallback<ClickEvent, string>(commentTagChange, "aihuman");
-        VisualElement t2 = rootView.Query<VisualElement>("LivingRBTabs").First().ElementAt(1);
-        t2.EnableInClassList("active", false);
-        t2.RegisterCallback<ClickEvent, string>(commentTagChange, "question");
+        VisualElement aihumanTab = rootView.Query<VisualElement>("LivingRBTabs").First().ElementAt(0);
+        aihumanTab.EnableInClassList("active", true);
+        aihumanTab.RegisterCallback<ClickEvent, string>(commentTagChange, "aihuman");
+        VisualElement questionTab = rootView.Query<VisualElement>("LivingRBTabs").First().ElementAt(1);
+        questionTab.EnableInClassList("active", false);
+        questionTab.RegisterCallback<ClickEvent, string>(commentTagChange, "question");
     }
     private void pauseLiveClick(ClickEvent evt)
     {
@@ -97,16 +97,16 @@ public partial class RoomController : System.IDisposable
             UICanvasManagerInit.Instance.StopAniHuman();
 
             if(SceneListController.Instance.aihumanUnit != null){
-                UnitData u = SceneListController.Instance.aihumanUnit;
-                var mat_id = u.attr.mat_id;
+                UnitData humanUnit = SceneListController.Instance.aihumanUnit;
+                var mat_id = humanUnit.attr.mat_id;
                 // Idle figure clip cached under persistentDataPath, named after the presenter's
                 // mat_id.
-                u.mat_localpath = "file:///" + Application.persistentDataPath + "/aihuman/figure_" + mat_id + ".mp4";
+                humanUnit.mat_localpath = "file:///" + Application.persistentDataPath + "/aihuman/figure_" + mat_id + ".mp4";
                 // Type 2 with looping on means a single idle clip that repeats. recoveryLiveClick
                 // switches back to type 1 without looping.
-                u.mat_localtype = 2;
-                u.mat_localLoop = true;
-                UICanvasManagerInit.Instance.UpdateModuleData(u);
+                humanUnit.mat_localtype = 2;
+                humanUnit.mat_localLoop = true;
+                UICanvasManagerInit.Instance.UpdateModuleData(humanUnit);
             }
 
             // The event is sent only when an AihumanId is set. A pause with no presenter changes
@@ -195,12 +195,12 @@ public partial class RoomController : System.IDisposable
         // starts the next clip.
         UICanvasManagerInit.Instance.StopAniHuman();
         if(SceneListController.Instance.aihumanUnit != null){
-            UnitData u = SceneListController.Instance.aihumanUnit;
-            var mat_id = u.attr.mat_id;
-            u.mat_localpath = "file:///" + Application.persistentDataPath + "/aihuman/figure_" + mat_id + ".mp4";
-            u.mat_localtype = 2;
-            u.mat_localLoop = true;
-            UICanvasManagerInit.Instance.UpdateModuleData(u);
+            UnitData aihumanUnit = SceneListController.Instance.aihumanUnit;
+            var mat_id = aihumanUnit.attr.mat_id;
+            aihumanUnit.mat_localpath = "file:///" + Application.persistentDataPath + "/aihuman/figure_" + mat_id + ".mp4";
+            aihumanUnit.mat_localtype = 2;
+            aihumanUnit.mat_localLoop = true;
+            UICanvasManagerInit.Instance.UpdateModuleData(aihumanUnit);
         }
 
         topBar.ShowBtn(CommonData.RoomBtnType.RecoveryLive, true);
@@ -272,7 +272,7 @@ public partial class RoomController : System.IDisposable
         CommonUtil.LogInfo("liveLoopSetDataProc liveLoopType: " + liveLoopType + " - liveLoopPath: " + liveLoopPath + " ======");
         // liveLoopSwitch makes the first-entry trim happen only once. Later calls only reset the
         // indices.
-        if((liveLoopType == "1") && liveLoopSwitch == false){
+        if(liveLoopType == "1" && !liveLoopSwitch){
             string matLocalpathListTemp = "";
             var listTemp = liveLoopPath.Split(",");
             // With a single video there is nothing left after skipping the first, so the mode
@@ -301,7 +301,7 @@ public partial class RoomController : System.IDisposable
             curLivingSenceI = 1;
             Debug.Log(string.Format("====== liveLoopType: {0} curLivingSenceI: {1} - curScriptRow: {2} ======", liveLoopType, curLivingSenceI, curScriptRow));
         }
-        else if((liveLoopType == "1") && liveLoopSwitch == true){
+        else if(liveLoopType == "1" && liveLoopSwitch){
             curScriptRow = liveVoiceList[livingSceneList[0].id].Count;
             curLivingSenceI = 1;
             Debug.Log(string.Format("====== liveLoopType: {0} curLivingSenceI: {1} - curScriptRow: {2} ======", liveLoopType, curLivingSenceI, curScriptRow));
@@ -326,13 +326,13 @@ public partial class RoomController : System.IDisposable
             liveSenceList.Clear();
 
             int index = 0;
-            foreach (var item2 in livingSceneList2){
+            foreach (var scene in livingSceneList2){
                 // Scenes with page_type "1" get no lip-sync video and are left out of the
                 // playlist.
-                if(item2.page_type == "1"){ continue; }
+                if(scene.page_type == "1"){ continue; }
                 // Each scene's cached lip-sync video is at lipvideocache/<studio_id>/<scene
                 // id>.mp4.
-                var lipVideoLocalPath = Application.persistentDataPath + "/lipvideocache/" + item2.studio_id + "/" + item2.id + ".mp4";
+                var lipVideoLocalPath = Application.persistentDataPath + "/lipvideocache/" + scene.studio_id + "/" + scene.id + ".mp4";
                 if(matLocalpathList == ""){
                     matLocalpathList = "file:///" + lipVideoLocalPath;
                 }
@@ -341,7 +341,7 @@ public partial class RoomController : System.IDisposable
                 }
                 liveLoopPath = matLocalpathList;
                 LoopSetSenceData loopSetSenceData = new LoopSetSenceData();
-                loopSetSenceData.id = item2.id;
+                loopSetSenceData.id = scene.id;
                 loopSetSenceData.path = lipVideoLocalPath;
                 // Entries are keyed 0, 1, 2 and so on, in playlist order, so the key matches the
                 // position in matLocalpathList.
@@ -350,15 +350,15 @@ public partial class RoomController : System.IDisposable
             // Rebuilds the script panel from livingVoiceList, showing only groups whose first row
             // has page_type "0".
             rootView.Query<ScrollView>("LiveingLScriptList").First().Clear();
-            foreach(var item2 in livingVoiceList){
-                var vd = item2.Value;
-                if(vd[0].page_type == "0"){
-                    var title = SceneListController.Instance.GetSceneTitle(vd[0].page_id);
+            foreach(var voiceGroup in livingVoiceList){
+                var voices = voiceGroup.Value;
+                if(voices[0].page_type == "0"){
+                    var title = SceneListController.Instance.GetSceneTitle(voices[0].page_id);
                     // Uses the localized "场景" plus the row id when the scene has no title.
-                    var titleTemp = title != "" ? title : UILocalization.GetLocalText("场景") + vd[0].id; 
+                    var titleTemp = title != "" ? title : UILocalization.GetLocalText("场景") + voices[0].id; 
                     livingScriptWidget.AddScrollTitle(titleTemp);
-                    foreach(var ss in vd){
-                        livingScriptWidget.AddScrollContent(ss.content);
+                    foreach(var voice in voices){
+                        livingScriptWidget.AddScrollContent(voice.content);
                     }
                 }
             }
@@ -421,8 +421,7 @@ public partial class RoomController : System.IDisposable
     public void sceneAihumanChange(string figureHide){
         Debug.Log($"====== sceneAihumanChange: {figureHide} ======");
         // int.Parse throws on text that is not a whole number, for example an empty string.
-        var hideFuncResult = int.Parse(figureHide);
-        UICanvasManagerInit.Instance.ShowAihuman(hideFuncResult);
+        UICanvasManagerInit.Instance.ShowAihuman(int.Parse(figureHide));
     }
     #region 直播视频处理
     // 直播场景切换
@@ -483,7 +482,7 @@ public partial class RoomController : System.IDisposable
     /// Keeps the script scroll position in step with the current row during playback. It does
     /// nothing before livingScriptWidget exists.
     /// </summary>
-    public void realtimeTextAsync(int curRow = 0, int totalRow = 0){
+    public void realtimeTextSync(int curRow = 0, int totalRow = 0){
         CommonUtil.LogDebug("realtimeTextAsync: curRow:" + curRow + " totalRow:" + totalRow);
         if(livingScriptWidget != null){
             livingScriptWidget.ScrollToTimerHandle(curRow, totalRow);

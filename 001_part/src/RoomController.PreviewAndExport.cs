@@ -41,10 +41,9 @@ public partial class RoomController : IDisposable
         {
             scrollView.contentContainer.Clear();
         }
-        List<SceneData> tmpLiveSceneList = SceneListController.Instance.LiveSceneList;
         // Each live scene is selected once so the script list cleared above is rebuilt before the
         // first scene is chosen below.
-        foreach (SceneData scene in tmpLiveSceneList)
+        foreach (SceneData scene in SceneListController.Instance.LiveSceneList)
         {
                 selectLivingScene(scene.id, false);
         }
@@ -65,35 +64,35 @@ public partial class RoomController : IDisposable
         selectLivingScene(firstSceneId, false);
         curScriptRow = 0;
 
-        UnitData tmpAihuman = UnitSrv.getUnit(SceneListController.Instance.AihumanId);
-        if(tmpAihuman != null)
+        UnitData aihumanUnit = UnitSrv.getUnit(SceneListController.Instance.AihumanId);
+        if(aihumanUnit != null)
         {
-            var figureId = tmpAihuman.attr.mat_id;
-            string[] tmpFiles = new string[] { };
+            var figureId = aihumanUnit.attr.mat_id;
+            string[] figureFiles = new string[] { };
             if (Directory.Exists(Application.persistentDataPath + "/aihuman/figure_" + figureId))
             {
-                tmpFiles = Directory.GetFiles(Application.persistentDataPath + "/aihuman/figure_" + figureId, "*.mp4");// 获取指定路径下面的所有资源文件  
+                figureFiles = Directory.GetFiles(Application.persistentDataPath + "/aihuman/figure_" + figureId, "*.mp4");// 获取指定路径下面的所有资源文件  
             }
 
-            Debug.Log("figure file:"+JsonUtility.ToJson(tmpFiles)+" figure_id:"+figureId);
+            Debug.Log("figure file:"+JsonUtility.ToJson(figureFiles)+" figure_id:"+figureId);
 
-            if (tmpFiles.Length > 0)
+            if (figureFiles.Length > 0)
             {
                 // A random .mp4 from the cached figure folder is used as a looping idle clip while
                 // previewing; with no cached files the existing local path is kept, while type and
                 // loop are still set below.
-                tmpAihuman.mat_localpath = tmpFiles[UnityEngine.Random.Range(0,tmpFiles.Length)]; ; //url本地缓存src
+                aihumanUnit.mat_localpath = figureFiles[UnityEngine.Random.Range(0,figureFiles.Length)]; //url本地缓存src
             }
-            tmpAihuman.mat_localtype = 2;
-            tmpAihuman.mat_localLoop = true;
+            aihumanUnit.mat_localtype = 2;
+            aihumanUnit.mat_localLoop = true;
             if (SceneListController.Instance.aihumanUnit != null)
             {
                 // Keeps the presenter at the same layer as the unit already placed in the scene,
                 // so the swapped clip is drawn in the same order.
-                tmpAihuman.attr.hierarchy = SceneListController.Instance.aihumanUnit.attr.hierarchy;
+                aihumanUnit.attr.hierarchy = SceneListController.Instance.aihumanUnit.attr.hierarchy;
             }
-            tmpAihuman.relate_unit_id = tmpAihuman.id;
-            UICanvasManagerInit.Instance.UpdateModuleData(tmpAihuman);
+            aihumanUnit.relate_unit_id = aihumanUnit.id;
+            UICanvasManagerInit.Instance.UpdateModuleData(aihumanUnit);
         }
         GameObject CaptureCamera = GameObject.FindGameObjectWithTag("CaptureCamera");
         // Both canvases must render through the capture camera, otherwise they would not appear in
@@ -139,18 +138,18 @@ public partial class RoomController : IDisposable
         topBar.ToggleBackBtn(true);
 
         //去数字人视频
-        UnitData tmpAihuman = UnitSrv.getUnit(SceneListController.Instance.AihumanId);
-        if(tmpAihuman != null)
+        UnitData aihumanUnit = UnitSrv.getUnit(SceneListController.Instance.AihumanId);
+        if(aihumanUnit != null)
         {
-            var figureId = tmpAihuman.attr.mat_id;
+            var figureId = aihumanUnit.attr.mat_id;
             
             // Stopping preview points the presenter back at the single figure_<id>.mp4 file next
             // to the folder, not at one of the random clips from that folder.
-            tmpAihuman.mat_localpath =Application.persistentDataPath + "/aihuman/figure_" + figureId+".mp4"; //url本地缓存src
-            tmpAihuman.mat_localtype = 2;
-            tmpAihuman.mat_localLoop = true;
-            tmpAihuman.relate_unit_id = tmpAihuman.id;
-            UICanvasManagerInit.Instance.UpdateModuleData(tmpAihuman);
+            aihumanUnit.mat_localpath =Application.persistentDataPath + "/aihuman/figure_" + figureId+".mp4"; //url本地缓存src
+            aihumanUnit.mat_localtype = 2;
+            aihumanUnit.mat_localLoop = true;
+            aihumanUnit.relate_unit_id = aihumanUnit.id;
+            UICanvasManagerInit.Instance.UpdateModuleData(aihumanUnit);
         }
         GameObject MainCamera = GameObject.FindGameObjectWithTag("MainCamera");
         GameObject.Find("Front_Canvas").GetComponent<Canvas>().worldCamera = MainCamera.GetComponent<Camera>();
@@ -442,5 +441,5 @@ public partial class RoomController : IDisposable
         // prepare of the same player would start a second capture.
         player.prepareCompleted -= humanPrepared;
     }
-#endregion;
+#endregion
 }

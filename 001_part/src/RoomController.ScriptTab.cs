@@ -104,23 +104,23 @@ public partial class RoomController : IDisposable
             // the tabs switch but playback and scene selection are left as they are.
             if(SceneListController.Instance.aihumanUnit != null && liveHumanVideo != "")
             {
-                UnitData pData = SceneListController.Instance.aihumanUnit;
-                pData.mat_localpath = liveHumanVideo;
-                pData.mat_localpathIndex = liveHumanVideoIndex;
-                pData.mat_localtype = 1;
-                pData.mat_localLoop = false;
+                UnitData aihumanUnit = SceneListController.Instance.aihumanUnit;
+                aihumanUnit.mat_localpath = liveHumanVideo;
+                aihumanUnit.mat_localpathIndex = liveHumanVideoIndex;
+                aihumanUnit.mat_localtype = 1;
+                aihumanUnit.mat_localLoop = false;
 
-                UICanvasManagerInit.Instance.UpdateModuleData(pData);
+                UICanvasManagerInit.Instance.UpdateModuleData(aihumanUnit);
             
-                // This indexer throws if pData.id has no created object. Only the component lookup
-                // is null-checked.
-                IAiHuman iah = Singleton<ServerDataControll>.Instance._allCreatObj[pData.id].newObj.GetComponentInChildren<VO.IAiHuman>();
-                if (iah != null)
+                // This indexer throws if aihumanUnit.id has no created object. Only the component
+                // lookup is null-checked.
+                IAiHuman aiHuman = Singleton<ServerDataControll>.Instance._allCreatObj[aihumanUnit.id].newObj.GetComponentInChildren<VO.IAiHuman>();
+                if (aiHuman != null)
                 {
-                    iah.Play();
+                    aiHuman.Play();
                     // Play comes before Seek, so the presenter continues from liveHumanTime, where
                     // it left off, and does not restart.
-                    iah.Seek(liveHumanTime);
+                    aiHuman.Seek(liveHumanTime);
                 }
                 selectLivingScene(liveSceneId, false);
             }

@@ -177,7 +177,7 @@ public partial class RoomController : IDisposable
                     long epochTime = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
                     // An open popup keeps resetting the timer, so no screenshot is taken while a
                     // popup covers the room.
-                    if (MainContainer.Instance.PopupShowing == true)
+                    if (MainContainer.Instance.PopupShowing)
                     {
                         screenShotIntervalTime = 0;
                     }
@@ -438,8 +438,8 @@ public partial class RoomController : IDisposable
                         voiceCount = 0;
                         // The request uses a 5-second timeout and the stored token header.
                         string studioPageListUrl = CommonUtil.API_HOST + "/internal/studio/studioPageList?studio_id=" + PlayerPrefs.GetString("studio_id");
-                        RequestHelper param1 = new RequestHelper() { Uri = studioPageListUrl, Method = "GET", Timeout = 5, Headers = new Dictionary<string, string> { { "Token", PlayerPrefs.GetString("token") } } };
-                        RestClient.Request(param1).Then(response =>
+                        RequestHelper pageListRequest = new RequestHelper() { Uri = studioPageListUrl, Method = "GET", Timeout = 5, Headers = new Dictionary<string, string> { { "Token", PlayerPrefs.GetString("token") } } };
+                        RestClient.Request(pageListRequest).Then(response =>
                         {
                             ResultData<SceneData[]> result = UnityEngine.JsonUtility.FromJson<ResultData<SceneData[]>>(response.Text);
                             if (result.code == 0)
@@ -537,8 +537,8 @@ public partial class RoomController : IDisposable
                             Toast.ShowDialog("下载失败", msg, false);
                         }
                         string studioPageListUrl = CommonUtil.API_HOST + "/internal/studio/studioPageList?studio_id=" + PlayerPrefs.GetString("studio_id");
-                        RequestHelper param1 = new RequestHelper() { Uri = studioPageListUrl, Method = "GET", Timeout = 5, Headers = new Dictionary<string, string> { { "Token", PlayerPrefs.GetString("token") } } };
-                        RestClient.Request(param1).Then(response =>
+                        RequestHelper pageListRequest = new RequestHelper() { Uri = studioPageListUrl, Method = "GET", Timeout = 5, Headers = new Dictionary<string, string> { { "Token", PlayerPrefs.GetString("token") } } };
+                        RestClient.Request(pageListRequest).Then(response =>
                         {
                             ResultData<SceneData[]> result = UnityEngine.JsonUtility.FromJson<ResultData<SceneData[]>>(response.Text);
                             if (result.code == 0)
@@ -1072,8 +1072,7 @@ public partial class RoomController : IDisposable
                         {
                             if (sceneMaterialInitIsOk) 
                             { 
-                                string tmpPageId = SceneListController.Instance.LiveSceneList[0].id;
-                                selectLivingScene(tmpPageId);
+                                selectLivingScene(SceneListController.Instance.LiveSceneList[0].id);
                                 Loading.Close();
                                 liveStreamLoadingComplete = true;
                             }

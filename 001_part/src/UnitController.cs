@@ -6,7 +6,7 @@ using System.Linq;
 using System;
 using UnityEngine.UI;
 
-////右侧小组件scene交互
+//右侧小组件scene交互
 public partial class UnitController
 {
     int preRankingCnt = 0;
@@ -236,12 +236,12 @@ public partial class UnitController
             List<DropdownData> dataList = new List<DropdownData>();
             // Order follows the dictionary's insertion order, so the dropdown lists fonts in the
             // order they are declared.
-            foreach (var s1 in innerFontDict)
+            foreach (var font in innerFontDict)
             {
                 dataList.Add(new DropdownData()
                 {
-                    title = UILocalization.GetLocalText(s1.Key),
-                    tooltip = s1.Value
+                    title = UILocalization.GetLocalText(font.Key),
+                    tooltip = font.Value
                 });
             }
             DropdownController.Instance.dataInit(dataList, "widgetTextFont", true);
