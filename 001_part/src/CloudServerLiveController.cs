@@ -96,7 +96,6 @@ public class CloudServerLiveController : IDisposable
 
     public void resourceLoadHandle()
     {
-        string machineUuid = PlayerPrefs.GetString("system_uuid");
     }
 
     private void updateLoading()
@@ -119,7 +118,6 @@ public class CloudServerLiveController : IDisposable
                 Directory.Delete(str, true);
         }
 
-        string machineUuid = PlayerPrefs.GetString("system_uuid");
         
         intervalTime += Time.deltaTime;
         // Unlike the other controllers, polling here does not wait for any download.

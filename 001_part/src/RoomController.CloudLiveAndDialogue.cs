@@ -53,7 +53,6 @@ public partial class RoomController:IDisposable
         void CloudStartLive()
         {
             int takeover_stream = PlayerPrefs.GetInt("takeover_stream");
-            string studio_status = PlayerPrefs.GetString("studio_status");
             liveLoopDropdownInit();
             // These flags are set before any branch, so they stay set even when the session is
             // ended below.

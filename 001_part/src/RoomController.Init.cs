@@ -74,8 +74,6 @@ public partial class RoomController : IDisposable
     
     // 处理脚本输入框的下拉切换按钮 end
 
-    string token = PlayerPrefs.GetString("token");
-
     // 读取演播室本地配置(动态写入)
     PlayerPrefs.SetString("studio_interact_group_id", "1");
     PlayerPrefs.SetString("studio_interact_group_id_tmp", "1");

@@ -319,9 +319,6 @@ public partial class RoomController : IDisposable
         pcKeepLiveStatus = false;
         websocketKeepliveStatus = false;
 
-        string studio_id_str = PlayerPrefs.GetString("studio_id");
-        string oauth_token_str = PlayerPrefs.GetString("token");
-
         if (contentRefreshInit)
         {
             Debug.Log(string.Format("====== websocket contentRefresh: {0} ======", contentRefreshInit));
@@ -337,7 +334,6 @@ public partial class RoomController : IDisposable
     public void bestHttpWebsocketUpdate(string type, string responseText = "")
     {
         string studio_id_str = PlayerPrefs.GetString("studio_id");
-        string oauth_token_str = PlayerPrefs.GetString("token");
 
         switch (type)
         {

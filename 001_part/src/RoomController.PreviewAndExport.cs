@@ -160,7 +160,6 @@ public partial class RoomController : IDisposable
         rightStatusBar.Dispose();
 
 
-        int studio_type = PlayerPrefs.GetInt("studio_type");
         topBar.ShowBtn(0, true);
         topBar.ShowBtn(1, true);
         topBar.setScreenMode(true, UICanvasManagerInit.Instance.ScreenMode);

@@ -58,7 +58,6 @@ public partial class RoomController : IDisposable
 
         reConnectRealtime = false;
         reConnectRealtimeLock = false;
-        string liveRandomKind = PlayerPrefs.GetString("studio_live_randomtype");
 
         // 重设脚本框
         curScriptList = rootView.Query<ScrollView>("LiveingLScriptList").First();

@@ -332,8 +332,6 @@ public partial class RoomController : System.IDisposable
         if (apiTakeover == 1 && takeoverStream == 1){
             haveRtmp = "1";
         }
-        string studioSpkid = PlayerPrefs.GetString("studio_spkid");
-        int speakingVideo = PlayerPrefs.GetInt("video_preview");
 
         Dictionary<string, string> sendForm = new Dictionary<string, string>()
         {
@@ -598,7 +596,6 @@ public partial class RoomController : System.IDisposable
                             // 本地下载link 单项下载设定
                             string localpath = "";
                             string size = "0";
-                            int speakingStudyModel = PlayerPrefs.GetInt("studio_type");
 
                             // 音频下载link映射
                             string filename = Path.GetFileName(t.voice);
@@ -699,10 +696,6 @@ public partial class RoomController : System.IDisposable
                             }
                         }
                         CommonUtil.LogInfo("InitStudioVoice loop stop", null);
-                        int previewVideoVoice = PlayerPrefs.GetInt("video_preview");
-
-                        // 直播视频播放状态 0 null 1 播放中
-                        int livingAihumanFlag = PlayerPrefs.GetInt("living");
 
                         CommonUtil.LogInfo("InitStudioVoice download start", null);
                         // Downloads start only after every row has passed validation and been

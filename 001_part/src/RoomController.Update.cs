@@ -50,10 +50,8 @@ public partial class RoomController : IDisposable
         // entering the room, and this method only reads them, except export_video, which the
         // lipvideoDownload path sets.
         int apiTakeover = PlayerPrefs.GetInt("api_takeover");
-        int exportVideo = PlayerPrefs.GetInt("export_video");
         int living = PlayerPrefs.GetInt("living");
         int preview = PlayerPrefs.GetInt("video_preview");
-        int studioVer = PlayerPrefs.GetInt("studio_version");
         string strStudioID = PlayerPrefs.GetString("studio_id");
 
         // These controllers are ticked every frame, before and after init, so their own loading

@@ -176,8 +176,6 @@ public partial class RoomController : IDisposable
 
                 topBar.setBtnList(false);
 
-                string room_id = PlayerPrefs.GetString("page_id");
-
                 CaptionComponent.IsPlaying = false;
 
                 break;
@@ -532,7 +530,6 @@ public partial class RoomController : IDisposable
             if (contentAudit.data == "")
             {
                 string maleId = SceneListController.Instance.aihumanUnit.attr.mat_id;
-                string spkId = PlayerPrefs.GetString("studio_spkid");
                 if (singlePreview)
                     Dialog_Normal.Show("确认预览", "", null, "当前场景预览", null, WidgetClickPreviewScene, DialogType.WithClose);
                 else
@@ -611,7 +608,6 @@ public partial class RoomController : IDisposable
                 {
                     
                     string maleId = SceneListController.Instance.aihumanUnit.attr.mat_id;
-                    string spkId = PlayerPrefs.GetString("studio_spkid");
                     Dialog_Normal.Show("确认导出", "", "取消", "确定", (e) => Dialog_Normal.Close(), WidgetClickVideoGenerateConfirm, DialogType.NoHeader);
                 }
                 else
