@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Text;
-using Newtonsoft.Json;
 using Proyecto26;
 using RSG;
 using UnityEngine;
-using UnityEngine.UI;
 using UnityEngine.UIElements;
-using Button = UnityEngine.UIElements.Button;
-using Toggle = UnityEngine.UIElements.Toggle;
-using VideoPlayer = UnityEngine.Video.VideoPlayer;
 using Debug = UnityEngine.Debug;
 
 public partial class RoomController:IDisposable

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Proyecto26;
 using OBSWebsocketDotNet;
 
 /**

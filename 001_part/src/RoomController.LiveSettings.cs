@@ -1,15 +1,8 @@
 using System;
-using System.Runtime.CompilerServices;
-using System.Linq;
-using System.Text;
 using UnityEngine;
-using UnityEngine.UI;
-using UnityEngine.EventSystems;
 
 using UnityEngine.UIElements;
 using UnityEngine.Video;
-using TMPro;
-using System.Collections.Concurrent;
 /// <summary>
 /// 移动端的直播间面板(开播，实时直播，生成剧本，直播配置，导出视频)控制器
 /// </summary>

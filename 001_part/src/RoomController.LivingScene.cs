@@ -3,8 +3,6 @@ using UnityEngine.UIElements;
 using System.Collections.Generic;
 using Proyecto26;
 using System;
-using System.Linq;
-using System.Text;
 using RenderHeads.Media.AVProVideo;
 
 public enum CommentChannelType {

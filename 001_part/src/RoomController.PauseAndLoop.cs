@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UIElements;
-using Proyecto26;
-using System.Linq;
 
 
 public partial class RoomController : System.IDisposable

@@ -1,7 +1,4 @@
 using System;
-using BestHTTP.WebSocket;
-using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UIElements;
 
 public partial class RoomController : IDisposable

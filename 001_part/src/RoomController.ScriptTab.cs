@@ -1,18 +1,9 @@
 using System.IO;
 using System;
-using System.Linq;
-using System.Text;
-using System.Net.Sockets;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Proyecto26;
-using RenderHeads.Media.AVProMovieCapture;
 using UnityEngine;
-using UnityEngine.UI;
-using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.UIElements;
-using VO;
 
 public partial class RoomController : IDisposable
 {

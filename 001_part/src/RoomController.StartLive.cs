@@ -2,12 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 using System;
-using System.Linq;
-using Proyecto26;
-using Random = UnityEngine.Random;
-using System.Transactions;
-using System.Text;
-using OBSWebsocketDotNet;
 
 /// <summary>
 /// 直播间

@@ -1,16 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
-using Newtonsoft.Json;
-using Proyecto26;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.UIElements;
-using OBSWebsocketDotNet;
 using UnityEngine.Video;
-using OBSWebsocketDotNet.Types;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 public partial class RoomController : IDisposable
 {
     //播放控制面板默认项

@@ -4,12 +4,6 @@ using Proyecto26;
 using UnityEngine;
 using UnityEngine.UIElements;
 using System.IO;
-using System.Text;
-using System.Linq;
-using Newtonsoft.Json;
-using static CommentListController;
-using UnityEngine.Networking;
-using System.Diagnostics;
 
 public partial class RoomController : System.IDisposable
 {

@@ -1,14 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using UnityEngine;
-using System.Linq;
-using UnityEngine.UI;
 using Proyecto26;
-using UnityEngine.Networking;
-using BestHTTP.WebSocket;
-using BestHTTP;
-using Stopwatch = System.Diagnostics.Stopwatch;
 
 public partial class RoomController : IDisposable
 {

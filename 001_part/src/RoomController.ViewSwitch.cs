@@ -2,11 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
 using System;
-using System.Linq;
 using Proyecto26;
 using System.IO;
-using Newtonsoft.Json;
-using RenderHeads.Media.AVProMovieCapture;
 public partial class RoomController : IDisposable
 {
     /// <summary>

@@ -1,14 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
-using UnityEngine.Networking;
 using UnityEngine.Video;
 using OBSWebsocketDotNet;
-using OBSWebsocketDotNet.Types;
-using RenderHeads.Media.AVProMovieCapture;
-using Object = UnityEngine.Object;
 
 public partial class RoomController : IDisposable {
 #region 1.00.000 ▄ ▄ ▄▄▄▄▄▄▄▄ 初始化

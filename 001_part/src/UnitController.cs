@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UIElements;
 
 using System.Linq;
-using System;
-using UnityEngine.UI;
 
 //右侧小组件scene交互
 public partial class UnitController
