@@ -697,9 +697,9 @@ namespace FendaTo.win
                                         foreach (Newtonsoft.Json.Linq.JObject item3 in jArray2)
                                         {
                                             string nickname = item3["nickname"].ToString();
-                                            win.protos.douyin.entity.MemberMessageEnt sczb = new win.protos.douyin.entity.MemberMessageEnt(5);
-                                            sczb.setDatefo(nickname);
-                                            var jsondata = sczb.toFormatDictionary();
+                                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(5);
+                                            memberMessageEnt.setDatefo(nickname);
+                                            var jsondata = memberMessageEnt.toFormatDictionary();
                                             ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
 
                                         }
@@ -750,12 +750,12 @@ namespace FendaTo.win
                         var content = jsonObject["userEnterMessage"]["content"];
                         var userName = jsonObject["userEnterMessage"]["userName"];
 
-                        win.protos.douyin.entity.MemberMessageEnt rightinfoEnts = new win.protos.douyin.entity.MemberMessageEnt(16);
-                        rightinfoEnts.setDatefo(userName.ToString());
+                        win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(16);
+                        memberMessageEnt.setDatefo(userName.ToString());
 
-                        var jsondata = rightinfoEnts.toFormatDictionary();
+                        var jsondata = memberMessageEnt.toFormatDictionary();
                         ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
-                        Console.WriteLine(rightinfoEnts.toString());
+                        Console.WriteLine(memberMessageEnt.toString());
 
                     }
 
@@ -810,13 +810,13 @@ namespace FendaTo.win
                         TimeSpan timeSpanmember = DateTime.Now - curTime;
                         if (timeSpanmember.TotalSeconds > 10)
                         {
-                            win.protos.douyin.entity.MemberMessageEnt sczb = new win.protos.douyin.entity.MemberMessageEnt(6);
+                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(6);
                             var member = TikTok.WebcastMemberMessage.Parser.ParseFrom(message.Payload);
-                            sczb.setDatefo(member.User.Nickname);
-                            var jsondata = sczb.toFormatDictionary();
+                            memberMessageEnt.setDatefo(member.User.Nickname);
+                            var jsondata = memberMessageEnt.toFormatDictionary();
                             ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
                             curTime = DateTime.Now;
-                            WriteToConsole(sczb.toString(), ConsoleColor.Blue);
+                            WriteToConsole(memberMessageEnt.toString(), ConsoleColor.Blue);
                         }
 
 
@@ -834,21 +834,21 @@ namespace FendaTo.win
                         break;
 
                     case "WebcastLikeMessage":
-                        win.protos.douyin.entity.LikeMessageEnt sczb10 = new win.protos.douyin.entity.LikeMessageEnt(6);
-                        sczb10.setPayLoad(message.Payload);
-                        var jsondata10 = sczb10.toFormatDictionary();
-                        ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata10), true);
+                        win.protos.douyin.entity.LikeMessageEnt likeMessageEnt = new win.protos.douyin.entity.LikeMessageEnt(6);
+                        likeMessageEnt.setPayLoad(message.Payload);
+                        var likeData = likeMessageEnt.toFormatDictionary();
+                        ConnectManager.Instance.send(SocketMessage.getSubtitle(likeData), true);
 
                         break;
                     case "WebcastGiftMessage":
-                        FendaToWin.protos.douyin.entity.GiftMessageEnt sczb3 = new FendaToWin.protos.douyin.entity.GiftMessageEnt(6);
+                        FendaToWin.protos.douyin.entity.GiftMessageEnt giftMessageEnt = new FendaToWin.protos.douyin.entity.GiftMessageEnt(6);
                         var gift = TikTok.WebcastGiftMessage.Parser.ParseFrom(message.Payload);
                         // The gift text is the ToString of the GiftExtra sub-message, not a gift
                         // name.
-                        sczb3.setGiftInfo(gift.User.Nickname, gift.GiftExtra.ToString());
-                        var jsondata3 = sczb3.toFormatDictionary();
-                        ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata3), true);
-                        WriteToConsole(sczb3.toString(), ConsoleColor.Blue);
+                        giftMessageEnt.setGiftInfo(gift.User.Nickname, gift.GiftExtra.ToString());
+                        var giftData = giftMessageEnt.toFormatDictionary();
+                        ConnectManager.Instance.send(SocketMessage.getSubtitle(giftData), true);
+                        WriteToConsole(giftMessageEnt.toString(), ConsoleColor.Blue);
                         break;
 
                     case "WebcastRoomUserSeqMessage":
@@ -883,12 +883,12 @@ namespace FendaTo.win
                         TimeSpan timeSpanmember = DateTime.Now - curTime;
                         if (timeSpanmember.TotalSeconds > 10)
                         {
-                            win.protos.douyin.entity.MemberMessageEnt sczb = new win.protos.douyin.entity.MemberMessageEnt((int)MainWindow.liveType);
-                            sczb.setPayLoad(message.Payload);
-                            var jsondata1 = sczb.toFormatDictionary();
-                            ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata1), true);
+                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt((int)MainWindow.liveType);
+                            memberMessageEnt.setPayLoad(message.Payload);
+                            var memberData = memberMessageEnt.toFormatDictionary();
+                            ConnectManager.Instance.send(SocketMessage.getSubtitle(memberData), true);
                             curTime = DateTime.Now;
-                            Console.WriteLine("欢迎新人" + sczb.toString());
+                            Console.WriteLine("欢迎新人" + memberMessageEnt.toString());
                         }
 
 
@@ -909,18 +909,18 @@ namespace FendaTo.win
                         break;
 
                     case "WebcastLikeMessage":
-                        win.protos.douyin.entity.LikeMessageEnt sczb1 = new win.protos.douyin.entity.LikeMessageEnt((int)MainWindow.liveType);
-                        sczb1.setPayLoad(message.Payload);
-                        var jsondata10 = sczb1.toFormatDictionary();
-                        ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata10), true);
+                        win.protos.douyin.entity.LikeMessageEnt likeMessageEnt = new win.protos.douyin.entity.LikeMessageEnt((int)MainWindow.liveType);
+                        likeMessageEnt.setPayLoad(message.Payload);
+                        var likeData = likeMessageEnt.toFormatDictionary();
+                        ConnectManager.Instance.send(SocketMessage.getSubtitle(likeData), true);
                         break;
                     case "WebcastGiftMessage":
-                        FendaToWin.protos.douyin.entity.GiftMessageEnt sczb3 = new FendaToWin.protos.douyin.entity.GiftMessageEnt((int)MainWindow.liveType);
-                        sczb3.setPayLoad(message.Payload);
-                        var jsondata = sczb3.toFormatDictionary();
+                        FendaToWin.protos.douyin.entity.GiftMessageEnt giftMessageEnt = new FendaToWin.protos.douyin.entity.GiftMessageEnt((int)MainWindow.liveType);
+                        giftMessageEnt.setPayLoad(message.Payload);
+                        var jsondata = giftMessageEnt.toFormatDictionary();
                         ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
 
-                        Console.WriteLine(sczb3.toString());
+                        Console.WriteLine(giftMessageEnt.toString());
                         break;
 
                     case "WebcastRoomUserSeqMessage":
@@ -1001,10 +1001,10 @@ namespace FendaTo.win
                 {
                     string nickName = body["nickName"].ToString();
 
-                    win.protos.douyin.entity.MemberMessageEnt rightinfoEnts = new win.protos.douyin.entity.MemberMessageEnt(8);
-                    rightinfoEnts.setDatefo(nickName);
+                    win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(8);
+                    memberMessageEnt.setDatefo(nickName);
 
-                    var jsondata = rightinfoEnts.toFormatDictionary();
+                    var jsondata = memberMessageEnt.toFormatDictionary();
                     ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
                 }
                 else if (bodytype == "viewer_send_message")
@@ -1958,11 +1958,11 @@ namespace FendaTo.win
                         }
                     }
                     string nickName = (string)msg["nickname"];
-                    win.protos.douyin.entity.MemberMessageEnt chatMessage = new win.protos.douyin.entity.MemberMessageEnt(2);
-                    chatMessage.setDatefo(nickName);
-                    var jsondata = chatMessage.toFormatDictionary();
+                    win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(2);
+                    memberMessageEnt.setDatefo(nickName);
+                    var jsondata = memberMessageEnt.toFormatDictionary();
                     ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
-                    Console.WriteLine("微信 欢迎新人" + chatMessage.toString());
+                    Console.WriteLine("微信 欢迎新人" + memberMessageEnt.toString());
 
                 }
 
