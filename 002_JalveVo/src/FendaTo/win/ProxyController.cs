@@ -87,16 +87,16 @@ namespace FendaTo.win
 
         /// <summary>
         /// Must be set through setListener before login or event-stream responses pass through
-        /// OnResponse, because pcc is called without a null check.
+        /// OnResponse, because listener is called without a null check.
         /// </summary>
-        private IProxyControllerCallback pcc;
+        private IProxyControllerCallback listener;
 
 
 
         /// <summary>
         /// 最近一次的微信消息的唯一标识
         /// </summary>
-        string lcoal = "";
+        string lastClientMsgId = "";
 
         /// <summary>
         /// The constructor starts the console pump and creates and trusts the root certificate,
@@ -1170,13 +1170,13 @@ namespace FendaTo.win
             // A login response on these two paths is reported to the listener as Loign(1).
             if (e.HttpClient.Request.RequestUri.Host.Equals("passport.alibaba.com") && e.HttpClient.Request.RequestUri.AbsolutePath.ToString().Contains("newlogin/login"))
             {
-                pcc.Loign(1);
+                listener.Loign(1);
 
             }
 
             if (e.HttpClient.Request.RequestUri.Host.Equals("verify.meituan.com") && e.HttpClient.Request.RequestUri.AbsolutePath.ToString().Contains("/v2/ext_api/login/verify"))
             {
-                pcc.Loign(1);
+                listener.Loign(1);
             }
 
 
@@ -1522,7 +1522,7 @@ namespace FendaTo.win
                     Newtonsoft.Json.Linq.JArray msgList = jsonString["msgList"] as Newtonsoft.Json.Linq.JArray;
                     Newtonsoft.Json.Linq.JArray msgList1 = jsonString["appMsgList"] as Newtonsoft.Json.Linq.JArray;
                     // appMsgList is handled before msgList. Both go through the same single
-                    // last-id dedupe in lcoal.
+                    // last-id dedupe in lastClientMsgId.
                     DecodeMessage4wixin(msgList1);
                     DecodeMessage4wixin(msgList);
                 }
@@ -1602,7 +1602,7 @@ namespace FendaTo.win
             {
 
                 WriteToConsole(stateJson + "=============================", ConsoleColor.Yellow);
-                pcc.cpmu();
+                listener.cpmu();
 
             }
 
@@ -1825,7 +1825,7 @@ namespace FendaTo.win
 
 
         /// <summary>
-        /// lcoal holds only the most recent clientMsgId. Only back-to-back repeats are skipped,
+        /// lastClientMsgId holds only the most recent clientMsgId. Only back-to-back repeats are skipped,
         /// whether they come in this call, from the other list, or from a later poll. Repeats
         /// separated by another message are sent again.
         /// </summary>
@@ -1852,14 +1852,14 @@ namespace FendaTo.win
                         var clientMsgId = msg["clientMsgId"];
                         if (clientMsgId is not null)
                         {
-                            if (lcoal.Equals(clientMsgId.ToString()))
+                            if (lastClientMsgId.Equals(clientMsgId.ToString()))
                             {
                                 // Continue skips this message's gift and arrival checks as well.
                                 continue;
                             }
                             else
                             {
-                                lcoal = clientMsgId.ToString();
+                                lastClientMsgId = clientMsgId.ToString();
                             }
                         }
                         string nickName = (string)msg["nickname"];
@@ -1910,13 +1910,13 @@ namespace FendaTo.win
                         var clientMsgId = msg["clientMsgId"];
                         if (clientMsgId is not null)
                         {
-                            if (lcoal.Equals(clientMsgId.ToString()))
+                            if (lastClientMsgId.Equals(clientMsgId.ToString()))
                             {
                                 continue;
                             }
                             else
                             {
-                                lcoal = clientMsgId.ToString();
+                                lastClientMsgId = clientMsgId.ToString();
                             }
                         }
                         string nickName = ((Newtonsoft.Json.Linq.JObject)msg["fromUserContact"])["displayNickname"].ToString();
@@ -1948,13 +1948,13 @@ namespace FendaTo.win
                     var clientMsgId = msg["clientMsgId"];
                     if (clientMsgId is not null)
                     {
-                        if (lcoal.Equals(clientMsgId.ToString()))
+                        if (lastClientMsgId.Equals(clientMsgId.ToString()))
                         {
                             continue;
                         }
                         else
                         {
-                            lcoal = clientMsgId.ToString();
+                            lastClientMsgId = clientMsgId.ToString();
                         }
                     }
                     string nickName = (string)msg["nickname"];
@@ -2085,9 +2085,9 @@ namespace FendaTo.win
         {
             proxyDelegateFun = proxyDelegateFunc;
         }
-        public void setListener(IProxyControllerCallback iProxyControllerCallback)
+        public void setListener(IProxyControllerCallback listener)
         {
-            this.pcc = iProxyControllerCallback;
+            this.listener = listener;
         }
 
         //使用者需要继承实现该接口
