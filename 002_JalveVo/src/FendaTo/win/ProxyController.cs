@@ -1190,9 +1190,9 @@ namespace FendaTo.win
                 {
                     // Calling SetResponseBody with the same bytes makes the proxy deliver the read
                     // body to the client unchanged.
-                    var data = await e.GetResponseBody();
-                    e.SetResponseBody(data);
-                    var data1 = await e.GetResponseBodyAsString();
+                    var bodyBytes = await e.GetResponseBody();
+                    e.SetResponseBody(bodyBytes);
+                    var body = await e.GetResponseBodyAsString();
 
                     // The lazy prefix and greedy group pull the JSON out of a JSONP wrapper. For
                     // example, "mtopjsonp3({"ret":[]})" gives {"ret":[]}. With no braces, the
@@ -1200,20 +1200,20 @@ namespace FendaTo.win
                     string regex = @".*?({.*}).*";
 
                     // 使用正则表达式匹配并提取JSON数据
-                    string jsonData = Regex.Match(data1, regex).Groups[1].ToString();
+                    string jsonData = Regex.Match(body, regex).Groups[1].ToString();
 
                 }
                 else if (e.HttpClient.Request.RequestUri.AbsolutePath.Contains("message/subscribe"))
                 {
-                    var data = await e.GetResponseBody();
-                    e.SetResponseBody(data);
-                    var data1 = await e.GetResponseBodyAsString();
+                    var bodyBytes = await e.GetResponseBody();
+                    e.SetResponseBody(bodyBytes);
+                    var body = await e.GetResponseBodyAsString();
 
                     string regex = @".*?({.*}).*";
 
                     // 使用正则表达式匹配并提取JSON数据
-                    string jsonData = Regex.Match(data1, regex).Groups[1].ToString();
-                    WriteToConsole(data1, ConsoleColor.Yellow);
+                    string jsonData = Regex.Match(body, regex).Groups[1].ToString();
+                    WriteToConsole(body, ConsoleColor.Yellow);
                 }
 
 
@@ -1246,16 +1246,15 @@ namespace FendaTo.win
                     {
                         watchDogThread.UpdateCurTime();
                         var bodyBytes = await e.GetResponseBody();
-                        byte[] responseString = bodyBytes;
 
-                        Newtonsoft.Json.Linq.JObject jsonString = Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(responseString));
+                        Newtonsoft.Json.Linq.JObject responseJson = Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(bodyBytes));
 
-                        var msgList = jsonString["list"] as Newtonsoft.Json.Linq.JArray;
+                        var msgList = responseJson["list"] as Newtonsoft.Json.Linq.JArray;
                         if (msgList != null && msgList.Count > 0)
                         {
                             foreach (var item in msgList)
                             {
-                                var commentlist = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)((Newtonsoft.Json.Linq.JObject)item))["messages"];
+                                var commentlist = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)item)["messages"];
                                 if (commentlist != null && commentlist.Count > 0)
                                 {
                                     foreach (Newtonsoft.Json.Linq.JObject comment in commentlist)
@@ -1278,15 +1277,14 @@ namespace FendaTo.win
                         watchDogThread.UpdateCurTime();
                         var bodyBytes = await e.GetResponseBody();
 
-                        byte[] responseString = bodyBytes;
-                        string jsonString = System.Text.Encoding.UTF8.GetString(responseString);
+                        string jsonString = System.Text.Encoding.UTF8.GetString(bodyBytes);
 
-                        var data2 = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(jsonString);
+                        var responseJson = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(jsonString);
                         // code and msg are read but not checked. A missing key throws before any
                         // comment is sent.
-                        var code = data2["code"].Value<int>();
-                        var msg = data2["msg"].Value<string>();
-                        var comments = data2["data"]["message"].Value<Newtonsoft.Json.Linq.JArray>();
+                        var code = responseJson["code"].Value<int>();
+                        var msg = responseJson["msg"].Value<string>();
+                        var comments = responseJson["data"]["message"].Value<Newtonsoft.Json.Linq.JArray>();
 
 
                         foreach (JObject item in comments)
@@ -1325,11 +1323,10 @@ namespace FendaTo.win
                     {
                         watchDogThread.UpdateCurTime();
                         var bodyBytes = await e.GetResponseBody();
-                        byte[] responseString = bodyBytes;
-                        Newtonsoft.Json.Linq.JObject jsonString = Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(responseString));
+                        Newtonsoft.Json.Linq.JObject responseJson = Newtonsoft.Json.Linq.JObject.Parse(System.Text.Encoding.UTF8.GetString(bodyBytes));
 
 
-                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)jsonString["data"])["list"];
+                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)responseJson["data"])["list"];
                         if (comments != null && comments.Count > 0)
                         {
                             foreach (Newtonsoft.Json.Linq.JObject comment in comments)
@@ -1375,16 +1372,16 @@ namespace FendaTo.win
 
                         // 使用正则表达式匹配并提取JSON数据
                         string jsonData = Regex.Match(body, regex).Groups[1].ToString();
-                        Newtonsoft.Json.Linq.JObject comments1 = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
+                        Newtonsoft.Json.Linq.JObject responseJson = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
 
                         // The watchdog is refreshed only when the first ret entry is exactly
                         // "SUCCESS::调用成功". Comments are decoded whether the call succeeded or not.
-                        if (((Newtonsoft.Json.Linq.JArray)comments1["ret"])[0].ToString() == "SUCCESS::调用成功")
+                        if (((Newtonsoft.Json.Linq.JArray)responseJson["ret"])[0].ToString() == "SUCCESS::调用成功")
                         {
                             watchDogThread.UpdateCurTime();
                         }
 
-                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)comments1["data"])["value"];
+                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)responseJson["data"])["value"];
                         if (comments != null && comments.Count > 0)
                         {
                             foreach (Newtonsoft.Json.Linq.JObject comment in comments)
@@ -1404,13 +1401,13 @@ namespace FendaTo.win
 
                         // 使用正则表达式匹配并提取JSON数据
                         string jsonData = Regex.Match(body, regex).Groups[1].ToString();
-                        Newtonsoft.Json.Linq.JObject comments1 = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
-                        if (((Newtonsoft.Json.Linq.JArray)comments1["ret"])[0].ToString() == "SUCCESS::调用成功")
+                        Newtonsoft.Json.Linq.JObject responseJson = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
+                        if (((Newtonsoft.Json.Linq.JArray)responseJson["ret"])[0].ToString() == "SUCCESS::调用成功")
                         {
                             watchDogThread.UpdateCurTime();
                         }
 
-                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)comments1["data"])["value"];
+                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)responseJson["data"])["value"];
                         if (comments != null && comments.Count > 0)
                         {
                             foreach (Newtonsoft.Json.Linq.JObject comment in comments)
@@ -1430,10 +1427,10 @@ namespace FendaTo.win
 
                         // 使用正则表达式匹配并提取JSON数据
                         string jsonData = Regex.Match(body, regex).Groups[1].ToString();
-                        Newtonsoft.Json.Linq.JObject comments1 = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
+                        Newtonsoft.Json.Linq.JObject responseJson = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
                         // The arrival list, on a path checked ahead of the shorter "intl.live.get"
                         // prefix. It fills the user cache and does not announce anyone.
-                        var comments = (Newtonsoft.Json.Linq.JArray)(((Newtonsoft.Json.Linq.JObject)((Newtonsoft.Json.Linq.JObject)comments1)["data"])["value"])["enterInfoDTOS"];
+                        var comments = (Newtonsoft.Json.Linq.JArray)(((Newtonsoft.Json.Linq.JObject)responseJson["data"])["value"])["enterInfoDTOS"];
                         if (comments != null && comments.Count > 0)
                         {
                             foreach (Newtonsoft.Json.Linq.JObject comment in comments)
@@ -1453,14 +1450,14 @@ namespace FendaTo.win
                         string regex = @".*?({.*}).*";
                         // 使用正则表达式匹配并提取JSON数据
                         string jsonData = Regex.Match(body, regex).Groups[1].ToString();
-                        Newtonsoft.Json.Linq.JObject comments1 = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
-                        var ret = (Newtonsoft.Json.Linq.JArray)comments1["ret"];
-                        if (((Newtonsoft.Json.Linq.JArray)comments1["ret"])[0].ToString() == "SUCCESS::调用成功")
+                        Newtonsoft.Json.Linq.JObject responseJson = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
+                        var ret = (Newtonsoft.Json.Linq.JArray)responseJson["ret"];
+                        if (((Newtonsoft.Json.Linq.JArray)responseJson["ret"])[0].ToString() == "SUCCESS::调用成功")
                         {
                             watchDogThread.UpdateCurTime();
                         }
 
-                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)comments1["data"])["value"];
+                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)responseJson["data"])["value"];
                         if (comments != null && comments.Count > 0)
                         {
                             foreach (Newtonsoft.Json.Linq.JObject comment in comments)
@@ -1480,13 +1477,13 @@ namespace FendaTo.win
 
                         // 使用正则表达式匹配并提取JSON数据
                         string jsonData = Regex.Match(body, regex).Groups[1].ToString();
-                        Newtonsoft.Json.Linq.JObject comments1 = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
-                        if (((Newtonsoft.Json.Linq.JArray)comments1["ret"])[0].ToString() == "SUCCESS::调用成功")
+                        Newtonsoft.Json.Linq.JObject responseJson = Newtonsoft.Json.Linq.JObject.Parse(jsonData);
+                        if (((Newtonsoft.Json.Linq.JArray)responseJson["ret"])[0].ToString() == "SUCCESS::调用成功")
                         {
                             watchDogThread.UpdateCurTime();
                         }
 
-                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)comments1["data"])["comments"];
+                        var comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)responseJson["data"])["comments"];
                         if (comments != null && comments.Count > 0)
                         {
                             foreach (Newtonsoft.Json.Linq.JObject comment in comments)
@@ -1511,19 +1508,19 @@ namespace FendaTo.win
                     var body = await e.GetResponseBodyAsString();
                     e.SetResponseBodyString(body);
 
-                    JObject jsonString = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(body)["data"];
+                    JObject data = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(body)["data"];
                     // A response without "data" ends the whole handler, which also skips the
                     // event-stream check below.
-                    if (jsonString is null)
+                    if (data is null)
                     {
                         return;
                     }
 
-                    Newtonsoft.Json.Linq.JArray msgList = jsonString["msgList"] as Newtonsoft.Json.Linq.JArray;
-                    Newtonsoft.Json.Linq.JArray msgList1 = jsonString["appMsgList"] as Newtonsoft.Json.Linq.JArray;
+                    Newtonsoft.Json.Linq.JArray msgList = data["msgList"] as Newtonsoft.Json.Linq.JArray;
+                    Newtonsoft.Json.Linq.JArray appMsgList = data["appMsgList"] as Newtonsoft.Json.Linq.JArray;
                     // appMsgList is handled before msgList. Both go through the same single
                     // last-id dedupe in lastClientMsgId.
-                    DecodeMessage4wixin(msgList1);
+                    DecodeMessage4wixin(appMsgList);
                     DecodeMessage4wixin(msgList);
                 }
 
@@ -1548,19 +1545,19 @@ namespace FendaTo.win
                         {
                             string nickname = comment["nickname"].ToString();
                             string uid = comment["user_id"].ToString();
-                            bool isname = false;
+                            bool isAnchor = false;
                             // Marks the comment as the anchor's own when user_id matches the
                             // sec_uid from the user/info response.
                             if (uid.Equals(sec_uid))
                             {
-                                isname = true;
+                                isAnchor = true;
                             }
                             string avatar = comment["avatar"].ToString();
-                            string contentType = comment["comment_content"].ToString();
+                            string content = comment["comment_content"].ToString();
                             string is_mark = comment["is_mark"].ToString();
                             string is_forbid = comment["is_forbid"].ToString();
                             FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(9);
-                            chatMessage.setDatefo(nickname, contentType, avatar, isname);
+                            chatMessage.setDatefo(nickname, content, avatar, isAnchor);
                             var jsondata = chatMessage.toFormatDictionary();
                             ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
                             proxyDelegateFun(new MessageInfo() { NikeName = chatMessage.NickName, Content = chatMessage.Content });
@@ -1583,7 +1580,7 @@ namespace FendaTo.win
                     var body = await e.GetResponseBodyAsString();
                     e.SetResponseBodyString(body);
 
-                    Newtonsoft.Json.Linq.JObject jobject = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(body);
+                    Newtonsoft.Json.Linq.JObject jobject = Newtonsoft.Json.Linq.JObject.Parse(body);
                     // Stores the anchor id for the comment path above. It is read from the top
                     // level of the body, not under data.
                     sec_uid = jobject["sec_uid"].ToString();
@@ -1597,11 +1594,11 @@ namespace FendaTo.win
 
             // Checked for every response. An event-stream on a message/subscribe path tells the
             // listener through cpmu.
-            var stateJson = e.HttpClient?.Response?.ContentType?.Trim().ToLower();
-            if (stateJson != null && stateJson.Contains("text/event-stream") && e.HttpClient.Request.RequestUri.AbsolutePath.Contains("message/subscribe"))
+            var responseContentType = e.HttpClient?.Response?.ContentType?.Trim().ToLower();
+            if (responseContentType != null && responseContentType.Contains("text/event-stream") && e.HttpClient.Request.RequestUri.AbsolutePath.Contains("message/subscribe"))
             {
 
-                WriteToConsole(stateJson + "=============================", ConsoleColor.Yellow);
+                WriteToConsole(responseContentType + "=============================", ConsoleColor.Yellow);
                 listener.cpmu();
 
             }
