@@ -522,14 +522,14 @@ namespace FendaTo.win
                     {
                         if (item.ToString().Contains("{"))
                         {
-                            var datas = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(item.ToString());
-                            var datas1 = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(datas["d"].ToString());
-                            var datas2 = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(datas1["data"].ToString());
-                            var datas3 = (Newtonsoft.Json.Linq.JArray)datas2["ms"];
+                            var element = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(item.ToString());
+                            var d = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(element["d"].ToString());
+                            var dataObject = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(d["data"].ToString());
+                            var ms = (Newtonsoft.Json.Linq.JArray)dataObject["ms"];
 
-                            if (datas3 is not null && datas3.Count > 0)
+                            if (ms is not null && ms.Count > 0)
                             {
-                                foreach (var i in datas3)
+                                foreach (var i in ms)
                                 {
 
                                     Newtonsoft.Json.Linq.JObject im = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(((Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(i.ToString()))["c"].ToString());
@@ -584,18 +584,18 @@ namespace FendaTo.win
                                     var rootObject = JsonConvert.DeserializeObject<MainWindow.RootObject>(im.ToString());
                                     if (rootObject?.imMsgDTO?.batchComments != null)
                                     {
-                                        foreach (var comment1 in rootObject.imMsgDTO.batchComments)
+                                        foreach (var batchComment in rootObject.imMsgDTO.batchComments)
                                         {
                                             FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(15);
                                             // userType must be set for every batch comment. A null
                                             // imUserDTO throws and drops the rest of the frame.
-                                            if (comment1.imUserDTO.userType.ToString() == "anchor")
+                                            if (batchComment.imUserDTO.userType.ToString() == "anchor")
                                             {
-                                                chatMessage.setDatefo(comment1.imUserDTO.userName, comment1.content, null, true);
+                                                chatMessage.setDatefo(batchComment.imUserDTO.userName, batchComment.content, null, true);
                                             }
                                             else
                                             {
-                                                chatMessage.setDatefo(comment1.imUserDTO.userName, comment1.content);
+                                                chatMessage.setDatefo(batchComment.imUserDTO.userName, batchComment.content);
 
                                             }
 
@@ -632,20 +632,20 @@ namespace FendaTo.win
         /// </summary>
         private void DecodeMessage4Pdd(string messageData)
         {
-            Newtonsoft.Json.Linq.JArray comments1 = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(messageData);
-            if (comments1 != null && comments1.Count > 0)
+            Newtonsoft.Json.Linq.JArray envelopes = (Newtonsoft.Json.Linq.JArray)JsonConvert.DeserializeObject(messageData);
+            if (envelopes != null && envelopes.Count > 0)
             {
-                foreach (var item1 in comments1)
+                foreach (var envelopeItem in envelopes)
                 {
-                    var comment1 = (Newtonsoft.Json.Linq.JObject)item1;
-                    string messageType = comment1["message_type"].ToString();
+                    var envelope = (Newtonsoft.Json.Linq.JObject)envelopeItem;
+                    string messageType = envelope["message_type"].ToString();
 
 
                     WriteToConsole("DecodeMessage4Pdd:" + messageType, ConsoleColor.Blue);
                     switch (messageType)
                     {
                         case "live_chat":
-                            Newtonsoft.Json.Linq.JArray comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)comment1["message_data"])["live_chat_list"];
+                            Newtonsoft.Json.Linq.JArray comments = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)envelope["message_data"])["live_chat_list"];
 
                             if (comments != null && comments.Count > 0)
                             {
@@ -664,14 +664,14 @@ namespace FendaTo.win
                             }
                             break;
                         case "live_gift_send":
-                            Newtonsoft.Json.Linq.JArray jArray = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)comment1["message_data"])["live_gift_list"];
-                            if (jArray != null && jArray.Count > 0)
+                            Newtonsoft.Json.Linq.JArray gifts = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)envelope["message_data"])["live_gift_list"];
+                            if (gifts != null && gifts.Count > 0)
                             {
-                                foreach (var item2 in jArray)
+                                foreach (var item in gifts)
                                 {
-                                    Newtonsoft.Json.Linq.JObject comment = (Newtonsoft.Json.Linq.JObject)item2;
-                                    string content = comment["gift_title"].ToString();
-                                    string raw_name = comment["nick_name"].ToString();
+                                    Newtonsoft.Json.Linq.JObject gift = (Newtonsoft.Json.Linq.JObject)item;
+                                    string content = gift["gift_title"].ToString();
+                                    string raw_name = gift["nick_name"].ToString();
                                     // Gifts are sent only over the socket and never to
                                     // proxyDelegateFun. Arrivals are handled the same way.
                                     GiftMessageEnt giftMessageEnt = new FendaToWin.protos.douyin.entity.GiftMessageEnt(5);
@@ -685,18 +685,18 @@ namespace FendaTo.win
 
                         case "live_chat_notice":
 
-                            Newtonsoft.Json.Linq.JArray arraymember = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)comment1["message_data"])["live_chat_notice_list"];
-                            if (arraymember != null && arraymember.Count > 0)
+                            Newtonsoft.Json.Linq.JArray notices = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)envelope["message_data"])["live_chat_notice_list"];
+                            if (notices != null && notices.Count > 0)
                             {
-                                foreach (var item in arraymember)
+                                foreach (var item in notices)
                                 {
-                                    Newtonsoft.Json.Linq.JObject comment = (Newtonsoft.Json.Linq.JObject)item;
-                                    Newtonsoft.Json.Linq.JArray jArray2 = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)comment["live_chat_notice_data"])["user_list"];
-                                    if (jArray2 is not null && jArray2.Count > 0)
+                                    Newtonsoft.Json.Linq.JObject notice = (Newtonsoft.Json.Linq.JObject)item;
+                                    Newtonsoft.Json.Linq.JArray users = (Newtonsoft.Json.Linq.JArray)((Newtonsoft.Json.Linq.JObject)notice["live_chat_notice_data"])["user_list"];
+                                    if (users is not null && users.Count > 0)
                                     {
-                                        foreach (Newtonsoft.Json.Linq.JObject item3 in jArray2)
+                                        foreach (Newtonsoft.Json.Linq.JObject user in users)
                                         {
-                                            string nickname = item3["nickname"].ToString();
+                                            string nickname = user["nickname"].ToString();
                                             win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(5);
                                             memberMessageEnt.setDatefo(nickname);
                                             var jsondata = memberMessageEnt.toFormatDictionary();
