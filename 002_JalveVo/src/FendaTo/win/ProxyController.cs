@@ -969,16 +969,16 @@ namespace FendaTo.win
 
             var comment = jsonData["comment"];
             var text = comment["preferred_body"]["text"];
-            string nike_name = comment["user"]["name"].ToString();
-            string cc = text.ToString();
+            string nickName = comment["user"]["name"].ToString();
+            string content = text.ToString();
             Console.WriteLine("====================================");
-            Console.WriteLine(nike_name);
-            Console.WriteLine(cc);
+            Console.WriteLine(nickName);
+            Console.WriteLine(content);
 
 
             FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(14);
 
-            chatMessage.setDatefo(nike_name, cc);
+            chatMessage.setDatefo(nickName, content);
             var jsondata = chatMessage.toFormatDictionary();
             ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
             proxyDelegateFun(new MessageInfo() { NikeName = chatMessage.NickName, Content = chatMessage.Content });
@@ -1622,7 +1622,7 @@ namespace FendaTo.win
 
         private void DecodeMessage4baidu(Newtonsoft.Json.Linq.JObject jt)
         {
-            var content = ((Newtonsoft.Json.Linq.JObject)jt)["content"].ToString();
+            var content = jt["content"].ToString();
 
             // The content field is JSON whose "text" field is another JSON string, so it is parsed
             // twice. Only character "1005" entries are sent as chat.
@@ -1636,30 +1636,30 @@ namespace FendaTo.win
             if (character.ToString() == "1005")
             {
 
-                string content1 = (string)data["content"];
+                string chatContent = (string)data["content"];
                 string nickname = (string)data["name"];
                 FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(7);
-                chatMessage.setChatInfo(nickname, content1, false);
-                var socketMessage = chatMessage.toFormatDictionary();
-                ConnectManager.Instance.send(SocketMessage.getSubtitle(socketMessage), true);
+                chatMessage.setChatInfo(nickname, chatContent, false);
+                var jsondata = chatMessage.toFormatDictionary();
+                ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
                 proxyDelegateFun(new MessageInfo() { NikeName = chatMessage.NickName, Content = chatMessage.Content });
             }
 
         }
 
-        private void DecodeMessage4Vip(Newtonsoft.Json.Linq.JObject comments)
+        private void DecodeMessage4Vip(Newtonsoft.Json.Linq.JObject comment)
         {
-            string nikename = (string)comments["fromAccountNick"];
-            string content = (string)comments["text"];
+            string nickName = (string)comment["fromAccountNick"];
+            string content = (string)comment["text"];
             FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(13);
-            chatMessage.setChatInfo(nikename, content, false);
-            var socketMessage = chatMessage.toFormatDictionary();
+            chatMessage.setChatInfo(nickName, content, false);
+            var jsondata = chatMessage.toFormatDictionary();
 
             WriteToConsole("buyin nickname", ConsoleColor.Yellow);
-            WriteToConsole(nikename, ConsoleColor.Yellow);
+            WriteToConsole(nickName, ConsoleColor.Yellow);
             WriteToConsole("buyin content", ConsoleColor.Yellow);
             WriteToConsole(content, ConsoleColor.Yellow);
-            ConnectManager.Instance.send(SocketMessage.getSubtitle(socketMessage), true);
+            ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
             proxyDelegateFun(new MessageInfo() { NikeName = chatMessage.NickName, Content = chatMessage.Content });
 
         }
@@ -1681,38 +1681,38 @@ namespace FendaTo.win
 
         }
 
-        private void DecodeMessage4buyin(Newtonsoft.Json.Linq.JObject comments)
+        private void DecodeMessage4buyin(Newtonsoft.Json.Linq.JObject comment)
         {
-            string nikename = (string)comments["nick_name"];
-            string content = (string)comments["content"];
+            string nickName = (string)comment["nick_name"];
+            string content = (string)comment["content"];
 
             FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(12);
-            chatMessage.setChatInfo(nikename, content, false);
-            var socketMessage = chatMessage.toFormatDictionary();
+            chatMessage.setChatInfo(nickName, content, false);
+            var jsondata = chatMessage.toFormatDictionary();
 
             WriteToConsole("buyin nickname", ConsoleColor.Yellow);
-            WriteToConsole(nikename, ConsoleColor.Yellow);
+            WriteToConsole(nickName, ConsoleColor.Yellow);
             WriteToConsole("buyin content", ConsoleColor.Yellow);
 
             WriteToConsole(content, ConsoleColor.Yellow);
-            ConnectManager.Instance.send(SocketMessage.getSubtitle(socketMessage), true);
+            ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
             proxyDelegateFun(new MessageInfo() { NikeName = chatMessage.NickName, Content = chatMessage.Content });
 
         }
         /// <summary>
         /// Handles two parts of one item: arrivals in components and a chat in liveMsgInfo.
         /// </summary>
-        private void DecodeMessage4alibaba(Newtonsoft.Json.Linq.JObject comments)
+        private void DecodeMessage4alibaba(Newtonsoft.Json.Linq.JObject item)
         {
-            Newtonsoft.Json.Linq.JArray comments1 = (Newtonsoft.Json.Linq.JArray)comments["components"];
-            if (comments1 != null && comments1.Count > 0)
+            Newtonsoft.Json.Linq.JArray components = (Newtonsoft.Json.Linq.JArray)item["components"];
+            if (components != null && components.Count > 0)
             {
 
 
-                foreach (Newtonsoft.Json.Linq.JObject comment1 in comments1)
+                foreach (Newtonsoft.Json.Linq.JObject component in components)
                 {
                     //promotion  公告 购物车相关
-                    Newtonsoft.Json.Linq.JObject data = (Newtonsoft.Json.Linq.JObject)comment1["data"];
+                    Newtonsoft.Json.Linq.JObject data = (Newtonsoft.Json.Linq.JObject)component["data"];
                     // A component without data or origin is skipped; later components and this
                     // item's liveMsgInfo are still read.
                     if (data is null)
@@ -1756,66 +1756,66 @@ namespace FendaTo.win
                 }
             }
 
-            Newtonsoft.Json.Linq.JObject jObject1 = (Newtonsoft.Json.Linq.JObject)comments["liveMsgInfo"];
-            if (jObject1 is null)
+            Newtonsoft.Json.Linq.JObject liveMsgInfo = (Newtonsoft.Json.Linq.JObject)item["liveMsgInfo"];
+            if (liveMsgInfo is null)
             {
                 return;
             }
             // An empty liveMsgInfo object means the item carries no chat.
-            if (jObject1.Count == 0)
+            if (liveMsgInfo.Count == 0)
             {
                 return;
             }
 
 
-            string nickname = (string)jObject1["nick"];
-            string content1 = (string)jObject1["title"];
+            string nickname = (string)liveMsgInfo["nick"];
+            string chatContent = (string)liveMsgInfo["title"];
             // Unlike the nick and title casts, this ToString throws when aliId is missing.
-            string aliid1 = jObject1["aliId"].ToString();
+            string chatAliId = liveMsgInfo["aliId"].ToString();
 
-            UserData? userData1 = userDataCache.GetUserData(aliid1);
+            UserData? chatUserData = userDataCache.GetUserData(chatAliId);
 
-            if (userData1 == null)
+            if (chatUserData == null)
             {
                 FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(17);
-                chatMessage.setChatInfo(nickname, content1, false);
+                chatMessage.setChatInfo(nickname, chatContent, false);
 
-                var socketMessage = chatMessage.toFormatDictionary();
+                var jsondata = chatMessage.toFormatDictionary();
 
                 WriteToConsole(chatMessage.toString(), ConsoleColor.Yellow);
 
 
-                ConnectManager.Instance.send(SocketMessage.getSubtitle(socketMessage), true);
+                ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
                 proxyDelegateFun(new MessageInfo() { NikeName = chatMessage.NickName, Content = chatMessage.Content });
 
             }
             else
             {
                 FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(17);
-                chatMessage.setChatInfo(nickname, content1, false, aliid1, userData1.Country, userData1.Level);
+                chatMessage.setChatInfo(nickname, chatContent, false, chatAliId, chatUserData.Country, chatUserData.Level);
 
-                var socketMessage = chatMessage.toFormatDictionary();
+                var jsondata = chatMessage.toFormatDictionary();
 
                 WriteToConsole(chatMessage.toString(), ConsoleColor.Yellow);
 
 
-                ConnectManager.Instance.send(SocketMessage.getSubtitle(socketMessage), true);
+                ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
                 proxyDelegateFun(new MessageInfo() { NikeName = chatMessage.NickName, Content = chatMessage.Content });
             }
 
 
         }
 
-        private void DecodeMessage4taobao(Newtonsoft.Json.Linq.JObject comments)
+        private void DecodeMessage4taobao(Newtonsoft.Json.Linq.JObject comment)
         {
-            string nikename = (string)comments["publisherNick"];
-            string content = (string)comments["content"];
+            string nickName = (string)comment["publisherNick"];
+            string content = (string)comment["content"];
 
             FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(4);
-            chatMessage.setChatInfo(nikename, content, false);
-            var socketMessage = chatMessage.toFormatDictionary();
+            chatMessage.setChatInfo(nickName, content, false);
+            var jsondata = chatMessage.toFormatDictionary();
 
-            ConnectManager.Instance.send(SocketMessage.getSubtitle(socketMessage), true);
+            ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
             proxyDelegateFun(new MessageInfo() { NikeName = chatMessage.NickName, Content = chatMessage.Content });
 
         }
@@ -1867,7 +1867,7 @@ namespace FendaTo.win
 
                         var finderLiveContact = (Newtonsoft.Json.Linq.JObject)msg["finderLiveContact"];
 
-                        bool isname = false;
+                        bool isAnchor = false;
                         if (finderLiveContact != null)
                         {
                             var isSelf = finderLiveContact["isSelf"];
@@ -1875,16 +1875,16 @@ namespace FendaTo.win
                             {
                                 // Only finderLiveContact.isSelf marks the anchor. If it is
                                 // missing, the message counts as a viewer's.
-                                isname = (bool)isSelf;
+                                isAnchor = (bool)isSelf;
                             }
                         }
                         else
                         {
-                            isname = false;
+                            isAnchor = false;
                         }
 
                         FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(2);
-                        chatMessage.setChatInfo(nickName, content, isname);
+                        chatMessage.setChatInfo(nickName, content, isAnchor);
                         var jsondata = chatMessage.toFormatDictionary();
 
                         ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
