@@ -1,5 +1,6 @@
 using JalveVo.win;
 using JalveVo.win.Model;
+using FendaTo.Spider.entity;
 using FendaTo.Spider.netHub;
 using FendaToWin.protos.douyin.entity;
 using Newtonsoft.Json;
@@ -549,7 +550,7 @@ namespace FendaTo.win
                                             {
                                                 if (comment is not null && userName is not null)
                                                 {
-                                                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(15);
+                                                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.meituan);
                                                     chatMessage.setDatefo(userName.ToString(), comment.ToString(), null, true);
                                                     var jsondata = chatMessage.toFormatDictionary();
 
@@ -561,7 +562,7 @@ namespace FendaTo.win
                                             {
                                                 if (comment is not null && userName is not null)
                                                 {
-                                                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(15);
+                                                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.meituan);
                                                     chatMessage.setDatefo(userName.ToString(), comment.ToString());
                                                     var jsondata = chatMessage.toFormatDictionary();
                                                     ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
@@ -586,7 +587,7 @@ namespace FendaTo.win
                                     {
                                         foreach (var batchComment in rootObject.imMsgDTO.batchComments)
                                         {
-                                            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(15);
+                                            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.meituan);
                                             // userType must be set for every batch comment. A null
                                             // imUserDTO throws and drops the rest of the frame.
                                             if (batchComment.imUserDTO.userType.ToString() == "anchor")
@@ -654,7 +655,7 @@ namespace FendaTo.win
                                     Newtonsoft.Json.Linq.JObject comment = (Newtonsoft.Json.Linq.JObject)item;
                                     string raw_name = comment["nickname"].ToString();
                                     string content = comment["chat_message"].ToString();
-                                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(5);
+                                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.pinduoduo);
                                     chatMessage.setDatefo(raw_name, content);
                                     var jsondata = chatMessage.toFormatDictionary();
                                     ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
@@ -674,7 +675,7 @@ namespace FendaTo.win
                                     string raw_name = gift["nick_name"].ToString();
                                     // Gifts are sent only over the socket and never to
                                     // proxyDelegateFun. Arrivals are handled the same way.
-                                    GiftMessageEnt giftMessageEnt = new FendaToWin.protos.douyin.entity.GiftMessageEnt(5);
+                                    GiftMessageEnt giftMessageEnt = new FendaToWin.protos.douyin.entity.GiftMessageEnt((int)Live.pinduoduo);
                                     giftMessageEnt.setGiftInfo(raw_name, content);
                                     var jsondata = giftMessageEnt.toFormatDictionary();
                                     ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
@@ -697,7 +698,7 @@ namespace FendaTo.win
                                         foreach (Newtonsoft.Json.Linq.JObject user in users)
                                         {
                                             string nickname = user["nickname"].ToString();
-                                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(5);
+                                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt((int)Live.pinduoduo);
                                             memberMessageEnt.setDatefo(nickname);
                                             var jsondata = memberMessageEnt.toFormatDictionary();
                                             ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
@@ -750,7 +751,7 @@ namespace FendaTo.win
                         var content = jsonObject["userEnterMessage"]["content"];
                         var userName = jsonObject["userEnterMessage"]["userName"];
 
-                        win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(16);
+                        win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt((int)Live.alipay);
                         memberMessageEnt.setDatefo(userName.ToString());
 
                         var jsondata = memberMessageEnt.toFormatDictionary();
@@ -765,7 +766,7 @@ namespace FendaTo.win
                         string userName = (string)jsonObject["commentMessage"]["userName"];
                         string content = (string)jsonObject["commentMessage"]["content"];
 
-                        FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(16);
+                        FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.alipay);
                         chatMessage.setDatefo(userName, content);
                         var jsondata = chatMessage.toFormatDictionary();
 
@@ -810,7 +811,7 @@ namespace FendaTo.win
                         TimeSpan timeSpanmember = DateTime.Now - curTime;
                         if (timeSpanmember.TotalSeconds > 10)
                         {
-                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(6);
+                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt((int)Live.tiktok);
                             var member = TikTok.WebcastMemberMessage.Parser.ParseFrom(message.Payload);
                             memberMessageEnt.setDatefo(member.User.Nickname);
                             var jsondata = memberMessageEnt.toFormatDictionary();
@@ -824,7 +825,7 @@ namespace FendaTo.win
 
                     case "WebcastChatMessage":
 
-                        FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(6);
+                        FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.tiktok);
                         var chat = TikTok.WebcastChatMessage.Parser.ParseFrom(message.Payload);
                         chatMessage.setChatInfo(chat.User.Nickname, chat.Comment, false);
                         SocketMessage socketMessage = SocketMessage.getSubtitle(chatMessage.toFormatDictionary());
@@ -834,14 +835,14 @@ namespace FendaTo.win
                         break;
 
                     case "WebcastLikeMessage":
-                        win.protos.douyin.entity.LikeMessageEnt likeMessageEnt = new win.protos.douyin.entity.LikeMessageEnt(6);
+                        win.protos.douyin.entity.LikeMessageEnt likeMessageEnt = new win.protos.douyin.entity.LikeMessageEnt((int)Live.tiktok);
                         likeMessageEnt.setPayLoad(message.Payload);
                         var likeData = likeMessageEnt.toFormatDictionary();
                         ConnectManager.Instance.send(SocketMessage.getSubtitle(likeData), true);
 
                         break;
                     case "WebcastGiftMessage":
-                        FendaToWin.protos.douyin.entity.GiftMessageEnt giftMessageEnt = new FendaToWin.protos.douyin.entity.GiftMessageEnt(6);
+                        FendaToWin.protos.douyin.entity.GiftMessageEnt giftMessageEnt = new FendaToWin.protos.douyin.entity.GiftMessageEnt((int)Live.tiktok);
                         var gift = TikTok.WebcastGiftMessage.Parser.ParseFrom(message.Payload);
                         // The gift text is the ToString of the GiftExtra sub-message, not a gift
                         // name.
@@ -976,7 +977,7 @@ namespace FendaTo.win
             Console.WriteLine(content);
 
 
-            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(14);
+            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.facebook);
 
             chatMessage.setDatefo(nickName, content);
             var jsondata = chatMessage.toFormatDictionary();
@@ -1001,7 +1002,7 @@ namespace FendaTo.win
                 {
                     string nickName = body["nickName"].ToString();
 
-                    win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(8);
+                    win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt((int)Live.jd);
                     memberMessageEnt.setDatefo(nickName);
 
                     var jsondata = memberMessageEnt.toFormatDictionary();
@@ -1012,7 +1013,7 @@ namespace FendaTo.win
                     string nickName = body["nickName"].ToString();
                     string content = body["content"].ToString();
 
-                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(8);
+                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.jd);
                     chatMessage.setDatefo(nickName, content);
                     var jsondata = chatMessage.toFormatDictionary();
 
@@ -1025,7 +1026,7 @@ namespace FendaTo.win
                     string nickName = body["nickName"].ToString();
                     string content = body["content"].ToString();
 
-                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(8);
+                    FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.jd);
                     chatMessage.setDatefo(nickName, content);
                     var jsondata = chatMessage.toFormatDictionary();
 
@@ -1305,7 +1306,7 @@ namespace FendaTo.win
 
                                 Console.WriteLine($"ID: {id}, UID: {uid}, Nickname: {nickname}");
                                 Console.WriteLine($"Content Type: {contentType}, Content Value: {contentValue}");
-                                FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(18);
+                                FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.shopee);
                                 chatMessage.setChatInfo(nickname, contentValue, false);
                                 var jsondata = chatMessage.toFormatDictionary();
                                 ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
@@ -1556,7 +1557,7 @@ namespace FendaTo.win
                             string content = comment["comment_content"].ToString();
                             string is_mark = comment["is_mark"].ToString();
                             string is_forbid = comment["is_forbid"].ToString();
-                            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(9);
+                            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.eosdouyin);
                             chatMessage.setDatefo(nickname, content, avatar, isAnchor);
                             var jsondata = chatMessage.toFormatDictionary();
                             ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
@@ -1638,7 +1639,7 @@ namespace FendaTo.win
 
                 string chatContent = (string)data["content"];
                 string nickname = (string)data["name"];
-                FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(7);
+                FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.baidu);
                 chatMessage.setChatInfo(nickname, chatContent, false);
                 var jsondata = chatMessage.toFormatDictionary();
                 ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
@@ -1651,7 +1652,7 @@ namespace FendaTo.win
         {
             string nickName = (string)comment["fromAccountNick"];
             string content = (string)comment["text"];
-            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(13);
+            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.vip);
             chatMessage.setChatInfo(nickName, content, false);
             var jsondata = chatMessage.toFormatDictionary();
 
@@ -1686,7 +1687,7 @@ namespace FendaTo.win
             string nickName = (string)comment["nick_name"];
             string content = (string)comment["content"];
 
-            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(12);
+            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.buyin);
             chatMessage.setChatInfo(nickName, content, false);
             var jsondata = chatMessage.toFormatDictionary();
 
@@ -1736,7 +1737,7 @@ namespace FendaTo.win
                         UserData? userData = userDataCache.GetUserData(aliid);
                         if (userData == null)
                         {
-                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(17);
+                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt((int)Live.alibabacontent);
                             memberMessageEnt.setDatefoID(nickName, aliid);
                             var memberMessage = memberMessageEnt.toFormatDictionary();
                             ConnectManager.Instance.send(SocketMessage.getSubtitle(memberMessage), true);
@@ -1745,7 +1746,7 @@ namespace FendaTo.win
                         }
                         else
                         {
-                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(17);
+                            win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt((int)Live.alibabacontent);
                             memberMessageEnt.setDateInfoALL(nickName, aliid, userData.Country, userData.Level);
                             var memberMessage = memberMessageEnt.toFormatDictionary();
                             ConnectManager.Instance.send(SocketMessage.getSubtitle(memberMessage), true);
@@ -1777,7 +1778,7 @@ namespace FendaTo.win
 
             if (chatUserData == null)
             {
-                FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(17);
+                FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.alibabacontent);
                 chatMessage.setChatInfo(nickname, chatContent, false);
 
                 var jsondata = chatMessage.toFormatDictionary();
@@ -1791,7 +1792,7 @@ namespace FendaTo.win
             }
             else
             {
-                FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(17);
+                FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.alibabacontent);
                 chatMessage.setChatInfo(nickname, chatContent, false, chatAliId, chatUserData.Country, chatUserData.Level);
 
                 var jsondata = chatMessage.toFormatDictionary();
@@ -1811,7 +1812,7 @@ namespace FendaTo.win
             string nickName = (string)comment["publisherNick"];
             string content = (string)comment["content"];
 
-            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(4);
+            FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.taobao);
             chatMessage.setChatInfo(nickName, content, false);
             var jsondata = chatMessage.toFormatDictionary();
 
@@ -1883,7 +1884,7 @@ namespace FendaTo.win
                             isAnchor = false;
                         }
 
-                        FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt(2);
+                        FendaToWin.protos.douyin.entity.ChatMessageEnt chatMessage = new FendaToWin.protos.douyin.entity.ChatMessageEnt((int)Live.weixin);
                         chatMessage.setChatInfo(nickName, content, isAnchor);
                         var jsondata = chatMessage.toFormatDictionary();
 
@@ -1920,7 +1921,7 @@ namespace FendaTo.win
 
 
 
-                        FendaToWin.protos.douyin.entity.GiftMessageEnt giftMessageEnt = new FendaToWin.protos.douyin.entity.GiftMessageEnt(2);
+                        FendaToWin.protos.douyin.entity.GiftMessageEnt giftMessageEnt = new FendaToWin.protos.douyin.entity.GiftMessageEnt((int)Live.weixin);
                         // The gift name is not taken from the message; every gift is sent with the
                         // fixed text "礼物".
                         giftMessageEnt.setGiftInfo(nickName, "礼物");
@@ -1955,7 +1956,7 @@ namespace FendaTo.win
                         }
                     }
                     string nickName = (string)msg["nickname"];
-                    win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt(2);
+                    win.protos.douyin.entity.MemberMessageEnt memberMessageEnt = new win.protos.douyin.entity.MemberMessageEnt((int)Live.weixin);
                     memberMessageEnt.setDatefo(nickName);
                     var jsondata = memberMessageEnt.toFormatDictionary();
                     ConnectManager.Instance.send(SocketMessage.getSubtitle(jsondata), true);
