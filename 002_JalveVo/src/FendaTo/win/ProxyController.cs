@@ -338,8 +338,8 @@ namespace FendaTo.win
                     if (eventsUrl.Contains("myws.alipay.com/websocket"))
                     {
                         watchDogThread.UpdateCurTime();
-                        string rt = System.Text.Encoding.UTF8.GetString((frame.Data.ToArray()));
-                        DecodeMessage4alipay(rt);
+                        string text = System.Text.Encoding.UTF8.GetString((frame.Data.ToArray()));
+                        DecodeMessage4alipay(text);
                     }
 
 
@@ -482,8 +482,8 @@ namespace FendaTo.win
                     {
                         watchDogThread.UpdateCurTime();
                         byte[] messageBytes = frame.Data.ToArray();
-                        string rt = System.Text.Encoding.UTF8.GetString(messageBytes);
-                        DecodeMessage4metiuan(rt);
+                        string text = System.Text.Encoding.UTF8.GetString(messageBytes);
+                        DecodeMessage4metiuan(text);
                     }
 
                     else if (eventsUrl.Contains("live-ws-anchor.jd.com"))
