@@ -19,7 +19,7 @@ namespace JalveVo.win
         /// This is async void, so the caller cannot await it and any exception from the script call
         /// is not observed by the caller.
         /// </summary>
-        public  static async void  Handlecpml(CoreWebView2 view2Frame)
+        public  static async void  Handlecpml(CoreWebView2 webView)
         {
             // 在WebView2控件中执行JavaScript命令
 
@@ -29,7 +29,7 @@ namespace JalveVo.win
 
 
             // 异步执行JavaScript命令
-            await view2Frame.ExecuteScriptAsync(script);
+            await webView.ExecuteScriptAsync(script);
 
 
 
@@ -42,7 +42,7 @@ namespace JalveVo.win
         /// The close button sits inside the micro-app wrapper's shadow root, so a plain document
         /// query would not reach it. If the wrapper is absent, the script throws before the check.
         /// </summary>
-        public static async void HandleChanPinMuLu(CoreWebView2 view2Frame)
+        public static async void HandleChanPinMuLu(CoreWebView2 webView)
         {
             // 在WebView2控件中执行JavaScript命令
 
@@ -67,7 +67,7 @@ namespace JalveVo.win
 
 
             // 异步执行JavaScript命令
-            await view2Frame.ExecuteScriptAsync(script);
+            await webView.ExecuteScriptAsync(script);
 
 
 
@@ -199,26 +199,26 @@ namespace JalveVo.win
                 // The using disposes the context on every path, a thrown one too.
                 await using var ctx = await webView.CreateDevToolsContextAsync();
 
-                var textFiled = await ctx.QuerySelectorAsync<WebView2.DevTools.Dom.HtmlTextAreaElement>(".mtd-textarea");
+                var textArea = await ctx.QuerySelectorAsync<WebView2.DevTools.Dom.HtmlTextAreaElement>(".mtd-textarea");
 
-                if (textFiled == null)
+                if (textArea == null)
                 {
                     return;
                 }
 
 
-                await textFiled.TypeAsync(content);
+                await textArea.TypeAsync(content);
 
 
                 // When no send button is found, Enter is pressed to submit the typed text instead.
-                var kgtextFiled = await ctx.QuerySelectorAsync<WebView2.DevTools.Dom.HtmlDivElement>(".send-message");
-                if (kgtextFiled == null)
+                var sendButton = await ctx.QuerySelectorAsync<WebView2.DevTools.Dom.HtmlDivElement>(".send-message");
+                if (sendButton == null)
                 {
                   await  ctx.Keyboard.PressAsync("Enter");
                     return;
                 }
 
-              await  kgtextFiled.ClickAsync();
+              await  sendButton.ClickAsync();
 
 
             }
