@@ -228,12 +228,12 @@ namespace FendaTo.win
             if (vpn != null && vpn != "-1")
             {
                 string[] vpnUrl = vpn.Split(":");
-                int.TryParse(vpnUrl[1], out int vpn1);
+                int.TryParse(vpnUrl[1], out int vpnPort);
                 // The same HTTP-type upstream serves both plain and TLS traffic. BypassLocalhost
                 // false sends even localhost through it.
-                proxyServer.UpStreamHttpProxy = new ExternalProxy(vpnUrl[0], vpn1) { BypassLocalhost = false, ProxyType = ExternalProxyType.Http };
+                proxyServer.UpStreamHttpProxy = new ExternalProxy(vpnUrl[0], vpnPort) { BypassLocalhost = false, ProxyType = ExternalProxyType.Http };
 
-                proxyServer.UpStreamHttpsProxy = new ExternalProxy(vpnUrl[0], vpn1) { BypassLocalhost = false, ProxyType = ExternalProxyType.Http };
+                proxyServer.UpStreamHttpsProxy = new ExternalProxy(vpnUrl[0], vpnPort) { BypassLocalhost = false, ProxyType = ExternalProxyType.Http };
                 WriteToConsole("设置上游代理", ConsoleColor.Red);
             }
 
@@ -1290,17 +1290,17 @@ namespace FendaTo.win
 
                         foreach (JObject item in comments)
                         {
-                            var msgList1 = item["msgs"].Value<Newtonsoft.Json.Linq.JArray>();
-                            foreach (var msg1 in msgList1)
+                            var msgs = item["msgs"].Value<Newtonsoft.Json.Linq.JArray>();
+                            foreach (var chatMsg in msgs)
                             {
 
-                                var id = msg1["id"].Value<long>();
-                                var uid = msg1["uid"].Value<long>();
-                                var nickname = msg1["nickname"].Value<string>();
+                                var id = chatMsg["id"].Value<long>();
+                                var uid = chatMsg["uid"].Value<long>();
+                                var nickname = chatMsg["nickname"].Value<string>();
 
                                 // The content field is a JSON string that has to be parsed a
                                 // second time.
-                                var content = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(msg1["content"].Value<string>());
+                                var content = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(chatMsg["content"].Value<string>());
                                 var contentType = content["type"].Value<int>();
                                 var contentValue = content["content"].Value<string>();
 
