@@ -73,25 +73,24 @@ internal class ReceiveThread
             }
             string msg = string.Format("【收到 ← 来自：{0}】：{1}", clientIpMsg, Encoding.ASCII.GetString(recvBytes, 0, bytes));
             // The handshake reply is built from this first read, the client's upgrade request.
-            string ss = Encoding.UTF8.GetString(recvBytes, 0, bytes);
-            Console.WriteLine(ss);
-            string[] strArray = ss.Split('\n');
+            string request = Encoding.UTF8.GetString(recvBytes, 0, bytes);
+            Console.WriteLine(request);
+            string[] lines = request.Split('\n');
             string secWebSocketKey = "";
-            foreach (var item in strArray)
+            foreach (var line in lines)
             {
                 // Header names match exactly and case-sensitively. If the key header is
                 // missing, the key stays empty and a reply is still sent.
-                string[] items = item.Split(':');
-                if (items[0] == "Sec-WebSocket-Key")
+                string[] parts = line.Split(':');
+                if (parts[0] == "Sec-WebSocket-Key")
                 {
-                    secWebSocketKey = items[1].Trim();
+                    secWebSocketKey = parts[1].Trim();
                 }
 
             }
 
-            ss = secWebSocketKey;
             //文本内容 +固定字符
-            var buffer = SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(ss + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"));
+            var buffer = SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(secWebSocketKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11"));
             //SHA1哈希 转base64
             string base64 = Convert.ToBase64String(buffer);
             //构建返回信息
