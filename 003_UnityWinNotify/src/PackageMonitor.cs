@@ -53,16 +53,16 @@ internal class PackageMonitor
             {
                 list = hashSet.ToList();
             }
-            foreach (SendBuffer temp in list)
+            foreach (SendBuffer buffer in list)
             {
                 var time = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                 long msinterval = (long)time.TotalMilliseconds;
-                if (msinterval - temp.sendTime > temp.timeout)
+                if (msinterval - buffer.sendTime > buffer.timeout)
                 {
                     lock (hashSet)
                     {
                         // A reply that came since the copy has taken it already.
-                        if (!hashSet.Remove(temp))
+                        if (!hashSet.Remove(buffer))
                         {
                             continue;
                         }
@@ -70,7 +70,7 @@ internal class PackageMonitor
                     var dict = new Dictionary<string, string>();
                     // Callers see a timeout as a "timeout" key with an empty value.
                     dict.Add("timeout", "");
-                    temp.response(dict);
+                    buffer.response(dict);
                 }
             }
         }
@@ -79,14 +79,14 @@ internal class PackageMonitor
     internal SendBuffer preReceive(SocketMessage mes)    {
         lock (hashSet)
         {
-            foreach (SendBuffer temp in hashSet)
+            foreach (SendBuffer buffer in hashSet)
             {
-                if (mes.getMessageId() == temp.getRequestId())
+                if (mes.getMessageId() == buffer.getRequestId())
                 {
                     // Returning right after Remove ends the enumeration, so the set is not read again
                     // after the change. Returns null when no pending id matches.
-                    hashSet.Remove(temp);
-                    return temp;
+                    hashSet.Remove(buffer);
+                    return buffer;
                 }
             }
         }
