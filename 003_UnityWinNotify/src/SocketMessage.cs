@@ -120,8 +120,8 @@ public class SocketMessage    {
             }
         }
 
-        internal void setAction(string v)        {
-            action = v;
+        internal void setAction(string action)        {
+            this.action = action;
         }
 
         internal void setData(Dictionary<string, string> data)        {
