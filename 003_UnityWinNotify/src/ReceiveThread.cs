@@ -130,7 +130,7 @@ internal class ReceiveThread
         }
         catch (Exception e)
         {
-            Console.WriteLine(string.Format("接收客户端消息异常1，错误原因：{0}", e.Message.ToString()));
+            Console.WriteLine(string.Format("接收客户端消息异常1，错误原因：{0}", e.Message));
         }
     }
 
