@@ -34,8 +34,8 @@ namespace JalveVo.Spider
              // Trailing slashes are trimmed first so the last path segment is the principal id;
              // for ".../u/YM0008000/" the segment taken is "YM0008000".
              this.liveUrl = this.liveUrl.Trim('/');
-            string[] array = liveUrl.Split('/');
-            string text = array[array.Length - 1];
+            string[] segments = liveUrl.Split('/');
+            string principalId = segments[segments.Length - 1];
             using (HttpClient httpClient = new HttpClient())
             {
                 foreach (KeyValuePair<string, string> header in headers)
@@ -57,16 +57,16 @@ namespace JalveVo.Spider
                     // The cache key holds an empty authToken and the principal id taken from the
                     // URL, so it has to match the page's key character for character or the lookup
                     // below fails.
-                    string text2 = "$ROOT_QUERY.webLiveDetail({\"authToken\":\"\",\"principalId\":\"" + text + "\"})";
+                    string cacheKey = "$ROOT_QUERY.webLiveDetail({\"authToken\":\"\",\"principalId\":\"" + principalId + "\"})";
                     // Each step of this path must exist; a missing node gives a null reference
                     // here, not the InvalidOperationException below.
-                    string text3 = jsonObject["clients"]["graphqlServerClient"][text2]["liveStream"]["json"]["liveStreamId"].ToString();
-                    if (string.IsNullOrEmpty(text3))
+                    string liveStreamId = jsonObject["clients"]["graphqlServerClient"][cacheKey]["liveStream"]["json"]["liveStreamId"].ToString();
+                    if (string.IsNullOrEmpty(liveStreamId))
                     {
                         throw new InvalidOperationException("liveRoomId获取失败");
                     }
 
-                    return text3;
+                    return liveStreamId;
                 }
 
                 throw new InvalidOperationException("Regular expression match failed");
