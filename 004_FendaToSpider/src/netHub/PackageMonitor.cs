@@ -73,9 +73,9 @@ namespace FendaTo.Spider.netHub
                 {
                     // Milliseconds since the Unix epoch; sendTime has to use the same unit for the
                     // timeout test.
-                    long num = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+                    long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 
-                    if (num - sendBuffer.sendTime > sendBuffer.timeout)
+                    if (now - sendBuffer.sendTime > sendBuffer.timeout)
                     {
                         lock (hashSet)
                         {

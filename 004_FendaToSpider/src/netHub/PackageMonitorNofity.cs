@@ -69,11 +69,11 @@ namespace FendaTo.Spider.netHub
                 }
                 foreach (SendBuffer sendBuffer in list)
                 {
-                    long num = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+                    long now = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 
                     // Both values are epoch milliseconds; a request older than its timeout is
                     // dropped and answered with "timeout".
-                    if (num - sendBuffer.sendTime > sendBuffer.timeout)
+                    if (now - sendBuffer.sendTime > sendBuffer.timeout)
                     {
                         lock (hashSet)
                         {
