@@ -54,7 +54,7 @@ namespace FendaTo.Spider.netHub
 
         public string SendTask()
         {
-            String v = "";
+            String result = "";
             // Waits for the socket to open; before that no heartbeat is sent and no timeout
             // counts.
             countdownEvent.Wait();
@@ -72,7 +72,7 @@ namespace FendaTo.Spider.netHub
                 {
                     this.isStart = false;
                     Console.WriteLine("HeartBeatThread 失败");
-                    v = "心跳中断";
+                    result = "心跳中断";
                 }
                 else
                 {
@@ -80,7 +80,7 @@ namespace FendaTo.Spider.netHub
                 }
             }
 
-            return v;
+            return result;
         }
 
         public void destroyThread()
