@@ -164,34 +164,34 @@ namespace FendaTo.Spider.netHub
 
         public void send(SocketMessage msg, Action<Dictionary<string, string>> response)
         {
-            SendBuffer wrapJuanMessage = this.wrapJuanMessage(msg, response);
+            SendBuffer buffer = this.wrapJuanMessage(msg, response);
 
             // The callback gets a map keyed "success", "uuid" or "timeout" once a reply arrives or
             // the monitor times the request out.
-            sendThread.pushTask(wrapJuanMessage);
+            sendThread.pushTask(buffer);
         }
 
         public void sendHeartBeat(SocketMessage msg)
         {
-            SendBuffer wrapJuanMessage = this.wrapJuanMessage(msg);
-            sendThread.handlerHeartBeat(wrapJuanMessage);
+            SendBuffer buffer = this.wrapJuanMessage(msg);
+            sendThread.handlerHeartBeat(buffer);
         }
 
         public void send(SocketMessage msg)
         {
-            SendBuffer wrapJuanMessage = this.wrapJuanMessage(msg);
-            sendThread.pushTask(wrapJuanMessage);
+            SendBuffer buffer = this.wrapJuanMessage(msg);
+            sendThread.pushTask(buffer);
         }
 
 
         /// <summary>
         /// The flag is stored as isInterval on the buffer; how it is used belongs to SendThread.
         /// </summary>
-        public void send(SocketMessage msg,bool ture)
+        public void send(SocketMessage msg,bool isInterval)
         {
-            SendBuffer wrapJuanMessage = this.wrapJuanMessage(msg);
-            wrapJuanMessage.isInterval = ture;
-            sendThread.pushTask(wrapJuanMessage);
+            SendBuffer buffer = this.wrapJuanMessage(msg);
+            buffer.isInterval = isInterval;
+            sendThread.pushTask(buffer);
         }
 
         private SendBuffer wrapJuanMessage(SocketMessage msg, Action<Dictionary<string, string>> response)

@@ -71,15 +71,15 @@ namespace FendaTo.Spider.netHub
 
         public void send(SocketMessage msg, Action<Dictionary<string, string>> response)
         {
-            SendBuffer wrapJuanMessage = this.wrapJuanMessage(msg, response);
+            SendBuffer buffer = this.wrapJuanMessage(msg, response);
 
-            sendThread.pushTask(wrapJuanMessage);
+            sendThread.pushTask(buffer);
         }
 
         public void send(SocketMessage msg)
         {
-            SendBuffer wrapJuanMessage = this.wrapJuanMessage(msg);
-            sendThread.pushTask(wrapJuanMessage);
+            SendBuffer buffer = this.wrapJuanMessage(msg);
+            sendThread.pushTask(buffer);
         }
 
         private SendBuffer wrapJuanMessage(SocketMessage msg, Action<Dictionary<string, string>> response)
