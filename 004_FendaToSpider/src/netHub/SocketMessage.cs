@@ -197,9 +197,9 @@ namespace FendaTo.Spider.netHub
                 id = timestamp.ToString();
             }
 
-            internal void setAction(string v)
+            internal void setAction(string action)
             {
-                this.action = v;
+                this.action = action;
             }
 
             internal void setData(object data)
