@@ -32,12 +32,12 @@ namespace FendaTo.Spider.netHub
         }
 
         internal CloseEventArgs(ushort code)
-            : this(code, (string)null)
+            : this(code, null)
         {
         }
 
         internal CloseEventArgs(CloseStatusCode code)
-            : this((ushort)code, (string)null)
+            : this((ushort)code, null)
         {
         }
 
